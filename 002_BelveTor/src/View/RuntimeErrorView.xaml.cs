@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using BelveTor.Common;
+using BelveTor.ErrorCodes;
+using BelveTor.Model;
+using BelveTor.Model.ErrorCodes;
+using BelveTor.Services;
+using BelveTor.ViewModels;
+using BelveTor.Common.RuntimeErrorDetails;
+using BelveTor.Common.WeakEvents;
+
+namespace BelveTor.View
+{
+    /// <summary>
+    /// Interaction logic for RuntimeErrorView.xaml
+    /// </summary>
+    public partial class RuntimeErrorView : Window
+    {
+        /// <summary>
+        /// Builds the window from its XAML; all behavior comes from the XAML and whatever
+        /// DataContext is assigned.
+        /// </summary>
+        public RuntimeErrorView()
+        {
+            InitializeComponent();
+        }
+    }
+}
