@@ -367,7 +367,7 @@ namespace RenleTor
                         {
                             // Files are named by frame number, so a repeated frame number
                             // overwrites the earlier file.
-                            newImage.Save(SaveAllPath + "\\" + "Frame_" + (HeaderImageFrameNumber) + ((HeaderImageType == 0) ? ".bmp" : ".jpg"));
+                            newImage.Save(System.IO.Path.Combine(SaveAllPath, "Frame_" + (HeaderImageFrameNumber) + ((HeaderImageType == 0) ? ".bmp" : ".jpg")));
                         }
                         catch(Exception ex)
                         {
