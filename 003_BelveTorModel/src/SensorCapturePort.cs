@@ -3,11 +3,9 @@ using System.Net.Sockets;
 using System.IO;
 using System.Threading;
 using System.Timers;
-using BelveTor.Common.Utils;
 using BelveTor.Common.Wrappers;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.Status;
 using BelveTor.Model.ScopeServer;
 
 namespace BelveTor.Model

@@ -1,100 +1,34 @@
 // Stand-in for the sensor device: the image export port. It draws its own images, each with its
 // frame number on it, and streams them to every client as the sensor's image export does.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
 namespace SensorStandIn
 {
-    public class ImageExportServer
+    public class ImageExportServer : PortServer
     {
-        public const int HeaderSize = 64;
-
-        private readonly TcpListener _Listener;
-        private readonly List<TcpClient> _Clients = new List<TcpClient>();
-        private Thread _AcceptThread;
-        private volatile bool _Running;
         private int _FrameNumber;
 
-        public ImageExportServer(int port)
+        public ImageExportServer(int port) : base(port)
         {
-            _Listener = new TcpListener(IPAddress.Loopback, port);
         }
-
-        /// <summary>The port it listens on (the one it was given, or the one picked for port 0).</summary>
-        public int Port { get { return ((IPEndPoint)_Listener.LocalEndpoint).Port; } }
 
         public int FrameIntervalMilliseconds { get; set; } = 250;
 
         /// <summary>Header version of the frames sent from now on: 1 (BMP only) or 2 (BMP and JPEG by turns).</summary>
         public uint HeaderVersion { get; set; } = 2;
 
-        public void Start()
+        protected override void Serve(NetworkStream stream)
         {
-            _Listener.Start();
-            _Running = true;
-            _AcceptThread = new Thread(AcceptClients) { IsBackground = true, Name = "Image export" };
-            _AcceptThread.Start();
-        }
-
-        public void Stop()
-        {
-            _Running = false;
-            _Listener.Stop();
-            CloseClients();
-        }
-
-        /// <summary>Closes every open connection, as a sensor does when its export is turned off.</summary>
-        public void CloseClients()
-        {
-            lock (_Clients)
+            while (!Stopping.IsCancellationRequested)
             {
-                foreach (TcpClient client in _Clients)
-                    client.Close();
-                _Clients.Clear();
-            }
-        }
-
-        private void AcceptClients()
-        {
-            while (_Running)
-            {
-                TcpClient client;
-                try { client = _Listener.AcceptTcpClient(); }
-                catch (SocketException) { return; }
-                catch (ObjectDisposedException) { return; }
-
-                lock (_Clients)
-                    _Clients.Add(client);
-                new Thread(() => StreamFrames(client)) { IsBackground = true, Name = "Image export client" }.Start();
-            }
-        }
-
-        private void StreamFrames(TcpClient client)
-        {
-            try
-            {
-                NetworkStream stream = client.GetStream();
-                while (_Running && client.Connected)
-                {
-                    byte[] frame = NextFrame();
-                    stream.Write(frame, 0, frame.Length);
-                    Thread.Sleep(FrameIntervalMilliseconds);
-                }
-            }
-            catch (IOException) { }
-            catch (ObjectDisposedException) { }
-            catch (InvalidOperationException) { }
-            finally
-            {
-                lock (_Clients)
-                    _Clients.Remove(client);
-                client.Close();
+                byte[] frame = NextFrame();
+                stream.Write(frame, 0, frame.Length);
+                Thread.Sleep(FrameIntervalMilliseconds);
             }
         }
 
@@ -115,7 +49,7 @@ namespace SensorStandIn
             writer.Write((ushort)Width);
             writer.Write((ushort)Height);
             writer.Write(imageType);
-            writer.Write(new byte[HeaderSize - (int)packet.Length]);
+            writer.Write(new byte[EXPORT_HEADER_SIZE - (int)packet.Length]);
             writer.Write(image);
             writer.Flush();
             return packet.ToArray();

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using BelveTor.Model.Dictionary;
+using BelveTor.Model.Inspections;
+using BelveTor.Model.Values;
+
+namespace BelveTor.Model.DeviceDictionary
+{
+    /// <summary>
+    /// Reads the device dictionary the sensor sends: one line per value, with the tab separated
+    /// (escaped) fields name, type, value (empty for commands, and for a value the sensor has
+    /// none of, unless empty text is a value of its type), enumeration entries ("1=Area,2=Blob"), tool index and
+    /// tool type. A tool index above zero puts the value into that tool of the inspection; a name
+    /// holding ".Arguments." is an argument of the command named by the part before it.
+    /// </summary>
+    public class DeviceDictionaryParser
+    {
+        private readonly List<DataValue> _Values = new List<DataValue>();
+        private readonly Inspection _Inspection = new Inspection();
+
+        public List<DataValue> Values
+        {
+            get { return _Values; }
+        }
+
+        public Inspection Inspection
+        {
+            get { return _Inspection; }
+        }
+
+        public static DeviceDictionaryParser Parse(string dictionaryText)
+        {
+            DeviceDictionaryParser parser = new DeviceDictionaryParser();
+            List<KeyValuePair<string, DataValue>> arguments = new List<KeyValuePair<string, DataValue>>();
+            Dictionary<uint, List<DataValue>> toolValues = new Dictionary<uint, List<DataValue>>();
+            Dictionary<uint, string> toolTypes = new Dictionary<uint, string>();
+
+            foreach (string line in dictionaryText.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = line.TrimEnd('\r').Split('\t').Select(ValueText.Unescape).ToArray();
+                string textID = fields[0];
+                DataValue value = CreateValue(textID, fields[1], fields.Length > 3 ? fields[3] : "");
+                bool hasValue = fields.Length > 2 && (fields[2].Length > 0 || value is StringValue || value is ByteArrayValue ||
+                                                      value is EnumListValue || value is InspectionInfoListValue);
+                if (hasValue && !(value is CommandValue))
+                {
+                    value.SetValueFromServer(fields[2]);
+                }
+
+                uint toolIndex = fields.Length > 4 && fields[4].Length > 0 ? uint.Parse(fields[4], CultureInfo.InvariantCulture) : 0;
+                int argumentsAt = textID.IndexOf(".Arguments.", StringComparison.Ordinal);
+                if (argumentsAt > 0)
+                {
+                    arguments.Add(new KeyValuePair<string, DataValue>(textID.Substring(0, argumentsAt), value));
+                }
+                else if (toolIndex > 0)
+                {
+                    if (!toolValues.ContainsKey(toolIndex))
+                    {
+                        toolValues[toolIndex] = new List<DataValue>();
+                        toolTypes[toolIndex] = fields.Length > 5 ? fields[5] : "";
+                    }
+                    toolValues[toolIndex].Add(value);
+                }
+                else
+                {
+                    parser._Values.Add(value);
+                }
+            }
+
+            List<DataValue> allValues = parser._Values.Concat(toolValues.Values.SelectMany(v => v)).ToList();
+            foreach (KeyValuePair<string, DataValue> argument in arguments)
+            {
+                CommandValue command = allValues.OfType<CommandValue>().FirstOrDefault(c => c.TextID == argument.Key);
+                if (command != null)
+                {
+                    command.AddArgument(argument.Value);
+                }
+            }
+            foreach (uint toolIndex in toolValues.Keys.OrderBy(i => i))
+            {
+                parser._Inspection.Tools.Add(new Tool(toolIndex, toolTypes[toolIndex], toolValues[toolIndex]));
+            }
+            return parser;
+        }
+
+        private static DataValue CreateValue(string textID, string typeName, string entriesText)
+        {
+            switch (typeName)
+            {
+                case "Boolean": return new BooleanValue(textID);
+                case "Integer16": return new Integer16Value(textID);
+                case "Integer32": return new Integer32Value(textID);
+                case "Uint16": return new Uint16Value(textID);
+                case "Uint32": return new Uint32Value(textID);
+                case "String": return new StringValue(textID);
+                case "TimeStamp": return new TimeStampValue(textID);
+                case "ByteArray": return new ByteArrayValue(textID);
+                case "DIO_Definition": return new DIO_DefinitionValue(textID);
+                case "InspectionInfoList": return new InspectionInfoListValue(textID);
+                case "Command": return new CommandValue(textID);
+                case "Enumeration": return new EnumerationValue(textID, ParseEntries(entriesText));
+                case "EnumList": return new EnumListValue(textID, ParseEntries(entriesText));
+                default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
+            }
+        }
+
+        private static IEnumerable<EnumerationEntry> ParseEntries(string entriesText)
+        {
+            foreach (string entry in entriesText.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = entry.Split(new[] { '=' }, 2);
+                yield return new EnumerationEntry(int.Parse(parts[0], CultureInfo.InvariantCulture), parts.Length > 1 ? parts[1] : "");
+            }
+        }
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for the sensor device: its inspection capture port. It exports one frame at a time
+// (export header, then the frame number and a small grey image of FrameWidth x FrameHeight) and
+// holds the next frame until the client releases the one it has, with a 32-byte import header
+// (header size, payload type 1 = release frame, payload size, frame number).
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace SensorStandIn
+{
+    public class CapturePortServer : PortServer
+    {
+        public const uint PAYLOAD_TYPE_INSPECTION = 0x10;
+        public const int IMPORT_HEADER_SIZE = 32;
+        public const uint IMPORT_RELEASE_EXPORTED_FRAME = 1;
+        public const int FrameWidth = 32, FrameHeight = 24;
+
+        private int _FrameNumber;
+
+        public CapturePortServer(int port) : base(port)
+        {
+        }
+
+        public int FrameIntervalMilliseconds { get; set; } = 100;
+
+        /// <summary>When set, each frame waits for this to be signalled (a trigger).</summary>
+        public AutoResetEvent TriggerEvent { get; set; }
+
+        protected override void Serve(NetworkStream stream)
+        {
+            BinaryReader reader = new BinaryReader(stream);
+            while (!Stopping.IsCancellationRequested)
+            {
+                if (TriggerEvent != null && WaitHandle.WaitAny(new[] { TriggerEvent, Stopping.WaitHandle }) != 0)
+                    return;
+                uint frameNumber = (uint)Interlocked.Increment(ref _FrameNumber);
+                WritePacket(stream, PAYLOAD_TYPE_INSPECTION, Frame(frameNumber));
+
+                // Releases of other frames (or other requests) do not free this one.
+                while (!IsRelease(reader.ReadBytes(IMPORT_HEADER_SIZE), frameNumber))
+                {
+                }
+                Thread.Sleep(FrameIntervalMilliseconds);
+            }
+        }
+
+        private static bool IsRelease(byte[] request, uint frameNumber)
+        {
+            if (request.Length < IMPORT_HEADER_SIZE)
+                throw new EndOfStreamException();
+            BinaryReader fields = new BinaryReader(new MemoryStream(request));
+            if (fields.ReadUInt32() != IMPORT_HEADER_SIZE)
+                throw new IOException("Not an import header");
+            uint payloadType = fields.ReadUInt32();
+            fields.ReadUInt32();
+            return payloadType == IMPORT_RELEASE_EXPORTED_FRAME && fields.ReadUInt32() == frameNumber;
+        }
+
+        private static byte[] Frame(uint frameNumber)
+        {
+            MemoryStream payload = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(payload);
+            writer.Write(frameNumber);
+            for (int pixel = 0; pixel < FrameWidth * FrameHeight; pixel++)
+                writer.Write((byte)(frameNumber * 16 + pixel));
+            writer.Flush();
+            return payload.ToArray();
+        }
+    }
+}

@@ -1,0 +1,380 @@
+// Stand-in for the sensor device: the requests of a sensor session on its command and maintenance
+// ports. It keeps inspections in slots (a name and a list of tools each), one of them loaded, and
+// answers READ DICTIONARY / READ LAYOUT, EXECUTE <command> <name=value tab ...>, and the
+// maintenance transfers (READ SLOTS, READ INSPECTION n, WRITE INSPECTION n hex, WRITE IMAGE hex,
+// WRITE BMP hex); other requests go to the SensorCommandHandler. A command it refuses is answered
+// "ERROR 103 <reason>".
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace SensorStandIn
+{
+    public class SessionCommandHandler : SensorCommandHandler
+    {
+        public const string REFUSED = "103";
+
+        private class StandInInspection
+        {
+            public string Name;
+            public List<string> Tools = new List<string>();
+        }
+
+        private readonly SensorState _State;
+        private readonly SessionDictionary _Dictionary = new SessionDictionary();
+        private readonly SortedDictionary<int, StandInInspection> _Slots = new SortedDictionary<int, StandInInspection>();
+        private readonly object _Lock = new object();
+        private int _ActiveSlot = 1;
+
+        public SessionCommandHandler(SensorState state) : base(state)
+        {
+            _State = state;
+            _Dictionary.Reset(state);
+            _Slots[1] = NewInspection("Inspection 1");
+            InspectionChanged();
+        }
+
+        /// <summary>
+        /// The live device status (loaded slot, its CRC, the inspection directory's change count),
+        /// for the device status port, apart from the many values of the device dictionary.
+        /// </summary>
+        public SensorState DeviceStatus { get; } = new SensorState();
+
+        /// <summary>Raised by a trigger, or an image sent to inspect: the sensor captures a frame.</summary>
+        public event Action Triggered;
+
+        /// <summary>The slots holding an inspection, with its name and tools.</summary>
+        public IDictionary<int, KeyValuePair<string, string[]>> Slots
+        {
+            get
+            {
+                lock (_Lock)
+                    return _Slots.ToDictionary(s => s.Key, s => new KeyValuePair<string, string[]>(s.Value.Name, s.Value.Tools.ToArray()));
+            }
+        }
+
+        public int ActiveSlot
+        {
+            get { lock (_Lock) return _ActiveSlot; }
+        }
+
+        public override byte[] Handle(string request)
+        {
+            string[] parts = request.Split(new[] { ' ' }, 3);
+            string operation = parts[0].ToUpperInvariant();
+            string what = parts.Length > 1 ? parts[1] : "";
+            string rest = parts.Length > 2 ? parts[2] : "";
+            lock (_Lock)
+            {
+                try
+                {
+                    if (operation == "READ" && what == "DICTIONARY")
+                        return OkWithPayload(DictionaryText());
+                    if (operation == "READ" && what == "LAYOUT")
+                        return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"/>");
+                    if (operation == "READ" && what == "SLOTS")
+                        return OkWithPayload(string.Join(",", _Slots.Keys));
+                    if (operation == "READ" && what == "INSPECTION")
+                        return OkWithPayload(ToHex(Encoding.UTF8.GetBytes(Serialize(Slot(Number(rest))))));
+                    if (operation == "WRITE")
+                        return Write(what, rest);
+                    if (operation == "EXECUTE")
+                    {
+                        Execute(what, ParseArguments(rest));
+                        return Reply("OK");
+                    }
+                }
+                catch (CommandRefusedException refused)
+                {
+                    return Reply("ERROR " + REFUSED + " " + refused.Message);
+                }
+            }
+            return base.Handle(request);
+        }
+
+        private class CommandRefusedException : Exception
+        {
+            public CommandRefusedException(string reason) : base(reason)
+            {
+            }
+        }
+
+        private string DictionaryText()
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (SessionDictionary.Definition definition in _Dictionary.Definitions)
+            {
+                string value = definition.Type == "Command" ? "" : Value(definition.Name);
+                text.Append(definition.Name).Append('\t').Append(definition.Type).Append('\t').Append(value).Append('\t')
+                    .Append(definition.Entries).Append('\n');
+            }
+            List<string> tools = _Slots[_ActiveSlot].Tools;
+            for (int i = 0; i < tools.Count; i++)
+            {
+                string tool = "\t" + (i + 1) + "\t" + tools[i] + "\n";
+                text.Append("Sensor.Inspection.Tools.Base.ToolName\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t").Append(tool);
+                text.Append("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor\tCommand\t\t").Append(tool);
+                if (tools[i] == "Camera")
+                {
+                    foreach (string operation in new[] { "StartAutoExposure", "AbortAutoExposure", "UndoAutoExposure" })
+                        text.Append("Sensor.Inspection.Tools.Camera.Operations." + operation + "\tCommand\t\t").Append(tool);
+                }
+            }
+            return text.ToString();
+        }
+
+        private void Execute(string command, Dictionary<string, string> arguments)
+        {
+            Func<string, string> text = name => SessionDictionary.Unescape(Argument(arguments, command, name));
+            Func<string, int> number = name => Number(Argument(arguments, command, name));
+            switch (command)
+            {
+                case "Sensor.Inspection.TriggerImmediate":
+                    Trigger();
+                    break;
+                case "Sensor.System.ProductChange.ChangeByNumber":
+                    Slot(number("InspectionNumber"));
+                    _ActiveSlot = number("InspectionNumber");
+                    break;
+                case "Sensor.System.ProductChange.ChangeByName":
+                    KeyValuePair<int, StandInInspection> named = _Slots.FirstOrDefault(s => s.Value.Name == text("InspectionName"));
+                    if (named.Value == null)
+                        throw new CommandRefusedException("NO_INSPECTION_OF_THAT_NAME");
+                    _ActiveSlot = named.Key;
+                    break;
+                case "Sensor.Inspection.AddInspection":
+                    int free = Enumerable.Range(1, 999).First(slot => !_Slots.ContainsKey(slot));
+                    _Slots[free] = Copy(_Slots[_ActiveSlot], "Inspection " + free);
+                    break;
+                case "Sensor.System.ProductChange.AddNewInspection":
+                    _Slots[EmptySlot(number("InspectionNumber"))] = NewInspection(text("InspectionName"));
+                    break;
+                case "Sensor.System.ProductChange.ChangeInspectionName":
+                    Slot(number("InspectionNumber")).Name = text("InspectionName");
+                    break;
+                case "Sensor.System.ProductChange.CopyInspection":
+                    StandInInspection source = Slot(number("InspectionNumberSource"));
+                    _Slots[EmptySlot(number("InspectionNumberDestination"))] = Copy(source, text("InspectionName"));
+                    break;
+                case "Sensor.System.ProductChange.MoveInspection":
+                    StandInInspection moved = Slot(number("InspectionNumberSource"));
+                    _Slots[EmptySlot(number("InspectionNumberDestination"))] = moved;
+                    _Slots.Remove(number("InspectionNumberSource"));
+                    if (_ActiveSlot == number("InspectionNumberSource"))
+                        _ActiveSlot = number("InspectionNumberDestination");
+                    break;
+                case "Sensor.System.ProductChange.RemoveInspection":
+                    Slot(number("InspectionNumber"));
+                    if (number("InspectionNumber") == _ActiveSlot)
+                        throw new CommandRefusedException("INSPECTION_IS_LOADED");
+                    _Slots.Remove(number("InspectionNumber"));
+                    break;
+                case "Sensor.Inspection.AddTool":
+                    string toolType = SessionDictionary.ToolTypeName(Argument(arguments, command, "ToolType"));
+                    if (toolType == null)
+                        throw new CommandRefusedException("UNKNOWN_TOOL_TYPE");
+                    _Slots[_ActiveSlot].Tools.Add(toolType);
+                    break;
+                case "Sensor.Inspection.RemoveTool":
+                    _Slots[_ActiveSlot].Tools.RemoveAt(ToolAt(number("ToolIndex")));
+                    break;
+                case "Sensor.Inspection.RemoveAllToolsFrom":
+                    List<string> tools = _Slots[_ActiveSlot].Tools;
+                    int from = ToolAt(number("ToolIndex"));
+                    tools.RemoveRange(from, tools.Count - from);
+                    break;
+                case "Sensor.Inspection.CopyTool":
+                    int copied = ToolAt(number("ToolIndex"));
+                    _Slots[_ActiveSlot].Tools.Insert(copied + 1, _Slots[_ActiveSlot].Tools[copied]);
+                    break;
+                case "Sensor.Inspection.MoveTool":
+                    int sourceTool = ToolAt(number("SourceIndex"));
+                    int targetTool = ToolAt(number("TargetIndex"));
+                    string movedTool = _Slots[_ActiveSlot].Tools[sourceTool];
+                    _Slots[_ActiveSlot].Tools.RemoveAt(sourceTool);
+                    _Slots[_ActiveSlot].Tools.Insert(targetTool, movedTool);
+                    break;
+                case "Sensor.System.Reboot":
+                    _State.Set("Sensor.Info.BootCount", (Number(Value("Sensor.Info.BootCount")) + 1).ToString(CultureInfo.InvariantCulture));
+                    _State.Set("Sensor.Info.Uptime", "0");
+                    return;
+                case "Sensor.System.ConfigurationReset":
+                    _Dictionary.Reset(_State);
+                    _Slots.Clear();
+                    _Slots[1] = NewInspection("Inspection 1");
+                    _ActiveSlot = 1;
+                    break;
+                case "Sensor.Communications.Ethernet.UpdateSettings":
+                    foreach (string setting in new[] { "IPAddress", "SubnetMask", "Gateway" })
+                        _State.Set("Sensor.Communications.Ethernet." + setting, Argument(arguments, command, setting));
+                    return;
+                case "Sensor.Communications.FTP.UpdateServerSettings":
+                    foreach (string setting in new[] { "ServerIPAddress", "ServerPortNumber", "ServerUsername", "ServerPassword", "ServerPassiveMode", "ConnectionMode" })
+                        _State.Set("Sensor.Communications.FTP." + setting, Argument(arguments, command, setting));
+                    return;
+                case "Sensor.System.ClearError":
+                    _State.Set("Sensor.System.Error", "0");
+                    return;
+                case "Sensor.InspectionLogs.Flush":
+                    _State.Set("Sensor.InspectionLogs.TotalCaptured", "0");
+                    return;
+                case "Sensor.Communications.Channels.IndustrialEthernet.ResetMap":
+                    _State.Set("Sensor.Communications.Channels.IndustrialEthernet.Map", "");
+                    return;
+                case "Sensor.Communications.Channels.DataExport.ResetMap":
+                    _State.Set("Sensor.Communications.Channels.DataExport.Map", "");
+                    return;
+                case "Sensor.System.UserProfile.ResetFeatures":
+                    _State.Set("Sensor.System.UserProfile", "");
+                    return;
+                default:
+                    if (!_Dictionary.Definitions.Any(d => d.Name == command && d.Type == "Command") && !command.StartsWith("Sensor.Inspection.Tools.", StringComparison.Ordinal))
+                        throw new CommandRefusedException("UNKNOWN_COMMAND");
+                    return;
+            }
+            InspectionChanged();
+        }
+
+        private byte[] Write(string what, string data)
+        {
+            if (what == "INSPECTION")
+            {
+                string[] parts = data.Split(new[] { ' ' }, 2);
+                string[] lines = parts.Length < 2 ? new string[0] : Encoding.UTF8.GetString(FromHex(parts[1])).Split('\n');
+                if (lines.Length < 1 || lines[0].Length == 0)
+                    return Reply("ERROR UploadFileCorrupted");
+                StandInInspection uploaded = NewInspection(lines[0]);
+                uploaded.Tools = lines.Skip(1).Where(l => l.Length > 0).ToList();
+                _Slots[Number(parts[0])] = uploaded;
+                InspectionChanged();
+                return Reply("OK");
+            }
+            if (what == "IMAGE" || what == "BMP")
+            {
+                Trigger();
+                return Reply("OK");
+            }
+            return Reply("ERROR " + UNKNOWN_OPERATION);
+        }
+
+        /// <summary>Publishes the loaded inspection and the directory through the sensor's values.</summary>
+        private void InspectionChanged()
+        {
+            StandInInspection active = _Slots[_ActiveSlot];
+            _State.Set("Sensor.Inspection.Inputs.Name", SessionDictionary.Escape(active.Name));
+            _State.Set("Sensor.System.ProductChange.InspectionDirectory",
+                SessionDictionary.Escape(string.Join("\n", _Slots.Select(s => s.Key + ":" + s.Value.Name))));
+            SetWithStatus("Sensor.Inspection.Inputs.Number", _ActiveSlot.ToString(CultureInfo.InvariantCulture));
+            SetWithStatus("Sensor.Inspection.CRC", ((uint)Serialize(active).GetHashCode()).ToString(CultureInfo.InvariantCulture));
+            SetWithStatus("Sensor.System.ProductChange.DirectoryChangeCount",
+                (Number(Value("Sensor.System.ProductChange.DirectoryChangeCount")) + 1).ToString(CultureInfo.InvariantCulture));
+        }
+
+        private void SetWithStatus(string name, string value)
+        {
+            _State.Set(name, value);
+            DeviceStatus.Set(name, value);
+        }
+
+        private void Trigger()
+        {
+            Action triggered = Triggered;
+            if (triggered != null)
+                triggered();
+        }
+
+        private StandInInspection Slot(int slot)
+        {
+            StandInInspection inspection;
+            if (!_Slots.TryGetValue(slot, out inspection))
+                throw new CommandRefusedException("SLOT_EMPTY");
+            return inspection;
+        }
+
+        private int EmptySlot(int slot)
+        {
+            if (_Slots.ContainsKey(slot))
+                throw new CommandRefusedException("SLOT_OCCUPIED");
+            return slot;
+        }
+
+        private int ToolAt(int toolIndex)
+        {
+            if (toolIndex < 1 || toolIndex > _Slots[_ActiveSlot].Tools.Count)
+                throw new CommandRefusedException("NO_TOOL_AT_INDEX");
+            return toolIndex - 1;
+        }
+
+        private static StandInInspection NewInspection(string name)
+        {
+            StandInInspection inspection = new StandInInspection { Name = name };
+            inspection.Tools.Add("Camera");
+            return inspection;
+        }
+
+        private static StandInInspection Copy(StandInInspection source, string name)
+        {
+            return new StandInInspection { Name = name, Tools = new List<string>(source.Tools) };
+        }
+
+        private static string Serialize(StandInInspection inspection)
+        {
+            return inspection.Name + "\n" + string.Join("\n", inspection.Tools);
+        }
+
+        private string Value(string name)
+        {
+            string value;
+            return _State.TryGet(name, out value) ? value : "";
+        }
+
+        private static Dictionary<string, string> ParseArguments(string text)
+        {
+            Dictionary<string, string> arguments = new Dictionary<string, string>();
+            foreach (string argument in text.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int split = argument.IndexOf('=');
+                arguments[argument.Substring(0, split)] = argument.Substring(split + 1);
+            }
+            return arguments;
+        }
+
+        private static string Argument(Dictionary<string, string> arguments, string command, string name)
+        {
+            string value;
+            if (!arguments.TryGetValue(command + ".Arguments." + name, out value))
+                throw new CommandRefusedException("MISSING_ARGUMENT_" + name);
+            return value;
+        }
+
+        private static int Number(string text)
+        {
+            int number;
+            if (!int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+                throw new CommandRefusedException("NOT_A_NUMBER");
+            return number;
+        }
+
+        private static byte[] OkWithPayload(string payload)
+        {
+            return Reply("OK\r\n{" + Encoding.UTF8.GetByteCount(payload).ToString("D7") + ":" + payload + "}");
+        }
+
+        private static byte[] Reply(string text)
+        {
+            return Encoding.UTF8.GetBytes(text + "\r\n");
+        }
+
+        private static string ToHex(byte[] bytes)
+        {
+            return string.Concat(bytes.Select(b => b.ToString("X2")));
+        }
+
+        private static byte[] FromHex(string text)
+        {
+            return Enumerable.Range(0, text.Length / 2).Select(i => Convert.ToByte(text.Substring(2 * i, 2), 16)).ToArray();
+        }
+    }
+}

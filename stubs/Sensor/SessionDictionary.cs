@@ -1,0 +1,231 @@
+// Stand-in for the sensor device: the named values of its device dictionary that a sensor session
+// reads (type, value when reset, enumeration entries), kept in the SensorState as the text sent
+// on the wire (escaped: '%', tab, CR, LF and '=' written as %XX).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace SensorStandIn
+{
+    public class SessionDictionary
+    {
+        public class Definition
+        {
+            public string Name, Type, ResetValue, Entries;
+        }
+
+        private const string TOOL_TYPES = "9=Camera,1=Area,12=AverageGray,7=Barcode,11=Bead,5=Blemish,10=Blob,14=Edge,17=LocateEx,3=Match,13=Math,18=Measure,16=Object,19=Logic,20=LineDetect,21=CircleDetect";
+
+        // name|type|value when reset|enumeration entries
+        private const string DEFINITIONS = @"
+Sensor.Info.FirmwareProtocolVersion|Uint32|1|
+Sensor.Info.Name|String|Sensor stand-in|
+Sensor.Info.ModelNumber|String|STAND-IN|
+Sensor.Info.SerialNumber|String|0000001|
+Sensor.Info.SeriesID|String|SI|
+Sensor.Info.FamilyID|String|SI-1|
+Sensor.Info.FirmwareVersion|String|1.0.0|
+Sensor.Info.BuildNumber|String|1|
+Sensor.Info.ReleaseType|String|Release|
+Sensor.Info.ReleaseLabel|String||
+Sensor.Info.PlatformNumericId|Uint32|1|
+Sensor.Info.PlatformVersion|Uint32|1|
+Sensor.Info.CompatiblePlatforms|ByteArray|0100000001000000|
+Sensor.Info.GlobalCRC|Uint32|0|
+Sensor.Info.BootCount|Integer32|1|
+Sensor.Info.HourCount|Integer32|0|
+Sensor.Info.Uptime|TimeStamp|0|
+Sensor.Imager.FOVMaximumWidth|Integer32|32|
+Sensor.Imager.FOVMaximumHeight|Integer32|24|
+Sensor.Imager.BitsPerPixel|Integer32|8|
+Sensor.Imager.SupportsColor|Boolean|0|
+Sensor.Communications.Ethernet.IPAddress|String|127.0.0.1|
+Sensor.Communications.Ethernet.MACAddress|String|02:00:00:00:00:01|
+Sensor.Communications.Ethernet.SubnetMask|String|255.0.0.0|
+Sensor.Communications.Ethernet.Gateway|String|0.0.0.0|
+Sensor.Communications.Ethernet.MaxNegotiationSpeed|Enumeration|0|0=Auto,1=100Mbps
+Sensor.Communications.Ethernet.AllowedMaxNegotiationSpeeds|EnumList|0,1|0=Auto,1=100Mbps
+Sensor.Communications.Ethernet.CurrentNegotiationSpeed|Enumeration|1|0=Auto,1=100Mbps
+Sensor.Communications.Ethernet.UpdateSettings|Command||
+Sensor.Communications.Ethernet.UpdateSettings.Arguments.IPAddress|String||
+Sensor.Communications.Ethernet.UpdateSettings.Arguments.SubnetMask|String||
+Sensor.Communications.Ethernet.UpdateSettings.Arguments.Gateway|String||
+Sensor.Communications.FTP.ServerIPAddress|String||
+Sensor.Communications.FTP.ServerPortNumber|Integer32|21|
+Sensor.Communications.FTP.ServerUsername|String||
+Sensor.Communications.FTP.ServerPassword|String||
+Sensor.Communications.FTP.ServerPassiveMode|Boolean|1|
+Sensor.Communications.FTP.ConnectionMode|Enumeration|0|0=Active,1=Passive
+Sensor.Communications.FTP.UpdateServerSettings|Command||
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerIPAddress|String||
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerPortNumber|Integer32|21|
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerUsername|String||
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerPassword|String||
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerPassiveMode|Boolean|1|
+Sensor.Communications.FTP.UpdateServerSettings.Arguments.ConnectionMode|Enumeration|0|0=Active,1=Passive
+Sensor.Communications.Channels.ImageExport.ImageFilter|Enumeration|0|0=All,1=Failed
+Sensor.Communications.Channels.ImageExport.ImageType|Enumeration|0|0=BMP,1=JPEG
+Sensor.Communications.Channels.ImageExport.FrameTransmitControl|Enumeration|0|0=Unheld,1=Held
+Sensor.Communications.Channels.ImageExport.PortNumber|Integer32|32200|
+Sensor.Communications.Channels.ImageExport.ChannelType|Enumeration|0|0=Ethernet,1=FTP
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_DeviceName|Boolean|0|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_FrameNumber|Boolean|1|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_SlotNumber|Boolean|0|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_InspName|Boolean|0|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_PassFail|Boolean|0|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_GUI_CustomString|Boolean|0|
+Sensor.Communications.Channels.ImageExport.FTP_Filename_GUI_CustomString|String||
+Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_IE_CustomString|Boolean|0|
+Sensor.Communications.Channels.IndustrialEthernet.Mode|Enumeration|0|0=Disabled,1=EtherNetIP,2=ModbusTCP
+Sensor.Communications.Channels.IndustrialEthernet.WordFormat|Enumeration|0|0=LSWFirst,1=MSWFirst
+Sensor.Communications.Channels.IndustrialEthernet.StringPacking|Enumeration|0|0=LSBFirst,1=MSBFirst
+Sensor.Communications.Channels.IndustrialEthernet.StringLengths|Enumeration|0|0=Short,1=Long
+Sensor.Communications.Channels.IndustrialEthernet.Map|ByteArray||
+Sensor.Communications.Channels.IndustrialEthernet.ResetMap|Command||
+Sensor.Communications.Channels.DataExport.State|Enumeration|0|0=Disabled,1=Enabled
+Sensor.Communications.Channels.DataExport.ExportFilter|Enumeration|0|0=All,1=Passed,2=Failed
+Sensor.Communications.Channels.DataExport.PortNumber|Integer32|32000|
+Sensor.Communications.Channels.DataExport.FrameTransmitControl|Enumeration|0|0=Unheld,1=Held
+Sensor.Communications.Channels.DataExport.Map|ByteArray||
+Sensor.Communications.Channels.DataExport.ResetMap|Command||
+Sensor.Communications.Serial.BaudRate|Enumeration|0|0=9600,1=19200,2=38400,3=57600,4=115200
+Sensor.Communications.Serial.DataBits|Enumeration|0|0=8,1=7
+Sensor.Communications.Serial.ParityControl|Enumeration|0|0=None,1=Even,2=Odd
+Sensor.Communications.Serial.StopBits|Enumeration|0|0=1,1=2
+Sensor.System.Reboot|Command||
+Sensor.System.ConfigurationReset|Command||
+Sensor.System.Error|Boolean|0|
+Sensor.System.ClearError|Command||
+Sensor.System.MinimumHoldReadyTime|Uint32|0|
+Sensor.System.MinimumHoldReadyTimeEnabled|Boolean|0|
+Sensor.System.DebugLog.EnableInfo|Boolean|0|
+Sensor.System.DebugLog.EnableErrors|Boolean|1|
+Sensor.System.DebugLog.Reset|Command||
+Sensor.System.UserProfile|ByteArray||
+Sensor.System.UserProfile.ResetFeatures|Command||
+Sensor.System.Calibration|ByteArray|000001000000|
+Sensor.System.AvailableTools|EnumList|9,1,12,7,11,5,10,14,17,3,13,18,16,19,20,21|" + TOOL_TYPES + @"
+Sensor.System.ProductChange.ChangeByName|Command||
+Sensor.System.ProductChange.ChangeByName.Arguments.InspectionName|String||
+Sensor.System.ProductChange.ChangeByNumber|Command||
+Sensor.System.ProductChange.ChangeByNumber.Arguments.InspectionNumber|Integer32|1|
+Sensor.System.ProductChange.AddNewInspection|Command||
+Sensor.System.ProductChange.AddNewInspection.Arguments.InspectionNumber|Integer32|1|
+Sensor.System.ProductChange.AddNewInspection.Arguments.InspectionName|String||
+Sensor.System.ProductChange.ChangeInspectionName|Command||
+Sensor.System.ProductChange.ChangeInspectionName.Arguments.InspectionNumber|Integer32|1|
+Sensor.System.ProductChange.ChangeInspectionName.Arguments.InspectionName|String||
+Sensor.System.ProductChange.CopyInspection|Command||
+Sensor.System.ProductChange.CopyInspection.Arguments.InspectionNumberSource|Integer32|1|
+Sensor.System.ProductChange.CopyInspection.Arguments.InspectionNumberDestination|Integer32|1|
+Sensor.System.ProductChange.CopyInspection.Arguments.InspectionName|String||
+Sensor.System.ProductChange.MoveInspection|Command||
+Sensor.System.ProductChange.MoveInspection.Arguments.InspectionNumberSource|Integer32|1|
+Sensor.System.ProductChange.MoveInspection.Arguments.InspectionNumberDestination|Integer32|1|
+Sensor.System.ProductChange.RemoveInspection|Command||
+Sensor.System.ProductChange.RemoveInspection.Arguments.InspectionNumber|Integer32|1|
+Sensor.System.ProductChange.InspectionDirectory|InspectionInfoList||
+Sensor.System.ProductChange.StartupInspectionNumber|Integer32|1|
+Sensor.System.ProductChange.DirectoryChangeCount|Uint32|0|
+Sensor.Inspection.TriggerImmediate|Command||
+Sensor.Inspection.Results.Reset|Command||
+Sensor.Inspection.ReleaseFrame|Command||
+Sensor.Inspection.AddInspection|Command||
+Sensor.Inspection.AddTool|Command||
+Sensor.Inspection.AddTool.Arguments.ToolType|Enumeration|9|" + TOOL_TYPES + @"
+Sensor.Inspection.RemoveTool|Command||
+Sensor.Inspection.RemoveTool.Arguments.ToolIndex|Integer32|1|
+Sensor.Inspection.RemoveTool.Arguments.InspectionNumber|Integer32|1|
+Sensor.Inspection.RemoveAllToolsFrom|Command||
+Sensor.Inspection.RemoveAllToolsFrom.Arguments.ToolIndex|Integer32|1|
+Sensor.Inspection.RemoveAllToolsFrom.Arguments.InspectionNumber|Integer32|1|
+Sensor.Inspection.CopyTool|Command||
+Sensor.Inspection.CopyTool.Arguments.ToolIndex|Integer32|1|
+Sensor.Inspection.CopyTool.Arguments.InspectionNumber|Integer32|1|
+Sensor.Inspection.MoveTool|Command||
+Sensor.Inspection.MoveTool.Arguments.SourceIndex|Integer32|1|
+Sensor.Inspection.MoveTool.Arguments.TargetIndex|Integer32|1|
+Sensor.Inspection.Inputs.Name|String||
+Sensor.Inspection.Inputs.Number|Integer32|1|
+Sensor.Inspection.CRC|Uint32|0|
+Sensor.InspectionLogs.Pause|Command||
+Sensor.InspectionLogs.Publish|Command||
+Sensor.InspectionLogs.AbortPublish|Command||
+Sensor.InspectionLogs.Flush|Command||
+Sensor.InspectionLogs.TotalCaptured|Integer32|0|
+Sensor.InspectionLogs.QueueMode|Enumeration|0|0=Stop,1=Wrap
+Sensor.InspectionLogs.CollectionFilter|Enumeration|0|0=All,1=Failed
+Sensor.InspectionLogs.CaptureLimit|Enumeration|0|0=10,1=100
+Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
+
+        private readonly List<Definition> _Definitions = new List<Definition>();
+
+        public SessionDictionary()
+        {
+            foreach (string line in DEFINITIONS.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = line.TrimEnd('\r').Split('|');
+                _Definitions.Add(new Definition { Name = fields[0], Type = fields[1], ResetValue = fields[2], Entries = fields[3] });
+            }
+            for (int dio = 1; dio <= 5; dio++)
+            {
+                string prefix = "Sensor.IO.Discretes.DIO_" + dio + ".";
+                _Definitions.Add(new Definition { Name = prefix + "Definition", Type = "DIO_Definition", ResetValue = "0", Entries = "" });
+                _Definitions.Add(new Definition { Name = prefix + "Pin", Type = "Integer16", ResetValue = dio.ToString(), Entries = "" });
+                _Definitions.Add(new Definition { Name = prefix + "Status", Type = "Enumeration", ResetValue = "0", Entries = "0=Inactive,1=Active" });
+                _Definitions.Add(new Definition { Name = prefix + "CableColor", Type = "Enumeration", ResetValue = dio.ToString(), Entries = "1=Brown,2=White,3=Blue,4=Black,5=Gray" });
+            }
+        }
+
+        public IEnumerable<Definition> Definitions
+        {
+            get { return _Definitions; }
+        }
+
+        /// <summary>The type name of a tool type's enumeration number, or null.</summary>
+        public static string ToolTypeName(string numericID)
+        {
+            string entry = TOOL_TYPES.Split(',').FirstOrDefault(e => e.Split('=')[0] == numericID);
+            return entry == null ? null : entry.Split('=')[1];
+        }
+
+        /// <summary>Puts every value (commands have none) back to its value when reset.</summary>
+        public void Reset(SensorState state)
+        {
+            foreach (Definition definition in _Definitions.Where(d => d.Type != "Command"))
+                state.Set(definition.Name, definition.ResetValue);
+        }
+
+        public static string Escape(string text)
+        {
+            StringBuilder escaped = new StringBuilder();
+            foreach (char c in text)
+            {
+                if (c == '%' || c == '\t' || c == '\r' || c == '\n' || c == '=')
+                    escaped.Append('%').Append(((int)c).ToString("X2"));
+                else
+                    escaped.Append(c);
+            }
+            return escaped.ToString();
+        }
+
+        public static string Unescape(string text)
+        {
+            StringBuilder plain = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '%' && i + 2 < text.Length)
+                {
+                    plain.Append((char)Convert.ToInt32(text.Substring(i + 1, 2), 16));
+                    i += 2;
+                }
+                else
+                {
+                    plain.Append(text[i]);
+                }
+            }
+            return plain.ToString();
+        }
+    }
+}
