@@ -13,15 +13,10 @@ using BelveTor.Model.IndustrialProtocols;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
-using BelveTor.Model.Python;
 using BelveTor.Model.UserProfiles;
-using BelveTor.Model.Formatters;
-using BelveTor.Model.DataStores;
 using BelveTor.Model.Values;
 using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.Common.DeviceRebootManagement;
 
-using BelveTor.Networking.Interfaces;
 
 using BelveTor.Common;
 
@@ -776,7 +771,7 @@ namespace BelveTor.Services
                     _IsCalibrationSendRequestCompleted = false;
                     // The completed flag is cleared and announced before the push, so bindings
                     // show the send as outstanding until the device confirms it.
-                    FirePropertyChanged("IsCalibrationSendRequestCompleted ");
+                    FirePropertyChanged("IsCalibrationSendRequestCompleted");
 
                     // The device receives the same bytes that were compared, not a second
                     // serialization.
@@ -809,7 +804,7 @@ namespace BelveTor.Services
 
             //If the calibration has changed then mark the edit request as not complete
             _IsCalibrationSendRequestCompleted = false;
-            FirePropertyChanged("IsCalibrationSendRequestCompleted ");
+            FirePropertyChanged("IsCalibrationSendRequestCompleted");
         
             _CalibrationSettingsDataValue.PendingValue = new System.Collections.Generic.List<byte>(dataBytes);
 

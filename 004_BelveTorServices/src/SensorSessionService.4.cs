@@ -6,8 +6,6 @@ using BelveTor.Model;
 using BelveTor.Model.Values;
 using BelveTor.Services.SystemDebugLog;
 using BelveTor.Languages;
-using BelveTor.Networking.Messaging;
-using BelveTor.Languages.Interfaces;
 
 namespace BelveTor.Services
 {

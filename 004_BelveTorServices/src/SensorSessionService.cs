@@ -13,11 +13,9 @@ using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.Core;
 using BelveTor.Model.DeviceDictionary;
-using BelveTor.Model.Exceptions;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.ScopeServer;
-using BelveTor.Model.SystemDebugLog;
 using BelveTor.Model.Values;
 using BelveTor.Networking.Commands;
 using BelveTor.Services.SystemDebugLog;
@@ -53,7 +51,7 @@ namespace BelveTor.Services
 		private readonly BackgroundInspectionCaptureService _BackgroundInspectionCaptureService = new BackgroundInspectionCaptureService();
 
 		private readonly Ping _SensorPinger = new Ping();
-		private readonly CommandChannel _CommandPort = new CommandChannel("Remote GUI Command", Scope.CommandChannel);
+		private readonly SensorCommandPort _CommandPort = new SensorCommandPort("Remote GUI Command", Scope.CommandChannel);
 
 		private readonly ObservableCollection<ChannelStatus> _ChannelStatusList =
 			new ObservableCollection<ChannelStatus>();
@@ -481,7 +479,7 @@ namespace BelveTor.Services
 					// On success the command connection is expected to be opened from
 					// OnSensorPingCompleted rather than here, so this path returns with the
 					// service still in SERVICE_STARTING.
-					_SensorPinger.SendAsync(ipAddress, ChannelConstants._SENSOR_DETECTION_PING_TIMEOUT_MSEC, sensorDescriptor.IPAddress);
+					_SensorPinger.SendAsync(ipAddress, SensorPortConstants._SENSOR_DETECTION_PING_TIMEOUT_MSEC, sensorDescriptor.IPAddress);
 				}
 				catch (Exception)
 				{
@@ -493,7 +491,7 @@ namespace BelveTor.Services
 
 					ServiceStatusInfo = "Establishing Connection: Command Channel (Ping: Exception)";
 					_CommandPort.OpenConnection(ActiveDescriptor.IPAddress.Text,
-						ServicePortAssignments.GUICommandChannel, ChannelConstants.CONNECT_TIMED_OUT_MSEC);
+						ServicePortAssignments.GUICommandChannel, SensorPortConstants.CONNECT_TIMED_OUT_MSEC);
 				}
 			}
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the sensor device: a console program that plays a sensor on 127.0.0.1.
-// Usage: Sensor.exe [--image-export-port N] [--command-port N] [--device-status-port N]
-//                   [--synchronization-port N] [--capture-port N]
+// Usage: Sensor.exe [--image-export-port N] [--command-port N] [--maintenance-port N]
+//                   [--device-status-port N] [--synchronization-port N] [--capture-port N]
+//                   [--background-capture-port N] [--inspection-logs-port N]
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -13,18 +14,20 @@ namespace SensorStandIn
         {
             Dictionary<string, int> ports = ParsePorts(args);
 
-            ImageExportServer imageExport = new ImageExportServer(PortOrDefault(ports, "--image-export-port", 32200));
-            imageExport.Start();
-            Console.WriteLine("Image export on 127.0.0.1:" + imageExport.Port);
-
             SensorState state = new SensorState();
-            state.Set("Sensor.Name", "Sensor stand-in");
+            SessionCommandHandler sensor = new SessionCommandHandler(state);
+            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false) };
+            sensor.Triggered += () => capture.TriggerEvent.Set();
             PortServer[] servers =
             {
-                new CommandPortServer(PortOrDefault(ports, "--command-port", 32102), new SensorCommandHandler(state)),
-                new DeviceStatusPortServer(PortOrDefault(ports, "--device-status-port", 32103), state),
+                new ImageExportServer(PortOrDefault(ports, "--image-export-port", 32200)),
+                new CommandPortServer(PortOrDefault(ports, "--command-port", 32102), sensor),
+                new CommandPortServer(PortOrDefault(ports, "--maintenance-port", 32109), sensor),
+                new DeviceStatusPortServer(PortOrDefault(ports, "--device-status-port", 32103), sensor.DeviceStatus),
                 new SynchronizationPortServer(PortOrDefault(ports, "--synchronization-port", 32104), state),
-                new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)),
+                capture,
+                new CapturePortServer(PortOrDefault(ports, "--background-capture-port", 32106)) { TriggerEvent = new AutoResetEvent(false) },
+                new CapturePortServer(PortOrDefault(ports, "--inspection-logs-port", 32107)) { TriggerEvent = new AutoResetEvent(false) },
             };
             foreach (PortServer server in servers)
             {
@@ -36,7 +39,6 @@ namespace SensorStandIn
             // With no console to read (started in the background) it runs until it is killed.
             if (Console.ReadLine() == null)
                 Thread.Sleep(Timeout.Infinite);
-            imageExport.Stop();
             foreach (PortServer server in servers)
                 server.Stop();
             return 0;

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using BelveTor.Model.Inspections;
+using BelveTor.Model.Values;
+
+namespace BelveTor.Services
+{
+    /// <summary>
+    /// The connected sensor as the session knows it: its descriptor, the values of its device
+    /// dictionary and its loaded inspection.
+    /// </summary>
+    public class Sensor
+    {
+        public const string FOV_MAXIMUM_WIDTH = "Sensor.Imager.FOVMaximumWidth";
+        public const string FOV_MAXIMUM_HEIGHT = "Sensor.Imager.FOVMaximumHeight";
+
+        private readonly List<DataValue> _Values;
+
+        public Sensor(BaseSensorDescriptor descriptor, List<DataValue> values, Inspection inspection)
+        {
+            Descriptor = descriptor;
+            _Values = values;
+            Inspection = inspection;
+        }
+
+        public BaseSensorDescriptor Descriptor { get; private set; }
+
+        public Inspection Inspection { get; private set; }
+
+        public IEnumerable<DataValue> DataValueSet
+        {
+            get { return _Values; }
+        }
+
+        /// <summary>
+        /// The sensor-wide value of the given name, or null when the sensor has none.
+        /// </summary>
+        public DataValue GetDataValue(string textID)
+        {
+            return _Values.FirstOrDefault(v => v.TextID == textID);
+        }
+
+        public int FOVMaximumWidth
+        {
+            get { return ActualInt(FOV_MAXIMUM_WIDTH); }
+        }
+
+        public int FOVMaximumHeight
+        {
+            get { return ActualInt(FOV_MAXIMUM_HEIGHT); }
+        }
+
+        private int ActualInt(string textID)
+        {
+            Integer32Value value = GetDataValue(textID) as Integer32Value;
+            return value == null ? 0 : value.ActualValue;
+        }
+    }
+}
