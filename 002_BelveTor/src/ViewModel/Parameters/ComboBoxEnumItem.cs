@@ -10,7 +10,7 @@ namespace BelveTor.ViewModel.Parameters
     /// <summary>
     /// One entry in a choice list, paired with the rule that says whether it can be picked.
     /// </summary>
-    public class ComboBoxEnumItem
+    public partial class ComboBoxEnumItem
     {
         public EnumerationEntry Entry { get; private set; }
 
@@ -47,14 +47,6 @@ namespace BelveTor.ViewModel.Parameters
         {
             Entry = entry;
             Rule = rule;
-        }
-
-        /// <summary>
-        /// The shown text is the entry's translated resource, not its ID.
-        /// </summary>
-        public override string ToString()
-        {
-            return Entry.ConvertResource();
         }
     }
 }

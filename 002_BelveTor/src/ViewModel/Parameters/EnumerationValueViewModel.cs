@@ -10,6 +10,7 @@ namespace BelveTor.ViewModel.Parameters
     using System.Collections.ObjectModel;
     using BelveTor.Common;
     using BelveTor.Common.WeakEvents;
+    using BelveTor.Converters;
     using BelveTor.Model.Dictionary;
     using BelveTor.Model.Values;
     using BelveTor.Model.Layouts;
@@ -264,29 +265,20 @@ namespace BelveTor.ViewModel.Parameters
 		#endregion
 	}
 
-    public class ComboBoxEnumItem
+    public partial class ComboBoxEnumItem
     {
-        public ComboBoxEnumItem(EnumerationEntry entry, EnumerationValue.EnumerationRule rule)
-        {
-            Entry = entry;
-            Rule = rule;
-        }
-
-        public EnumerationEntry Entry { get; private set; }
-        public EnumerationValue.EnumerationRule Rule { get; private set; }
-
         /// <summary>
-        /// With a non-empty ValFormat, the rule value is formatted into brackets after the entry
-        /// text.
+        /// The shown text is the entry's translated resource, not its ID. With a non-empty
+        /// ValFormat, the rule value is formatted into brackets after the entry text.
         /// </summary>
         public override string ToString()
         {
             if (Rule == null)
-                return Entry.TextID;
+                return Entry.ConvertResource();
             else if (!Rule.ValFormat.Equals(""))
-                return string.Format("{0} ({1})", Entry.TextID, string.Format(Rule.ValFormat, Rule.Value));
+                return string.Format("{0} ({1})", Entry.ConvertResource(), string.Format(Rule.ValFormat, Rule.Value));
             else
-                return Entry.TextID;
+                return Entry.ConvertResource();
         }
     }
 }

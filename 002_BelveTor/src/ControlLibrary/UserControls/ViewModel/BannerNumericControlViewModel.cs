@@ -1,8 +1,6 @@
 using System;
 using Microsoft.Windows.Controls;
 using BelveTor.Common;
-using BelveTor.Annotations;
-using BelveTor.Framework.Methods;
 using BelveTor.Model.Common;
 using BelveTor.ViewModel;
 
