@@ -102,6 +102,14 @@ namespace BelveTor
             ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
             logger.Debug("Application Startup");
 
+            // Preview builds run only with their licence key file.
+            if (LicenseFileRequired() && !VerifyLicenseFile())
+            {
+                logger.Error("No licence key file for this build");
+                Shutdown();
+                return;
+            }
+
             DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);
             ScopeServer.StartServer();
 

@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using BelveTor.Common.WPF;
 using BelveTor.Networking;
 
 namespace BelveTor.Services
@@ -14,7 +16,28 @@ namespace BelveTor.Services
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public IPv4Address IPAddress { get; set; }
+        private IPv4Address _IPAddress;
+        private string _SeriesID;
+
+        public IPv4Address IPAddress
+        {
+            get { return _IPAddress; }
+            set { _IPAddress = value; FirePropertyChanged("IPAddress"); }
+        }
+
+        /// <summary>
+        /// The sensor series (ProductFamily.BANNER_SENSOR_SERIES_VE, ...).
+        /// </summary>
+        public string SeriesID
+        {
+            get { return _SeriesID; }
+            set { _SeriesID = value; FirePropertyChanged("SeriesID"); }
+        }
+
+        /// <summary>
+        /// What the next login to the sensor is for (StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT, ...).
+        /// </summary>
+        public ushort RequestId { get; set; }
 
         public bool IsEmulator { get; set; }
 
@@ -28,6 +51,26 @@ namespace BelveTor.Services
         {
             get { return _IsConnecting; }
             set { _IsConnecting = value; FirePropertyChanged("IsConnecting"); }
+        }
+
+        private ProgressCompositeVM _BackupRestoreProgress;
+
+        /// <summary>
+        /// The progress of the backup or restore running on the sensor; null when none runs.
+        /// </summary>
+        public ProgressCompositeVM BackupRestoreProgress
+        {
+            get { return _BackupRestoreProgress; }
+            set { _BackupRestoreProgress = value; FirePropertyChanged("BackupRestoreProgress"); }
+        }
+
+        /// <summary>
+        /// The name offered for a backup of the sensor: its address and the day, e.g.
+        /// "192.168.0.1 2026-12-13".
+        /// </summary>
+        public string DefaultFileName()
+        {
+            return (IPAddress == null ? "" : IPAddress.Text + " ") + DateTime.Now.ToString("yyyy-MM-dd");
         }
 
         public string LoginName

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.DataExport;
 using BelveTor.Model.IndustrialProtocols;
@@ -31,6 +32,8 @@ namespace BelveTor.Services
         int FOVMaximumHeight { get; }
         bool SupportsGlobalCRC { get; }
         bool SupportsMinHoldReadyTime { get; }
+        bool SupportsVMBandwidthLimit { get; }
+        Integer32Value VMBandwidthLimit { get; }
         bool SupportsInputString { get; }
         bool IsMaxToolsReached { get; set; }
         ObservableCollection<ToolBoxEntry> ToolBox { get; }
@@ -86,6 +89,9 @@ namespace BelveTor.Services
         byte[] DownloadInspection(ushort inspectionNumber);
         void AddTool(string toolTypeName);
         void MoveTool(int sourceToolIndex, int targetToolIndex);
+        void CopyTool(int toolIndex);
+        void RemoveTool(int toolIndex);
+        void RemoveAllToolsFrom(int toolIndex);
         void ClearSystemError();
         void EthernetSettingsUpdate(string ipAddress, string subnetMask, string gateway, Action completionAction);
         void ResetIndustrialEthernetMap();

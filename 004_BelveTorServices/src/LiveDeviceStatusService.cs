@@ -1,14 +1,24 @@
+using System;
+using System.ComponentModel;
 using BelveTor.Model;
 using BelveTor.Model.ScopeServer;
 
 namespace BelveTor.Services
 {
     /// <summary>
-    /// Keeps RawDeviceStatus up to date from the sensor's device status channel.
+    /// Keeps RawDeviceStatus up to date from the sensor's device status channel, and tells when
+    /// the sensor starts or stops waiting for a trigger to show changes.
     /// </summary>
-    public class LiveDeviceStatusService : PortServiceBase<SensorDeviceStatusPort>
+    public class LiveDeviceStatusService : PortServiceBase<SensorDeviceStatusPort>, INotifyPropertyChanged
     {
         private readonly DeviceStatus _RawDeviceStatus = new DeviceStatus();
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The sensor reports that it is ending this client's connection.
+        /// </summary>
+        public event EventHandler<KickoffEventArgs> KickoffEvent;
 
         public LiveDeviceStatusService()
             : base("Live Device Status", new SensorDeviceStatusPort("Live Device Status", Scope.LiveDeviceStatusChannel),
@@ -16,6 +26,26 @@ namespace BelveTor.Services
         {
             _Port.FireCaptureEvents = true;
             _Port.CaptureEvent += OnCaptureEvent;
+            _RawDeviceStatus.PropertyChanged += OnRawDeviceStatusPropertyChanged;
+        }
+
+        public bool UntriggeredChangesPending
+        {
+            get { return _RawDeviceStatus.UntriggeredChangesPending; }
+        }
+
+        private void OnRawDeviceStatusPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            EventHandler<KickoffEventArgs> kickoff = KickoffEvent;
+            if (e.PropertyName == "KickoffReason" && _RawDeviceStatus.KickoffReason != 0 && kickoff != null)
+            {
+                kickoff(this, new KickoffEventArgs((KickoffReasonType)_RawDeviceStatus.KickoffReason));
+            }
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (e.PropertyName == "UntriggeredChangesPending" && handler != null)
+            {
+                handler(this, e);
+            }
         }
 
         public DeviceStatus RawDeviceStatus

@@ -1,18 +1,41 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BelveTor.Services
 {
     /// <summary>
-    /// A family of sensors, known by the family ID the sensor reports.
+    /// A family of sensors, known by the series and family IDs the sensor reports.
     /// </summary>
     public class SensorFamily
     {
-        public SensorFamily(string familyID)
+        public SensorFamily(string seriesID, string familyID)
         {
+            SeriesID = seriesID;
             FamilyID = familyID;
         }
 
+        public string SeriesID { get; private set; }
         public string FamilyID { get; private set; }
+
+        /// <summary>The sensor type within the series (ProductFamily.BANNER_VE_TYPE_VISION, ...).</summary>
+        public string TypeID { get; set; }
+        public string Model { get; set; }
+        public uint PlatformID { get; set; }
+        public uint PlatformVersion { get; set; }
+
+        public static class PlatformIdentifier
+        {
+            /// <summary>
+            /// The model of the family the model belongs to (the family's model name begins it),
+            /// e.g. what an emulator of the family reports; a model of no known family stays as
+            /// it is.
+            /// </summary>
+            public static string ModelAsGenericModel(string model)
+            {
+                SensorFamily family = ProductFamily.Families.FirstOrDefault(f => !string.IsNullOrEmpty(f.Model) && model != null && model.StartsWith(f.Model));
+                return family == null ? model : family.Model;
+            }
+        }
     }
 
     /// <summary>
@@ -20,6 +43,10 @@ namespace BelveTor.Services
     /// </summary>
     public static class ProductFamily
     {
+        public const string BANNER_SENSOR_SERIES_VE = "VE";
+        public const string BANNER_SENSOR_SERIES_IVU = "iVu";
+        public const string BANNER_VE_TYPE_VISION = "Vision";
+
         private static readonly Dictionary<string, SensorFamily> _Families = new Dictionary<string, SensorFamily>();
 
         public static IEnumerable<SensorFamily> Families
@@ -27,7 +54,7 @@ namespace BelveTor.Services
             get { lock (_Families) { return new List<SensorFamily>(_Families.Values); } }
         }
 
-        public static SensorFamily LookupByFamily(string familyID)
+        public static SensorFamily LookupByFamily(string seriesID, string familyID)
         {
             if (familyID == null)
             {
@@ -38,7 +65,7 @@ namespace BelveTor.Services
                 SensorFamily family;
                 if (!_Families.TryGetValue(familyID, out family))
                 {
-                    family = new SensorFamily(familyID);
+                    family = new SensorFamily(seriesID, familyID);
                     _Families.Add(familyID, family);
                 }
                 return family;

@@ -1,13 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
+using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
 
 namespace BelveTor.Services
 {
     /// <summary>
     /// The connected sensor as the session knows it: its descriptor, the values of its device
-    /// dictionary and its loaded inspection.
+    /// dictionary, its loaded inspection and the dictionary itself.
     /// </summary>
     public class Sensor
     {
@@ -16,16 +18,27 @@ namespace BelveTor.Services
 
         private readonly List<DataValue> _Values;
 
-        public Sensor(BaseSensorDescriptor descriptor, List<DataValue> values, Inspection inspection)
+        public Sensor(BaseSensorDescriptor descriptor, List<DataValue> values, Inspection inspection, DeviceDictionary dictionary = null)
         {
             Descriptor = descriptor;
             _Values = values;
             Inspection = inspection;
+            Dictionary = dictionary;
         }
 
         public BaseSensorDescriptor Descriptor { get; private set; }
 
         public Inspection Inspection { get; private set; }
+
+        /// <summary>
+        /// The device dictionary the sensor sent: its named enumeration sets and its ID.
+        /// </summary>
+        public DeviceDictionary Dictionary { get; private set; }
+
+        /// <summary>
+        /// The layout dictionary the sensor sent; null until it has been read.
+        /// </summary>
+        public LayoutDictionary LayoutDictionary { get; internal set; }
 
         public IEnumerable<DataValue> DataValueSet
         {

@@ -284,6 +284,7 @@ namespace BelveTor.Services
                 throw new  Exception("Attempt to ResetSystemDebugLog before command binding completed");
             }
             if(_ResetSystemDebugLogCommandValue != null && !_ResetSystemDebugLogCommandValue.IsRequestPending) {
+                AttachOnCompletedAction(_ResetSystemDebugLogCommandValue, error => _SystemDebugLogService.OnLogReset(error == null));
                 _ResetSystemDebugLogCommandValue.ExecuteCommandOnServer(FrameLockType.NoFrameLock);
             }
         }
@@ -789,6 +790,7 @@ namespace BelveTor.Services
             }
             if (_InspectionLogsPublishCommandValue != null && !_InspectionLogsPublishCommandValue.IsRequestPending)
             {
+                _InspectionLogsCaptureService.BeginPublish(_InspectionLogsTotalCapturedValue == null ? 0 : _InspectionLogsTotalCapturedValue.ActualValue);
                 _InspectionLogsPublishCommandValue.ExecuteCommandOnServer(FrameLockType.NoFrameLock);
             }
         }

@@ -609,7 +609,8 @@ namespace BelveTor.Services
                     return null;
                 }
 
-                return ProductFamily.LookupByFamily(familyId.ActualValue);                          
+                StringValue seriesId = SeriesIDValue;
+                return ProductFamily.LookupByFamily(seriesId == null ? ProductFamily.BANNER_SENSOR_SERIES_VE : seriesId.ActualValue, familyId.ActualValue);                          
             }
 
         }
@@ -843,6 +844,11 @@ namespace BelveTor.Services
             }
         }
 
+        public int CALIBRATION_INSPECTION_SLOT_MIN
+        {
+            get { return InspectionInfoListValue.CALIBRATION_INSPECTION_SLOT_MIN; }
+        }
+
         public InspectionInfoListValue InspectionDirectory
         {
             get
@@ -1010,6 +1016,20 @@ namespace BelveTor.Services
             {
                 return _FeatureFlags.SupportsMinHoldReadyTime;
             }
+        }
+
+        /// <summary>
+        /// The share of the Ethernet bandwidth (percent) the sensor may use for the vision
+        /// manager; the sensor may have no such limit.
+        /// </summary>
+        public Integer32Value VMBandwidthLimit
+        {
+            get { return _VMBandwidthLimit; }
+        }
+
+        public bool SupportsVMBandwidthLimit
+        {
+            get { return _VMBandwidthLimit != null; }
         }
         #endregion
 

@@ -23,7 +23,7 @@ namespace BelveTor.Services
     /// running session: device dictionary, well-known values, layout dictionary, then the
     /// sensor's other channels.
     /// </summary>
-    public partial class SensorSessionService
+    public partial class SensorSessionService : VESessionService
     {
         #region --- Session state ---
 
@@ -84,7 +84,7 @@ namespace BelveTor.Services
 
         private Integer32Value _InspectionNumberValue, _InspectionLogsTotalCapturedValue, _BootCountValue, _HourCountValue,
             _StartupInspectionNumberValue, _FOVMaximumWidthValue, _FOVMaximumHeightValue, _BitsPerPixelValue, _FTPServerPortNumber,
-            _ImageExportPortNumber, _DataExportPortNumber;
+            _ImageExportPortNumber, _DataExportPortNumber, _VMBandwidthLimit;
 
         private Uint32Value _PlatformNumericIdValue, _PlatformVersionValue, _globalCRCValue, _MinimumHoldReadyTime;
         private Uint16Value _InspectionLogsCollectSlotNumberValue;
@@ -191,6 +191,7 @@ namespace BelveTor.Services
             _SubnetMaskValue = WellKnown<StringValue>(ethernet + "SubnetMask");
             _GatewayValue = WellKnown<StringValue>(ethernet + "Gateway");
             _MaxNegotiationSpeedValue = WellKnown<EnumerationValue>(ethernet + "MaxNegotiationSpeed");
+            _VMBandwidthLimit = WellKnown<Integer32Value>(ethernet + "VMBandwidthLimit");
             _AllowedMaxNegotiationSpeedListValue = WellKnown<EnumListValue>(ethernet + "AllowedMaxNegotiationSpeeds");
             _CurrentNegotiationSpeedValue = WellKnown<EnumerationValue>(ethernet + "CurrentNegotiationSpeed");
             _UpdateEthernetSettingsCommandValue = WellKnown<CommandValue>(ethernet + "UpdateSettings");
@@ -280,7 +281,16 @@ namespace BelveTor.Services
                 new DIO_Info(5, _DIO5Definition, _DIO5Pin, _DIO5Status, _DIO5CableColor),
             }.Where(dio => dio.Definition != null).ToArray();
 
-            _FeatureFlags = new FeatureFlags(_globalCRCValue != null, _MinimumHoldReadyTime != null, _UserProfileValue != null);
+            _FeatureFlags = new FeatureFlags(_globalCRCValue != null, _MinimumHoldReadyTime != null, _UserProfileValue != null,
+                _PlatformNumericIdValue != null && _PlatformVersionValue != null);
+            _FeatureFlags.SupportsFeatureFTP = _FTPServerIPAddress != null;
+            _FeatureFlags.SupportsFeatureInputString = SupportsInputString;
+            _FeatureFlags.SupportsFeatureInputStringExt =
+                WellKnown<EnumerationValue>("Sensor.Communications.Channels.DataExport.MissingValueFormat_Numeric.PublishControl_Numeric") != null;
+            _FeatureFlags.SupportsFeatureSerialPort = _SerialPortBaudRate != null;
+            _FeatureFlags.SupportsFeatureDataExport = _DataExportPortNumber != null;
+            _FeatureFlags.SupportsFeatureImageExportImageType = _ImageExportImageType != null;
+            _FeatureFlags.SupportsTextOnExportImage = WellKnown<BooleanValue>(imageExport + "FTP_Filename_Use_Delimiter") != null;
             _DeviceSettingsDataValues = _Sensor.DataValueSet.Where(v => !(v is CommandValue)).ToList();
         }
 
@@ -455,7 +465,7 @@ namespace BelveTor.Services
                 return;
             }
 
-            _Sensor = new Sensor(ActiveDescriptor, _DeviceDictionaryService.Values, _DeviceDictionaryService.Inspection);
+            _Sensor = new Sensor(ActiveDescriptor, _DeviceDictionaryService.Values, _DeviceDictionaryService.Inspection, _DeviceDictionaryService.Dictionary);
             AttachFixedValueList();
             BindToWellKnownValues();
             AttachWellKnownValueHandlers();
@@ -473,6 +483,7 @@ namespace BelveTor.Services
                 return;
             }
 
+            _Sensor.LayoutDictionary = BelveTor.Model.Layouts.LayoutDictionary.Create(_LayoutDictionaryService.LayoutSource);
             string address = ActiveDescriptor.IPAddress.Text;
             _LiveDeviceStatusService.StartService(address);
             _ChangeSetCaptureService.StartService(address);
@@ -708,6 +719,10 @@ namespace BelveTor.Services
             else if (e.PropertyName == "InspectionDirectoryChangeCount" && status.InspectionDirectoryChangeCount != _InspectionDirectoryChangeCount)
             {
                 PullIfBound(_InspectionDirectoryValue);
+            }
+            else if (e.PropertyName == "DeviceHourCount" || e.PropertyName == "DeviceUpTimeTicks" || e.PropertyName == "DeviceUpTimeDivisor")
+            {
+                _SystemDebugLogService.UpdateSystemTime(status.DeviceHourCount, status.DeviceUpTimeTicks, status.DeviceUpTimeDivisor);
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the sensor device: a console program that plays a sensor on 127.0.0.1.
 // Usage: Sensor.exe [--image-export-port N] [--command-port N] [--maintenance-port N]
 //                   [--device-status-port N] [--synchronization-port N] [--capture-port N]
-//                   [--background-capture-port N] [--inspection-logs-port N]
+//                   [--background-capture-port N] [--inspection-logs-port N] [--discovery-port N]
+//                   [--user name:password ...]   (users who may log in; with none, no login is needed)
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -16,6 +17,13 @@ namespace SensorStandIn
 
             SensorState state = new SensorState();
             SessionCommandHandler sensor = new SessionCommandHandler(state);
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] != "--user")
+                    continue;
+                string[] user = args[i + 1].Split(new[] { ':' }, 2);
+                sensor.Users[user[0]] = user.Length > 1 ? user[1] : "";
+            }
             CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false) };
             sensor.Triggered += () => capture.TriggerEvent.Set();
             PortServer[] servers =
@@ -34,6 +42,9 @@ namespace SensorStandIn
                 server.Start();
                 Console.WriteLine(server.GetType().Name + " on 127.0.0.1:" + server.Port);
             }
+            DiscoveryServer discovery = new DiscoveryServer(PortOrDefault(ports, "--discovery-port", 32100), state, sensor.Users);
+            discovery.Start();
+            Console.WriteLine(discovery.GetType().Name + " on 127.0.0.1:" + discovery.Port);
 
             Console.WriteLine("Press Enter to stop.");
             // With no console to read (started in the background) it runs until it is killed.
@@ -41,6 +52,7 @@ namespace SensorStandIn
                 Thread.Sleep(Timeout.Infinite);
             foreach (PortServer server in servers)
                 server.Stop();
+            discovery.Stop();
             return 0;
         }
 
@@ -48,7 +60,8 @@ namespace SensorStandIn
         {
             Dictionary<string, int> ports = new Dictionary<string, int>();
             for (int i = 0; i + 1 < args.Length; i += 2)
-                ports[args[i]] = int.Parse(args[i + 1]);
+                if (args[i] != "--user")
+                    ports[args[i]] = int.Parse(args[i + 1]);
             return ports;
         }
 

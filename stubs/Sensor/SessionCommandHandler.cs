@@ -2,8 +2,10 @@
 // ports. It keeps inspections in slots (a name and a list of tools each), one of them loaded, and
 // answers READ DICTIONARY / READ LAYOUT, EXECUTE <command> <name=value tab ...>, and the
 // maintenance transfers (READ SLOTS, READ INSPECTION n, WRITE INSPECTION n hex, WRITE IMAGE hex,
-// WRITE BMP hex); other requests go to the SensorCommandHandler. A command it refuses is answered
-// "ERROR 103 <reason>".
+// WRITE BMP hex), the login (READ LOGIN: whether one is needed; GET LOGIN user password,
+// answered with a token or the refusal's code) and the firmware update (GET FIRMWARE manifest-hex:
+// the verdict; WRITE FIRMWARE image-hex: runs it); other requests go to the SensorCommandHandler.
+// A command it refuses is answered "ERROR 103 <reason>".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,6 +29,8 @@ namespace SensorStandIn
         private readonly SortedDictionary<int, StandInInspection> _Slots = new SortedDictionary<int, StandInInspection>();
         private readonly object _Lock = new object();
         private int _ActiveSlot = 1;
+        private uint _LoginCount;
+        private Dictionary<string, string> _FirmwareManifest;
 
         public SessionCommandHandler(SensorState state) : base(state)
         {
@@ -55,6 +59,11 @@ namespace SensorStandIn
             }
         }
 
+        /// <summary>
+        /// The users who may log in, by name, with their passwords; with none, no login is needed.
+        /// </summary>
+        public IDictionary<string, string> Users { get; } = new Dictionary<string, string>();
+
         public int ActiveSlot
         {
             get { lock (_Lock) return _ActiveSlot; }
@@ -74,6 +83,12 @@ namespace SensorStandIn
                         return OkWithPayload(DictionaryText());
                     if (operation == "READ" && what == "LAYOUT")
                         return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"/>");
+                    if (operation == "READ" && what == "LOGIN")
+                        return OkWithPayload(Users.Count > 0 ? "REQUIRED" : "NONE");
+                    if (operation == "GET" && what == "LOGIN")
+                        return Login(rest);
+                    if (operation == "GET" && what == "FIRMWARE")
+                        return OkWithPayload(CheckFirmware(rest));
                     if (operation == "READ" && what == "SLOTS")
                         return OkWithPayload(string.Join(",", _Slots.Keys));
                     if (operation == "READ" && what == "INSPECTION")
@@ -251,6 +266,8 @@ namespace SensorStandIn
                 InspectionChanged();
                 return Reply("OK");
             }
+            if (what == "FIRMWARE")
+                return InstallFirmware();
             if (what == "IMAGE" || what == "BMP")
             {
                 Trigger();
@@ -259,13 +276,60 @@ namespace SensorStandIn
             return Reply("ERROR " + UNKNOWN_OPERATION);
         }
 
+        /// <summary>
+        /// The verdict on a firmware manifest (hex of its "Key=Value" lines): 120 for a version
+        /// not older than the running one, 121 for an older one, 130 for no version.
+        /// </summary>
+        private string CheckFirmware(string hexManifest)
+        {
+            _FirmwareManifest = Encoding.UTF8.GetString(FromHex(hexManifest)).Split('\n')
+                .Select(line => line.TrimEnd('\r').Split(new[] { '=' }, 2)).Where(fields => fields.Length == 2)
+                .ToDictionary(fields => fields[0], fields => fields[1]);
+            Version offered, running;
+            string version;
+            if (!_FirmwareManifest.TryGetValue("Version", out version) || !Version.TryParse(version, out offered))
+            {
+                _FirmwareManifest = null;
+                return "130";
+            }
+            return Version.TryParse(Value("Sensor.Info.FirmwareVersion"), out running) && offered < running ? "121" : "120";
+        }
+
+        /// <summary>Runs the firmware of the manifest last checked: its version, then a reboot.</summary>
+        private byte[] InstallFirmware()
+        {
+            if (_FirmwareManifest == null)
+                return Reply("ERROR " + REFUSED + " No firmware manifest");
+            string value;
+            _State.Set("Sensor.Info.FirmwareVersion", _FirmwareManifest["Version"]);
+            if (_FirmwareManifest.TryGetValue("Build", out value))
+                _State.Set("Sensor.Info.BuildNumber", value);
+            if (_FirmwareManifest.TryGetValue("Type", out value))
+                _State.Set("Sensor.Info.ReleaseType", value);
+            _FirmwareManifest = null;
+            Execute("Sensor.System.Reboot", new Dictionary<string, string>());
+            return Reply("OK");
+        }
+
+        /// <summary>"user password": a new login's token, or the code of the refusal.</summary>
+        private byte[] Login(string credentials)
+        {
+            string[] parts = credentials.Split(new[] { ' ' }, 2);
+            string password;
+            if (!Users.TryGetValue(parts[0], out password))
+                return Reply("ERROR CMD_LOGIN_GUESTID_NOT_FOUND");
+            if (password != (parts.Length > 1 ? parts[1] : ""))
+                return Reply("ERROR CMD_LOGIN_INVALID_PASSWORD");
+            return OkWithPayload((++_LoginCount).ToString(CultureInfo.InvariantCulture));
+        }
+
         /// <summary>Publishes the loaded inspection and the directory through the sensor's values.</summary>
         private void InspectionChanged()
         {
             StandInInspection active = _Slots[_ActiveSlot];
             _State.Set("Sensor.Inspection.Inputs.Name", SessionDictionary.Escape(active.Name));
             _State.Set("Sensor.System.ProductChange.InspectionDirectory",
-                SessionDictionary.Escape(string.Join("\n", _Slots.Select(s => s.Key + ":" + s.Value.Name))));
+                SessionDictionary.Escape(string.Join("\n", _Slots.Select(s => s.Key + ":" + Serialize(s.Value).GetHashCode() + ":" + (s.Key == _ActiveSlot ? 1 : 0) + ":" + s.Value.Name))));
             SetWithStatus("Sensor.Inspection.Inputs.Number", _ActiveSlot.ToString(CultureInfo.InvariantCulture));
             SetWithStatus("Sensor.Inspection.CRC", ((uint)Serialize(active).GetHashCode()).ToString(CultureInfo.InvariantCulture));
             SetWithStatus("Sensor.System.ProductChange.DirectoryChangeCount",

@@ -23,7 +23,7 @@ Sensor.Info.FirmwareProtocolVersion|Uint32|1|
 Sensor.Info.Name|String|Sensor stand-in|
 Sensor.Info.ModelNumber|String|STAND-IN|
 Sensor.Info.SerialNumber|String|0000001|
-Sensor.Info.SeriesID|String|SI|
+Sensor.Info.SeriesID|String|VE|
 Sensor.Info.FamilyID|String|SI-1|
 Sensor.Info.FirmwareVersion|String|1.0.0|
 Sensor.Info.BuildNumber|String|1|
@@ -102,9 +102,9 @@ Sensor.System.MinimumHoldReadyTimeEnabled|Boolean|0|
 Sensor.System.DebugLog.EnableInfo|Boolean|0|
 Sensor.System.DebugLog.EnableErrors|Boolean|1|
 Sensor.System.DebugLog.Reset|Command||
-Sensor.System.UserProfile|ByteArray||
+Sensor.System.UserProfile|ByteArray|436C6173733D46756C6C0A436C6173733D486967680A436C6173733D4D656469756D0A436C6173733D4C6F770A436C6173733D4D6F6E69746F720A557365723D41646D696E7C7C310A466561747572653D446973706C61797C46756C6C53637265656E4D6F64654F6E6C797C317C307C307C307C310A466561747572653D496E7370656374696F6E737C4D6F64696679496E7370656374696F6E737C317C317C317C307C300A466561747572653D496E7370656374696F6E737C5472616E73666572496E7370656374696F6E737C317C317C307C307C300A466561747572653D4C6F67737C4C6F61644C6F677346726F6D4465766963657C317C317C317C317C300A|
 Sensor.System.UserProfile.ResetFeatures|Command||
-Sensor.System.Calibration|ByteArray|000001000000|
+Sensor.System.Calibration|ByteArray|0000010000000000803F0000803F0000803F|
 Sensor.System.AvailableTools|EnumList|9,1,12,7,11,5,10,14,17,3,13,18,16,19,20,21|" + TOOL_TYPES + @"
 Sensor.System.ProductChange.ChangeByName|Command||
 Sensor.System.ProductChange.ChangeByName.Arguments.InspectionName|String||
@@ -149,6 +149,15 @@ Sensor.Inspection.MoveTool.Arguments.TargetIndex|Integer32|1|
 Sensor.Inspection.Inputs.Name|String||
 Sensor.Inspection.Inputs.Number|Integer32|1|
 Sensor.Inspection.CRC|Uint32|0|
+Sensor.Inspection.Inputs.Locked|Boolean|0|
+Sensor.Inspection.Results.Status|Enumeration|0|0=Idle,1=Pass,2=Fail
+Sensor.Inspection.Results.FrameNumber|Uint32|0|
+Sensor.Inspection.Results.AutoExposing|Boolean|0|
+Sensor.Inspection.History.TotalPassed|Integer32|0|
+Sensor.Inspection.History.TotalFailed|Integer32|0|
+Sensor.Inspection.History.TotalMissedTriggers|Integer32|0|
+Sensor.Inspection.UntriggeredChangesPending|Boolean|0|
+DIO_Meaning|EnumerationSet||0=Unassigned,1=Trigger,2=RemoteTeach,3=ProductChange,4=Pass,5=Fail,6=Ready,7=SystemError
 Sensor.InspectionLogs.Pause|Command||
 Sensor.InspectionLogs.Publish|Command||
 Sensor.InspectionLogs.AbortPublish|Command||

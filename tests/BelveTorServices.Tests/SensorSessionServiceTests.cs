@@ -186,7 +186,7 @@ namespace BelveTorServices.Tests
 
             Assert.Equal(new[] { 1, 7 }, _Sensor.Slots.Keys);
             Assert.Equal("Copy", _Sensor.Slots[7].Key);
-            WaitFor(() => _Session.InspectionDirectory.ActualValue.Select(i => i.SlotNumber).SequenceEqual(new uint[] { 1, 7 }),
+            WaitFor(() => _Session.InspectionDirectory.ActualValue.Select(i => i.SlotNumber).SequenceEqual(new[] { 1, 7 }),
                     "the session's inspection directory");
         }
 

@@ -1,5 +1,4 @@
 using log4net;
-using BelveTor.Common.Model;
 using System.Windows;
 using System.Windows.Controls;
 

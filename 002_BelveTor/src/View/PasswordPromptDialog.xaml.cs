@@ -1,5 +1,4 @@
 using System.Windows;
-using BelveTor.Model.Passwords;
 
 namespace BelveTor.View
 {

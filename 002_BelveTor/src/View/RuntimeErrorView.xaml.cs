@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using BelveTor.Common;
-using BelveTor.ErrorCodes;
 using BelveTor.Model;
-using BelveTor.Model.ErrorCodes;
 using BelveTor.Services;
-using BelveTor.ViewModels;
-using BelveTor.Common.RuntimeErrorDetails;
 using BelveTor.Common.WeakEvents;
 
 namespace BelveTor.View

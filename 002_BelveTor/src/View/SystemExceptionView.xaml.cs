@@ -1,5 +1,4 @@
 using BelveTor.Common;
-using BelveTor.ErrorCodes;
 using System.Windows;
 
 namespace BelveTor.View

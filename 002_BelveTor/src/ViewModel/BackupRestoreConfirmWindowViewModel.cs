@@ -7,6 +7,7 @@ using BelveTor.Languages;
 using BelveTor.Model;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Networking;
+using BelveTor.Services;
 using BelveTor.View;
 
 namespace BelveTor.ViewModel

@@ -17,7 +17,6 @@ using BelveTor.Languages;
 using BelveTor.Model;
 using BelveTor.Model.CloseInterrupt;
 using BelveTor.Model.ErrorHandling;
-using BelveTor.Model.ExceptionPackaging;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
 using BelveTor.Services;

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using Microsoft.Practices.Prism.PubSubEvents;
 using BelveTor.Languages;
 using BelveTor.Model;
-using BelveTor.Model.Sensor;
 using BelveTor.Model.UserProfiles;
 using BelveTor.Services;
 using BelveTor.Helpers;
@@ -11,9 +10,6 @@ using BelveTor.View;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BelveTor.Communications.Networking;
-using MessageBox = BelveTor.View.VSMessageBox;
-using Keyboard = BelveTor.View.VSKeyboardNative;
 
 
 namespace BelveTor.ViewModel

@@ -1,5 +1,6 @@
 namespace BelveTor.ViewModel
 {
+    using BelveTor.Common.WeakEvents;
     using BelveTor.Model;
     using BelveTor.Model.Values;
     using System;

@@ -3,8 +3,6 @@ using BelveTor.Languages;
 using BelveTor.Model.UserProfiles;
 using BelveTor.View;
 using BelveTor.Helpers;
-using MessageBox = BelveTor.View.VSMessageBox;
-using Keyboard = BelveTor.View.VSKeyboardNative;
 
 namespace BelveTor.ViewModel
 {

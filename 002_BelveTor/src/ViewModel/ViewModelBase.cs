@@ -24,6 +24,15 @@ namespace BelveTor.ViewModel
         /// </summary>
         public TransformSettings transformSettings;
 
+        /// <summary>
+        /// The number of decimals values are shown with, as the precision settings choose it.
+        /// </summary>
+        public static int Precision
+        {
+            get { return BelveTor.Common.Extensions.FloatExtensions.numPlacesAfterDecimalPoint; }
+            set { BelveTor.Common.Extensions.FloatExtensions.numPlacesAfterDecimalPoint = value; }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
@@ -70,6 +79,19 @@ namespace BelveTor.ViewModel
                 action();
             else
                 dispatcher.Invoke(action);
+        }
+
+        /// <summary>
+        /// Runs the method with the arguments on the UI thread and waits for it; runs it at once
+        /// when called on that thread or when there is no application.
+        /// </summary>
+        public static void Invoke(Delegate method, params object[] args)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+                method.DynamicInvoke(args);
+            else
+                dispatcher.Invoke(method, args);
         }
 
         /// <summary>

@@ -8,6 +8,10 @@ namespace BelveTor.Model.Common
     {
         LINEARITY,
         PERSPECTIVE,
+        Disabled,
+        RWC,
+        ScaledUnits,
+        None = Disabled,
     }
 
     public enum UnitsType
@@ -20,6 +24,32 @@ namespace BelveTor.Model.Common
         MILES,
         INCHES,
         FEET,
+        Angle,
+        Current,
+        Graph,
+        InverseLength,
+        Length,
+        Magnetic,
+        Ratio,
+        Time,
+        pixels,
+        mils,
+        kilometers,
+        Yards,
+        Nanometer,
+        inches = INCHES,
+        microns = MICRONS,
+        millimeters = MILLIMETERS,
+        centimeters = CENTIMETERS,
+        meters = METERS,
+        feet = FEET,
+        Millimeters = MILLIMETERS,
+        Inches = INCHES,
+        Feet = FEET,
+        Meters = METERS,
+        Centimeters = CENTIMETERS,
+        Micrometers = MICRONS,
+        Mile = MILES,
     }
 
     /// <summary>
@@ -31,6 +61,9 @@ namespace BelveTor.Model.Common
         private TransformModeType _TransformMode = TransformModeType.LINEARITY;
         private UnitsType _UnitsSpatial = UnitsType.MILLIMETERS;
         private UInt16 _PrecisionDecimalDigits;
+        private float _ScaledModeValuePixels = 1;
+        private float _ScaledModeValueUser = 1;
+        private float _ScaledModeMultiplier = 1;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -53,11 +86,74 @@ namespace BelveTor.Model.Common
         }
 
         /// <summary>
-        /// Mode, units and decimal digits, each as a 16-bit number.
+        /// Scaled units mode: ScaledModeValuePixels pixels measure ScaledModeValueUser units, so
+        /// one pixel is ScaledModeMultiplier units.
+        /// </summary>
+        public float ScaledModeValuePixels
+        {
+            get { return _ScaledModeValuePixels; }
+            set { _ScaledModeValuePixels = value; FirePropertyChanged("ScaledModeValuePixels"); }
+        }
+
+        public float ScaledModeValueUser
+        {
+            get { return _ScaledModeValueUser; }
+            set { _ScaledModeValueUser = value; FirePropertyChanged("ScaledModeValueUser"); }
+        }
+
+        public float ScaledModeMultiplier
+        {
+            get { return _ScaledModeMultiplier; }
+            set { _ScaledModeMultiplier = value; FirePropertyChanged("ScaledModeMultiplier"); }
+        }
+
+        public void CopyFrom(TransformSettings other)
+        {
+            TransformMode = other.TransformMode;
+            UnitsSpatial = other.UnitsSpatial;
+            PrecisionDecimalDigits = other.PrecisionDecimalDigits;
+            ScaledModeValuePixels = other.ScaledModeValuePixels;
+            ScaledModeValueUser = other.ScaledModeValueUser;
+            ScaledModeMultiplier = other.ScaledModeMultiplier;
+        }
+
+        /// <summary>
+        /// The real-world position of a pixel position. Only the scaled units mode carries its
+        /// transform in these settings (a multiplier); in the other modes the position stays.
+        /// </summary>
+        public XYPoint ForwardTransformRWCPosition(XYPoint pixelPosition)
+        {
+            if (TransformMode != TransformModeType.ScaledUnits)
+            {
+                return new XYPoint(pixelPosition.X, pixelPosition.Y);
+            }
+            return new XYPoint(pixelPosition.X * ScaledModeMultiplier, pixelPosition.Y * ScaledModeMultiplier);
+        }
+
+        public void SetDisabled()
+        {
+            TransformMode = TransformModeType.Disabled;
+        }
+
+        /// <summary>
+        /// Pixels and user value are both non-zero: the multiplier is user units per pixel.
+        /// </summary>
+        public void SetScaledUnitsMode(float valuePixels, float valueUser, UnitsType units)
+        {
+            TransformMode = TransformModeType.ScaledUnits;
+            UnitsSpatial = units;
+            ScaledModeValuePixels = valuePixels;
+            ScaledModeValueUser = valueUser;
+            ScaledModeMultiplier = valueUser / valuePixels;
+        }
+
+        /// <summary>
+        /// Mode, units and decimal digits, each as a 16-bit number, then the scaled mode's pixels,
+        /// user value and multiplier, each as a 32-bit float.
         /// </summary>
         public int RequiredStreamSizeBytes
         {
-            get { return 3 * sizeof(UInt16); }
+            get { return 3 * sizeof(UInt16) + 3 * sizeof(float); }
         }
 
         public void ToStream(BinaryWriter writer, int sizeBytes)
@@ -66,6 +162,9 @@ namespace BelveTor.Model.Common
             writer.Write((UInt16)_TransformMode);
             writer.Write((UInt16)_UnitsSpatial);
             writer.Write(_PrecisionDecimalDigits);
+            writer.Write(_ScaledModeValuePixels);
+            writer.Write(_ScaledModeValueUser);
+            writer.Write(_ScaledModeMultiplier);
             writer.Flush();
         }
 
@@ -75,6 +174,9 @@ namespace BelveTor.Model.Common
             TransformMode = (TransformModeType)reader.ReadUInt16();
             UnitsSpatial = (UnitsType)reader.ReadUInt16();
             PrecisionDecimalDigits = reader.ReadUInt16();
+            ScaledModeValuePixels = reader.ReadSingle();
+            ScaledModeValueUser = reader.ReadSingle();
+            ScaledModeMultiplier = reader.ReadSingle();
         }
 
         private void CheckSize(int sizeBytes)

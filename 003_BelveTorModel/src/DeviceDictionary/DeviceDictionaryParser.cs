@@ -12,13 +12,17 @@ namespace BelveTor.Model.DeviceDictionary
     /// Reads the device dictionary the sensor sends: one line per value, with the tab separated
     /// (escaped) fields name, type, value (empty for commands, and for a value the sensor has
     /// none of, unless empty text is a value of its type), enumeration entries ("1=Area,2=Blob"), tool index and
-    /// tool type. A tool index above zero puts the value into that tool of the inspection; a name
+    /// tool type; a line of type "EnumerationSet" names a set of entries instead of a value. A tool index above zero puts the value into that tool of the inspection; a name
     /// holding ".Arguments." is an argument of the command named by the part before it.
     /// </summary>
     public class DeviceDictionaryParser
     {
+        /// <summary>The enumeration that numbers the tool types.</summary>
+        public const string TOOL_TYPE = "Sensor.Inspection.AddTool.Arguments.ToolType";
+
         private readonly List<DataValue> _Values = new List<DataValue>();
         private readonly Inspection _Inspection = new Inspection();
+        private BelveTor.Model.Dictionary.DeviceDictionary _Dictionary;
 
         public List<DataValue> Values
         {
@@ -30,23 +34,41 @@ namespace BelveTor.Model.DeviceDictionary
             get { return _Inspection; }
         }
 
+        /// <summary>
+        /// The dictionary's text and its named enumeration sets (lines of type "EnumerationSet").
+        /// </summary>
+        public BelveTor.Model.Dictionary.DeviceDictionary Dictionary
+        {
+            get { return _Dictionary; }
+        }
+
         public static DeviceDictionaryParser Parse(string dictionaryText)
         {
             DeviceDictionaryParser parser = new DeviceDictionaryParser();
             List<KeyValuePair<string, DataValue>> arguments = new List<KeyValuePair<string, DataValue>>();
             Dictionary<uint, List<DataValue>> toolValues = new Dictionary<uint, List<DataValue>>();
             Dictionary<uint, string> toolTypes = new Dictionary<uint, string>();
+            Dictionary<string, EnumerationSet> enumerationSets = new Dictionary<string, EnumerationSet>();
 
             foreach (string line in dictionaryText.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] fields = line.TrimEnd('\r').Split('\t').Select(ValueText.Unescape).ToArray();
                 string textID = fields[0];
+                if (fields[1] == "EnumerationSet")
+                {
+                    enumerationSets[textID] = new EnumerationSet(ParseEntries(fields.Length > 3 ? fields[3] : ""));
+                    continue;
+                }
                 DataValue value = CreateValue(textID, fields[1], fields.Length > 3 ? fields[3] : "");
                 bool hasValue = fields.Length > 2 && (fields[2].Length > 0 || value is StringValue || value is ByteArrayValue ||
-                                                      value is EnumListValue || value is InspectionInfoListValue);
+                                                      value is EnumListValue || value is InspectionInfoListValue || IsRecordList(value));
                 if (hasValue && !(value is CommandValue))
                 {
                     value.SetValueFromServer(fields[2]);
+                }
+                else if (!(value is CommandValue))
+                {
+                    value.IsResultOmitted = true;
                 }
 
                 uint toolIndex = fields.Length > 4 && fields[4].Length > 0 ? uint.Parse(fields[4], CultureInfo.InvariantCulture) : 0;
@@ -79,10 +101,17 @@ namespace BelveTor.Model.DeviceDictionary
                     command.AddArgument(argument.Value);
                 }
             }
+            EnumerationValue toolTypeValue = arguments.Select(a => a.Value).Concat(allValues).OfType<EnumerationValue>()
+                .FirstOrDefault(v => v.TextID == TOOL_TYPE);
             foreach (uint toolIndex in toolValues.Keys.OrderBy(i => i))
             {
-                parser._Inspection.Tools.Add(new Tool(toolIndex, toolTypes[toolIndex], toolValues[toolIndex]));
+                Tool tool = new Tool(toolIndex, toolTypes[toolIndex], toolValues[toolIndex]);
+                EnumerationEntry toolType = toolTypeValue == null ? null : toolTypeValue.PossibleEntries.FirstOrDefault(e => e.TextID == tool.ToolTypeString);
+                tool.ToolTypeInt = toolType == null ? 0 : toolType.NumericID;
+                parser._Inspection.Tools.Add(tool);
             }
+            parser._Inspection.SetValues(parser._Values);
+            parser._Dictionary = new BelveTor.Model.Dictionary.DeviceDictionary(dictionaryText, enumerationSets);
             return parser;
         }
 
@@ -103,8 +132,25 @@ namespace BelveTor.Model.DeviceDictionary
                 case "Command": return new CommandValue(textID);
                 case "Enumeration": return new EnumerationValue(textID, ParseEntries(entriesText));
                 case "EnumList": return new EnumListValue(textID, ParseEntries(entriesText));
+                case "FloatRange": return new FloatRangeValue(textID);
+                case "Integer32Range": return new Integer32RangeValue(textID);
+                case "Transrot": return new TransrotValue(textID);
+                case "EdgeList": return new EdgeListValue(textID);
+                case "ObjectList": return new ObjectListValue(textID);
+                case "MatchPointList": return new MatchPointListValue(textID);
+                case "FloatList": return new FloatListValue(textID);
+                case "AreaResult": return new AreaResultValue(textID);
                 default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
             }
+        }
+
+        /// <summary>
+        /// Result lists: empty text is an empty list.
+        /// </summary>
+        private static bool IsRecordList(DataValue value)
+        {
+            return value is FloatListValue || value is EdgeListValue || value is ObjectListValue ||
+                   value is MatchPointListValue || value is AreaResultValue;
         }
 
         private static IEnumerable<EnumerationEntry> ParseEntries(string entriesText)

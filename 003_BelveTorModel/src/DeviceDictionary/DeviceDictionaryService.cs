@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelveTor.Model.Core;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Values;
 using BelveTor.Networking.Commands;
@@ -38,6 +39,8 @@ namespace BelveTor.Model.DeviceDictionary
 
         public Inspection Inspection { get; private set; }
 
+        public BelveTor.Model.Dictionary.DeviceDictionary Dictionary { get; private set; }
+
         /// <summary>
         /// Starts reading the dictionary; DictionaryEvent tells when it is loaded or has failed.
         /// </summary>
@@ -53,6 +56,7 @@ namespace BelveTor.Model.DeviceDictionary
             _IsStopped = true;
             Values = null;
             Inspection = null;
+            Dictionary = null;
         }
 
         private void LoadDictionary()
@@ -79,6 +83,7 @@ namespace BelveTor.Model.DeviceDictionary
             }
             Values = dictionary.Values;
             Inspection = dictionary.Inspection;
+            Dictionary = dictionary.Dictionary;
             FireDictionaryEvent(true, "Device dictionary loaded");
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using BelveTor.Model.Values;
 
 namespace BelveTor.Model.Dictionary
 {
@@ -8,8 +9,23 @@ namespace BelveTor.Model.Dictionary
     /// One entry of an enumeration in the device dictionary: the number the sensor uses and its
     /// text ID.
     /// </summary>
-    public class EnumerationEntry
+    public class EnumerationEntry : ILanguageResource
     {
+        /// <summary>
+        /// How a rule of an enumeration's limits treats an entry.
+        /// </summary>
+        [System.Flags]
+        public enum ENUM_BITS : ushort
+        {
+            NONE = 0,
+            CONDITIONAL_ON = 0x01,
+            RESULT_ON = 0x02,
+            DISABLED = 0x04,
+            VARIABLE_OMITTED = 0x08,
+            VARIABLE_DISABLED = 0x10,
+            VARIABLE_READONLY = 0x20,
+        }
+
         private readonly int _NumericID;
         private readonly string _TextID;
 
@@ -25,6 +41,19 @@ namespace BelveTor.Model.Dictionary
         }
 
         public string TextID
+        {
+            get { return _TextID; }
+        }
+
+        /// <summary>
+        /// The entry's text ID names its translation.
+        /// </summary>
+        public string TextKeyName
+        {
+            get { return _TextID; }
+        }
+
+        public string TextFallbackValue
         {
             get { return _TextID; }
         }

@@ -1,15 +1,141 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using BelveTor.Model.Common;
+using BelveTor.Model.Values;
 
 namespace BelveTor.Model.Inspections
 {
     /// <summary>
-    /// The inspection loaded on the sensor, as its tools in execution order.
+    /// The inspection loaded on the sensor, as its tools in execution order, and its own values
+    /// (the sensor's "Sensor.Inspection." values that belong to no tool): name, lock, status of
+    /// the last run, frame number, totals and the calibration its results are given in.
     /// </summary>
-    public class Inspection
+    public class Inspection : INotifyPropertyChanged
     {
-        private readonly List<Tool> _Tools = new List<Tool>();
+        public const string INSPECTION_NAME = "Sensor.Inspection.Inputs.Name";
+        public const string INSPECTION_LOCKED = "Sensor.Inspection.Inputs.Locked";
+        public const string INSPECTION_STATUS = "Sensor.Inspection.Results.Status";
+        public const string FRAME_NUMBER = "Sensor.Inspection.Results.FrameNumber";
+        public const string AUTO_EXPOSING = "Sensor.Inspection.Results.AutoExposing";
+        public const string RESULTS_CALIBRATION = "Sensor.Inspection.Results.Calibration";
+        public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
+        public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
+        public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
 
-        public List<Tool> Tools
+        private readonly ObservableCollection<Tool> _Tools = new ObservableCollection<Tool>();
+        private readonly List<DataValue> _Values = new List<DataValue>();
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Takes the inspection's own values out of the sensor's values.
+        /// </summary>
+        public void SetValues(IEnumerable<DataValue> sensorValues)
+        {
+            _Values.AddRange(sensorValues.Where(v => v.TextID.StartsWith("Sensor.Inspection.")));
+            BooleanValue autoExposing = GetDataValue(AUTO_EXPOSING) as BooleanValue;
+            if (autoExposing != null)
+            {
+                autoExposing.PropertyChanged += (sender, e) => FirePropertyChanged("IsAutoExposing");
+            }
+        }
+
+        public DataValue GetDataValue(string textID)
+        {
+            return _Values.FirstOrDefault(v => v.TextID == textID);
+        }
+
+        public string InspectionName
+        {
+            get
+            {
+                StringValue name = GetDataValue(INSPECTION_NAME) as StringValue;
+                return name == null ? "" : name.ActualValue;
+            }
+        }
+
+        public bool IsLocked
+        {
+            get
+            {
+                BooleanValue locked = GetDataValue(INSPECTION_LOCKED) as BooleanValue;
+                return locked != null && locked.ActualValue;
+            }
+        }
+
+        public bool IsAutoExposing
+        {
+            get
+            {
+                BooleanValue autoExposing = GetDataValue(AUTO_EXPOSING) as BooleanValue;
+                return autoExposing != null && autoExposing.ActualValue;
+            }
+        }
+
+        /// <summary>
+        /// The outcome of the last run ("Idle", "Pass", "Fail").
+        /// </summary>
+        public EnumerationValue InspectionStatusValue
+        {
+            get { return GetDataValue(INSPECTION_STATUS) as EnumerationValue; }
+        }
+
+        public EnumerationValue StatusValue
+        {
+            get { return InspectionStatusValue; }
+        }
+
+        public Uint32Value FrameNumberValue
+        {
+            get { return GetDataValue(FRAME_NUMBER) as Uint32Value; }
+        }
+
+        public Integer32Value HistoryTotalPassedValue
+        {
+            get { return GetDataValue(HISTORY_TOTAL_PASSED) as Integer32Value; }
+        }
+
+        public Integer32Value HistoryTotalFailedValue
+        {
+            get { return GetDataValue(HISTORY_TOTAL_FAILED) as Integer32Value; }
+        }
+
+        public Integer32Value HistoryTotalMissedTriggersValue
+        {
+            get { return GetDataValue(HISTORY_TOTAL_MISSED_TRIGGERS) as Integer32Value; }
+        }
+
+        /// <summary>
+        /// The calibration the inspection's results are given in; uncalibrated (pixels) when the
+        /// sensor sent none.
+        /// </summary>
+        public TransformSettings TransforSettingsForResults
+        {
+            get
+            {
+                TransformSettings settings = new TransformSettings();
+                ByteArrayValue value = GetDataValue(RESULTS_CALIBRATION) as ByteArrayValue;
+                if (value != null && value.ActualValue != null && value.ActualValue.Count == settings.RequiredStreamSizeBytes)
+                {
+                    settings.FromStream(new BinaryReader(new MemoryStream(value.ActualValue.ToArray())), value.ActualValue.Count);
+                }
+                return settings;
+            }
+        }
+
+        private void FirePropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+
+        public ObservableCollection<Tool> Tools
         {
             get { return _Tools; }
         }

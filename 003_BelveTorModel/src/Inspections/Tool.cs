@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.Values;
 
 namespace BelveTor.Model.Inspections
@@ -34,6 +35,72 @@ namespace BelveTor.Model.Inspections
         public IEnumerable<DataValue> Values
         {
             get { return _Values; }
+        }
+
+        /// <summary>
+        /// The tool type's number, as the sensor's tool type enumeration gives it.
+        /// </summary>
+        public int ToolTypeInt { get; internal set; }
+
+        public EnumerationEntry ToolType
+        {
+            get { return new EnumerationEntry(ToolTypeInt, _ToolTypeString); }
+        }
+
+        public StringValue ToolNameValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Tools.Base.ToolName") as StringValue; }
+        }
+
+        /// <summary>
+        /// The values that sum up the tool's tests, four per test in the dictionary's order: the
+        /// test's enable switch (a "Tests." value ending in ".Enabled") and the three values after
+        /// it (its range, its outcome, the value tested).
+        /// </summary>
+        public List<DataValue> TestSummaries
+        {
+            get
+            {
+                List<DataValue> summaries = new List<DataValue>();
+                for (int i = 0; i + 3 < _Values.Count; i++)
+                {
+                    if (_Values[i] is BooleanValue && _Values[i].TextID.Contains(".Tests.") && _Values[i].TextID.EndsWith(".Enabled"))
+                    {
+                        summaries.AddRange(_Values.GetRange(i, 4));
+                    }
+                }
+                return summaries;
+            }
+        }
+
+        /// <summary>
+        /// The tool's status after the last inspection (pass, fail, waiting for trigger, ...).
+        /// </summary>
+        public EnumerationValue ToolStatusValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Tools.Base.Results.ToolStatus") as EnumerationValue; }
+        }
+
+        /// <summary>
+        /// The tool's annotation (one of its results) the user picked to be shown highlighted; -1
+        /// for none.
+        /// </summary>
+        public int HighlightedAnnotationIndex { get; private set; } = -1;
+
+        public void HighlightAnnotation(int index)
+        {
+            HighlightedAnnotationIndex = index;
+        }
+
+        /// <summary>
+        /// Lets go of what the tool's values hold.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (System.IDisposable value in _Values.OfType<System.IDisposable>())
+            {
+                value.Dispose();
+            }
         }
 
         public DataValue GetDataValue(string textID)

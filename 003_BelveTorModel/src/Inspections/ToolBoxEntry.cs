@@ -5,6 +5,8 @@ namespace BelveTor.Model.Inspections
         SOURCE_TOOL,
         INSPECTION_TOOL,
         SCRIPT_TOOL,
+        Vision = INSPECTION_TOOL,
+        Analysis = SCRIPT_TOOL,
     }
 
     /// <summary>
@@ -15,6 +17,7 @@ namespace BelveTor.Model.Inspections
     {
         NOT_ASSOCIATED,
         CAMERA,
+        Normal = NOT_ASSOCIATED,
     }
 
     /// <summary>

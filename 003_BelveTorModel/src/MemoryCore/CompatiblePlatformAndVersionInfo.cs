@@ -14,7 +14,7 @@ namespace BelveTor.Model.MemoryCore
 
         public static CompatiblePlatformAndVersionInfo FromBytes(byte[] data)
         {
-            CompatiblePlatformAndVersionInfo info = new CompatiblePlatformAndVersionInfo();
+            CompatiblePlatformAndVersionInfo info = new CompatiblePlatformAndVersionInfo { IsReady = true };
             using (BinaryReader reader = new BinaryReader(new MemoryStream(data)))
             {
                 while (reader.BaseStream.Length - reader.BaseStream.Position >= 2 * sizeof(uint))
@@ -23,6 +23,29 @@ namespace BelveTor.Model.MemoryCore
                 }
             }
             return info;
+        }
+
+        /// <summary>
+        /// The platform of the sensors that report none: the 2MP grayscale one (ID 1, version 1).
+        /// </summary>
+        public void SetToDefault2MPGrayscale()
+        {
+            _Platforms.Clear();
+            _Platforms.Add(new KeyValuePair<uint, uint>(1, 1));
+            IsReady = true;
+        }
+
+        /// <summary>
+        /// False until the sensor's list has been read.
+        /// </summary>
+        public bool IsReady { get; private set; }
+
+        /// <summary>
+        /// The check for the platform numbers as a file stores them.
+        /// </summary>
+        public bool IsPlatformSupportedRaw(uint platformNumericID, uint platformVersion)
+        {
+            return IsPlatformSupported(platformNumericID, platformVersion);
         }
 
         public bool IsPlatformSupported(uint platformNumericID, uint platformVersion)

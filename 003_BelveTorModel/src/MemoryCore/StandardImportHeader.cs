@@ -11,11 +11,11 @@ namespace BelveTor.Model.MemoryCore
     {
         public const int HEADER_SIZE_BYTES = 32;
 
-        public const uint IMPORT_HEADER_RELEASE_EXPORTED_FRAME = 1;
-        public const uint IMPORT_HEADER_DOWNLOAD_SENSOR_INFO = 2;
-        public const uint IMPORT_HEADER_USER_LOGIN_TO_CONNECT = 3;
-        public const uint IMPORT_HEADER_USER_LOGIN_TO_FW_UPDATE = 4;
-        public const uint IMPORT_HEADER_USER_LOGIN_TO_BACKUP_RESTORE = 5;
+        public const ushort IMPORT_HEADER_RELEASE_EXPORTED_FRAME = 1;
+        public const ushort IMPORT_HEADER_DOWNLOAD_SENSOR_INFO = 2;
+        public const ushort IMPORT_HEADER_USER_LOGIN_TO_CONNECT = 3;
+        public const ushort IMPORT_HEADER_USER_LOGIN_TO_FW_UPDATE = 4;
+        public const ushort IMPORT_HEADER_USER_LOGIN_TO_BACKUP_RESTORE = 5;
 
         public int HeaderSizeBytes
         {

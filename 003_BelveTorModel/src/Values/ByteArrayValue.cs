@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BelveTor.Model.Values
 {
@@ -15,6 +16,33 @@ namespace BelveTor.Model.Values
         /// Set while the client holds changes to the bytes that are not yet on the sensor.
         /// </summary>
         public bool truePending { get; set; }
+
+        /// <summary>
+        /// The most bytes (characters) the sensor takes for this value.
+        /// </summary>
+        public uint MaxCharacterCount { get; set; } = uint.MaxValue;
+
+        /// <summary>
+        /// The bytes as text: printable ASCII characters as they are, the others as '.', or as
+        /// their hex code in angle brackets ("&lt;0D&gt;") when showHex is set.
+        /// </summary>
+        public static string ToText(byte[] bytes, bool showHex = false)
+        {
+            return string.Concat(bytes.Select(b => b >= 0x20 && b < 0x7F ? ((char)b).ToString() : showHex ? "<" + b.ToString("X2") + ">" : "."));
+        }
+
+        /// <summary>
+        /// True when both lists hold the same bytes (two nulls count as equal).
+        /// </summary>
+        public static bool ValueEquals(List<byte> a, List<byte> b)
+        {
+            return a == null ? b == null : b != null && a.SequenceEqual(b);
+        }
+
+        public bool WithinCharactersLimits(uint characterCount)
+        {
+            return characterCount <= MaxCharacterCount;
+        }
 
         protected override string Format(List<byte> value)
         {

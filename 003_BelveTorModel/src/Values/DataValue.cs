@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using BelveTor.Languages;
+using BelveTor.Model.Common;
 
 namespace BelveTor.Model.Values
 {
@@ -12,6 +14,9 @@ namespace BelveTor.Model.Values
     /// </summary>
     public abstract class DataValue : INotifyPropertyChanged
     {
+        private bool _IsResultOmitted;
+        private bool _IsInputInactive;
+        private bool _IsResultDisabled;
         private readonly string _TextID;
         private DataValueState _DataValueState = DataValueState.Uninitialized;
         private volatile bool _IsRequestPending;
@@ -39,6 +44,18 @@ namespace BelveTor.Model.Values
             get { return _TextID.Replace('.', '_'); }
         }
 
+        /// <summary>
+        /// The key of the value's label text; Unassigned when no key has the value's name.
+        /// </summary>
+        public TextKey TextKey
+        {
+            get
+            {
+                TextKey key;
+                return Enum.TryParse(TextKeyName, out key) ? key : TextKey.Unassigned;
+            }
+        }
+
         public DataValueState DataValueState
         {
             get { return _DataValueState; }
@@ -57,6 +74,33 @@ namespace BelveTor.Model.Values
         {
             get { return _LastError; }
         }
+
+        /// <summary>
+        /// Set on a value that can't be changed from here (one shown from a stored inspection);
+        /// its editors ignore edits.
+        /// </summary>
+        public bool IsLocked { get; set; }
+
+        /// <summary>
+        /// The index of the tool the value belongs to; 0 for a sensor value.
+        /// </summary>
+        public uint InstanceIndex { get; set; }
+
+        /// <summary>
+        /// Tells apart the tools that held one index over time: a tool removed and another added
+        /// in its place have different IDs.
+        /// </summary>
+        public int InstanceLifeTimeID { get; set; }
+
+        /// <summary>
+        /// The calibration that turns the value into the units shown; null when it has none.
+        /// </summary>
+        public TransformSettings CalibrationSettings { get; set; }
+
+        /// <summary>
+        /// The units the value is in, as the text key of their name.
+        /// </summary>
+        public TextKey UnitsTextKey { get; set; } = TextKey.GUI_UNITS_UNSPECIFIED;
 
         /// <summary>
         /// Where pulls, pushes and command executions are sent; set when the value is taken into
@@ -88,6 +132,85 @@ namespace BelveTor.Model.Values
         /// <summary>
         /// The pending value as the text sent to the sensor.
         /// </summary>
+        /// <summary>
+        /// The actual and pending values whatever their type; DataValue&lt;T&gt; gives them typed.
+        /// </summary>
+        public object ActualValue
+        {
+            get { return ActualValueObject; }
+        }
+
+        public object PendingValue
+        {
+            get { return PendingValueObject; }
+        }
+
+        protected virtual object ActualValueObject
+        {
+            get { return null; }
+        }
+
+        protected virtual object PendingValueObject
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// Set when the sensor sent no value for this value (a result of a tool that did not run).
+        /// </summary>
+        public bool IsResultOmitted
+        {
+            get { return _IsResultOmitted; }
+            set
+            {
+                if (_IsResultOmitted != value)
+                {
+                    _IsResultOmitted = value;
+                    FirePropertyChanged("IsResultOmitted");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value the sensor sent none of, under the name the screens also use.
+        /// </summary>
+        public bool IsMissing
+        {
+            get { return _IsResultOmitted; }
+        }
+
+        /// <summary>
+        /// Set when the result comes from a tool or test that is switched off.
+        /// </summary>
+        public bool IsResultDisabled
+        {
+            get { return _IsResultDisabled; }
+            set
+            {
+                if (_IsResultDisabled != value)
+                {
+                    _IsResultDisabled = value;
+                    FirePropertyChanged("IsResultDisabled");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set when the input doesn't apply to the tool as it is set up now.
+        /// </summary>
+        public bool IsInputInactive
+        {
+            get { return _IsInputInactive; }
+            set
+            {
+                if (_IsInputInactive != value)
+                {
+                    _IsInputInactive = value;
+                    FirePropertyChanged("IsInputInactive");
+                }
+            }
+        }
+
         public abstract string PendingValueText { get; }
 
         /// <summary>
@@ -149,12 +272,22 @@ namespace BelveTor.Model.Values
         {
         }
 
-        public T ActualValue
+        public new T ActualValue
         {
             get { return _ActualValue; }
         }
 
-        public T PendingValue
+        protected override object ActualValueObject
+        {
+            get { return _ActualValue; }
+        }
+
+        protected override object PendingValueObject
+        {
+            get { return _PendingValue; }
+        }
+
+        public new T PendingValue
         {
             get { return _PendingValue; }
             set
@@ -175,6 +308,7 @@ namespace BelveTor.Model.Values
             _ActualValue = value;
             _PendingValue = value;
             MarkServerProvided();
+            IsResultOmitted = false;
             FirePropertyChanged("PendingValue");
             FirePropertyChanged("ActualValue");
         }

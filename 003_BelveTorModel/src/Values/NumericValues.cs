@@ -20,9 +20,9 @@ namespace BelveTor.Model.Values
         }
     }
 
-    public class Integer16Value : DataValue<short>
+    public class Integer16Value : NumericValue<short>
     {
-        public Integer16Value(string textID) : base(textID)
+        public Integer16Value(string textID) : base(textID, short.MinValue, short.MaxValue)
         {
         }
 
@@ -37,9 +37,9 @@ namespace BelveTor.Model.Values
         }
     }
 
-    public class Integer32Value : DataValue<int>
+    public class Integer32Value : NumericValue<int>
     {
-        public Integer32Value(string textID) : base(textID)
+        public Integer32Value(string textID) : base(textID, int.MinValue, int.MaxValue)
         {
         }
 
@@ -54,9 +54,9 @@ namespace BelveTor.Model.Values
         }
     }
 
-    public class Uint16Value : DataValue<ushort>
+    public class Uint16Value : NumericValue<ushort>
     {
-        public Uint16Value(string textID) : base(textID)
+        public Uint16Value(string textID) : base(textID, ushort.MinValue, ushort.MaxValue)
         {
         }
 
@@ -71,9 +71,9 @@ namespace BelveTor.Model.Values
         }
     }
 
-    public class Uint32Value : DataValue<uint>
+    public class Uint32Value : NumericValue<uint>
     {
-        public Uint32Value(string textID) : base(textID)
+        public Uint32Value(string textID) : base(textID, uint.MinValue, uint.MaxValue)
         {
         }
 
@@ -89,32 +89,25 @@ namespace BelveTor.Model.Values
     }
 
     /// <summary>
-    /// A time on the sensor, in clock ticks since it booted.
+    /// A time on the sensor, as "ticks/ticks per second" since it booted (a bare number counts
+    /// seconds).
     /// </summary>
-    public class TimeStampValue : DataValue<ulong>
+    public class TimeStampValue : DataValue<TimeStampEntry>
     {
         public TimeStampValue(string textID) : base(textID)
         {
         }
 
-        protected override string Format(ulong value)
+        protected override string Format(TimeStampEntry value)
         {
-            return value.ToString(CultureInfo.InvariantCulture);
+            return value == null ? "" : value.Ticks.ToString(CultureInfo.InvariantCulture) + "/" + value.TicksPerSecond.ToString(CultureInfo.InvariantCulture);
         }
 
-        protected override ulong Parse(string text)
+        protected override TimeStampEntry Parse(string text)
         {
-            return ulong.Parse(text, CultureInfo.InvariantCulture);
-        }
-    }
-
-    /// <summary>
-    /// The definition (input, output, ...) of one discrete I/O pin, as the sensor numbers it.
-    /// </summary>
-    public class DIO_DefinitionValue : Integer32Value
-    {
-        public DIO_DefinitionValue(string textID) : base(textID)
-        {
+            string[] parts = text.Split('/');
+            uint ticksPerSecond = parts.Length > 1 ? uint.Parse(parts[1], CultureInfo.InvariantCulture) : 1;
+            return new TimeStampEntry(ticksPerSecond, ulong.Parse(parts[0], CultureInfo.InvariantCulture), 0, 0);
         }
     }
 
@@ -122,6 +115,49 @@ namespace BelveTor.Model.Values
     {
         public StringValue(string textID) : base(textID)
         {
+        }
+
+        /// <summary>
+        /// How long the text may be.
+        /// </summary>
+        public class StringLimits
+        {
+            public StringLimits(uint maxCharacterCount)
+            {
+                MaxCharacterCount = maxCharacterCount;
+            }
+
+            public uint MaxCharacterCount { get; private set; }
+        }
+
+        private StringLimits _Limits;
+
+        public bool HasLimits
+        {
+            get { return _Limits != null; }
+        }
+
+        /// <summary>
+        /// Null while the text may be of any length.
+        /// </summary>
+        public StringLimits Limits
+        {
+            get { return _Limits; }
+            set
+            {
+                _Limits = value;
+                FirePropertyChanged("Limits");
+            }
+        }
+
+        /// <summary>
+        /// What a text names, which decides the rules it must follow.
+        /// </summary>
+        public enum StringType
+        {
+            InspectionName,
+            SensorName,
+            iVuSensorName
         }
 
         protected override string Format(string value)

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using BelveTor.Common.Helpers;
 using BelveTor.InspectionManagement.ViewModel;
-using BelveTor.Services.Enumerations;
 
 namespace BelveTor.InspectionManagement.View
 {

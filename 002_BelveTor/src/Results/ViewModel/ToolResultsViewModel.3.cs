@@ -4,7 +4,6 @@ using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Values;
-using BelveTor.Services.Interfaces.DataModel;
 using BelveTor.ViewModel;
 using BelveTor.Common.Extensions;
 

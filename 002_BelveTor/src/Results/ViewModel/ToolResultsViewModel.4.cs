@@ -11,8 +11,6 @@ using BelveTor.Model;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Values;
-using BelveTor.Networking.Clients;
-using BelveTor.Networking.Model;
 using BelveTor.Services;
 using BelveTor.ViewModel;
 

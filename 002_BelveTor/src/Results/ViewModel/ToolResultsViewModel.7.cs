@@ -1,23 +1,15 @@
 using System;
 using BelveTor.Common;
-using BelveTor.Common.Annotations;
 using BelveTor.Common.Extensions;
 using BelveTor.Languages;
 using BelveTor.Model;
-using BelveTor.Model.Detection;
 using BelveTor.Model.Values;
-using BelveTor.Model.Inspections.Events;
 using BelveTor.ViewModel;
-using BelveTor.Workspace.Events;
 using BelveTor.Services;
 using System.Windows;
 using BelveTor.Model.Inspections;
 using System.IO;
-using BelveTor.Networking.EventModels;
-using BelveTor.Networking.InspectToolCommunications;
 using BelveTor.Networking;
-using BelveTor.Workspace;
-using BelveTor.Model.Control;
 using System.Windows.Controls;
 #region Class Documentation
 /// <summary>

@@ -7,7 +7,6 @@ using BelveTor.Common;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Inspections;
-using BelveTor.Model.UserRoles;
 using BelveTor.Model.Values;
 using BelveTor.ViewModel;
 using System.Collections.Generic;
@@ -17,10 +16,7 @@ using BelveTor.Model;
 using System.Windows.Media;
 using BelveTor.UserControls.ViewModel;
 using BelveTor.ControlLibrary.UserControls.ViewModel;
-using System.Printing;
 using PdfSharp.Xps;
-using System.Windows.Xps;
-using BelveTor.UserControls.Model;
 
 namespace BelveTor.Results.ViewModel
 {

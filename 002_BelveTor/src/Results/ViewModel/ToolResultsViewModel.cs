@@ -9,8 +9,6 @@ using BelveTor.Languages;
 using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.Inspections;
-using BelveTor.Model.Results;
-using BelveTor.Model.Sensors;
 using BelveTor.Model.Values;
 using BelveTor.Services;
 using BelveTor.SystemSettings.ViewModel;
@@ -384,7 +382,7 @@ namespace BelveTor.Results.ViewModel
             // create tool result for inspection first
             // use this opportunity to create the status bar display values
             ToolResult toolresult = (showExecutionTimes) ?
-                   new ToolResult(sensor.Inspection.InspectionName, "Inspection", result.ActualValue, firstExecTime.ActualValue.ToStringForDisplay(GroupSeparator.NoGroupSeparator, precision: ViewModelBase.Precision),
+                   new ToolResult(sensor.Inspection.InspectionName, "Inspection", result.ActualValue, firstExecTime.ActualValue.ToStringForDisplay(GroupSeparator.NoGroupSeparator, Precision: ViewModelBase.Precision),
                       pass.ActualValue, fail.ActualValue, sensor.Inspection.TransformSettingsForInputs) :
                    new ToolResult(sensor.Inspection.InspectionName, "Inspection", result.ActualValue, _OmittedString, pass.ActualValue, fail.ActualValue, sensor.Inspection.TransformSettingsForInputs);
 

@@ -26,7 +26,6 @@ using BelveTor.Model.ErrorHandling;
 using BelveTor.Model.MemoryCore;
 using System.Windows;
 using System.Windows.Threading;
-using BelveTor.Model.MemoryCore.Config;
 using System.Windows.Input;
 
 

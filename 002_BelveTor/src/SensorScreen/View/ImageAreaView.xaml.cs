@@ -22,7 +22,6 @@ using System.ComponentModel;
 using System.Data;
 using log4net;
 using System.Collections.Generic;
-using BelveTor.Utils;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Common;
 using BelveTor.Common;
@@ -31,7 +30,6 @@ using BelveTor.Converters;
 using BelveTor.Languages;
 using BelveTor.SensorScreen.ViewModel;
 using BelveTor.Services;
-using Vision_Manager.Source.Utils;
 #endregion
 
 namespace BelveTor.SensorScreen.View

@@ -12,7 +12,6 @@ namespace BelveTor.SensorScreen.ViewModel
     using BelveTor.Common;
     using BelveTor.Events;
     using BelveTor.Helpers;
-    using BelveTor.ImageProcessing;
     using BelveTor.Model;
     using BelveTor.Model.ErrorHandling;
     using BelveTor.Model.Inspections;

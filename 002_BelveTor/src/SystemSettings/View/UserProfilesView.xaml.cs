@@ -42,7 +42,7 @@ namespace BelveTor.SystemSettings.View
                     var bannerViewModel = DataContext as UserProfilesViewModel;
                     var profileState = cb.DataContext as UserProfilesViewModel.ProfileState;
                     if (bannerViewModel != null && profileState != null &&
-                        profileState.State == UserProfiles.USER_CLASS_STATE.DENIED)
+                        profileState.State == Model.UserProfiles.USER_CLASS_STATE.DENIED)
                     {
                         // Blocks clicks on the box while leaving it visible, so denied access
                         // cannot be toggled.

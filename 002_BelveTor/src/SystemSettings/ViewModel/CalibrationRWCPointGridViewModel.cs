@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Prism.Commands;
 using BelveTor.ViewModel;
 using BelveTor.Model.Common;
 using BelveTor.Languages;
@@ -427,7 +426,7 @@ namespace BelveTor.SystemSettings.ViewModel
         /// <param name="calibrationPointList">
         /// CalibrationPointList is a list of CalibrationPoints
         /// </param>
-        public void InitializeCalibrationPointList(CalibrationPointList calibrationPointList, DeviceStatus.SensorCalibrationState calibrationState )
+        public void InitializeCalibrationPointList(CalibrationPointList calibrationPointList, Model.Common.DeviceStatus.SensorCalibrationState calibrationState )
         {
             PointList = calibrationPointList;
             CalibrationName = PointList.Name;
@@ -488,7 +487,7 @@ namespace BelveTor.SystemSettings.ViewModel
         /// </summary>
         /// <param name="calibrationPointList">contains points in calibration file list</param>
         /// <param name="noOfPoints">number of points in calibration file list</param>
-        private void CreateViewModelInstances(CalibrationPointList calibrationPointList, uint noOfPoints, int startIndex, DeviceStatus.SensorCalibrationState calibrationState)
+        private void CreateViewModelInstances(CalibrationPointList calibrationPointList, uint noOfPoints, int startIndex, Model.Common.DeviceStatus.SensorCalibrationState calibrationState)
         {
             // The loop creates indices startIndex to noOfPoints - 1, appending each one in order.
             for (int counter = startIndex; counter < noOfPoints; counter++)
@@ -521,7 +520,7 @@ namespace BelveTor.SystemSettings.ViewModel
             ResetErrors();
         }
 
-        private void AddPointVM(CalibrationPointList calibrationPointList, int counter, DeviceStatus.SensorCalibrationState calibrationState)
+        private void AddPointVM(CalibrationPointList calibrationPointList, int counter, Model.Common.DeviceStatus.SensorCalibrationState calibrationState)
         {
             CalibrationRWCPointViewModel pointVM = new CalibrationRWCPointViewModel();
             // Each row's selection event routes back to SelectedPoint, keeping grid and picker
@@ -580,7 +579,7 @@ namespace BelveTor.SystemSettings.ViewModel
         /// <summary>
         /// RefreshDataPoints helps in refreshing data (image points)
         /// </summary>
-        public void RefreshDataPoints(DeviceStatus.SensorCalibrationState calibrationState)
+        public void RefreshDataPoints(Model.Common.DeviceStatus.SensorCalibrationState calibrationState)
         {
             
             foreach (CalibrationRWCPointViewModel pointVM in CalibrationPointVMList)

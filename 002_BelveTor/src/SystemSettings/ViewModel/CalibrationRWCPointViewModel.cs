@@ -1,7 +1,6 @@
 using System;
 using BelveTor.ViewModel;
 using BelveTor.Model.Common;
-using BelveTor.Applications;
 using BelveTor.Common.Extensions;
 
 namespace BelveTor.SystemSettings.ViewModel
@@ -50,7 +49,7 @@ namespace BelveTor.SystemSettings.ViewModel
             }
         }
 
-        public DeviceStatus.SensorCalibrationState CalibrationState { get; set; } 
+        public Model.Common.DeviceStatus.SensorCalibrationState CalibrationState { get; set; } 
 
         public CalibrationUserPoint _realWorldPoint = new CalibrationUserPoint(0, 0);
         public CalibrationUserPoint RealWorldPoint
@@ -278,7 +277,7 @@ namespace BelveTor.SystemSettings.ViewModel
                 {
                     return _NotApplicableString;
                 }
-                else if (CalibrationState != default(DeviceStatus.SensorCalibrationState) || 
+                else if (CalibrationState != default(Model.Common.DeviceStatus.SensorCalibrationState) || 
                     CurrentStatus == CalibrationPoint.PointStatus.NA)
                 {
                     return _OmittedString; 

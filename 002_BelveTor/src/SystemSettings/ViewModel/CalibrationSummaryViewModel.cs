@@ -2,7 +2,6 @@ using System.ComponentModel;
 using BelveTor.Languages;
 using BelveTor.ViewModel;
 using BelveTor.Model.Common;
-using BelveTor.Applications;
 using BelveTor.Common.Extensions;
 using BelveTor.Converters;
 

@@ -8,7 +8,7 @@ using BelveTor.ControlLibrary.UserControls.ViewModel;
 using BelveTor.Model;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Values;
-using BelveTor.Model.Values.EnumerationValue;
+using static BelveTor.Model.Values.EnumerationValue;
 using BelveTor.Services;
 using BelveTor.Converters;
 using BelveTor.Languages;

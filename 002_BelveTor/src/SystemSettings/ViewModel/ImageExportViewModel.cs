@@ -8,8 +8,6 @@ using BelveTor.ViewModel;
 using BelveTor.ViewModel.Parameters;
 using System.ComponentModel;
 using BelveTor.Converters;
-using BelveTor.Messages;
-using BelveTor.Dialogs;
 using System.Linq.Expressions;
 using BelveTor.ControlLibrary.UserControls.ViewModel;
 using BelveTor.Common.WeakEvents;

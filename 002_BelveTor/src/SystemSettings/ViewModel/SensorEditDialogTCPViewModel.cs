@@ -101,7 +101,7 @@ namespace BelveTor.SystemSettings.ViewModel
 
                 alertViewModel.Body.Add(TextKey.IP_CHANGE_WARNING);
                 alertViewModel.HeaderText = TextKey.HEADER_WARNING;
-                bool? dialogResult = AlertWindowViewModel.Show(alertViewModel);
+                bool? dialogResult = AlertWindowViewModel.Show(alertViewModel) as bool?;
 
                 //Check for pressed CANCEL button
                 if (dialogResult == null)

@@ -315,7 +315,7 @@ namespace BelveTor.SystemSettings.ViewModel
             {
                 // Mirrors a sensor name change into the session's descriptor, when one exists, so
                 // other views showing the descriptor see the new name.
-                ApplicationService.Instance.VESensorSessionService.Sensor.Descriptor.Name = NameValue.ActualValue;
+                ((SensorDescriptor)ApplicationService.Instance.VESensorSessionService.Sensor.Descriptor).Name = NameValue.ActualValue;
             }
         }
 
@@ -475,7 +475,7 @@ namespace BelveTor.SystemSettings.ViewModel
                         // keeps its default name length.
                         if (!ApplicationService.Instance.VESensorSessionService.IsEmulator)
                         {
-                            SensorDescriptor descriptor = ApplicationService.Instance.VESensorSessionService.Sensor.Descriptor;
+                            SensorDescriptor descriptor = (SensorDescriptor)ApplicationService.Instance.VESensorSessionService.Sensor.Descriptor;
                             vm.MaxSensorNameLength = (int)descriptor.MaxSensorNameLength;
                         }
 

@@ -9,8 +9,6 @@ using BelveTor.Languages;
 using BelveTor.Model.UserProfiles;
 using BelveTor.Services;
 using static BelveTor.Model.Common.CommonTypes;
-using BelveTor.Utility;
-using static BelveTor.Model.Helpers.UserProfileEnabledOn;
 
 namespace BelveTor.SystemSettings.ViewModel
 {

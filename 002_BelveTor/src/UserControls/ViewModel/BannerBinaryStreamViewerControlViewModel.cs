@@ -67,7 +67,7 @@ namespace BelveTor.UserControls.ViewModel
 
         public BannerBinaryStreamViewerControlViewModel(SensorContext sensorContext)
         {
-            BelveTor.Model.Sensor sensor = sensorContext.InspectionNotifier.Sensor;
+            BelveTor.Services.Sensor sensor = sensorContext.InspectionNotifier.Sensor;
             // The stream wraps the header array directly. Writes into _PublishBufferHeader are
             // visible to the reader once Position is reset to 0.
             _PublishMemoryStream = new MemoryStream(_PublishBufferHeader);

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using BelveTor.Common.WeakEvents;
 using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
-using BelveTor.Services.Events.Server;
 
 namespace BelveTor.ViewModel.Parameters
 {

@@ -1,7 +1,6 @@
 using System.Reflection;
 using BelveTor.Common.WeakEvents;
 using BelveTor.Model.Values;
-using BelveTor.Services.Events.Server;
 
 namespace BelveTor.ViewModel.Parameters
 {

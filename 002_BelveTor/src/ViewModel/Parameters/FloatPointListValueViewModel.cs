@@ -7,11 +7,9 @@ using Microsoft.Windows.Controls;
 using BelveTor.Common.WeakEvents;
 using BelveTor.Converters;
 using BelveTor.Languages;
-using BelveTor.Managers;
 using BelveTor.Model.Common;
 using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
-using BelveTor.Services.Events.Server;
 using BelveTor.ViewModel.Parameters;
 
 namespace BelveTor.ViewModel.Parameters

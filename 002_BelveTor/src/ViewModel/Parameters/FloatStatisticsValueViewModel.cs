@@ -2,7 +2,6 @@ using System.ComponentModel;
 
 using BelveTor.Common.WeakEvents;
 using BelveTor.Model.Values;
-using BelveTor.Services.Events.Server;
 using BelveTor.ViewModel.Parameters;
 
 namespace BelveTor.ViewModel.Parameters

@@ -7,7 +7,6 @@ using BelveTor.Converters;
 using BelveTor.Languages;
 using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
-using BelveTor.Services.Events.Server;
 using BelveTor.ViewModel.Parameters;
 
 namespace BelveTor.ViewModel.Parameters

@@ -1,0 +1,32 @@
+using BelveTor.Languages;
+using BelveTor.Model.Common;
+using BelveTor.Model.Values;
+using BelveTor.ViewModel;
+
+namespace BelveTor.Results.ViewModel
+{
+    /// <summary>
+    /// The edge tool's results: bright and dark edge counts and the edge picked.
+    /// </summary>
+    public class EdgeDetails : PolarityDetails
+    {
+        public EdgeDetails(TransformSettings settings)
+        {
+            transformSettings = settings;
+        }
+
+        private TextKey _TextKey;
+        public TextKey TextKey
+        {
+            get { return _TextKey; }
+            set { Set(() => TextKey, ref _TextKey, value); }
+        }
+
+        private int _SelectedEdge = -1;
+        public int SelectedEdge
+        {
+            get { return _SelectedEdge; }
+            set { Set(() => SelectedEdge, ref _SelectedEdge, value); }
+        }
+    }
+}

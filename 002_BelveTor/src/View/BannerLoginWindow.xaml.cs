@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace BelveTor.View
+{
+    public partial class BannerLoginWindow : Window
+    {
+        public BannerLoginWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using BelveTor.Common;
+using BelveTor.Events;
+using BelveTor.Languages;
+using BelveTor.Model.Common;
+using BelveTor.Model.Inspections;
+using BelveTor.Model.Values;
+using Microsoft.Practices.Prism.PubSubEvents;
+
+namespace BelveTor.ViewModel
+{
+    /// <summary>
+    /// The view model of one tool of the inspection on the sensor screen: its regions of
+    /// interest, its selection, its reminder, and the tool commands (copy, delete).
+    /// </summary>
+    public class ToolViewModel : ViewModelBase
+    {
+        private readonly SensorContext _sensorContext;
+        private readonly Tool _tool;
+        private readonly List<ROIViewModel> _regionsOfInterest;
+
+        private bool _isToolSelected;
+        private bool _reminderIconActive;
+        private TextKey _reminderText;
+        private ZoomLevels.Entry _zoomEntry;
+        private GlobalVisibilityType _globalVisibility;
+        private readonly SubscriptionToken _calibrationListToken;
+
+        /// <summary>
+        /// Raised when the camera tool's calibration list changes; CalibrationListUpdatedEventInformation
+        /// holds the new list.
+        /// </summary>
+        public event EventHandler CalibrationListChangeEvent;
+
+        public ToolViewModel(SensorContext sensorContext, Tool tool)
+        {
+            if (sensorContext == null)
+                throw new ArgumentNullException("sensorContext");
+            if (tool == null)
+                throw new ArgumentNullException("tool");
+
+            _sensorContext = sensorContext;
+            _tool = tool;
+
+            if (sensorContext.SensorController != null)
+                transformSettings = sensorContext.SensorController.CalibrationSettings;
+
+            _regionsOfInterest = tool.Values.OfType<ROI2DValue>().Select(v => new ROIViewModel(v, this)).ToList();
+
+            if (tool.ToolStatusValue != null)
+                tool.ToolStatusValue.PropertyChanged += ToolStatusValue_PropertyChanged;
+
+            _calibrationListToken = sensorContext.EventAggregator.GetEvent<CalibrationListUpdatedEvent>().Subscribe(OnCalibrationListUpdated);
+        }
+
+        public Tool Tool
+        {
+            get { return _tool; }
+        }
+
+        public SensorContext SensorContext
+        {
+            get { return _sensorContext; }
+        }
+
+        /// <summary>
+        /// The layer that draws this tool's regions of interest; null for a tool without one.
+        /// </summary>
+        public IToolROIs ToolROIs { get; set; }
+
+        public IEnumerable<ROIViewModel> RegionsOfInterest
+        {
+            get { return _regionsOfInterest; }
+        }
+
+        public bool IsToolSelected
+        {
+            get { return _isToolSelected; }
+            set { Set(ref _isToolSelected, value); }
+        }
+
+        /// <summary>
+        /// True until the tool reports its first status.
+        /// </summary>
+        public bool IsUnInitialized
+        {
+            get { return _tool.ToolStatusValue == null || _tool.ToolStatusValue.DataValueState == DataValueState.Uninitialized; }
+        }
+
+        /// <summary>
+        /// Shows the reminder icon beside the tool, with ReminderText as its text.
+        /// </summary>
+        public bool ReminderIconActive
+        {
+            get { return _reminderIconActive; }
+            set { Set(ref _reminderIconActive, value); }
+        }
+
+        public TextKey ReminderText
+        {
+            get { return _reminderText; }
+            set { Set(ref _reminderText, value); }
+        }
+
+        /// <summary>
+        /// The camera tool shown in the calibration screen: its name can't be edited there.
+        /// </summary>
+        public bool ToolNameReadyOnly { get; set; }
+
+        public bool IsCameraCalibrationTool { get; set; }
+
+        public CalibrationListUpdatedEventInfo CalibrationListUpdatedEventInformation { get; private set; }
+
+        /// <summary>
+        /// The zoom of the image the tool's regions of interest are drawn on.
+        /// </summary>
+        public ZoomLevels.Entry ZoomEntry
+        {
+            get { return _zoomEntry; }
+            set
+            {
+                if (Set(ref _zoomEntry, value) && value != null)
+                {
+                    foreach (ROIViewModel roi in _regionsOfInterest)
+                        roi.ScaleFactor = value.ScaleFactor;
+                }
+            }
+        }
+
+        public GlobalVisibilityType GlobalVisibility
+        {
+            get { return _globalVisibility; }
+            set { Set(ref _globalVisibility, value); }
+        }
+
+        /// <summary>
+        /// The result picked in the results list, to be marked on the tool's graph: the span
+        /// pathX1..pathX2 along the tool's path and the edge polarity; clearGraph removes the mark.
+        /// </summary>
+        public LayoutResultHighlight LayoutResultHighlight { get; private set; }
+
+        public void HighlightToolLayoutResult(float pathX1, float pathX2, uint polarity, bool clearGraph)
+        {
+            LayoutResultHighlight = clearGraph ? null : new LayoutResultHighlight(pathX1, pathX2, polarity);
+            NotifyPropertyChanged("LayoutResultHighlight");
+        }
+
+        /// <summary>
+        /// Deletes the tool at the (1-based) tool index from the inspection.
+        /// </summary>
+        public void OnDeleteTool(int toolIndex)
+        {
+            if (_sensorContext.SensorController != null)
+                _sensorContext.SensorController.RemoveTool(toolIndex);
+        }
+
+        public void OnCopyTool(int toolIndex)
+        {
+            if (_sensorContext.SensorController != null)
+                _sensorContext.SensorController.CopyTool(toolIndex);
+        }
+
+        /// <summary>
+        /// Deletes the tool at the tool index and every tool after it.
+        /// </summary>
+        public void OnDeleteAllToolsFrom(int toolIndex)
+        {
+            if (_sensorContext.SensorController != null)
+                _sensorContext.SensorController.RemoveAllToolsFrom(toolIndex);
+        }
+
+        private void OnCalibrationListUpdated(CalibrationListUpdatedEventInfo info)
+        {
+            CalibrationListUpdatedEventInformation = info;
+            CalibrationListChangeEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ToolStatusValue_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            NotifyPropertyChanged("IsUnInitialized");
+        }
+
+        protected override void OnDispose()
+        {
+            _sensorContext.EventAggregator.GetEvent<CalibrationListUpdatedEvent>().Unsubscribe(_calibrationListToken);
+            if (_tool.ToolStatusValue != null)
+                _tool.ToolStatusValue.PropertyChanged -= ToolStatusValue_PropertyChanged;
+            foreach (ROIViewModel roi in _regionsOfInterest)
+                roi.Dispose();
+            base.OnDispose();
+        }
+    }
+
+    /// <summary>
+    /// A span of a tool's path marked on its graph.
+    /// </summary>
+    public class LayoutResultHighlight
+    {
+        public LayoutResultHighlight(float pathX1, float pathX2, uint polarity)
+        {
+            PathX1 = pathX1;
+            PathX2 = pathX2;
+            Polarity = polarity;
+        }
+
+        public float PathX1 { get; private set; }
+
+        public float PathX2 { get; private set; }
+
+        public uint Polarity { get; private set; }
+    }
+}

@@ -1,0 +1,69 @@
+namespace BelveTor.Model
+{
+    /// <summary>
+    /// Which optional features the connected sensor has, known from the values its device
+    /// dictionary holds.
+    /// </summary>
+    public class FeatureFlags
+    {
+        public FeatureFlags()
+        {
+        }
+
+        public FeatureFlags(bool supportsGlobalCRC, bool supportsMinHoldReadyTime, bool supportsFeatureUserProfiles,
+            bool supportsIncludingPlaformVersionsInSensorInfo)
+        {
+            SupportsGlobalCRC = supportsGlobalCRC;
+            SupportsMinHoldReadyTime = supportsMinHoldReadyTime;
+            SupportsFeatureUserProfiles = supportsFeatureUserProfiles;
+            SupportsIncludingPlaformVersionsInSensorInfo = supportsIncludingPlaformVersionsInSensorInfo;
+        }
+
+        /// <summary>
+        /// The first firmware protocol version with user profiles.
+        /// </summary>
+        public const uint USER_PROFILES_PROTOCOL_VERSION = 1;
+
+        /// <summary>
+        /// Sets the features known from a sensor's firmware protocol version alone, as for a
+        /// sensor that is not connected.
+        /// </summary>
+        public void SetProtocolVersion(uint firmwareProtocolVersion)
+        {
+            SupportsFeatureUserProfiles = firmwareProtocolVersion >= USER_PROFILES_PROTOCOL_VERSION;
+        }
+
+        public bool SupportsGlobalCRC { get; private set; }
+
+        public bool SupportsMinHoldReadyTime { get; private set; }
+
+        public bool SupportsFeatureUserProfiles { get; private set; }
+
+        /// <summary>
+        /// The sensor reports its platform's numeric ID and version, so files can carry them.
+        /// </summary>
+        public bool SupportsIncludingPlaformVersionsInSensorInfo { get; private set; }
+
+        public bool SupportsFeatureFTP { get; set; }
+
+        public bool SupportsFeatureInputString { get; set; }
+
+        /// <summary>
+        /// Data export keeps separate missing-value formats for numbers and strings.
+        /// </summary>
+        public bool SupportsFeatureInputStringExt { get; set; }
+
+        /// <summary>
+        /// The measure tool takes constants in real-world units.
+        /// </summary>
+        public bool SupportsFeatureMeasureToolRWCConstant { get; set; }
+
+        public bool SupportsFeatureSerialPort { get; set; }
+
+        public bool SupportsFeatureDataExport { get; set; }
+
+        public bool SupportsFeatureImageExportImageType { get; set; }
+
+        public bool SupportsTextOnExportImage { get; set; }
+    }
+}

@@ -1,0 +1,33 @@
+namespace BelveTor.Model.Values
+{
+    /// <summary>
+    /// The edges a tool found, each "x,y,angle,polarity": position in image pixels, angle in
+    /// degrees, polarity 1 for bright to dark.
+    /// </summary>
+    public class EdgeListValue : RecordListValue<EdgeListValue.Edge_T>
+    {
+        public class Edge_T
+        {
+            public float locationInImageCoordsX, locationInImageCoordsY, angleInImageCoordsInDegree;
+            public uint polarity;
+        }
+
+        public EdgeListValue(string textID) : base(textID)
+        {
+        }
+
+        protected override float[] ToFields(Edge_T record)
+        {
+            return new[] { record.locationInImageCoordsX, record.locationInImageCoordsY, record.angleInImageCoordsInDegree, record.polarity };
+        }
+
+        protected override Edge_T FromFields(float[] fields)
+        {
+            return new Edge_T
+            {
+                locationInImageCoordsX = fields[0], locationInImageCoordsY = fields[1],
+                angleInImageCoordsInDegree = fields[2], polarity = (uint)fields[3],
+            };
+        }
+    }
+}

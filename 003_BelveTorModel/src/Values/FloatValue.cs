@@ -1,0 +1,21 @@
+using System.Globalization;
+
+namespace BelveTor.Model.Values
+{
+    public class FloatValue : NumericValue<float>
+    {
+        public FloatValue(string textID) : base(textID, float.MinValue, float.MaxValue)
+        {
+        }
+
+        protected override string Format(float value)
+        {
+            return value.ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        protected override float Parse(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+    }
+}

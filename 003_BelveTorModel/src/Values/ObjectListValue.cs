@@ -1,0 +1,29 @@
+namespace BelveTor.Model.Values
+{
+    /// <summary>
+    /// The objects a tool found along its path, each "width,polarity": width in image pixels,
+    /// polarity 1 for a bright object.
+    /// </summary>
+    public class ObjectListValue : RecordListValue<ObjectListValue.Object_T>
+    {
+        public class Object_T
+        {
+            public float widthInImageCoordinate;
+            public uint polarity;
+        }
+
+        public ObjectListValue(string textID) : base(textID)
+        {
+        }
+
+        protected override float[] ToFields(Object_T record)
+        {
+            return new[] { record.widthInImageCoordinate, record.polarity };
+        }
+
+        protected override Object_T FromFields(float[] fields)
+        {
+            return new Object_T { widthInImageCoordinate = fields[0], polarity = (uint)fields[1] };
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Configuration;
+using System.IO;
+using BelveTor.Services;
+using Xunit;
+
+namespace BelveTor.Tests
+{
+    /// <summary>
+    /// The folders SensorPaths sets up for each sensor family.
+    /// </summary>
+    public class SensorPathsTests
+    {
+        [Fact]
+        public void Initialize_GivesVEFamiliesTheirFoldersAndiVuFamiliesTheirImageFolder()
+        {
+            SensorFamily ve = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_VE, "PathsVE");
+            SensorFamily ivu = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_IVU, "PathsiVu");
+
+            // No earlier version to carry over (Mono has no GetPreviousVersion).
+            var settings = (ApplicationSettingsBase)typeof(SensorPaths).Assembly.GetType("BelveTor.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["SettingsUpgradeRequired"] = false;
+
+            SensorPaths.Initialize(new[] { ve, ivu });
+
+            Assert.EndsWith(Path.Combine("VE", "PathsVE", "Inspections"), ve.GetPath(SensorPaths.Inspections));
+            Assert.EndsWith(Path.Combine("VE", "PathsVE", "SystemLogs"), ve.GetPath(SensorPaths.SystemLogs));
+            Assert.EndsWith(Path.Combine("iVu", "PathsiVu"), ivu.GetPath(SensorPaths.Images));
+        }
+    }
+}
