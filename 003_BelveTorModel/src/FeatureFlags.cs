@@ -65,5 +65,15 @@ namespace BelveTor.Model
         public bool SupportsFeatureImageExportImageType { get; set; }
 
         public bool SupportsTextOnExportImage { get; set; }
+
+        /// <summary>
+        /// The industrial protocols publish a user-editable (flex) map of result values.
+        /// </summary>
+        public bool SupportsFeatureIndustrialEthernetMaps { get; set; }
+
+        /// <summary>
+        /// Modbus/TCP can be told to answer unit ID 0.
+        /// </summary>
+        public bool SupportsFeatureModbusUnitID0 { get; set; }
     }
 }

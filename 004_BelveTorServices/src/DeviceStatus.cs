@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -33,7 +34,10 @@ namespace BelveTor.Services
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public uint ActiveInspectionSlotNumber { get; private set; }
+        /// <summary>Raised after ActiveInspectionCRC changes: the active inspection was edited or replaced.</summary>
+        public event EventHandler ActiveInspectionCRCChanged;
+
+        public ushort ActiveInspectionSlotNumber { get; private set; }
 
         public uint ActiveInspectionCRC { get; private set; }
 
@@ -107,7 +111,7 @@ namespace BelveTor.Services
                     status[line.Substring(0, split)] = line.Substring(split + 1);
                 }
             }
-            uint slotNumber = Field(status, ACTIVE_INSPECTION_SLOT_NUMBER);
+            ushort slotNumber = (ushort)Field(status, ACTIVE_INSPECTION_SLOT_NUMBER);
             uint crc = Field(status, ACTIVE_INSPECTION_CRC);
             uint directoryChangeCount = Field(status, INSPECTION_DIRECTORY_CHANGE_COUNT);
             SetField(ref _TotalPassed, Field(status, TOTAL_PASSED), "TotalPassed");
@@ -137,6 +141,11 @@ namespace BelveTor.Services
             {
                 ActiveInspectionCRC = crc;
                 FirePropertyChanged("ActiveInspectionCRC");
+                EventHandler crcChanged = ActiveInspectionCRCChanged;
+                if (crcChanged != null)
+                {
+                    crcChanged(this, EventArgs.Empty);
+                }
             }
             if (directoryChangeCount != InspectionDirectoryChangeCount)
             {

@@ -95,6 +95,7 @@ namespace BelveTor.Services
         void ClearSystemError();
         void EthernetSettingsUpdate(string ipAddress, string subnetMask, string gateway, Action completionAction);
         void ResetIndustrialEthernetMap();
+        void ResetDataExportMap();
         void ResetUserProfileFeatures();
     }
 

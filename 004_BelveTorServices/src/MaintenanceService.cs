@@ -129,7 +129,7 @@ namespace BelveTor.Services
         }
 
         /// <summary>
-        /// Logs the user in: CMD_LOGIN_OK with the login's token, or the sensor's refusal (a
+        /// Logs the user in: CMD_OK with the login's token, or the sensor's refusal (a
         /// failed request counts as a wrong password).
         /// </summary>
         public UartResult Login(string username, string password, out uint token)
@@ -139,7 +139,7 @@ namespace BelveTor.Services
             if (reply.IsOk)
             {
                 token = uint.Parse(reply.Payload, CultureInfo.InvariantCulture);
-                return UartResult.CMD_LOGIN_OK;
+                return UartResult.CMD_OK;
             }
             UartResult refusal;
             return Enum.TryParse(reply.Error.Trim(), out refusal) ? refusal : UartResult.CMD_LOGIN_INVALID_PASSWORD;

@@ -291,6 +291,8 @@ namespace BelveTor.Services
             _FeatureFlags.SupportsFeatureDataExport = _DataExportPortNumber != null;
             _FeatureFlags.SupportsFeatureImageExportImageType = _ImageExportImageType != null;
             _FeatureFlags.SupportsTextOnExportImage = WellKnown<BooleanValue>(imageExport + "FTP_Filename_Use_Delimiter") != null;
+            _FeatureFlags.SupportsFeatureIndustrialEthernetMaps = _IndustrialEthernetMapDataValue != null;
+            _FeatureFlags.SupportsFeatureModbusUnitID0 = WellKnown<EnumerationValue>(industrial + "ModbusUID0Enable") != null;
             _DeviceSettingsDataValues = _Sensor.DataValueSet.Where(v => !(v is CommandValue)).ToList();
         }
 
@@ -624,7 +626,7 @@ namespace BelveTor.Services
         {
             if (e.PropertyName == "ActualValue" && _IndustrialEthernetMapDataValue.ActualValue != null)
             {
-                _IndustrialEthernetMap = new IndustrialEthernetMap(_IndustrialEthernetMapDataValue.ActualValue.ToArray());
+                _IndustrialEthernetMap = new IndustrialEthernetMap(_IndustrialEthernetMapDataValue.ActualValue.ToArray(), _IndustrialEthernetMapDataValue);
                 FirePropertyChanged("IndustrialEthernetMap");
             }
         }
@@ -633,7 +635,7 @@ namespace BelveTor.Services
         {
             if (e.PropertyName == "ActualValue" && _DataExportMapDataValue.ActualValue != null)
             {
-                _DataExportMap = new DataExportMap(_DataExportMapDataValue.ActualValue.ToArray());
+                _DataExportMap = new DataExportMap(_DataExportMapDataValue.ActualValue.ToArray(), _DataExportChannel);
                 FirePropertyChanged("DataExportMap");
             }
         }

@@ -1,7 +1,10 @@
 // Stand-in for the sensor device: its inspection capture port. It exports one frame at a time
-// (export header, then the frame number and a small grey image of FrameWidth x FrameHeight) and
+// (export header, then the frame number; the slot number, pass/fail status, teach status, image
+// width and height (16-bit each); the calibration settings (disabled); and a small grey image of
+// FrameWidth x FrameHeight, one byte per pixel) and
 // holds the next frame until the client releases the one it has, with a 32-byte import header
 // (header size, payload type 1 = release frame, payload size, frame number).
+using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
@@ -14,6 +17,10 @@ namespace SensorStandIn
         public const int IMPORT_HEADER_SIZE = 32;
         public const uint IMPORT_RELEASE_EXPORTED_FRAME = 1;
         public const int FrameWidth = 32, FrameHeight = 24;
+        /// <summary>Calibration settings: mode, units, decimal digits (16-bit), three 32-bit floats.</summary>
+        public const int CALIBRATION_SIZE_BYTES = 3 * sizeof(ushort) + 3 * sizeof(float);
+        public const int FRAME_FIELDS_SIZE_BYTES = sizeof(uint) + 5 * sizeof(ushort) + CALIBRATION_SIZE_BYTES;
+        private const ushort PASS = 2, NOT_TEACH = 0, CALIBRATION_DISABLED = 2, MILLIMETERS = 1;
 
         private int _FrameNumber;
 
@@ -22,6 +29,9 @@ namespace SensorStandIn
         }
 
         public int FrameIntervalMilliseconds { get; set; } = 100;
+
+        /// <summary>The inspection slot each frame comes from (the sensor's active slot).</summary>
+        public Func<int> ActiveSlot { get; set; } = () => 1;
 
         /// <summary>When set, each frame waits for this to be signalled (a trigger).</summary>
         public AutoResetEvent TriggerEvent { get; set; }
@@ -56,11 +66,17 @@ namespace SensorStandIn
             return payloadType == IMPORT_RELEASE_EXPORTED_FRAME && fields.ReadUInt32() == frameNumber;
         }
 
-        private static byte[] Frame(uint frameNumber)
+        private byte[] Frame(uint frameNumber)
         {
             MemoryStream payload = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(payload);
             writer.Write(frameNumber);
+            // The stand-in's inspections hold no tests that can fail, so each frame passes.
+            foreach (ushort field in new[] { (ushort)ActiveSlot(), PASS, NOT_TEACH, (ushort)FrameWidth, (ushort)FrameHeight, CALIBRATION_DISABLED, MILLIMETERS, (ushort)0 })
+                writer.Write(field);
+            writer.Write(1f);
+            writer.Write(1f);
+            writer.Write(1f);
             for (int pixel = 0; pixel < FrameWidth * FrameHeight; pixel++)
                 writer.Write((byte)(frameNumber * 16 + pixel));
             writer.Flush();

@@ -24,7 +24,7 @@ namespace SensorStandIn
                 string[] user = args[i + 1].Split(new[] { ':' }, 2);
                 sensor.Users[user[0]] = user.Length > 1 ? user[1] : "";
             }
-            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false) };
+            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot };
             sensor.Triggered += () => capture.TriggerEvent.Set();
             PortServer[] servers =
             {

@@ -82,7 +82,7 @@ namespace SensorStandIn
                     if (operation == "READ" && what == "DICTIONARY")
                         return OkWithPayload(DictionaryText());
                     if (operation == "READ" && what == "LAYOUT")
-                        return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"/>");
+                        return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"><LayoutSet Name=\"DataExport\"><Page Text=\"Data Export\"/></LayoutSet></LayoutDictionary>");
                     if (operation == "READ" && what == "LOGIN")
                         return OkWithPayload(Users.Count > 0 ? "REQUIRED" : "NONE");
                     if (operation == "GET" && what == "LOGIN")
@@ -123,18 +123,20 @@ namespace SensorStandIn
             {
                 string value = definition.Type == "Command" ? "" : Value(definition.Name);
                 text.Append(definition.Name).Append('\t').Append(definition.Type).Append('\t').Append(value).Append('\t')
-                    .Append(definition.Entries).Append('\n');
+                    .Append(definition.Entries).Append("\t\t\t").Append(_Dictionary.NumericID(definition.Name)).Append('\n');
             }
             List<string> tools = _Slots[_ActiveSlot].Tools;
             for (int i = 0; i < tools.Count; i++)
             {
-                string tool = "\t" + (i + 1) + "\t" + tools[i] + "\n";
-                text.Append("Sensor.Inspection.Tools.Base.ToolName\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t").Append(tool);
-                text.Append("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor\tCommand\t\t").Append(tool);
+                int index = i;
+                Func<string, string> tool = name => "\t" + (index + 1) + "\t" + tools[index] + "\t" + _Dictionary.NumericID(name) + "\n";
+                text.Append("Sensor.Inspection.Tools.Base.ToolName\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t")
+                    .Append(tool("Sensor.Inspection.Tools.Base.ToolName"));
+                text.Append("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor\tCommand\t\t").Append(tool("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor"));
                 if (tools[i] == "Camera")
                 {
                     foreach (string operation in new[] { "StartAutoExposure", "AbortAutoExposure", "UndoAutoExposure" })
-                        text.Append("Sensor.Inspection.Tools.Camera.Operations." + operation + "\tCommand\t\t").Append(tool);
+                        text.Append("Sensor.Inspection.Tools.Camera.Operations." + operation + "\tCommand\t\t").Append(tool("Sensor.Inspection.Tools.Camera.Operations." + operation));
                 }
             }
             return text.ToString();

@@ -1,6 +1,6 @@
 // Stand-in for the sensor device: the named values of its device dictionary that a sensor session
 // reads (type, value when reset, enumeration entries), kept in the SensorState as the text sent
-// on the wire (escaped: '%', tab, CR, LF and '=' written as %XX).
+// on the wire (escaped: '%', tab, CR, LF and '=' written as %XX), and their numeric ids.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,6 +153,8 @@ Sensor.Inspection.Inputs.Locked|Boolean|0|
 Sensor.Inspection.Results.Status|Enumeration|0|0=Idle,1=Pass,2=Fail
 Sensor.Inspection.Results.FrameNumber|Uint32|0|
 Sensor.Inspection.Results.AutoExposing|Boolean|0|
+Sensor.Inspection.Results.Pass|Boolean|0|
+Sensor.Inspection.Results.ExecutionTime|Float|0|
 Sensor.Inspection.History.TotalPassed|Integer32|0|
 Sensor.Inspection.History.TotalFailed|Integer32|0|
 Sensor.Inspection.History.TotalMissedTriggers|Integer32|0|
@@ -169,6 +171,7 @@ Sensor.InspectionLogs.CaptureLimit|Enumeration|0|0=10,1=100
 Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
 
         private readonly List<Definition> _Definitions = new List<Definition>();
+        private readonly List<string> _ToolValueNames = new List<string>();
 
         public SessionDictionary()
         {
@@ -190,6 +193,23 @@ Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
         public IEnumerable<Definition> Definitions
         {
             get { return _Definitions; }
+        }
+
+        /// <summary>
+        /// The numeric id of a named dictionary object: the definitions are numbered in order, the
+        /// values of tools after them in the order first asked for.
+        /// </summary>
+        public int NumericID(string name)
+        {
+            int index = _Definitions.FindIndex(d => d.Name == name);
+            if (index >= 0)
+                return index + 1;
+            lock (_ToolValueNames)
+            {
+                if (!_ToolValueNames.Contains(name))
+                    _ToolValueNames.Add(name);
+                return _Definitions.Count + _ToolValueNames.IndexOf(name) + 1;
+            }
         }
 
         /// <summary>The type name of a tool type's enumeration number, or null.</summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BelveTor.Model.DeviceDictionary;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
 using BelveTor.Services;
 using Xunit;

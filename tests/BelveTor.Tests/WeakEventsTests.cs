@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -48,7 +49,12 @@ namespace BelveTor.Tests
         public void CollectedSubscriber_IsDroppedOnTheNextChange()
         {
             var model = new Model();
-            WeakReference subscriber = Subscribe(model);
+            // Subscribed from a thread that has ended, so no stack slot of this one keeps the
+            // subscriber alive under a conservative collector.
+            WeakReference subscriber = null;
+            Thread subscribing = new Thread(() => subscriber = Subscribe(model));
+            subscribing.Start();
+            subscribing.Join();
             for (int i = 0; i < 10 && subscriber.IsAlive; i++)
             {
                 GC.Collect();

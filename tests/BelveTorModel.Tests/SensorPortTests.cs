@@ -73,7 +73,7 @@ namespace BelveTorModel.Tests
 
             Assert.True(port.BeginReceive(buffer));
             Tuple<uint, uint> first = Take(frames);
-            Assert.Equal((uint)(4 + CapturePortServer.FrameWidth * CapturePortServer.FrameHeight), first.Item1);
+            Assert.Equal((uint)(CapturePortServer.FRAME_FIELDS_SIZE_BYTES + CapturePortServer.FrameWidth * CapturePortServer.FrameHeight), first.Item1);
             Assert.True(port.SendReleaseFrame(first.Item2));
             Assert.Equal(first.Item2, Take(released));
 

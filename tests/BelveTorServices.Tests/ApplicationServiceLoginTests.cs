@@ -72,7 +72,7 @@ namespace BelveTorServices.Tests
 
             Assert.Equal((uint)UartResult.CMD_LOGIN_INVALID_PASSWORD, _Service.AttemptLogin("admin", "guess", 3, out token));
             Assert.Equal((uint)UartResult.CMD_LOGIN_GUESTID_NOT_FOUND, _Service.AttemptLogin("guest", "secret", 3, out token));
-            Assert.Equal((uint)UartResult.CMD_LOGIN_OK, _Service.AttemptLogin("admin", "secret", 3, out token));
+            Assert.Equal((uint)LoginResponses.ACCESS_ALLOWED, _Service.AttemptLogin("admin", "secret", 3, out token));
             Assert.NotEqual(0u, token);
         }
 

@@ -169,7 +169,7 @@ namespace BelveTor.ViewModel
             }
         }
 
-        public void CloseWindow(object param)
+        public void CloseWindow(object param = null)
         {
             // A null parameter leaves the earlier ReturnValue in place, so a button mapped to null
             // does not clear it.

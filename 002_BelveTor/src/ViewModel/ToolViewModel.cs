@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using BelveTor.Common;
+using BelveTor.ControlLibrary.UserControls;
 using BelveTor.Events;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
@@ -49,6 +50,9 @@ namespace BelveTor.ViewModel
                 transformSettings = sensorContext.SensorController.CalibrationSettings;
 
             _regionsOfInterest = tool.Values.OfType<ROI2DValue>().Select(v => new ROIViewModel(v, this)).ToList();
+            ToolROIs = CreateROILayer(tool);
+            if (ToolROIs is ROILayerUserControl layer)
+                layer.PropertyChanged += (s, e) => { if (e.PropertyName == "ToolSelected") IsToolSelected = layer.ToolSelected; };
 
             if (tool.ToolStatusValue != null)
                 tool.ToolStatusValue.PropertyChanged += ToolStatusValue_PropertyChanged;
@@ -71,6 +75,23 @@ namespace BelveTor.ViewModel
         /// </summary>
         public IToolROIs ToolROIs { get; set; }
 
+        /// <summary>
+        /// The layer drawing the tool's bead regions, each through its proxy, the first one
+        /// selected with the tool; null for a tool without them or without a part offset value.
+        /// </summary>
+        private static ROILayerUserControl CreateROILayer(Tool tool)
+        {
+            List<IROIProxy> proxies = tool.Values.OfType<BeadROIValue>().Select(v => (IROIProxy)new ROIBeadProxy(tool, v)).ToList();
+            if (proxies.Count == 0 || !(tool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed") is TransrotValue))
+                return null;
+            return new ROILayerUserControl(tool, proxies, proxies[0]);
+        }
+
+        private IEnumerable<IROIProxy> ROIProxys
+        {
+            get { return ToolROIs is ROILayerUserControl layer ? layer.ROIProxys : Enumerable.Empty<IROIProxy>(); }
+        }
+
         public IEnumerable<ROIViewModel> RegionsOfInterest
         {
             get { return _regionsOfInterest; }
@@ -79,7 +100,11 @@ namespace BelveTor.ViewModel
         public bool IsToolSelected
         {
             get { return _isToolSelected; }
-            set { Set(ref _isToolSelected, value); }
+            set
+            {
+                if (Set(ref _isToolSelected, value) && ToolROIs is ROILayerUserControl layer)
+                    layer.ToolSelected = value;
+            }
         }
 
         /// <summary>
@@ -126,6 +151,8 @@ namespace BelveTor.ViewModel
                 {
                     foreach (ROIViewModel roi in _regionsOfInterest)
                         roi.ScaleFactor = value.ScaleFactor;
+                    foreach (IROIProxy proxy in ROIProxys)
+                        proxy.ZoomEntry = value;
                 }
             }
         }
@@ -133,7 +160,12 @@ namespace BelveTor.ViewModel
         public GlobalVisibilityType GlobalVisibility
         {
             get { return _globalVisibility; }
-            set { Set(ref _globalVisibility, value); }
+            set
+            {
+                Set(ref _globalVisibility, value);
+                foreach (IROIProxy proxy in ROIProxys)
+                    proxy.GlobalVisibility = value;
+            }
         }
 
         /// <summary>
@@ -190,6 +222,8 @@ namespace BelveTor.ViewModel
                 _tool.ToolStatusValue.PropertyChanged -= ToolStatusValue_PropertyChanged;
             foreach (ROIViewModel roi in _regionsOfInterest)
                 roi.Dispose();
+            foreach (IDisposable proxy in ROIProxys.OfType<IDisposable>())
+                proxy.Dispose();
             base.OnDispose();
         }
     }

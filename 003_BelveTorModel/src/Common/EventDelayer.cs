@@ -33,6 +33,14 @@ namespace BelveTor.Model.Common
 
         public event EventHandler<DelayedEventArgs> DelayedEvent;
 
+        /// <summary>
+        /// The events waiting for the next DelayedEvent.
+        /// </summary>
+        public int Count
+        {
+            get { lock (_timer) return _queued.Count; }
+        }
+
         public void Enqueue(object sender, T e)
         {
             lock (_timer)

@@ -8,7 +8,12 @@ namespace BelveTor.Model.Common
     /// </summary>
     public class ROILine : ROIShape
     {
-        private readonly ROIShapeType _ShapeType;
+        private ROIShapeType _ShapeType;
+
+        public ROILine()
+            : this(ROIShapeType.Line)
+        {
+        }
 
         public ROILine(ROIShapeType shapeType)
         {
@@ -22,6 +27,15 @@ namespace BelveTor.Model.Common
             _ShapeType = other._ShapeType;
             Start = new XYPoint(other.Start.X, other.Start.Y);
             End = new XYPoint(other.End.X, other.End.Y);
+            Width = other.Width;
+        }
+
+        /// <summary>Takes the other line's type, ends and width.</summary>
+        public void Set(ROILine other)
+        {
+            _ShapeType = other._ShapeType;
+            Start.Set(other.Start);
+            End.Set(other.End);
             Width = other.Width;
         }
 

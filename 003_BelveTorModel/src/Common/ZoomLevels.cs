@@ -11,6 +11,7 @@ namespace BelveTor.Model.Common
     public static class ZoomLevels
     {
         private const double GRIPPER_SIZE = 10d;
+        private const double FONT_SIZE = 20d;
 
         private static readonly double[] SCALE_FACTORS =
             { 0.1, 0.2, 0.25, 0.33, 0.4, 0.5, 0.6, 0.7, 0.8, 0.9, 1.0, 1.25, 1.33, 1.5, 2.0, 3.0, 4.0 };
@@ -72,6 +73,12 @@ namespace BelveTor.Model.Common
             public double GripperSize
             {
                 get { return GRIPPER_SIZE * ImagerResolutionScaleFactor * UserAdjustedScaleFactor / _ScaleFactor; }
+            }
+
+            /// <summary>The label font size that shows as 20 on screen at this zoom.</summary>
+            public double FontSize
+            {
+                get { return FONT_SIZE * ImagerResolutionScaleFactor / _ScaleFactor; }
             }
 
             public double LineThickness

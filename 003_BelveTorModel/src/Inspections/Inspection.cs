@@ -93,6 +93,50 @@ namespace BelveTor.Model.Inspections
             get { return GetDataValue(FRAME_NUMBER) as Uint32Value; }
         }
 
+        /// <summary>The inspection's name as a result value.</summary>
+        public StringValue InspectionResultNameValue
+        {
+            get { return GetDataValue(INSPECTION_NAME) as StringValue; }
+        }
+
+        public StringValue SensorNameValue
+        {
+            get { return GetDataValue("Sensor.Info.Name") as StringValue; }
+        }
+
+        public Integer32Value InspectionNumberValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Inputs.Number") as Integer32Value; }
+        }
+
+        /// <summary>Whether the last inspection passed.</summary>
+        public BooleanValue InspectionPass
+        {
+            get { return GetDataValue("Sensor.Inspection.Results.Pass") as BooleanValue; }
+        }
+
+        public FloatValue ExecutionTimeValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Results.ExecutionTime") as FloatValue; }
+        }
+
+        /// <summary>The name the last exported image was given; null on a sensor without it.</summary>
+        public StringValue ImageExportExportFilename
+        {
+            get { return GetDataValue("Sensor.Communications.Channels.ImageExport.ExportFilename") as StringValue; }
+        }
+
+        public Uint32Value GlobalCRCValue
+        {
+            get { return GetDataValue("Sensor.Info.GlobalCRC") as Uint32Value; }
+        }
+
+        /// <summary>The last string received on the input string channel.</summary>
+        public StringValue InputStringValue
+        {
+            get { return GetDataValue("Sensor.Communications.Channels.InputString.Value") as StringValue; }
+        }
+
         public Integer32Value HistoryTotalPassedValue
         {
             get { return GetDataValue(HISTORY_TOTAL_PASSED) as Integer32Value; }

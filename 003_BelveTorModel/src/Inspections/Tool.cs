@@ -38,6 +38,14 @@ namespace BelveTor.Model.Inspections
         }
 
         /// <summary>
+        /// The tool's result values ("Sensor.Inspection.Tools.Blob.Results.Count"), in the dictionary's order.
+        /// </summary>
+        public IEnumerable<DataValue> Results
+        {
+            get { return _Values.Where(v => v.TextID.Contains(".Results.")); }
+        }
+
+        /// <summary>
         /// The tool type's number, as the sensor's tool type enumeration gives it.
         /// </summary>
         public int ToolTypeInt { get; internal set; }
@@ -50,6 +58,24 @@ namespace BelveTor.Model.Inspections
         public StringValue ToolNameValue
         {
             get { return GetDataValue("Sensor.Inspection.Tools.Base.ToolName") as StringValue; }
+        }
+
+        /// <summary>The tool's masks, when it has any.</summary>
+        public ROI2DListValue MasksDataValue
+        {
+            get { return _Values.OfType<ROI2DListValue>().FirstOrDefault(); }
+        }
+
+        /// <summary>Adds a new mask (a default rectangle) to the pending masks; false when no more fit.</summary>
+        public bool AddMask()
+        {
+            return MasksDataValue != null && MasksDataValue.AddShape(new BelveTor.Model.Common.ROIRectangle());
+        }
+
+        /// <summary>Whether the tool passed the last inspection.</summary>
+        public BooleanValue PassFailValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Tools.Base.Results.Pass") as BooleanValue; }
         }
 
         /// <summary>

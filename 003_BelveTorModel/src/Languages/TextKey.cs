@@ -81,6 +81,7 @@ namespace BelveTor.Languages
         ChangesNotAppliedContinueButton,
         CloseButton_CloseDialogBox,
         CloseWarning_DownloadingLogsFromDevice,
+        CloseWarning_PendingChangesToInspection,
         CloseWarning_UnsavedInspectionLogs,
         Close_Button,
         Common_False,

@@ -1,3 +1,6 @@
+using System.IO;
+using BelveTor.Model.Common;
+
 namespace BelveTor.Model.MemoryCore
 {
     /// <summary>
@@ -5,12 +8,19 @@ namespace BelveTor.Model.MemoryCore
     /// </summary>
     public class CapturedImageBuffer
     {
-        public CapturedImageBuffer(byte[] rawBufferBytes, int imageOffset, int imageSizeBytes)
+        public CapturedImageBuffer(byte[] rawBufferBytes, int imageOffset, int imageSizeBytes, int width, int height)
         {
             RawBufferBytes = rawBufferBytes;
             ImageOffset = imageOffset;
             ImageSizeBytes = imageSizeBytes;
+            Width = width;
+            Height = height;
         }
+
+        /// <summary>Pixels per row; the image holds one byte (grey level) per pixel.</summary>
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
 
         public byte[] RawBufferBytes { get; private set; }
 
@@ -21,14 +31,19 @@ namespace BelveTor.Model.MemoryCore
 
     /// <summary>
     /// One inspection the sensor captured and exported: its export header, then a payload of
-    /// the frame number (32-bit little-endian) followed by the captured image object.
+    /// the frame number (32-bit little-endian), the slot number, pass/fail status, teach status,
+    /// image width and image height (16-bit each), the calibration settings, and the captured
+    /// image object (one byte per pixel).
     /// </summary>
     public class CapturedInspection
     {
         private const int FRAME_NUMBER_SIZE_BYTES = sizeof(uint);
+        private static readonly int FIELDS_SIZE_BYTES = FRAME_NUMBER_SIZE_BYTES + 5 * sizeof(ushort) + new TransformSettings().RequiredStreamSizeBytes;
 
         private readonly StandardExportHeader _StandardExportHeader = new StandardExportHeader();
         private readonly ReceiveBuffer _RXBuffer;
+        private ushort _ImageWidth;
+        private ushort _ImageHeight;
 
         public CapturedInspection(int capacityBytes)
         {
@@ -55,6 +70,16 @@ namespace BelveTor.Model.MemoryCore
 
         public CapturedImageBuffer CapturedImageBuffer { get; private set; }
 
+        public ushort SlotNumber { get; private set; }
+
+        /// <summary>2 is a pass.</summary>
+        public ushort PassFailStatus { get; private set; }
+
+        /// <summary>2, 3 and 4 are teach inspections, 3 the passed teach.</summary>
+        public ushort TeachStatus { get; private set; }
+
+        public TransformSettings CalibrationSettings { get; private set; }
+
         public void Reset()
         {
             _StandardExportHeader.Reset();
@@ -62,25 +87,42 @@ namespace BelveTor.Model.MemoryCore
             FrameNumber = 0;
             ChangeSetIndex = 0;
             CapturedImageBuffer = null;
+            SlotNumber = PassFailStatus = TeachStatus = _ImageWidth = _ImageHeight = 0;
+            CalibrationSettings = null;
         }
 
         /// <summary>
-        /// Reads the frame number from the received bytes.
+        /// Reads the frame number, statuses and calibration settings from the received bytes;
+        /// those the payload is too short for stay zero (no calibration settings).
         /// </summary>
         public void Parse()
         {
             FrameNumber = _RXBuffer.BytesReceived >= FRAME_NUMBER_SIZE_BYTES ? System.BitConverter.ToUInt32(_RXBuffer.Buffer, 0) : 0;
+            if (_RXBuffer.BytesReceived < FIELDS_SIZE_BYTES)
+            {
+                return;
+            }
+            using (BinaryReader reader = new BinaryReader(new MemoryStream(_RXBuffer.Buffer, FRAME_NUMBER_SIZE_BYTES, FIELDS_SIZE_BYTES - FRAME_NUMBER_SIZE_BYTES)))
+            {
+                SlotNumber = reader.ReadUInt16();
+                PassFailStatus = reader.ReadUInt16();
+                TeachStatus = reader.ReadUInt16();
+                _ImageWidth = reader.ReadUInt16();
+                _ImageHeight = reader.ReadUInt16();
+                CalibrationSettings = new TransformSettings();
+                CalibrationSettings.FromStream(reader, CalibrationSettings.RequiredStreamSizeBytes);
+            }
         }
 
         /// <summary>
-        /// Points CapturedImageBuffer at the image object (everything after the frame number), or
-        /// clears it when the payload holds no image.
+        /// Points CapturedImageBuffer at the image object (everything after the fields Parse
+        /// reads), or clears it when the payload holds no image.
         /// </summary>
         public void UpdateCapturedImageBuffers(int imageObjectID)
         {
-            int imageSizeBytes = _RXBuffer.BytesReceived - FRAME_NUMBER_SIZE_BYTES;
+            int imageSizeBytes = _RXBuffer.BytesReceived - FIELDS_SIZE_BYTES;
             CapturedImageBuffer = imageSizeBytes > 0
-                ? new CapturedImageBuffer(_RXBuffer.Buffer, FRAME_NUMBER_SIZE_BYTES, imageSizeBytes)
+                ? new CapturedImageBuffer(_RXBuffer.Buffer, FIELDS_SIZE_BYTES, imageSizeBytes, _ImageWidth, _ImageHeight)
                 : null;
         }
     }

@@ -8,6 +8,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class ByteArrayValue : DataValue<List<byte>>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.BYTE_ARRAY; }
+        }
+
         public ByteArrayValue(string textID) : base(textID)
         {
         }

@@ -56,6 +56,37 @@ namespace BelveTor.Model.Values
             }
         }
 
+        /// <summary>
+        /// The kind of value, which picks its editor; Unknown for kinds no editor handles.
+        /// </summary>
+        public virtual BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Unknown; }
+        }
+
+        /// <summary>
+        /// The number the device dictionary gives the value's object; maps name results by it.
+        /// </summary>
+        public int NumericID { get; set; }
+
+        /// <summary>Set on a value that holds a list of results (indexed from 1 in maps).</summary>
+        public virtual bool IsList
+        {
+            get { return false; }
+        }
+
+        /// <summary>How the device dictionary describes the value.</summary>
+        public virtual BelveTor.Model.Dictionary.DictionaryObject DictionaryObject
+        {
+            get { return new BelveTor.Model.Dictionary.DictionaryObject(this, null); }
+        }
+
+        /// <summary>The text shown when the value's label has no translation: its name.</summary>
+        public string TextFallbackValue
+        {
+            get { return _TextID; }
+        }
+
         public DataValueState DataValueState
         {
             get { return _DataValueState; }
@@ -300,6 +331,11 @@ namespace BelveTor.Model.Values
         public override string PendingValueText
         {
             get { return Format(_PendingValue); }
+        }
+
+        public override bool IsList
+        {
+            get { return typeof(System.Collections.IList).IsAssignableFrom(typeof(T)); }
         }
 
         public override void SetValueFromServer(string text)

@@ -6,6 +6,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class EdgeListValue : RecordListValue<EdgeListValue.Edge_T>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.EdgeList; }
+        }
+
         public class Edge_T
         {
             public float locationInImageCoordsX, locationInImageCoordsY, angleInImageCoordsInDegree;

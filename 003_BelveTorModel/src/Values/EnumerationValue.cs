@@ -13,6 +13,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class EnumerationValue : DataValue<EnumerationEntry>, IDisposable
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Enumeration; }
+        }
+
         /// <summary>
         /// How the sensor's limits treat one entry (Mask), with a value the entry stands for,
         /// shown in ValFormat after its text.
@@ -118,6 +123,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class EnumListValue : DataValue<List<EnumerationEntry>>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.ENUM_LIST; }
+        }
+
         private readonly List<EnumerationEntry> _PossibleEntries;
 
         public EnumListValue(string textID, IEnumerable<EnumerationEntry> possibleEntries) : base(textID)

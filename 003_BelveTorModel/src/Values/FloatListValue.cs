@@ -5,6 +5,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class FloatListValue : RecordListValue<float>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.FloatList; }
+        }
+
         public FloatListValue(string textID) : base(textID)
         {
         }

@@ -9,6 +9,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class FloatPointListValue : DataValue<List<FloatPointListValue.FloatPoint>>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.FLOATPOINT_LIST; }
+        }
+
         public class FloatPoint
         {
             public float X { get; set; }

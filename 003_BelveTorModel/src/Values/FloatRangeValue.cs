@@ -15,6 +15,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class FloatRangeValue : DataValue<FloatRange>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.FLOAT_RANGE; }
+        }
+
         public FloatRangeValue(string textID) : base(textID)
         {
         }

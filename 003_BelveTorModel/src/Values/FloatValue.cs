@@ -4,6 +4,11 @@ namespace BelveTor.Model.Values
 {
     public class FloatValue : NumericValue<float>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Float; }
+        }
+
         public FloatValue(string textID) : base(textID, float.MinValue, float.MaxValue)
         {
         }

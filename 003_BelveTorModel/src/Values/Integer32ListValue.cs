@@ -9,6 +9,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class Integer32ListValue : DataValue<List<int>>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Integer32List; }
+        }
+
         public Integer32ListValue(string textID) : base(textID)
         {
         }

@@ -14,6 +14,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class Integer32RangeValue : DataValue<Integer32Range>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.INTEGER32_RANGE; }
+        }
+
         public Integer32RangeValue(string textID) : base(textID)
         {
         }

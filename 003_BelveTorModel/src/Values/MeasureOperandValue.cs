@@ -10,6 +10,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class MeasureOperandValue : DataValue<MeasureOperandObject>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.MeasureOperand; }
+        }
+
         private List<MeasureOperandObject> _PossibleEntries = new List<MeasureOperandObject>();
 
         public MeasureOperandValue(string textID) : base(textID)

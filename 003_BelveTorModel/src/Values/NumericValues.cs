@@ -5,6 +5,11 @@ namespace BelveTor.Model.Values
 {
     public class BooleanValue : DataValue<bool>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Boolean; }
+        }
+
         public BooleanValue(string textID) : base(textID)
         {
         }
@@ -22,6 +27,11 @@ namespace BelveTor.Model.Values
 
     public class Integer16Value : NumericValue<short>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Integer16; }
+        }
+
         public Integer16Value(string textID) : base(textID, short.MinValue, short.MaxValue)
         {
         }
@@ -39,6 +49,11 @@ namespace BelveTor.Model.Values
 
     public class Integer32Value : NumericValue<int>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Integer32; }
+        }
+
         public Integer32Value(string textID) : base(textID, int.MinValue, int.MaxValue)
         {
         }
@@ -56,6 +71,11 @@ namespace BelveTor.Model.Values
 
     public class Uint16Value : NumericValue<ushort>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Uint16; }
+        }
+
         public Uint16Value(string textID) : base(textID, ushort.MinValue, ushort.MaxValue)
         {
         }
@@ -73,6 +93,11 @@ namespace BelveTor.Model.Values
 
     public class Uint32Value : NumericValue<uint>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.Uint32; }
+        }
+
         public Uint32Value(string textID) : base(textID, uint.MinValue, uint.MaxValue)
         {
         }
@@ -113,6 +138,11 @@ namespace BelveTor.Model.Values
 
     public class StringValue : DataValue<string>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.String; }
+        }
+
         public StringValue(string textID) : base(textID)
         {
         }

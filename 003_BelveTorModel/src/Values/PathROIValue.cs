@@ -14,6 +14,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class PathROIValue : DataValue<ROIShape>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.PathROI; }
+        }
+
         public PathROIValue(string textID) : base(textID)
         {
             PathRules = new ROIPathRules();

@@ -10,6 +10,11 @@ namespace BelveTor.Model.Values
     /// </summary>
     public class ROI2DValue : DataValue<ROIRectangle>
     {
+        public override BelveTor.Model.Dictionary.ObjectType ObjectType
+        {
+            get { return BelveTor.Model.Dictionary.ObjectType.ROI2D; }
+        }
+
         public ROI2DValue(string textID) : base(textID)
         {
         }

@@ -9,6 +9,9 @@ namespace BelveTor.Model.Values
         public class Transrot_T
         {
             public float dx, dy, dtheta;
+
+            /// <summary>The point the rotation turns about; sent after dtheta when the sensor gives it.</summary>
+            public float rotX, rotY;
         }
 
         public TransrotValue(string textID) : base(textID)
@@ -23,7 +26,8 @@ namespace BelveTor.Model.Values
         protected override Transrot_T Parse(string text)
         {
             float[] fields = RecordListValue<Transrot_T>.ParseFields(text);
-            return new Transrot_T { dx = fields[0], dy = fields[1], dtheta = fields[2] };
+            return new Transrot_T { dx = fields[0], dy = fields[1], dtheta = fields[2],
+                rotX = fields.Length > 4 ? fields[3] : 0, rotY = fields.Length > 4 ? fields[4] : 0 };
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Shapes;
 using System.Collections.Generic;
 using System.Runtime;
 
-using BelveTor.Model.Common.ZoomLevels;
+using static BelveTor.Model.Common.ZoomLevels;
 using BelveTor.ViewModel;
 
 

@@ -2,8 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
-using BelveTor.Model.Common.ROIs;
-using BelveTor.Model.Common.ZoomLevels;
+using static BelveTor.Model.Common.ZoomLevels;
 
 namespace BelveTor.ControlLibrary.UserControls {
     /// <summary>

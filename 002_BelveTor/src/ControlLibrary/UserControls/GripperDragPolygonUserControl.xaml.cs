@@ -3,8 +3,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using BelveTor.Model.Common.ROIs;
-using BelveTor.Model.Common.ZoomLevels;
+using static BelveTor.Model.Common.ZoomLevels;
 
 namespace BelveTor.ControlLibrary.UserControls {
     /// <summary>

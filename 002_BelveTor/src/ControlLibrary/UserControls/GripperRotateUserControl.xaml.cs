@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using BelveTor.Model.Attributes;
 using BelveTor.Model.Common;
 
 namespace BelveTor.ControlLibrary.UserControls {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using BelveTor.Model.Common;
-using BelveTor.ViewModel.VM_Analysis;
 
 namespace BelveTor.ControlLibrary.UserControls
 {

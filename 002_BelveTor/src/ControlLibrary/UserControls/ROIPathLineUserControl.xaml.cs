@@ -425,7 +425,7 @@ namespace BelveTor.ControlLibrary.UserControls
                 Visual currentAsVisual = current as Visual;
                 if (currentAsVisual != null)
                 {
-                    Transform t = VisualTreeHelper.GetTransform(currentAsVisual);
+                    System.Windows.Media.Transform t = VisualTreeHelper.GetTransform(currentAsVisual);
                     if (t != null)
                     {
                         Matrix matrix = t.Value;

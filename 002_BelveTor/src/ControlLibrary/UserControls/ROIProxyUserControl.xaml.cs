@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
-using BelveTor.Common.CommonToVM;
 using BelveTor.Model.Common;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;

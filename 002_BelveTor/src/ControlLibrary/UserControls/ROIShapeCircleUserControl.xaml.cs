@@ -5,9 +5,7 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using BelveTor.Common.CommonToVM;
 using BelveTor.Model.Common;
-using BelveTor.Model.Drawings;
 using BelveTor.Model.Inspections;
 
 #endregion

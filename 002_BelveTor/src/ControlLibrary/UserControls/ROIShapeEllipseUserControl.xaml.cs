@@ -13,8 +13,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using ExceptionMessages = BelveTor.Language.Library.CommonClassesLibrary.CommonClassesLibraryExceptionMessages;
-using BelveTor.Model.EventArguments;
 
 namespace BelveTor.ControlLibrary.UserControls
 {

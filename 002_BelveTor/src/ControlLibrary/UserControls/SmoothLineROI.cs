@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelveTor.Model.Geometry.Images;
 using System.Windows;
 using BelveTor.Model.Common;
 using System.Windows.Controls;

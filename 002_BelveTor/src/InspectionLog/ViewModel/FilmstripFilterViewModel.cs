@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using Microsoft.Practices.Prism.PubSubEvents;
 using BelveTor.Common.Collections;
-using BelveTor.Common.HelperControls;
 using BelveTor.Languages;
 using BelveTor.Model;
 using BelveTor.ViewModel;

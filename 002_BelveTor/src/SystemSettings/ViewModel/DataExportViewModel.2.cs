@@ -12,7 +12,7 @@ namespace BelveTor.SystemSettings.ViewModel
     using Languages;
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.PubSubEvents;
-    using Model.Data;
+    using Common.WeakEvents;
     using Model.Dictionary;
     using Model.Layouts;
     using Model.Values;

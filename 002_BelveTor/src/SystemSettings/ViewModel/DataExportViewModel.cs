@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BelveTor.Model;
-using BelveTor.Model.Commands;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.IndustrialProtocols;

@@ -9,7 +9,7 @@ using BelveTor.ViewModel;
 using BelveTor.Model.Values;
 using BelveTor.Model.IndustrialProtocols;
 using BelveTor.Model;
-using BelveTor.Model.IndustrialProtocols.IndustrialEthernetMap;
+using static BelveTor.Model.IndustrialProtocols.IndustrialEthernetMap;
 using Microsoft.Windows.Controls;
 using System.Linq.Expressions;
 

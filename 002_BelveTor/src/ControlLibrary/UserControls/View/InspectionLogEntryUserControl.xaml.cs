@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Media;
 using BelveTor.Model.Image;
+using ImageBuffer = BelveTor.Model.MemoryCore.CapturedImageBuffer;
 
 namespace BelveTor.ControlLibrary.UserControls.View {
 	/// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
-using BelveTor.Model.Database;
 using BelveTor.Model.Dictionary;
 
 namespace BelveTor.ControlLibrary.UserControls.View

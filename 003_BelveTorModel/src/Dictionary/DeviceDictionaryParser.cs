@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
-using BelveTor.Model.Dictionary;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Values;
 
-namespace BelveTor.Model.DeviceDictionary
+namespace BelveTor.Model.Dictionary
 {
     /// <summary>
     /// Reads the device dictionary the sensor sends: one line per value, with the tab separated
     /// (escaped) fields name, type, value (empty for commands, and for a value the sensor has
-    /// none of, unless empty text is a value of its type), enumeration entries ("1=Area,2=Blob"), tool index and
-    /// tool type; a line of type "EnumerationSet" names a set of entries instead of a value. A tool index above zero puts the value into that tool of the inspection; a name
+    /// none of, unless empty text is a value of its type), enumeration entries ("1=Area,2=Blob"), tool index,
+    /// tool type and numeric object id (entries of an "Aggregate" are its members, "1=Float:Length"); a line of type "EnumerationSet" names a set of entries instead of a value. A tool index above zero puts the value into that tool of the inspection; a name
     /// holding ".Arguments." is an argument of the command named by the part before it.
     /// </summary>
     public class DeviceDictionaryParser
@@ -22,7 +22,7 @@ namespace BelveTor.Model.DeviceDictionary
 
         private readonly List<DataValue> _Values = new List<DataValue>();
         private readonly Inspection _Inspection = new Inspection();
-        private BelveTor.Model.Dictionary.DeviceDictionary _Dictionary;
+        private DeviceDictionary _Dictionary;
 
         public List<DataValue> Values
         {
@@ -37,7 +37,7 @@ namespace BelveTor.Model.DeviceDictionary
         /// <summary>
         /// The dictionary's text and its named enumeration sets (lines of type "EnumerationSet").
         /// </summary>
-        public BelveTor.Model.Dictionary.DeviceDictionary Dictionary
+        public DeviceDictionary Dictionary
         {
             get { return _Dictionary; }
         }
@@ -45,6 +45,23 @@ namespace BelveTor.Model.DeviceDictionary
         public static DeviceDictionaryParser Parse(string dictionaryText)
         {
             DeviceDictionaryParser parser = new DeviceDictionaryParser();
+            parser.ParseDictionary(dictionaryText);
+            return parser;
+        }
+
+        /// <summary>
+        /// Reads the dictionary text as the given number of UTF-8 bytes.
+        /// </summary>
+        public DeviceDictionary ParseDictionary(BinaryReader reader, int length)
+        {
+            return ParseDictionary(System.Text.Encoding.UTF8.GetString(reader.ReadBytes(length)));
+        }
+
+        /// <summary>
+        /// Fills this parser's values, inspection and dictionary from the text; returns the dictionary.
+        /// </summary>
+        public DeviceDictionary ParseDictionary(string dictionaryText)
+        {
             List<KeyValuePair<string, DataValue>> arguments = new List<KeyValuePair<string, DataValue>>();
             Dictionary<uint, List<DataValue>> toolValues = new Dictionary<uint, List<DataValue>>();
             Dictionary<uint, string> toolTypes = new Dictionary<uint, string>();
@@ -71,6 +88,7 @@ namespace BelveTor.Model.DeviceDictionary
                     value.IsResultOmitted = true;
                 }
 
+                value.NumericID = fields.Length > 6 && fields[6].Length > 0 ? int.Parse(fields[6], CultureInfo.InvariantCulture) : 0;
                 uint toolIndex = fields.Length > 4 && fields[4].Length > 0 ? uint.Parse(fields[4], CultureInfo.InvariantCulture) : 0;
                 int argumentsAt = textID.IndexOf(".Arguments.", StringComparison.Ordinal);
                 if (argumentsAt > 0)
@@ -88,11 +106,11 @@ namespace BelveTor.Model.DeviceDictionary
                 }
                 else
                 {
-                    parser._Values.Add(value);
+                    _Values.Add(value);
                 }
             }
 
-            List<DataValue> allValues = parser._Values.Concat(toolValues.Values.SelectMany(v => v)).ToList();
+            List<DataValue> allValues = _Values.Concat(toolValues.Values.SelectMany(v => v)).ToList();
             foreach (KeyValuePair<string, DataValue> argument in arguments)
             {
                 CommandValue command = allValues.OfType<CommandValue>().FirstOrDefault(c => c.TextID == argument.Key);
@@ -108,11 +126,11 @@ namespace BelveTor.Model.DeviceDictionary
                 Tool tool = new Tool(toolIndex, toolTypes[toolIndex], toolValues[toolIndex]);
                 EnumerationEntry toolType = toolTypeValue == null ? null : toolTypeValue.PossibleEntries.FirstOrDefault(e => e.TextID == tool.ToolTypeString);
                 tool.ToolTypeInt = toolType == null ? 0 : toolType.NumericID;
-                parser._Inspection.Tools.Add(tool);
+                _Inspection.Tools.Add(tool);
             }
-            parser._Inspection.SetValues(parser._Values);
-            parser._Dictionary = new BelveTor.Model.Dictionary.DeviceDictionary(dictionaryText, enumerationSets);
-            return parser;
+            _Inspection.SetValues(_Values);
+            _Dictionary = new DeviceDictionary(dictionaryText, enumerationSets);
+            return _Dictionary;
         }
 
         private static DataValue CreateValue(string textID, string typeName, string entriesText)
@@ -132,6 +150,7 @@ namespace BelveTor.Model.DeviceDictionary
                 case "Command": return new CommandValue(textID);
                 case "Enumeration": return new EnumerationValue(textID, ParseEntries(entriesText));
                 case "EnumList": return new EnumListValue(textID, ParseEntries(entriesText));
+                case "Float": return new FloatValue(textID);
                 case "FloatRange": return new FloatRangeValue(textID);
                 case "Integer32Range": return new Integer32RangeValue(textID);
                 case "Transrot": return new TransrotValue(textID);
@@ -140,6 +159,7 @@ namespace BelveTor.Model.DeviceDictionary
                 case "MatchPointList": return new MatchPointListValue(textID);
                 case "FloatList": return new FloatListValue(textID);
                 case "AreaResult": return new AreaResultValue(textID);
+                case "Aggregate": return new AggregateDataValue(textID, new TypeDefs(ParseEntries(entriesText)));
                 default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
             }
         }
@@ -150,7 +170,7 @@ namespace BelveTor.Model.DeviceDictionary
         private static bool IsRecordList(DataValue value)
         {
             return value is FloatListValue || value is EdgeListValue || value is ObjectListValue ||
-                   value is MatchPointListValue || value is AreaResultValue;
+                   value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue;
         }
 
         private static IEnumerable<EnumerationEntry> ParseEntries(string entriesText)
