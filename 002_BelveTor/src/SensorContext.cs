@@ -32,6 +32,14 @@ namespace BelveTor
             get { return InspectionNotifier as ISensorController; }
         }
 
+        /// <summary>
+        /// The session behind the context, when the notifier is one; null otherwise.
+        /// </summary>
+        public SessionService SensorSessionService
+        {
+            get { return InspectionNotifier as SessionService; }
+        }
+
         public bool IsLocked { get { return SensorController == null; } }
         public bool IsWritable { get { return SensorController != null; } }
     }

@@ -75,5 +75,20 @@ namespace BelveTor.Model
         /// Modbus/TCP can be told to answer unit ID 0.
         /// </summary>
         public bool SupportsFeatureModbusUnitID0 { get; set; }
+
+        /// <summary>
+        /// The match tool reports when it found more matches than its result list holds.
+        /// </summary>
+        public bool SupportsMatchResultBufferFull { get; set; }
+
+        /// <summary>
+        /// The blob tool reports each blob's bounding box.
+        /// </summary>
+        public bool SupportsFeatureBlobBoundingBoxPositions { get; set; }
+
+        /// <summary>
+        /// Each tool can be set to count, or not, towards the inspection's pass or fail.
+        /// </summary>
+        public bool SupportsIndividualToolContributeToInspectionPassFail { get; set; }
     }
 }

@@ -40,9 +40,9 @@ namespace BelveTor.Services
         /// </summary>
         public LayoutDictionary LayoutDictionary { get; internal set; }
 
-        public IEnumerable<DataValue> DataValueSet
+        public DataValueSet DataValueSet
         {
-            get { return _Values; }
+            get { return new DataValueSet(_Values); }
         }
 
         /// <summary>

@@ -74,5 +74,10 @@ namespace BelveTor.Services
         {
             get { return Enabled; }
         }
+
+        public static bool ModifyInspections
+        {
+            get { return Enabled; }
+        }
     }
 }

@@ -151,7 +151,7 @@ Sensor.Inspection.Inputs.Number|Integer32|1|
 Sensor.Inspection.CRC|Uint32|0|
 Sensor.Inspection.Inputs.Locked|Boolean|0|
 Sensor.Inspection.Results.Status|Enumeration|0|0=Idle,1=Pass,2=Fail
-Sensor.Inspection.Results.FrameNumber|Uint32|0|
+Sensor.Inspection.Results.FrameNumber|Integer32|0|
 Sensor.Inspection.Results.AutoExposing|Boolean|0|
 Sensor.Inspection.Results.Pass|Boolean|0|
 Sensor.Inspection.Results.ExecutionTime|Float|0|

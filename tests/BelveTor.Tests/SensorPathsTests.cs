@@ -13,8 +13,10 @@ namespace BelveTor.Tests
         [Fact]
         public void Initialize_GivesVEFamiliesTheirFoldersAndiVuFamiliesTheirImageFolder()
         {
-            SensorFamily ve = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_VE, "PathsVE");
-            SensorFamily ivu = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_IVU, "PathsiVu");
+            // Families new to the user settings file, so no folder saved by an earlier run is read.
+            string run = System.Guid.NewGuid().ToString("N");
+            SensorFamily ve = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_VE, "PathsVE" + run);
+            SensorFamily ivu = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_IVU, "PathsiVu" + run);
 
             // No earlier version to carry over (Mono has no GetPreviousVersion).
             var settings = (ApplicationSettingsBase)typeof(SensorPaths).Assembly.GetType("BelveTor.Properties.Settings").GetProperty("Default").GetValue(null);
@@ -22,9 +24,9 @@ namespace BelveTor.Tests
 
             SensorPaths.Initialize(new[] { ve, ivu });
 
-            Assert.EndsWith(Path.Combine("VE", "PathsVE", "Inspections"), ve.GetPath(SensorPaths.Inspections));
-            Assert.EndsWith(Path.Combine("VE", "PathsVE", "SystemLogs"), ve.GetPath(SensorPaths.SystemLogs));
-            Assert.EndsWith(Path.Combine("iVu", "PathsiVu"), ivu.GetPath(SensorPaths.Images));
+            Assert.EndsWith(Path.Combine("VE", "PathsVE" + run, "Inspections"), ve.GetPath(SensorPaths.Inspections));
+            Assert.EndsWith(Path.Combine("VE", "PathsVE" + run, "SystemLogs"), ve.GetPath(SensorPaths.SystemLogs));
+            Assert.EndsWith(Path.Combine("iVu", "PathsiVu" + run), ivu.GetPath(SensorPaths.Images));
         }
     }
 }

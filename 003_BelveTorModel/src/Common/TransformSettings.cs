@@ -12,6 +12,9 @@ namespace BelveTor.Model.Common
         RWC,
         ScaledUnits,
         None = Disabled,
+        PixelMode = Disabled,
+        ScaledMode = ScaledUnits,
+        CalibratedMode = RWC,
     }
 
     public enum UnitsType
@@ -107,6 +110,11 @@ namespace BelveTor.Model.Common
             set { _ScaledModeMultiplier = value; FirePropertyChanged("ScaledModeMultiplier"); }
         }
 
+        /// <summary>
+        /// The calibration slot the settings were taken from; 0 when none was set.
+        /// </summary>
+        public uint CalibrationID { get; set; }
+
         public void CopyFrom(TransformSettings other)
         {
             TransformMode = other.TransformMode;
@@ -115,6 +123,7 @@ namespace BelveTor.Model.Common
             ScaledModeValuePixels = other.ScaledModeValuePixels;
             ScaledModeValueUser = other.ScaledModeValueUser;
             ScaledModeMultiplier = other.ScaledModeMultiplier;
+            CalibrationID = other.CalibrationID;
         }
 
         /// <summary>

@@ -159,6 +159,9 @@ namespace BelveTor.Model.Dictionary
                 case "MatchPointList": return new MatchPointListValue(textID);
                 case "FloatList": return new FloatListValue(textID);
                 case "AreaResult": return new AreaResultValue(textID);
+                case "AnchorPoint": return new AnchorPointValue(textID);
+                case "MeasureResult": return new MeasureResultValue(textID);
+                case "BCRResultArray": return new BCRResultArrayValue(textID);
                 case "Aggregate": return new AggregateDataValue(textID, new TypeDefs(ParseEntries(entriesText)));
                 default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
             }

@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Windows.Media;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
 
@@ -21,6 +23,7 @@ namespace BelveTor.Model.Inspections
         public const string FRAME_NUMBER = "Sensor.Inspection.Results.FrameNumber";
         public const string AUTO_EXPOSING = "Sensor.Inspection.Results.AutoExposing";
         public const string RESULTS_CALIBRATION = "Sensor.Inspection.Results.Calibration";
+        public const string INPUTS_CALIBRATION = "Sensor.Inspection.Inputs.Calibration";
         public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
         public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
         public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
@@ -88,9 +91,65 @@ namespace BelveTor.Model.Inspections
             get { return InspectionStatusValue; }
         }
 
-        public Uint32Value FrameNumberValue
+        public Integer32Value FrameNumberValue
         {
-            get { return GetDataValue(FRAME_NUMBER) as Uint32Value; }
+            get { return GetDataValue(FRAME_NUMBER) as Integer32Value; }
+        }
+
+        /// <summary>The inspection's checksum; null on a sensor without it.</summary>
+        public Uint32Value InspectionCRCValue
+        {
+            get { return GetDataValue("Sensor.Inspection.CRC") as Uint32Value; }
+        }
+
+        /// <summary>The inspection's checksum; 0 when the sensor sent none.</summary>
+        public uint CRC
+        {
+            get { return InspectionCRCValue == null ? 0 : InspectionCRCValue.ActualValue; }
+        }
+
+        /// <summary>The inspection's number on the sensor; 0 when the sensor sent none.</summary>
+        public ushort InspectionNumber
+        {
+            get { return InspectionNumberValue == null ? (ushort)0 : (ushort)InspectionNumberValue.ActualValue; }
+        }
+
+        public StringValue IpAddressValue
+        {
+            get { return GetDataValue("Sensor.Communications.Ethernet.IPAddress") as StringValue; }
+        }
+
+        public StringValue FirmwareVersionValue
+        {
+            get { return GetDataValue("Sensor.Info.FirmwareVersion") as StringValue; }
+        }
+
+        public Integer32Value HourCountValue
+        {
+            get { return GetDataValue("Sensor.Info.HourCount") as Integer32Value; }
+        }
+
+        public Integer32Value BootNumberValue
+        {
+            get { return GetDataValue("Sensor.Info.BootCount") as Integer32Value; }
+        }
+
+        /// <summary>When the last inspected image was taken; null on a sensor without it.</summary>
+        public TimeStampValue CaptureTimeValue
+        {
+            get { return GetDataValue("Sensor.Inspection.Results.CaptureTime") as TimeStampValue; }
+        }
+
+        /// <summary>
+        /// Raised to pick out part of a tool's pixel annotation on the image.
+        /// </summary>
+        public event EventHandler<SinglePixelAnnotationEventArgs> SinglePixelAnnotationUpdated;
+
+        public void UpdateSinglePixelAnnotationImage(Tool tool, int start, int count, Brush brush, int width)
+        {
+            var handler = SinglePixelAnnotationUpdated;
+            if (handler != null)
+                handler(this, new SinglePixelAnnotationEventArgs(tool, start, count, brush, width));
         }
 
         /// <summary>The inspection's name as a result value.</summary>
@@ -158,16 +217,27 @@ namespace BelveTor.Model.Inspections
         /// </summary>
         public TransformSettings TransforSettingsForResults
         {
-            get
+            get { return ReadTransformSettings(RESULTS_CALIBRATION); }
+        }
+
+        /// <summary>
+        /// The calibration the inspection's inputs are set in; uncalibrated (pixels) when the
+        /// sensor sent none.
+        /// </summary>
+        public TransformSettings TransformSettingsForInputs
+        {
+            get { return ReadTransformSettings(INPUTS_CALIBRATION); }
+        }
+
+        private TransformSettings ReadTransformSettings(string textID)
+        {
+            TransformSettings settings = new TransformSettings();
+            ByteArrayValue value = GetDataValue(textID) as ByteArrayValue;
+            if (value != null && value.ActualValue != null && value.ActualValue.Count == settings.RequiredStreamSizeBytes)
             {
-                TransformSettings settings = new TransformSettings();
-                ByteArrayValue value = GetDataValue(RESULTS_CALIBRATION) as ByteArrayValue;
-                if (value != null && value.ActualValue != null && value.ActualValue.Count == settings.RequiredStreamSizeBytes)
-                {
-                    settings.FromStream(new BinaryReader(new MemoryStream(value.ActualValue.ToArray())), value.ActualValue.Count);
-                }
-                return settings;
+                settings.FromStream(new BinaryReader(new MemoryStream(value.ActualValue.ToArray())), value.ActualValue.Count);
             }
+            return settings;
         }
 
         private void FirePropertyChanged(string propertyName)

@@ -32,9 +32,34 @@ namespace BelveTor.Model.Inspections
             get { return _ToolTypeString; }
         }
 
+        /// <summary>
+        /// A tool of a kind the sensor names but gives no type of its own ("Unspecified").
+        /// </summary>
+        public bool IsUnspecifiedTool
+        {
+            get { return _ToolTypeString == "Unspecified"; }
+        }
+
         public IEnumerable<DataValue> Values
         {
             get { return _Values; }
+        }
+
+        /// <summary>
+        /// The tool's input values ("Sensor.Inspection.Tools.Blob.Inputs.Threshold"), in the dictionary's order.
+        /// </summary>
+        public IEnumerable<DataValue> Inputs
+        {
+            get { return _Values.Where(v => v.TextID.Contains(".Inputs.")); }
+        }
+
+        /// <summary>
+        /// Whether the tool may be moved in the inspection: every tool but the camera, which
+        /// always runs first.
+        /// </summary>
+        public bool CanMove
+        {
+            get { return _ToolTypeString != "Camera"; }
         }
 
         /// <summary>

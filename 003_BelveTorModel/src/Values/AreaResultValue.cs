@@ -2,7 +2,9 @@ namespace BelveTor.Model.Values
 {
     /// <summary>
     /// The blobs a tool found, each "area,perimeter,compactness,major axis length,minor axis
-    /// length,eccentricity,smallest radius,largest radius,major axis angle".
+    /// length,eccentricity,smallest radius,largest radius,major axis angle", then, when the sensor
+    /// sends them, "streak start,streak count": where the blob's run lies in the tool's
+    /// annotation pixels.
     /// </summary>
     public class AreaResultValue : RecordListValue<AreaResultValue.AreaBlob_T>
     {
@@ -13,6 +15,13 @@ namespace BelveTor.Model.Values
         {
             public float PixelArea, Perimeter, Compactness, MajorAxisLength, MinorAxisLength, Eccentricity,
                 RadiusRangeLower, RadiusRangeUpper, MajorAxisAngle;
+
+            public float StreakStartIndex, StreakCount;
+
+            /// <summary>True when the sensor sent more than the shape figures and the streak.</summary>
+            public bool HasStatistics;
+
+            public BelveTor.Model.Common.TransformSettings transformSettings;
         }
 
         public AreaResultValue(string textID) : base(textID)
@@ -24,7 +33,7 @@ namespace BelveTor.Model.Values
             return new[]
             {
                 record.PixelArea, record.Perimeter, record.Compactness, record.MajorAxisLength, record.MinorAxisLength,
-                record.Eccentricity, record.RadiusRangeLower, record.RadiusRangeUpper, record.MajorAxisAngle,
+                record.Eccentricity, record.RadiusRangeLower, record.RadiusRangeUpper, record.MajorAxisAngle, record.StreakStartIndex, record.StreakCount,
             };
         }
 
@@ -34,7 +43,8 @@ namespace BelveTor.Model.Values
             {
                 PixelArea = fields[0], Perimeter = fields[1], Compactness = fields[2], MajorAxisLength = fields[3],
                 MinorAxisLength = fields[4], Eccentricity = fields[5], RadiusRangeLower = fields[6],
-                RadiusRangeUpper = fields[7], MajorAxisAngle = fields[8],
+                RadiusRangeUpper = fields[7], MajorAxisAngle = fields[8], HasStatistics = fields.Length > 11,
+                StreakStartIndex = fields.Length > 10 ? fields[9] : 0, StreakCount = fields.Length > 10 ? fields[10] : 0,
             };
         }
     }

@@ -92,6 +92,30 @@ namespace BelveTor.Model.Values
             get { return _DataValueState; }
         }
 
+        /// <summary>
+        /// True once the sensor has sent the value.
+        /// </summary>
+        public bool IsDataValid
+        {
+            get { return _DataValueState == DataValueState.ServerProvidedValue; }
+        }
+
+        /// <summary>
+        /// True when the value is shown: the sensor sent it and its tool is switched on.
+        /// </summary>
+        public bool Visible
+        {
+            get { return !_IsResultOmitted && !_IsResultDisabled; }
+        }
+
+        /// <summary>
+        /// Drops every handler listening to the value, for a screen that is closed.
+        /// </summary>
+        public void Dispose()
+        {
+            PropertyChanged = null;
+        }
+
         public bool IsRequestPending
         {
             get { return _IsRequestPending; }

@@ -102,6 +102,14 @@ namespace BelveTor.Model.Values
         {
         }
 
+        /// <summary>
+        /// The value as hexadecimal, for checksums: 0x followed by at least four digits.
+        /// </summary>
+        public string FormattedValue
+        {
+            get { return string.Format("0x{0:X4}", ActualValue); }
+        }
+
         protected override string Format(uint value)
         {
             return value.ToString(CultureInfo.InvariantCulture);

@@ -2,7 +2,8 @@ namespace BelveTor.Model.Values
 {
     /// <summary>
     /// The objects a tool found along its path, each "width,polarity": width in image pixels,
-    /// polarity 1 for a bright object.
+    /// polarity 1 for a bright object; then "pathX", the object's centre along the tool's path,
+    /// when the sensor sends it.
     /// </summary>
     public class ObjectListValue : RecordListValue<ObjectListValue.Object_T>
     {
@@ -10,6 +11,7 @@ namespace BelveTor.Model.Values
         {
             public float widthInImageCoordinate;
             public uint polarity;
+            public float pathX;
         }
 
         public ObjectListValue(string textID) : base(textID)
@@ -18,12 +20,12 @@ namespace BelveTor.Model.Values
 
         protected override float[] ToFields(Object_T record)
         {
-            return new[] { record.widthInImageCoordinate, record.polarity };
+            return new[] { record.widthInImageCoordinate, record.polarity, record.pathX };
         }
 
         protected override Object_T FromFields(float[] fields)
         {
-            return new Object_T { widthInImageCoordinate = fields[0], polarity = (uint)fields[1] };
+            return new Object_T { widthInImageCoordinate = fields[0], polarity = (uint)fields[1], pathX = fields.Length > 2 ? fields[2] : 0 };
         }
     }
 }

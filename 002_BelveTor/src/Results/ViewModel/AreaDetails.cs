@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -43,6 +44,12 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _IsExpanded; }
             set { Set(() => IsExpanded, ref _IsExpanded, value); }
+        }
+    
+        private readonly ObservableCollection<AreaBlob> _AreaResults = new ObservableCollection<AreaBlob>();
+        public ObservableCollection<AreaBlob> AreaResults
+        {
+            get { return _AreaResults; }
         }
     }
 }

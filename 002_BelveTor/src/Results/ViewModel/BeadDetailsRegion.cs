@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -36,6 +37,12 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _IsExpanded; }
             set { Set(() => IsExpanded, ref _IsExpanded, value); }
+        }
+    
+        private readonly ObservableCollection<BeadLength> _Lengths = new ObservableCollection<BeadLength>();
+        public ObservableCollection<BeadLength> Lengths
+        {
+            get { return _Lengths; }
         }
     }
 }

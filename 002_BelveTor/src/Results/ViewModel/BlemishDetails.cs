@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -48,6 +49,32 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _SelectedBlemishEdge; }
             set { PreviousSelectedItem = _SelectedBlemishEdge; Set(() => SelectedBlemishEdge, ref _SelectedBlemishEdge, value); }
+        }
+    
+        private readonly ObservableCollection<BlemishEdge> _BlemishBlobs = new ObservableCollection<BlemishEdge>();
+        public ObservableCollection<BlemishEdge> BlemishBlobs
+        {
+            get { return _BlemishBlobs; }
+        }
+
+        /// <summary>
+        /// The blemish edges, the same rows as BlemishBlobs.
+        /// </summary>
+        public ObservableCollection<BlemishEdge> EdgeLengths
+        {
+            get { return _BlemishBlobs; }
+        }
+
+        /// <summary>
+        /// Where edge index starts in the tool's annotation pixels, the edges lying one after
+        /// another: the lengths of the edges before it added up.
+        /// </summary>
+        public int GetEdgeStartPoint(int index)
+        {
+            int start = 0;
+            for (int i = 0; i < index; i++)
+                start += _BlemishBlobs[i].LengthRaw;
+            return start;
         }
     }
 }

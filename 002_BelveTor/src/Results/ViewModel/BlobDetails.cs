@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -90,6 +91,18 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _SelectedBlob; }
             set { PreviousSelectedItem = _SelectedBlob; Set(() => SelectedBlob, ref _SelectedBlob, value); }
+        }
+    
+        private readonly ObservableCollection<AreaBlob> _AreaBlobs = new ObservableCollection<AreaBlob>();
+        public ObservableCollection<AreaBlob> AreaBlobs
+        {
+            get { return _AreaBlobs; }
+        }
+
+        private readonly ObservableCollection<AreaBlob> _RangeBlobs = new ObservableCollection<AreaBlob>();
+        public ObservableCollection<AreaBlob> RangeBlobs
+        {
+            get { return _RangeBlobs; }
         }
     }
 }

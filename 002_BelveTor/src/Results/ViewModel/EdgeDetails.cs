@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -27,6 +28,24 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _SelectedEdge; }
             set { Set(() => SelectedEdge, ref _SelectedEdge, value); }
+        }
+    
+        private readonly ObservableCollection<EdgeResult> _TotalEdgeResults = new ObservableCollection<EdgeResult>();
+        public ObservableCollection<EdgeResult> TotalEdgeResults
+        {
+            get { return _TotalEdgeResults; }
+        }
+
+        private readonly ObservableCollection<EdgeResult> _BrightEdgeResults = new ObservableCollection<EdgeResult>();
+        public ObservableCollection<EdgeResult> BrightEdgeResults
+        {
+            get { return _BrightEdgeResults; }
+        }
+
+        private readonly ObservableCollection<EdgeResult> _DarkEdgeResults = new ObservableCollection<EdgeResult>();
+        public ObservableCollection<EdgeResult> DarkEdgeResults
+        {
+            get { return _DarkEdgeResults; }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Values;
@@ -69,6 +70,12 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _SelectedMatchItem; }
             set { Set(() => SelectedMatchItem, ref _SelectedMatchItem, value); }
+        }
+    
+        private readonly ObservableCollection<PercentageMatch> _PercentageMatches = new ObservableCollection<PercentageMatch>();
+        public ObservableCollection<PercentageMatch> PercentageMatches
+        {
+            get { return _PercentageMatches; }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Inspections;
@@ -38,6 +39,24 @@ namespace BelveTor.Results.ViewModel
         {
             get { return _SelectedObjectWidth; }
             set { Set(() => SelectedObjectWidth, ref _SelectedObjectWidth, value); }
+        }
+    
+        private readonly ObservableCollection<ObjectResult> _TotalWidths = new ObservableCollection<ObjectResult>();
+        public ObservableCollection<ObjectResult> TotalWidths
+        {
+            get { return _TotalWidths; }
+        }
+
+        private readonly ObservableCollection<ObjectResult> _BrightWidths = new ObservableCollection<ObjectResult>();
+        public ObservableCollection<ObjectResult> BrightWidths
+        {
+            get { return _BrightWidths; }
+        }
+
+        private readonly ObservableCollection<ObjectResult> _DarkWidths = new ObservableCollection<ObjectResult>();
+        public ObservableCollection<ObjectResult> DarkWidths
+        {
+            get { return _DarkWidths; }
         }
     }
 }
