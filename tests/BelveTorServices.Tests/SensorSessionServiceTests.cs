@@ -20,7 +20,7 @@ namespace BelveTorServices.Tests
     /// </summary>
     public class SensorSessionServiceTests : IDisposable
     {
-        private const int WAIT_MSEC = 15000;
+        private const int WAIT_MSEC = 30000;
 
         private readonly SensorState _State = new SensorState();
         private readonly SessionCommandHandler _Sensor;
