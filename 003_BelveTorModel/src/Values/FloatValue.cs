@@ -17,10 +17,5 @@ namespace BelveTor.Model.Values
         {
             return value.ToString("R", CultureInfo.InvariantCulture);
         }
-
-        protected override float Parse(string text)
-        {
-            return float.Parse(text, CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace BelveTor.Model.Values
 {
@@ -6,7 +7,7 @@ namespace BelveTor.Model.Values
     /// A number with the range the sensor accepts for it; the whole range of its type until the
     /// dictionary narrows it.
     /// </summary>
-    public abstract class NumericValue<T> : DataValue<T> where T : struct, IComparable<T>
+    public abstract class NumericValue<T> : DataValue<T> where T : struct, IComparable<T>, IConvertible
     {
         protected NumericValue(string textID, T minValue, T maxValue) : base(textID)
         {
@@ -18,6 +19,16 @@ namespace BelveTor.Model.Values
         public bool WithinLimits(T value)
         {
             return value.CompareTo(Limits.MinValue) >= 0 && value.CompareTo(Limits.MaxValue) <= 0;
+        }
+
+        protected override string Format(T value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        protected override T Parse(string text)
+        {
+            return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
         }
     }
 }

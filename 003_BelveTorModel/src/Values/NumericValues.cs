@@ -35,16 +35,6 @@ namespace BelveTor.Model.Values
         public Integer16Value(string textID) : base(textID, short.MinValue, short.MaxValue)
         {
         }
-
-        protected override string Format(short value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        protected override short Parse(string text)
-        {
-            return short.Parse(text, CultureInfo.InvariantCulture);
-        }
     }
 
     public class Integer32Value : NumericValue<int>
@@ -57,16 +47,6 @@ namespace BelveTor.Model.Values
         public Integer32Value(string textID) : base(textID, int.MinValue, int.MaxValue)
         {
         }
-
-        protected override string Format(int value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        protected override int Parse(string text)
-        {
-            return int.Parse(text, CultureInfo.InvariantCulture);
-        }
     }
 
     public class Uint16Value : NumericValue<ushort>
@@ -78,16 +58,6 @@ namespace BelveTor.Model.Values
 
         public Uint16Value(string textID) : base(textID, ushort.MinValue, ushort.MaxValue)
         {
-        }
-
-        protected override string Format(ushort value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        protected override ushort Parse(string text)
-        {
-            return ushort.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 
@@ -108,16 +78,6 @@ namespace BelveTor.Model.Values
         public string FormattedValue
         {
             get { return string.Format("0x{0:X4}", ActualValue); }
-        }
-
-        protected override string Format(uint value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        protected override uint Parse(string text)
-        {
-            return uint.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 

@@ -7,7 +7,7 @@ namespace BelveTor.ViewModel.Parameters
     /// <summary>
     /// A number setting: values outside its limits are ignored.
     /// </summary>
-    public abstract class NumericValueViewModel<T> : ValueViewModel<T> where T : struct, IComparable<T>
+    public abstract class NumericValueViewModel<T> : ValueViewModel<T> where T : struct, IComparable<T>, IConvertible
     {
         private readonly NumericValue<T> _numericValue;
 
