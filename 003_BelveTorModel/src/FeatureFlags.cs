@@ -90,5 +90,11 @@ namespace BelveTor.Model
         /// Each tool can be set to count, or not, towards the inspection's pass or fail.
         /// </summary>
         public bool SupportsIndividualToolContributeToInspectionPassFail { get; set; }
+
+        /// <summary>
+        /// The measure tool takes its operands as references to other tools' results
+        /// (GenericReferenceValue) rather than as measure operand values.
+        /// </summary>
+        public bool SupportsMeasureTool_2 { get; set; }
     }
 }

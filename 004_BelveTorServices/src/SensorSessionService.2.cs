@@ -157,6 +157,22 @@ namespace BelveTor.Services
             }
         }
 
+        /// <summary>
+        /// Starts the barcode tool's learning of the codes in view, as StartAutoExposure does for
+        /// the camera.
+        /// </summary>
+        public void BarcodeAutoLearn(uint ToolIndex)
+        {
+            if (_Sensor == null)
+            {
+                throw new Exception("Attempt to BarcodeAutoLearn when not up and running");
+            }
+            Tool tool = _Sensor.Inspection.Tools.FirstOrDefault(t => t.InstanceIndex == ToolIndex);
+            CommandValue command = tool == null ? null : tool.GetCommandValue("Sensor.Inspection.Tools.Barcode.Operations.StartAutoLearn");
+            if (command != null && !command.IsRequestPending)
+                command.ExecuteCommandOnServer(FrameLockType.NoFrameLock);
+        }
+
         public void AbortAutoExposure(uint ToolIndex)
         {
             if (_Sensor == null)

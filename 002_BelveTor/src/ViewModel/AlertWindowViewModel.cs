@@ -138,10 +138,10 @@ namespace BelveTor.ViewModel
         /// Wait dialogs get no buttons and no X button, so the user cannot dismiss them; any other
         /// dialog starts with one close button that returns null.
         /// </summary>
-        public AlertWindowViewModel(bool IsWaitDialog = false)
+        public AlertWindowViewModel(bool showIndicator = false)
         {
             _buttons = new Dictionary<TextKey, object>();
-            if (IsWaitDialog)
+            if (showIndicator)
             {
                 ShowXCloseButton = false;
             }

@@ -8,7 +8,6 @@ using BelveTor.Model.Inspections;
 using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
 using BelveTor.ViewModel.Parameters;
-using BelveTor.ViewModel.ToolEditor;
 
 namespace BelveTor.ViewModel
 {

@@ -12,7 +12,7 @@ namespace BelveTor.Model.Dictionary
     /// Reads the device dictionary the sensor sends: one line per value, with the tab separated
     /// (escaped) fields name, type, value (empty for commands, and for a value the sensor has
     /// none of, unless empty text is a value of its type), enumeration entries ("1=Area,2=Blob"), tool index,
-    /// tool type and numeric object id (entries of an "Aggregate" are its members, "1=Float:Length"); a line of type "EnumerationSet" names a set of entries instead of a value. A tool index above zero puts the value into that tool of the inspection; a name
+    /// tool type, numeric object id and, for a tool's value, the tool's lifetime id (entries of an "Aggregate" are its members, "1=Float:Length"); a line of type "EnumerationSet" names a set of entries instead of a value. A tool index above zero puts the value into that tool of the inspection; a name
     /// holding ".Arguments." is an argument of the command named by the part before it.
     /// </summary>
     public class DeviceDictionaryParser
@@ -65,6 +65,7 @@ namespace BelveTor.Model.Dictionary
             List<KeyValuePair<string, DataValue>> arguments = new List<KeyValuePair<string, DataValue>>();
             Dictionary<uint, List<DataValue>> toolValues = new Dictionary<uint, List<DataValue>>();
             Dictionary<uint, string> toolTypes = new Dictionary<uint, string>();
+            Dictionary<uint, ushort> toolLifeTimeIDs = new Dictionary<uint, ushort>();
             Dictionary<string, EnumerationSet> enumerationSets = new Dictionary<string, EnumerationSet>();
 
             foreach (string line in dictionaryText.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
@@ -101,6 +102,7 @@ namespace BelveTor.Model.Dictionary
                     {
                         toolValues[toolIndex] = new List<DataValue>();
                         toolTypes[toolIndex] = fields.Length > 5 ? fields[5] : "";
+                        toolLifeTimeIDs[toolIndex] = fields.Length > 7 && fields[7].Length > 0 ? ushort.Parse(fields[7], CultureInfo.InvariantCulture) : (ushort)toolIndex;
                     }
                     toolValues[toolIndex].Add(value);
                 }
@@ -126,6 +128,7 @@ namespace BelveTor.Model.Dictionary
                 Tool tool = new Tool(toolIndex, toolTypes[toolIndex], toolValues[toolIndex]);
                 EnumerationEntry toolType = toolTypeValue == null ? null : toolTypeValue.PossibleEntries.FirstOrDefault(e => e.TextID == tool.ToolTypeString);
                 tool.ToolTypeInt = toolType == null ? 0 : toolType.NumericID;
+                tool.InstanceLifeTimeID = toolLifeTimeIDs[toolIndex];
                 _Inspection.Tools.Add(tool);
             }
             _Inspection.SetValues(_Values);
@@ -162,6 +165,8 @@ namespace BelveTor.Model.Dictionary
                 case "AnchorPoint": return new AnchorPointValue(textID);
                 case "MeasureResult": return new MeasureResultValue(textID);
                 case "BCRResultArray": return new BCRResultArrayValue(textID);
+                case "GenericReference": return new GenericReferenceValue(textID);
+                case "GenericReferenceList": return new GenericReferenceListValue(textID);
                 case "Aggregate": return new AggregateDataValue(textID, new TypeDefs(ParseEntries(entriesText)));
                 default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
             }
@@ -173,7 +178,7 @@ namespace BelveTor.Model.Dictionary
         private static bool IsRecordList(DataValue value)
         {
             return value is FloatListValue || value is EdgeListValue || value is ObjectListValue ||
-                   value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue;
+                   value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue || value is GenericReferenceListValue;
         }
 
         private static IEnumerable<EnumerationEntry> ParseEntries(string entriesText)

@@ -11,5 +11,11 @@ namespace BelveTor.Model.Dictionary
         public EnumerationSet(IEnumerable<EnumerationEntry> entries) : base(entries)
         {
         }
+
+        /// <summary>The entry of that name; null when the set has none.</summary>
+        public EnumerationEntry this[string textID]
+        {
+            get { return Find(e => e.TextID == textID); }
+        }
     }
 }

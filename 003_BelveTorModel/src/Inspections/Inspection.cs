@@ -33,6 +33,18 @@ namespace BelveTor.Model.Inspections
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        public Inspection()
+        {
+            _Tools.CollectionChanged += (sender, e) =>
+            {
+                if (e.NewItems != null)
+                {
+                    foreach (Tool tool in e.NewItems)
+                        tool.Inspection = this;
+                }
+            };
+        }
+
         /// <summary>
         /// Takes the inspection's own values out of the sensor's values.
         /// </summary>
@@ -252,6 +264,36 @@ namespace BelveTor.Model.Inspections
         public ObservableCollection<Tool> Tools
         {
             get { return _Tools; }
+        }
+
+        /// <summary>The output a logic tool drives, as references to the discrete outputs' values.</summary>
+        private static GenericReferenceListValue LogicOutputIOList(Tool tool)
+        {
+            return tool.Values.OfType<GenericReferenceListValue>().FirstOrDefault(v => v.TextID.EndsWith(".OutputIOList"));
+        }
+
+        /// <summary>
+        /// The names of the logic tools that drive the output whose value has that numeric ID,
+        /// separated by ", "; empty when none does.
+        /// </summary>
+        public string LogicToolsUsingIO(int numericID)
+        {
+            return string.Join(", ", _Tools.Where(t => LogicOutputIOList(t) != null && LogicOutputIOList(t).ActualValue.Any(n => n.OperandNumericId == numericID))
+                .Select(t => t.ToolNameValue.ActualValue));
+        }
+
+        /// <summary>
+        /// Marks each logic tool's output as duplicated when another logic tool drives the same
+        /// output, and clears the mark when none does.
+        /// </summary>
+        public void UpdateLogicToolWarnings()
+        {
+            List<GenericReferenceListValue> outputs = _Tools.Select(LogicOutputIOList).Where(o => o != null && o.ActualValue != null).ToList();
+            foreach (GenericReferenceListValue output in outputs)
+            {
+                output.Duplicated = outputs.Any(other => other != output &&
+                    other.ActualValue.Any(n => output.ActualValue.Any(m => m.OperandNumericId == n.OperandNumericId)));
+            }
         }
     }
 }

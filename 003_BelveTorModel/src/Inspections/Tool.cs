@@ -75,6 +75,23 @@ namespace BelveTor.Model.Inspections
         /// </summary>
         public int ToolTypeInt { get; internal set; }
 
+        /// <summary>
+        /// Tells apart the tools that held one index over time; references to the tool's values
+        /// (GenericReferenceListVciNode.ToolId) name it by this.
+        /// </summary>
+        public ushort InstanceLifeTimeID { get; internal set; }
+
+        /// <summary>The inspection the tool is in; set when it is added to its tools.</summary>
+        internal Inspection Inspection { get; set; }
+
+        /// <summary>
+        /// The tools that run before this one, whose results it may use.
+        /// </summary>
+        public List<Tool> UpstreamToolList
+        {
+            get { return Inspection == null ? new List<Tool>() : Inspection.Tools.TakeWhile(t => t != this).ToList(); }
+        }
+
         public EnumerationEntry ToolType
         {
             get { return new EnumerationEntry(ToolTypeInt, _ToolTypeString); }

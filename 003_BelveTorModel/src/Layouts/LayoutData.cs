@@ -30,6 +30,15 @@ namespace BelveTor.Model.Layouts
             return new LayoutDataAggregate(layoutItem, getDataValue);
         }
 
+        /// <summary>
+        /// The same for the connected sensor: what the layout shows does not depend on its
+        /// features below the page (ToolPageViewModel leaves out the page's items it lacks).
+        /// </summary>
+        public static LayoutData Create(LayoutItem layoutItem, Func<string, DataValue> getDataValue, FeatureFlags featureFlags)
+        {
+            return Create(layoutItem, getDataValue);
+        }
+
         protected static DataValue Lookup(Func<string, DataValue> getDataValue, string accessID)
         {
             return accessID.Length == 0 ? null : getDataValue(accessID);

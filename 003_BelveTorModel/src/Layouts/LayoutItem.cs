@@ -13,8 +13,11 @@ namespace BelveTor.Model.Layouts
     /// </summary>
     public class LayoutItem : ILanguageResource
     {
+        private readonly XElement _Element;
+
         private LayoutItem(XElement element)
         {
+            _Element = element;
             AccessID = (string)element.Attribute("AccessID") ?? "";
             ViewType = (string)element.Attribute("ViewType") ?? "";
             ValueType = (string)element.Attribute("ValueType") ?? "";
@@ -66,5 +69,14 @@ namespace BelveTor.Model.Layouts
         public bool IsInverted { get; private set; }
 
         public List<LayoutItem> SubItems { get; private set; }
+
+        /// <summary>
+        /// An option of the item's view ("Increment", "Log", "ShowLabel", ...); null when the item
+        /// sets none.
+        /// </summary>
+        public string this[string option]
+        {
+            get { return (string)_Element.Attribute(option); }
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace BelveTor.Model.Values
     {
         private static readonly string[] INDUSTRIAL_PROTOCOL_TYPES = { "Boolean", "Integer16", "Integer32", "Uint16", "Uint32", "Float", "String" };
         private static readonly string[] DATA_EXPORT_TYPES = { "Boolean", "Integer32", "Float", "String" };
+        private static readonly string[] MATH_TOOL_TYPES = { "Integer16", "Integer32", "Uint16", "Uint32", "Float" };
 
         private readonly DictionaryObject _DictionaryObject;
 
@@ -41,6 +42,12 @@ namespace BelveTor.Model.Values
         public bool MemberSupportedByDataExport(int key)
         {
             return DATA_EXPORT_TYPES.Contains(_DictionaryObject.TypeDefs[key]);
+        }
+
+        /// <summary>A member can be an operand of the math tool when it is a number.</summary>
+        public bool MemberSupportedByMathTool(int key)
+        {
+            return MATH_TOOL_TYPES.Contains(_DictionaryObject.TypeDefs[key]);
         }
 
         protected override string Format(List<string[]> value)

@@ -4,7 +4,8 @@ namespace BelveTor.Model.Values
     /// The blobs a tool found, each "area,perimeter,compactness,major axis length,minor axis
     /// length,eccentricity,smallest radius,largest radius,major axis angle", then, when the sensor
     /// sends them, "streak start,streak count": where the blob's run lies in the tool's
-    /// annotation pixels.
+    /// annotation pixels; then the statistics: centroid, centres of the smallest and largest
+    /// radius, bounding box top left and bottom right, each "x,y".
     /// </summary>
     public class AreaResultValue : RecordListValue<AreaResultValue.AreaBlob_T>
     {
@@ -20,6 +21,8 @@ namespace BelveTor.Model.Values
 
             /// <summary>True when the sensor sent more than the shape figures and the streak.</summary>
             public bool HasStatistics;
+
+            public BelveTor.Model.Common.XYPoint Centroid, MinimumRadiusCenter, MaximumRadiusCenter, BoundingBoxTopLeft, BoundingBoxBottomRight;
 
             public BelveTor.Model.Common.TransformSettings transformSettings;
         }
@@ -45,7 +48,14 @@ namespace BelveTor.Model.Values
                 MinorAxisLength = fields[4], Eccentricity = fields[5], RadiusRangeLower = fields[6],
                 RadiusRangeUpper = fields[7], MajorAxisAngle = fields[8], HasStatistics = fields.Length > 11,
                 StreakStartIndex = fields.Length > 10 ? fields[9] : 0, StreakCount = fields.Length > 10 ? fields[10] : 0,
+                Centroid = Point(fields, 11), MinimumRadiusCenter = Point(fields, 13), MaximumRadiusCenter = Point(fields, 15),
+                BoundingBoxTopLeft = Point(fields, 17), BoundingBoxBottomRight = Point(fields, 19),
             };
+        }
+
+        private static BelveTor.Model.Common.XYPoint Point(float[] fields, int at)
+        {
+            return fields.Length > at + 1 ? new BelveTor.Model.Common.XYPoint(fields[at], fields[at + 1]) : null;
         }
     }
 }

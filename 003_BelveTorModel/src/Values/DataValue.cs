@@ -69,6 +69,12 @@ namespace BelveTor.Model.Values
         /// </summary>
         public int NumericID { get; set; }
 
+        /// <summary>Set on a number, whose range the sensor limits.</summary>
+        public virtual bool HasLimits
+        {
+            get { return false; }
+        }
+
         /// <summary>Set on a value that holds a list of results (indexed from 1 in maps).</summary>
         public virtual bool IsList
         {

@@ -14,5 +14,8 @@ namespace BelveTor.Model.Values
         public T MinValue { get; private set; }
 
         public T MaxValue { get; private set; }
+
+        /// <summary>The step a value is changed by; the default of T when the sensor gives none.</summary>
+        public T Step { get; set; }
     }
 }

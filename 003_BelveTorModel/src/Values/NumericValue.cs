@@ -16,6 +16,11 @@ namespace BelveTor.Model.Values
 
         public NumericLimits<T> Limits { get; set; }
 
+        public override bool HasLimits
+        {
+            get { return Limits != null; }
+        }
+
         public bool WithinLimits(T value)
         {
             return value.CompareTo(Limits.MinValue) >= 0 && value.CompareTo(Limits.MaxValue) <= 0;

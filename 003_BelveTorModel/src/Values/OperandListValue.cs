@@ -7,8 +7,7 @@ namespace BelveTor.Model.Values
 {
     /// <summary>
     /// The operands a tool takes, out of the possible ones the sensor offers; sent as operands
-    /// separated by ';', each "numericId,index,regex,member,toolId" with regex and member
-    /// URI-escaped.
+    /// separated by ';', each "numericId,index,regex,member,toolId" with regex URI-escaped.
     /// </summary>
     public class OperandListValue : DataValue<IEnumerable<OperandListItem>>
     {
@@ -34,7 +33,7 @@ namespace BelveTor.Model.Values
                 return "";
             return string.Join(";", value.Select(i => string.Join(",",
                 i.OperandNumericId.ToString(CultureInfo.InvariantCulture), i.OptionalIndex.ToString(CultureInfo.InvariantCulture),
-                Uri.EscapeDataString(i.OptionalRegex), Uri.EscapeDataString(i.OptionalMember), i.ToolId.ToString(CultureInfo.InvariantCulture))));
+                Uri.EscapeDataString(i.OptionalRegex), i.OptionalMember.ToString(CultureInfo.InvariantCulture), i.ToolId.ToString(CultureInfo.InvariantCulture))));
         }
 
         protected override IEnumerable<OperandListItem> Parse(string text)
@@ -42,7 +41,7 @@ namespace BelveTor.Model.Values
             return text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(item => item.Split(','))
                 .Select(f => new OperandListItem(int.Parse(f[0], CultureInfo.InvariantCulture), int.Parse(f[1], CultureInfo.InvariantCulture),
-                    Uri.UnescapeDataString(f[2]), Uri.UnescapeDataString(f[3]), ushort.Parse(f[4], CultureInfo.InvariantCulture)))
+                    Uri.UnescapeDataString(f[2]), ushort.Parse(f[3], CultureInfo.InvariantCulture), ushort.Parse(f[4], CultureInfo.InvariantCulture)))
                 .ToList();
         }
     }

@@ -1,16 +1,7 @@
-using BelveTor.Global;
-using BelveTor.Databases;
 using BelveTor.Languages;
 using BelveTor.Model;
-using BelveTor.Model.Tools;
 using BelveTor.ViewModel;
 using BelveTor.ViewModel.Parameters;
-using BelveTor.ViewModel.Tools;
-using BelveTor.ViewModel.Tools.VSSpot;
-using BelveTor.Model.Parameters.Springboard;
-using BelveTor.Model.Parameters.ConfigurationProperties;
-using BelveTor.Model.Parameters;
-using BelveTor.ViewModel.Parameters.Images.Colony;
 using BelveTor.Model.Layouts;
 
 

@@ -5,10 +5,7 @@ using BelveTor.ViewModel;
 using BelveTor.ViewModel.Parameters;
 
 using BelveTor.Converters;
-using BelveTor.Model.Enumerations;
 using BelveTor.Model.Layouts;
-using BelveTor.Modules.Services.Scripting;
-using BelveTor.Utilities;
 
 using System;
 using System.Windows;
@@ -17,8 +14,6 @@ using GongSolutions.Wpf.DragDrop;
 using System.Reflection.Emit;
 
 using log4net;
-using BelveTor.Model.Parameters;
-using FormatParameter = BelveTor.ViewModel.Parameters.FormatParameter;
 #endregion // Using Directives
 
 namespace BelveTor.UserControls.ViewModel

@@ -8,7 +8,6 @@ using BelveTor.Services;
 using BelveTor.Converters;
 using BelveTor.Languages;
 using BelveTor.Model.Values;
-using BelveTor.ViewModel.Parameters.Banner;
 using BelveTor.Model.Inspections;
 using BelveTor.Model;
 using BelveTor.Model.Dictionary;

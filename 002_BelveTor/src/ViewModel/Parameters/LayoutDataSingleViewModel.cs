@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using BelveTor.Common;
-using BelveTor.Model.User;
 using BelveTor.Model.Layouts;
 
 namespace BelveTor.ViewModel.Parameters

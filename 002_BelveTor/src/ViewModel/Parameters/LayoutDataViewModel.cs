@@ -5,11 +5,8 @@ using System.Reflection;
 using System.Windows;
 using System.Collections.Generic;
 using BelveTor.Common;
-using BelveTor.Model.User;
 using BelveTor.Model.Layouts;
 using System.Collections.ObjectModel;
-using BelveTor.Model.Values.TestROI;
-using BelveTor.Model.BeadROI;
 
 namespace BelveTor.ViewModel.Parameters
 {

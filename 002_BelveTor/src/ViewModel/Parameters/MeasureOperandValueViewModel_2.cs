@@ -1,11 +1,7 @@
 using BelveTor.Converters;
 using BelveTor.Languages;
-using BelveTor.Managers;
 using BelveTor.Model.Dictionary;
-using BelveTor.Model.Services;
 using BelveTor.Model.Values;
-using BelveTor.ViewModel.Parameters.ListItem;
-using BelveTor.ViewModel.Parameters.Selector;
 
 namespace BelveTor.ViewModel.Parameters
 {
