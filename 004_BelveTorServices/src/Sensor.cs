@@ -53,6 +53,12 @@ namespace BelveTor.Services
             return _Values.FirstOrDefault(v => v.TextID == textID);
         }
 
+        /// <summary>The value with that numeric object id; null when the sensor has none.</summary>
+        public DataValue GetDataValue(int numericID)
+        {
+            return _Values.FirstOrDefault(v => v.NumericID == numericID);
+        }
+
         public int FOVMaximumWidth
         {
             get { return ActualInt(FOV_MAXIMUM_WIDTH); }

@@ -82,7 +82,7 @@ namespace SensorStandIn
                     if (operation == "READ" && what == "DICTIONARY")
                         return OkWithPayload(DictionaryText());
                     if (operation == "READ" && what == "LAYOUT")
-                        return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"><LayoutSet Name=\"DataExport\"><Page Text=\"Data Export\"/></LayoutSet></LayoutDictionary>");
+                        return OkWithPayload("<LayoutDictionary Sensor=\"" + Value("Sensor.Info.ModelNumber") + "\"><LayoutSet Name=\"DataExport\"><Page Text=\"Data Export\"/></LayoutSet>" + SessionDictionary.TOOL_LAYOUTS + "</LayoutDictionary>");
                     if (operation == "READ" && what == "LOGIN")
                         return OkWithPayload(Users.Count > 0 ? "REQUIRED" : "NONE");
                     if (operation == "GET" && what == "LOGIN")
@@ -133,6 +133,12 @@ namespace SensorStandIn
                 text.Append("Sensor.Inspection.Tools.Base.ToolName\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t")
                     .Append(tool("Sensor.Inspection.Tools.Base.ToolName"));
                 text.Append("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor\tCommand\t\t").Append(tool("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor"));
+                foreach (SessionDictionary.Definition input in _Dictionary.ToolDefinitions(tools[i]))
+                {
+                    string value;
+                    text.Append(input.Name).Append('\t').Append(input.Type).Append('\t').Append(_State.TryGet(input.Name, out value) ? value : input.ResetValue)
+                        .Append('\t').Append(input.Entries).Append(tool(input.Name));
+                }
                 if (tools[i] == "Camera")
                 {
                     foreach (string operation in new[] { "StartAutoExposure", "AbortAutoExposure", "UndoAutoExposure" })

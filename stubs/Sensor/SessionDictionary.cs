@@ -159,7 +159,7 @@ Sensor.Inspection.History.TotalPassed|Integer32|0|
 Sensor.Inspection.History.TotalFailed|Integer32|0|
 Sensor.Inspection.History.TotalMissedTriggers|Integer32|0|
 Sensor.Inspection.UntriggeredChangesPending|Boolean|0|
-DIO_Meaning|EnumerationSet||0=Unassigned,1=Trigger,2=RemoteTeach,3=ProductChange,4=Pass,5=Fail,6=Ready,7=SystemError
+DIO_Meaning|EnumerationSet||0=Unassigned,1=Trigger,2=RemoteTeach,3=ProductChange,4=Pass,5=Fail,6=Ready,7=SystemError,8=Output_General
 Sensor.InspectionLogs.Pause|Command||
 Sensor.InspectionLogs.Publish|Command||
 Sensor.InspectionLogs.AbortPublish|Command||
@@ -170,7 +170,25 @@ Sensor.InspectionLogs.CollectionFilter|Enumeration|0|0=All,1=Failed
 Sensor.InspectionLogs.CaptureLimit|Enumeration|0|0=10,1=100
 Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
 
+        // The inputs of the tool types that have more than a name: tool type|name|type|value when
+        // reset|entries. A tool's inputs are kept by name, so tools of one type share them.
+        private const string TOOL_DEFINITIONS = @"
+Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOList|GenericReferenceList||
+Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputCondition|Enumeration|0|0=Pass,1=Fail
+Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOMeaning|Enumeration|8|8=Output_General
+Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Enabled|Boolean|1|
+Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|";
+
+        // The pages of each tool type's parameters: a group of tests holding a range editor for the
+        // blob tool, the output editor for the logic tool.
+        public const string TOOL_LAYOUTS = @"<LayoutSet Name=""Blob""><Page Text=""Blob""><Item Text=""Tests"" CheckAccessID=""Sensor.Inspection.Tools.Blob.Tests.Area.Enabled"">"
+            + @"<Item ViewType=""CombinedRange"" Text=""Area""><Item ValueType=""Range"" AccessID=""Sensor.Inspection.Tools.Blob.Tests.Area.Range""/></Item></Item></Page></LayoutSet>"
+            + @"<LayoutSet Name=""Logic""><Page Text=""Logic""><Item AccessID=""Sensor.Inspection.Tools.Base.ToolName"" Text=""Name""/><Item ViewType=""LogicOutputIO"" Text=""Output"">"
+            + @"<Item ValueType=""OutputIOList"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputIOList""/><Item ValueType=""OutputCondition"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputCondition""/>"
+            + @"<Item ValueType=""OutputIOMeaning"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputIOMeaning""/></Item></Page></LayoutSet>";
+
         private readonly List<Definition> _Definitions = new List<Definition>();
+        private readonly List<KeyValuePair<string, Definition>> _ToolDefinitions = new List<KeyValuePair<string, Definition>>();
         private readonly List<string> _ToolValueNames = new List<string>();
 
         public SessionDictionary()
@@ -180,6 +198,11 @@ Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
                 string[] fields = line.TrimEnd('\r').Split('|');
                 _Definitions.Add(new Definition { Name = fields[0], Type = fields[1], ResetValue = fields[2], Entries = fields[3] });
             }
+            foreach (string line in TOOL_DEFINITIONS.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = line.TrimEnd('\r').Split('|');
+                _ToolDefinitions.Add(new KeyValuePair<string, Definition>(fields[0], new Definition { Name = fields[1], Type = fields[2], ResetValue = fields[3], Entries = fields[4] }));
+            }
             for (int dio = 1; dio <= 5; dio++)
             {
                 string prefix = "Sensor.IO.Discretes.DIO_" + dio + ".";
@@ -187,12 +210,19 @@ Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
                 _Definitions.Add(new Definition { Name = prefix + "Pin", Type = "Integer16", ResetValue = dio.ToString(), Entries = "" });
                 _Definitions.Add(new Definition { Name = prefix + "Status", Type = "Enumeration", ResetValue = "0", Entries = "0=Inactive,1=Active" });
                 _Definitions.Add(new Definition { Name = prefix + "CableColor", Type = "Enumeration", ResetValue = dio.ToString(), Entries = "1=Brown,2=White,3=Blue,4=Black,5=Gray" });
+                _Definitions.Add(new Definition { Name = "Sensor.Inspection.Cached.Discrete.Outputs.DIO" + dio, Type = "Boolean", ResetValue = "0", Entries = "" });
             }
         }
 
         public IEnumerable<Definition> Definitions
         {
             get { return _Definitions; }
+        }
+
+        /// <summary>The inputs of a tool of that type.</summary>
+        public IEnumerable<Definition> ToolDefinitions(string toolType)
+        {
+            return _ToolDefinitions.Where(d => d.Key == toolType).Select(d => d.Value);
         }
 
         /// <summary>

@@ -11,6 +11,12 @@ namespace BelveTor.Model.Common
         Disabled,
         RWC,
         ScaledUnits,
+        // The calibrations that map a tool's results through calibration points (an inspection
+        // picks one of the sensor's stored calibrations).
+        Threepoint,
+        Linear,
+        Linkpoint,
+        TwoAxis,
         None = Disabled,
         PixelMode = Disabled,
         ScaledMode = ScaledUnits,

@@ -794,11 +794,11 @@ namespace BelveTor.UserControls.ViewModel
 
             if (IsLog)
             {
-                ParameterFloatValue = (Single)this.LogScale.VisualToActual(_sliderValue);
+                ParameterFloatValue = (Single)this.LogScale.VisualToActual(e.NewValue);
             }
             else
             {
-                ParameterFloatValue = SliderValue;
+                ParameterFloatValue = (Single)e.NewValue;
             }
         }
 
