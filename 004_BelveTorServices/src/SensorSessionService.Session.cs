@@ -488,6 +488,7 @@ namespace BelveTor.Services
             _Sensor.LayoutDictionary = BelveTor.Model.Layouts.LayoutDictionary.Create(_LayoutDictionaryService.LayoutSource);
             string address = ActiveDescriptor.IPAddress.Text;
             _LiveDeviceStatusService.StartService(address);
+            _SystemDebugLogService.StartService(address);
             _ChangeSetCaptureService.StartService(address);
             _InspectionCaptureService.StartService(address);
             _BackgroundInspectionCaptureService.StartService(address);

@@ -51,6 +51,7 @@ namespace BelveTor.Model.ScopeServer
         public static readonly PublishACKPortChannels LiveInspectionCaptureChannel = new PublishACKPortChannels("Live Inspection Capture Channel");
         public static readonly PublishACKPortChannels BackgroundInspectionCaptureChannel = new PublishACKPortChannels("Background Inspection Capture Channel");
         public static readonly PublishACKPortChannels InspectionLogsCaptureChannel = new PublishACKPortChannels("Inspection Logs Capture Channel");
+        public static readonly PublishACKPortChannels SystemDebugLogChannel = new PublishACKPortChannels("System Debug Log Channel");
         public static readonly CommandPortChannels MaintenanceChannel = new CommandPortChannels("Maintenance Channel");
     }
 }

@@ -14,6 +14,7 @@ namespace BelveTor.Model.SystemDebugLog
     /// A system debug log saved to a file: UTF-8 text, one line each, fields separated by tabs
     /// and escaped as ValueText does. First the header ("H", name, value), then the sensor's event
     /// table ("T", event ID, caption key), then the events ("E", then the fields of LogEvent).
+    /// The sensor sends its log on its system debug log channel in the same lines.
     /// </summary>
     public static class LogEventSerialization
     {
@@ -79,12 +80,30 @@ namespace BelveTor.Model.SystemDebugLog
         {
             header = new Header();
             events = new List<LogEvent>();
-            foreach (string line in File.ReadAllLines(filename, Encoding.UTF8))
+            Read(File.ReadAllLines(filename, Encoding.UTF8), header, new Dictionary<uint, TextKey>(), events);
+            if (lookupDictionary(header.DictionaryUniqueID) == null)
+            {
+                throw new InvalidDataException("No device dictionary " + header.DictionaryUniqueID + " for " + filename);
+            }
+        }
+
+        /// <summary>
+        /// Reads lines of a log, from a file or as the sensor sends them on its system debug log
+        /// channel: the header fields they hold into header, the event table entries into
+        /// eventTable, and their events onto events.
+        /// </summary>
+        public static void Read(IEnumerable<string> lines, Header header, IDictionary<uint, TextKey> eventTable, List<LogEvent> events)
+        {
+            foreach (string line in lines)
             {
                 string[] fields = line.Split('\t').Select(ValueText.Unescape).ToArray();
                 if (fields[0] == "H" && fields.Length == 3)
                 {
                     ReadHeaderField(header, fields[1], fields[2]);
+                }
+                else if (fields[0] == "T" && fields.Length == 3)
+                {
+                    eventTable[uint.Parse(fields[1], CultureInfo.InvariantCulture)] = ParseTextKey(fields[2]);
                 }
                 else if (fields[0] == "E" && fields.Length == 13)
                 {
@@ -104,10 +123,6 @@ namespace BelveTor.Model.SystemDebugLog
                         Data = fields[12],
                     });
                 }
-            }
-            if (lookupDictionary(header.DictionaryUniqueID) == null)
-            {
-                throw new InvalidDataException("No device dictionary " + header.DictionaryUniqueID + " for " + filename);
             }
         }
 

@@ -1,21 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Text;
 using BelveTor.Common.Collections;
 using BelveTor.Languages;
 using BelveTor.Model;
-using BelveTor.Model.Core;
+using BelveTor.Model.ErrorHandling;
+using BelveTor.Model.MemoryCore;
+using BelveTor.Model.ScopeServer;
 using BelveTor.Model.SystemDebugLog;
 
 namespace BelveTor.Services.SystemDebugLog
 {
     /// <summary>
-    /// The sensor's system debug log. Its channel is listed with the sensor's other channels;
-    /// the session does not open it.
+    /// The sensor's system debug log, received on its system debug log channel: the events the
+    /// sensor holds when the channel connects, then each new one, as lines of a saved log (see
+    /// LogEventSerialization) with the log's header and event table.
     /// </summary>
-    public class SystemDebugLogService : SensorServiceBase, INotifyPropertyChanged
+    public class SystemDebugLogService : PortServiceBase<SensorCapturePort>, INotifyPropertyChanged
     {
-        private readonly ChannelStatus _ChannelStatus = new ChannelStatus("System Debug Log", null);
+        private readonly ReceiveBuffer _ReceiveBuffer = new ReceiveBuffer(SensorPortConstants.DEBUG_LOG_PORT_RX_BUFFER_SIZE);
+        private readonly LogEventSerialization.Header _Header = new LogEventSerialization.Header();
         private readonly object _EventsLock = new object();
         private readonly BulkObservableCollection<LogEvent> _Events = new BulkObservableCollection<LogEvent>();
         private readonly Dictionary<uint, TextKey> _EventTable = new Dictionary<uint, TextKey>();
@@ -29,14 +34,13 @@ namespace BelveTor.Services.SystemDebugLog
         /// </summary>
         public event Action LogCleared;
 
-        public SystemDebugLogService() : base("System Debug Log")
+        public SystemDebugLogService()
+            : base("System Debug Log", new SensorCapturePort("System Debug Log", ErrorLocationType.SCOPE_APP, Scope.SystemDebugLogChannel,
+                                                             SensorPortConstants.DEBUG_LOG_PORT_TX_BUFFER_SIZE,
+                                                             SensorPortConstants.DEBUG_LOG_PORT_RX_BUFFER_SIZE),
+                   () => ServicePortAssignments.SystemDebugLogChannel)
         {
-            _ChannelStatus.SetPreClosed(ServicePortAssignments.SystemDebugLogChannel);
-        }
-
-        public ChannelStatus ChannelStatus
-        {
-            get { return _ChannelStatus; }
+            _Port.CaptureEvent += OnCaptureEvent;
         }
 
         /// <summary>
@@ -122,8 +126,41 @@ namespace BelveTor.Services.SystemDebugLog
                 UpTime = upTime;
         }
 
-        public void StopService(bool isAborted)
+        /// <summary>
+        /// The sensor sends the events it holds on connecting: they replace those received before.
+        /// </summary>
+        protected override void OnConnected()
         {
+            lock (_EventsLock)
+            {
+                _Events.Clear();
+            }
+            _Port.BeginReceive(_ReceiveBuffer);
+        }
+
+        /// <summary>
+        /// Takes the lines of one packet: the log's header and event table, and its events (debug
+        /// information events only while CollectDebugLogEvents).
+        /// </summary>
+        private void OnCaptureEvent(object sender, CapturePortEventArgs e)
+        {
+            string[] lines = Encoding.UTF8.GetString(e.ReceiveBuffer.Buffer, 0, e.ReceiveBuffer.BytesReceived).Split('\n');
+            _Port.BeginReceive(_ReceiveBuffer);
+            var events = new List<LogEvent>();
+            LogEventSerialization.Read(lines, _Header, _EventTable, events);
+            if (!CollectDebugLogEvents)
+            {
+                events.RemoveAll(logEvent => logEvent.CategoryTextKey == TextKey.IDS_PrintSpec_Event_DebugInfo);
+            }
+            lock (_EventsLock)
+            {
+                _Events.AddRange(events);
+            }
+            BootNumber = _Header.BootNumber;
+            if (_Header.HourCount != _HourCount)
+                HourCount = _Header.HourCount;
+            if (_Header.UpTime != _UpTime)
+                UpTime = _Header.UpTime;
         }
 
         private void FirePropertyChanged(string propertyName)
