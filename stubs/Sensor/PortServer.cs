@@ -29,6 +29,9 @@ namespace SensorStandIn
 
         protected CancellationToken Stopping { get { return _Stopping.Token; } }
 
+        /// <summary>When set, each client that connects is logged in it.</summary>
+        public SystemDebugLog DebugLog { get; set; }
+
         public void Start()
         {
             _Listener.Start();
@@ -76,6 +79,8 @@ namespace SensorStandIn
         {
             try
             {
+                if (DebugLog != null)
+                    DebugLog.Log(SystemDebugLog.CONNECTION, GetType().Name + " " + Port + " from " + client.Client.RemoteEndPoint);
                 Serve(client.GetStream());
             }
             catch (IOException) { }

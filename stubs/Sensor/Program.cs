@@ -1,7 +1,8 @@
 // Stand-in for the sensor device: a console program that plays a sensor on 127.0.0.1.
 // Usage: Sensor.exe [--image-export-port N] [--command-port N] [--maintenance-port N]
 //                   [--device-status-port N] [--synchronization-port N] [--capture-port N]
-//                   [--background-capture-port N] [--inspection-logs-port N] [--discovery-port N]
+//                   [--background-capture-port N] [--inspection-logs-port N] [--system-debug-log-port N]
+//                   [--discovery-port N]
 //                   [--user name:password ...]   (users who may log in; with none, no login is needed)
 using System;
 using System.Collections.Generic;
@@ -36,9 +37,11 @@ namespace SensorStandIn
                 capture,
                 new CapturePortServer(PortOrDefault(ports, "--background-capture-port", 32106)) { TriggerEvent = new AutoResetEvent(false) },
                 new CapturePortServer(PortOrDefault(ports, "--inspection-logs-port", 32107)) { TriggerEvent = new AutoResetEvent(false) },
+                new SystemDebugLogPortServer(PortOrDefault(ports, "--system-debug-log-port", 32108), sensor.DebugLog),
             };
             foreach (PortServer server in servers)
             {
+                server.DebugLog = sensor.DebugLog;
                 server.Start();
                 Console.WriteLine(server.GetType().Name + " on 127.0.0.1:" + server.Port);
             }

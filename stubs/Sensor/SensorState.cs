@@ -35,6 +35,15 @@ namespace SensorStandIn
                 changed(index, name, value);
         }
 
+        /// <summary>Forgets every value; no change is raised.</summary>
+        public void Clear()
+        {
+            lock (_Values)
+            {
+                _Values.Clear();
+            }
+        }
+
         /// <summary>Every value, in name order, and the index of the last change.</summary>
         public KeyValuePair<string, string>[] Snapshot(out uint changeSetIndex)
         {

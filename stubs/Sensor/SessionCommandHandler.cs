@@ -5,7 +5,7 @@
 // WRITE BMP hex), the login (READ LOGIN: whether one is needed; GET LOGIN user password,
 // answered with a token or the refusal's code) and the firmware update (GET FIRMWARE manifest-hex:
 // the verdict; WRITE FIRMWARE image-hex: runs it); other requests go to the SensorCommandHandler.
-// A command it refuses is answered "ERROR 103 <reason>".
+// A command it refuses is answered "ERROR 103 <reason>" and logged in its system debug log.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,6 +35,7 @@ namespace SensorStandIn
         public SessionCommandHandler(SensorState state) : base(state)
         {
             _State = state;
+            DebugLog = new SystemDebugLog(state);
             _Dictionary.Reset(state);
             _Slots[1] = NewInspection("Inspection 1");
             InspectionChanged();
@@ -45,6 +46,9 @@ namespace SensorStandIn
         /// for the device status port, apart from the many values of the device dictionary.
         /// </summary>
         public SensorState DeviceStatus { get; } = new SensorState();
+
+        /// <summary>The system debug log, for its port: the connections, refused commands, reboots and resets.</summary>
+        public SystemDebugLog DebugLog { get; }
 
         /// <summary>Raised by a trigger, or an image sent to inspect: the sensor captures a frame.</summary>
         public event Action Triggered;
@@ -103,6 +107,7 @@ namespace SensorStandIn
                 }
                 catch (CommandRefusedException refused)
                 {
+                    DebugLog.Log(SystemDebugLog.COMMAND_FAILED, request + ": " + refused.Message);
                     return Reply("ERROR " + REFUSED + " " + refused.Message);
                 }
             }
@@ -216,12 +221,14 @@ namespace SensorStandIn
                 case "Sensor.System.Reboot":
                     _State.Set("Sensor.Info.BootCount", (Number(Value("Sensor.Info.BootCount")) + 1).ToString(CultureInfo.InvariantCulture));
                     _State.Set("Sensor.Info.Uptime", "0");
+                    DebugLog.Rebooted();
                     return;
                 case "Sensor.System.ConfigurationReset":
                     _Dictionary.Reset(_State);
                     _Slots.Clear();
                     _Slots[1] = NewInspection("Inspection 1");
                     _ActiveSlot = 1;
+                    DebugLog.Log(SystemDebugLog.CONFIGURATION_RESET, "");
                     break;
                 case "Sensor.Communications.Ethernet.UpdateSettings":
                     foreach (string setting in new[] { "IPAddress", "SubnetMask", "Gateway" })
@@ -230,6 +237,9 @@ namespace SensorStandIn
                 case "Sensor.Communications.FTP.UpdateServerSettings":
                     foreach (string setting in new[] { "ServerIPAddress", "ServerPortNumber", "ServerUsername", "ServerPassword", "ServerPassiveMode", "ConnectionMode" })
                         _State.Set("Sensor.Communications.FTP." + setting, Argument(arguments, command, setting));
+                    return;
+                case "Sensor.System.DebugLog.Reset":
+                    DebugLog.Reset();
                     return;
                 case "Sensor.System.ClearError":
                     _State.Set("Sensor.System.Error", "0");
