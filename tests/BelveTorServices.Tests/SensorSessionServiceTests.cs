@@ -5,10 +5,14 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
+using BelveTor.Common.Collections;
+using BelveTor.Languages;
 using BelveTor.Model;
 using BelveTor.Model.MemoryCore;
+using BelveTor.Model.SystemDebugLog;
 using BelveTor.Networking;
 using BelveTor.Services;
+using BelveTor.Services.SystemDebugLog;
 using SensorStandIn;
 using Xunit;
 
@@ -47,6 +51,7 @@ namespace BelveTorServices.Tests
             ServicePortAssignments.LiveInspectionCaptureChannel = Start(_Capture);
             ServicePortAssignments.BackgroundInspectionCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
             ServicePortAssignments.InspectionLogsCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
+            ServicePortAssignments.SystemDebugLogChannel = Start(new SystemDebugLogPortServer(0, _Sensor.DebugLog));
             EmulateFrameworkPingCancel();
         }
 
@@ -240,6 +245,34 @@ namespace BelveTorServices.Tests
             Completes(done => _Session.RebootSensor(done));
 
             WaitFor(() => _Session.BootCountValue.ActualValue == 2, "the boot count");
+        }
+
+        [Fact]
+        public void SystemDebugLog_GetsTheSensorsEventsUntilAReset()
+        {
+            StartSession();
+            SystemDebugLogService log = _Session.SystemDebugLogService;
+            Completes(done => _Session.RebootSensor(done));
+
+            WaitFor(() => Events(log).Any(e => e.CaptionTextKey == TextKey.IDS_SystemLog_Event_Reboot && e.BootNumber == 2), "the reboot's event");
+            LogEvent reboot = Events(log).Single(e => e.CaptionTextKey == TextKey.IDS_SystemLog_Event_Reboot);
+            Assert.Equal(TextKey.IDS_PrintSpec_Event_Boot, reboot.CategoryTextKey);
+            Assert.Equal(TextKey.IDS_SystemLog_Event_Reboot, log.EventTable[reboot.ID]);
+
+            ManualResetEvent cleared = new ManualResetEvent(false);
+            Action onCleared = () => cleared.Set();
+            log.LogCleared += onCleared;
+            _Session.ResetSystemDebugLog();
+            Assert.True(cleared.WaitOne(WAIT_MSEC), "The reset was not answered");
+            log.LogCleared -= onCleared;
+
+            Assert.Empty(Events(log));
+        }
+
+        private static List<LogEvent> Events(SystemDebugLogService log)
+        {
+            using (DispatchedBulkObservableCollection<LogEvent> events = log.GetEventsDispatchedCopy())
+                return events.ToList();
         }
 
         [Fact]
