@@ -44,6 +44,7 @@ namespace BelveTor.Tests.Shared
             ServicePortAssignments.LiveInspectionCaptureChannel = Start(Capture);
             ServicePortAssignments.BackgroundInspectionCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
             ServicePortAssignments.InspectionLogsCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
+            ServicePortAssignments.SystemDebugLogChannel = Start(new SystemDebugLogPortServer(0, Sensor.DebugLog));
             EmulateFrameworkPingCancel();
         }
 
