@@ -1,5 +1,6 @@
 using System.Linq;
 using BelveTor.Model.Inspections;
+using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
 using BelveTor.Tests.Shared;
 using BelveTor.UserControls.ViewModel;
@@ -31,28 +32,39 @@ namespace BelveTor.Tests
             _StandIn.Dispose();
         }
 
-        private ToolPageViewModel Page(string toolType)
+        /// <summary>
+        /// The nodes of the tool type's first page, joined to the values of the session's tool of
+        /// that type, and the tool's view model. (The page's view model, ToolPageViewModel, picks
+        /// the aggregates' editors in LayoutDataAggregateViewModel.GetViewModel, which names WPF
+        /// editors too and so can't be compiled by Mono; the tests build the editor it picks.)
+        /// </summary>
+        private LayoutData[] Page(string toolType, out ToolViewModel toolVM)
         {
             Tool tool = _StandIn.Session.Sensor.Inspection.Tools.Single(t => t.ToolTypeString == toolType);
-            return new ToolPageViewModel(tool, new ToolViewModel(_Context, tool), _StandIn.Session.Sensor.LayoutDictionary.LookupLayoutSet(toolType).Pages[0]);
+            toolVM = new ToolViewModel(_Context, tool);
+            return _StandIn.Session.Sensor.LayoutDictionary.LookupLayoutSet(toolType).Pages[0].SubItems
+                .Select(item => LayoutData.Create(item, tool.GetDataValue, _StandIn.Session.FeatureFlags)).ToArray();
         }
 
         [Fact]
-        public void Page_GivesEachLayoutNodeItsEditor()
+        public void Layout_GroupsTheTestsAndGivesTheRangeItsEditor()
         {
-            LayoutDataGroupViewModel tests = Assert.IsType<LayoutDataGroupViewModel>(Page("Blob").Children.Single());
-            BannerCombinedRangeControlViewModel range = Assert.IsType<BannerCombinedRangeControlViewModel>(tests.Items.Single());
-            Assert.Equal(1000, Assert.IsType<Integer32RangeValueViewModel>(range.RangeViewModel).Upper);
+            ToolViewModel blob;
+            LayoutDataGroup tests = Assert.IsType<LayoutDataGroup>(Page("Blob", out blob).Single());
+            Assert.True(tests.IsCheckEnabled && tests.IsChecked);
+            LayoutDataAggregate area = Assert.IsType<LayoutDataAggregate>(tests.DataValues.Single());
+            Assert.Equal("CombinedRange", area.ViewType);
 
-            LayoutDataViewModel[] logic = Page("Logic").Children.ToArray();
-            Assert.IsType<StringValueViewModel>(Assert.IsType<LayoutDataSingleViewModel>(logic[0]).ChildVM);
-            Assert.IsType<LogicOutputIOViewModel>(logic[1]);
+            BannerCombinedRangeControlViewModel range = new BannerCombinedRangeControlViewModel(blob, area);
+            Assert.Equal(1000, Assert.IsType<Integer32RangeValueViewModel>(range.RangeViewModel).Upper);
         }
 
         [Fact]
         public void LogicOutput_ChoosingAnOutputSendsItAndNamesTheToolAsItsUser()
         {
-            LogicOutputIOViewModel output = Page("Logic").Children.OfType<LogicOutputIOViewModel>().Single();
+            ToolViewModel logic;
+            LayoutDataAggregate outputLayout = Page("Logic", out logic).OfType<LayoutDataAggregate>().Single(a => a.ViewType == "LogicOutputIO");
+            LogicOutputIOViewModel output = new LogicOutputIOViewModel(logic, outputLayout);
             DIO_InfoVM dio3 = output.Items.Single(i => i.IO == "3");
             int dio3Output = _StandIn.Session.Sensor.GetDataValue("Sensor.Inspection.Cached.Discrete.Outputs.DIO3").NumericID;
 

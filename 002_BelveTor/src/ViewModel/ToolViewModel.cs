@@ -50,9 +50,7 @@ namespace BelveTor.ViewModel
                 transformSettings = sensorContext.SensorController.CalibrationSettings;
 
             _regionsOfInterest = tool.Values.OfType<ROI2DValue>().Select(v => new ROIViewModel(v, this)).ToList();
-            ToolROIs = CreateROILayer(tool);
-            if (ToolROIs is ROILayerUserControl layer)
-                layer.PropertyChanged += (s, e) => { if (e.PropertyName == "ToolSelected") IsToolSelected = layer.ToolSelected; };
+            ToolROIs = CreateROILayer(tool, this);
 
             if (tool.ToolStatusValue != null)
                 tool.ToolStatusValue.PropertyChanged += ToolStatusValue_PropertyChanged;
@@ -77,14 +75,28 @@ namespace BelveTor.ViewModel
 
         /// <summary>
         /// The layer drawing the tool's bead regions, each through its proxy, the first one
-        /// selected with the tool; null for a tool without them or without a part offset value.
+        /// selected with the tool (and selecting the tool when picked on the image); null for a tool
+        /// without them or without a part offset value.
         /// </summary>
-        private static ROILayerUserControl CreateROILayer(Tool tool)
+        private static IToolROIs CreateROILayer(Tool tool, ToolViewModel toolVM)
         {
             List<IROIProxy> proxies = tool.Values.OfType<BeadROIValue>().Select(v => (IROIProxy)new ROIBeadProxy(tool, v)).ToList();
             if (proxies.Count == 0 || !(tool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed") is TransrotValue))
                 return null;
-            return new ROILayerUserControl(tool, proxies, proxies[0]);
+            return CreateROILayer(tool, proxies, toolVM);
+        }
+
+        private static IToolROIs CreateROILayer(Tool tool, List<IROIProxy> proxies, ToolViewModel toolVM)
+        {
+            ROILayerUserControl layer = new ROILayerUserControl(tool, proxies, proxies[0]);
+            layer.PropertyChanged += toolVM.ROILayer_PropertyChanged;
+            return layer;
+        }
+
+        private void ROILayer_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ToolSelected")
+                IsToolSelected = ((ROILayerUserControl)sender).ToolSelected;
         }
 
         private IEnumerable<IROIProxy> ROIProxys

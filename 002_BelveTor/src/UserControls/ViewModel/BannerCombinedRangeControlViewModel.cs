@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelveTor.Converters;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.Layouts;
 using BelveTor.ViewModel;
@@ -28,7 +27,6 @@ namespace BelveTor.UserControls.ViewModel
         public BannerCombinedRangeControlViewModel(ToolViewModel toolVM, LayoutDataAggregate layoutDataAggregate, List<string> nodeList)
             : base(toolVM, layoutDataAggregate)
         {
-            _labelText = LanguageConverter.ConvertResource(layoutDataAggregate.LayoutItem);
             IEnumerable<LayoutDataAggregateValue> values = nodeList.Count == 0
                 ? layoutDataAggregate.DataValues
                 : nodeList.Select(id => layoutDataAggregate.DataValues.First(v => v.DataValue != null && v.DataValue.TextID == id));
@@ -59,6 +57,7 @@ namespace BelveTor.UserControls.ViewModel
 
         public ToolParameterViewModel StatisticsViewModel { get; private set; }
 
+        /// <summary>The label its owner gives the range; without one the view shows the layout item's name.</summary>
         public string LabelText
         {
             get { return _labelText; }
