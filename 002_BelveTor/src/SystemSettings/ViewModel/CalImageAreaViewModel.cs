@@ -6,10 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.PubSubEvents;
-using BelveTor.Model.Annotation;
+using BelveTor.Model.Annotations;
 using BelveTor.Model.Common;
 using BelveTor.Model.Image;
-using BelveTor.Model.Inspection;
+using BelveTor.Model.Inspections;
 using BelveTor.ViewModel;
 
 

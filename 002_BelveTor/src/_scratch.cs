@@ -1,0 +1,1 @@
+namespace BelveTor.SystemSettings.ViewModel { public class RWCCalibrations {} }
