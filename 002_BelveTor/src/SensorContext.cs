@@ -1,4 +1,8 @@
 using System;
+using System.Linq;
+using System.Threading;
+using BelveTor.Events;
+using BelveTor.Model.Inspections;
 using BelveTor.Services;
 using Microsoft.Practices.Prism.PubSubEvents;
 
@@ -6,6 +10,8 @@ namespace BelveTor
 {
     public class SensorContext
     {
+        private SynchronizationContext _screensThread;
+
         /// <summary>
         /// Required, and checked in the constructor. It also decides whether the sensor can be
         /// controlled.
@@ -38,6 +44,37 @@ namespace BelveTor
         public SessionService SensorSessionService
         {
             get { return InspectionNotifier as SessionService; }
+        }
+
+        /// <summary>
+        /// Tells the context's screens that the sensor's inspection is loaded (InspectionLoadedEvent),
+        /// now and, for a sensor that can be controlled, each time the sensor loads another
+        /// inspection or changes the one it has (its CRC changes); called on the screens' thread
+        /// once they are built, and later loads are published on that thread too.
+        /// </summary>
+        public void PublishInspectionLoads()
+        {
+            _screensThread = SynchronizationContext.Current;
+            EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
+            if (SensorController != null)
+                SensorController.NewInspectionDefinitionReceived += SensorController_NewInspectionDefinitionReceived;
+        }
+
+        private void SensorController_NewInspectionDefinitionReceived(object sender, ChangeSetNotifierEventArgs e)
+        {
+            if (!e.ChangeSet.ChangedValues.Any(v => v.Key == Inspection.INSPECTION_CRC))
+                return;
+            if (_screensThread == null)
+                EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
+            else
+                _screensThread.Post(state => EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier), null);
+        }
+
+        /// <summary>Stops following the sensor's inspection loads, for screens being closed.</summary>
+        public void StopPublishingInspectionLoads()
+        {
+            if (SensorController != null)
+                SensorController.NewInspectionDefinitionReceived -= SensorController_NewInspectionDefinitionReceived;
         }
 
         public bool IsLocked { get { return SensorController == null; } }

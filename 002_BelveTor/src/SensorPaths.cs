@@ -244,6 +244,7 @@ namespace BelveTor
             }
             #endregion
             #endregion
+            initialized = true;
         }
 
         static readonly string INSPECTION_LOG_PATH = "InspectionLogPath";

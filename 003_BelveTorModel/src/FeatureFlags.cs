@@ -96,5 +96,11 @@ namespace BelveTor.Model
         /// (GenericReferenceValue) rather than as measure operand values.
         /// </summary>
         public bool SupportsMeasureTool_2 { get; set; }
+
+        /// <summary>
+        /// The number of decimals results are shown with can be set (it travels in the
+        /// calibration settings).
+        /// </summary>
+        public bool SupportsNumDecimalDigitsPrecision { get; set; }
     }
 }

@@ -39,7 +39,8 @@ namespace BelveTor.Services
     }
 
     /// <summary>
-    /// The sensor families met so far, one object per family ID.
+    /// The sensor families the program knows from its start, and those met since, one object per
+    /// family ID.
     /// </summary>
     public static class ProductFamily
     {
@@ -47,7 +48,11 @@ namespace BelveTor.Services
         public const string BANNER_SENSOR_SERIES_IVU = "iVu";
         public const string BANNER_VE_TYPE_VISION = "Vision";
 
-        private static readonly Dictionary<string, SensorFamily> _Families = new Dictionary<string, SensorFamily>();
+        private static readonly Dictionary<string, SensorFamily> _Families = new Dictionary<string, SensorFamily>
+        {
+            { BANNER_SENSOR_SERIES_VE, new SensorFamily(BANNER_SENSOR_SERIES_VE, BANNER_SENSOR_SERIES_VE) { TypeID = BANNER_VE_TYPE_VISION } },
+            { BANNER_SENSOR_SERIES_IVU, new SensorFamily(BANNER_SENSOR_SERIES_IVU, BANNER_SENSOR_SERIES_IVU) },
+        };
 
         public static IEnumerable<SensorFamily> Families
         {

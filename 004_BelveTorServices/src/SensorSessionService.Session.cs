@@ -285,6 +285,7 @@ namespace BelveTor.Services
                 _PlatformNumericIdValue != null && _PlatformVersionValue != null);
             _FeatureFlags.SupportsFeatureFTP = _FTPServerIPAddress != null;
             _FeatureFlags.SupportsFeatureInputString = SupportsInputString;
+            _FeatureFlags.SupportsNumDecimalDigitsPrecision = _CalibrationSettingsDataValue != null;
             _FeatureFlags.SupportsFeatureInputStringExt =
                 WellKnown<EnumerationValue>("Sensor.Communications.Channels.DataExport.MissingValueFormat_Numeric.PublishControl_Numeric") != null;
             _FeatureFlags.SupportsFeatureSerialPort = _SerialPortBaudRate != null;

@@ -24,7 +24,7 @@ Sensor.Info.Name|String|Sensor stand-in|
 Sensor.Info.ModelNumber|String|STAND-IN|
 Sensor.Info.SerialNumber|String|0000001|
 Sensor.Info.SeriesID|String|VE|
-Sensor.Info.FamilyID|String|SI-1|
+Sensor.Info.FamilyID|String|VE|
 Sensor.Info.FirmwareVersion|String|1.0.0|
 Sensor.Info.BuildNumber|String|1|
 Sensor.Info.ReleaseType|String|Release|

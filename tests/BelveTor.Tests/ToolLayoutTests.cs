@@ -14,6 +14,7 @@ namespace BelveTor.Tests
     /// A tool's parameter page, built from the layout and the values of the sensor stand-in the
     /// session is connected to, as the tool's page shows it.
     /// </summary>
+    [Collection("Sensor session")]
     public class ToolLayoutTests : System.IDisposable
     {
         private readonly StandInSession _StandIn = new StandInSession();

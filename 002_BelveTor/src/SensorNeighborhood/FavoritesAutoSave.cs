@@ -8,7 +8,7 @@ namespace BelveTor.SensorNeighborhood
 {
     /// <summary>
     /// Writes the favorites to their file whenever a group is added, removed or renamed, or a
-    /// group's sensors change, then raises FavoritesChanged.
+    /// group's sensors change, then raises FavoritesChanged; until it is disposed.
     /// </summary>
     public class FavoritesAutoSave
     {
@@ -57,6 +57,17 @@ namespace BelveTor.SensorNeighborhood
         private void Group_Changed(object sender, EventArgs e)
         {
             Save();
+        }
+
+        /// <summary>Stops watching the groups, so nothing more is written.</summary>
+        public void Dispose()
+        {
+            _Groups.CollectionChanged -= Groups_CollectionChanged;
+            foreach (SensorFavoriteGroup group in _Groups)
+            {
+                group.PropertyChanged -= Group_Changed;
+                group.Sensors.CollectionChanged -= Group_Changed;
+            }
         }
 
         private void Save()

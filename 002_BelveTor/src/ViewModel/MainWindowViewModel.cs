@@ -26,6 +26,7 @@ namespace BelveTor.ViewModel
     public class MainWindowViewModel : ViewModelBase
     {
         private readonly IEventAggregator _aggregator;
+        private SensorContext _sensorContext;
 
         public MainWindowViewModel(IEventAggregator aggregator)
         {
@@ -118,6 +119,8 @@ namespace BelveTor.ViewModel
             var context = new SensorContext(session);
             SensorScreenVM = new SensorScreenViewModel(context);
             SystemSettingsVM = new SystemSettingsViewModel(context, session, _aggregator, context.EventAggregator, this);
+            _sensorContext = context;
+            context.PublishInspectionLoads();
         }
 
         /// <summary>
@@ -126,6 +129,8 @@ namespace BelveTor.ViewModel
         private void CloseSensorScreens()
         {
             ApplicationService.Instance.StopService();
+            _sensorContext?.StopPublishingInspectionLoads();
+            _sensorContext = null;
             SensorScreenVM?.Dispose();
             SensorScreenVM = null;
             SystemSettingsVM?.Dispose();

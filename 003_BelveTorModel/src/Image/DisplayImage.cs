@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -7,11 +8,14 @@ using BelveTor.Model.MemoryCore;
 namespace BelveTor.Model.Image
 {
     /// <summary>
-    /// A grey bitmap of a fixed size that images from the sensor are drawn into.
+    /// A grey bitmap of a fixed size that images from the sensor are drawn into; DisplayBitmap
+    /// changes each time one is.
     /// </summary>
-    public class DisplayImage
+    public class DisplayImage : INotifyPropertyChanged
     {
         private readonly WriteableBitmap _DisplayBitmap;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The bitmap is width x height pixels; the offsets place the image's origin within it.
@@ -64,6 +68,7 @@ namespace BelveTor.Model.Image
                 }
             }
             _DisplayBitmap.WritePixels(new Int32Rect(OffsetX, OffsetY, width, height), pixels, width, 0);
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DisplayBitmap"));
         }
     }
 }

@@ -27,6 +27,7 @@ namespace BelveTor.Model.Inspections
         public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
         public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
         public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
+        public const string INSPECTION_CRC = "Sensor.Inspection.CRC";
 
         private readonly ObservableCollection<Tool> _Tools = new ObservableCollection<Tool>();
         private readonly List<DataValue> _Values = new List<DataValue>();
@@ -111,7 +112,7 @@ namespace BelveTor.Model.Inspections
         /// <summary>The inspection's checksum; null on a sensor without it.</summary>
         public Uint32Value InspectionCRCValue
         {
-            get { return GetDataValue("Sensor.Inspection.CRC") as Uint32Value; }
+            get { return GetDataValue(INSPECTION_CRC) as Uint32Value; }
         }
 
         /// <summary>The inspection's checksum; 0 when the sensor sent none.</summary>
@@ -265,6 +266,12 @@ namespace BelveTor.Model.Inspections
         {
             get { return _Tools; }
         }
+
+        /// <summary>
+        /// The images of the last captured inspection as the screens show them, the live image
+        /// first.
+        /// </summary>
+        public ObservableCollection<BelveTor.Model.Image.DisplayImage> DisplayableImages { get; } = new ObservableCollection<BelveTor.Model.Image.DisplayImage>();
 
         /// <summary>The output a logic tool drives, as references to the discrete outputs' values.</summary>
         private static GenericReferenceListValue LogicOutputIOList(Tool tool)

@@ -38,6 +38,12 @@ namespace BelveTor.Networking
             get { return string.Join("-", _Bytes.Select(b => b.ToString("X2", CultureInfo.InvariantCulture))); }
         }
 
+        /// <summary>Whether both name the same device; false against null.</summary>
+        public bool DoesMatch(MACAddress other)
+        {
+            return Equals(other);
+        }
+
         public override bool Equals(object obj)
         {
             MACAddress other = obj as MACAddress;

@@ -126,7 +126,7 @@ namespace BelveTor.SystemSettings.ViewModel
                 {
                     // This reads the sensor through the sensor context rather than the controller
                     // passed to the constructor.
-                    BelveTor.Model.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
+                    BelveTor.Services.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
                     ResetZoomValueBaseOnFOV(currentSensor.FOVMaximumWidth, currentSensor.FOVMaximumHeight);
                     _displayImageFirstTime = false;
                 }
@@ -203,7 +203,7 @@ namespace BelveTor.SystemSettings.ViewModel
         {
             get
             {
-                BelveTor.Model.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
+                BelveTor.Services.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
                 // Falls back to 100 when no sensor is present, so bindings never see a missing
                 // value.
                 return currentSensor == null ? 100 : currentSensor.FOVMaximumWidth;
@@ -218,7 +218,7 @@ namespace BelveTor.SystemSettings.ViewModel
         {
             get
             {
-                BelveTor.Model.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
+                BelveTor.Services.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
                 return currentSensor == null ? 100 : currentSensor.FOVMaximumHeight;
             }
             set
@@ -375,7 +375,7 @@ namespace BelveTor.SystemSettings.ViewModel
         public void CreateManualPointPickerControls(CalibrationRWCPointGridViewModel pointGridVM)
         {
             CalibrationId = pointGridVM.CalibrationSlot;
-            BelveTor.Model.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
+            BelveTor.Services.Sensor currentSensor = _sensorContext.InspectionNotifier.Sensor;
             ManualPointListVM.SensorFOVMaximumHeight = currentSensor.FOVMaximumHeight;
             ManualPointListVM.SensorFOVMaximumWidth = currentSensor.FOVMaximumWidth;
             ManualPointListVM.CreateManualPointPickerControls(pointGridVM);
