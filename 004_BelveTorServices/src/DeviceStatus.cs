@@ -29,8 +29,10 @@ namespace BelveTor.Services
         public const string LIVE_GLOBAL_CRC = "Sensor.Info.GlobalCRC";
         public const string DEVICE_UPTIME_TICKS = "Sensor.Info.Uptime.Ticks";
         public const string DEVICE_UPTIME_DIVISOR = "Sensor.Info.Uptime.TicksPerSecond";
+        public const string CALIBRATION_STATE = "Sensor.System.Calibration.State";
 
         private uint _TotalPassed, _TotalFailed, _TotalMissedTriggers, _InspectionLogIncomingQueueSizeBytes, _UntriggeredChangesPending, _KickoffReason;
+        private uint _CalibrationState;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -91,6 +93,12 @@ namespace BelveTor.Services
             get { return _KickoffReason; }
         }
 
+        /// <summary>Where the sensor is in a calibration (a SensorCalibrationState).</summary>
+        public uint CalibrationState
+        {
+            get { return _CalibrationState; }
+        }
+
         /// <summary>The bytes of the inspection logs the sensor holds, waiting to be published.</summary>
         public long InspectionLogIncomingQueueSizeBytes
         {
@@ -119,6 +127,7 @@ namespace BelveTor.Services
             SetField(ref _TotalMissedTriggers, Field(status, TOTAL_MISSED_TRIGGERS), "TotalMissedTriggers");
             SetField(ref _UntriggeredChangesPending, Field(status, UNTRIGGERED_CHANGES_PENDING), "UntriggeredChangesPending");
             SetField(ref _KickoffReason, Field(status, KICKOFF_REASON), "KickoffReason");
+            SetField(ref _CalibrationState, Field(status, CALIBRATION_STATE), "CalibrationState");
             SetField(ref _InspectionLogIncomingQueueSizeBytes, Field(status, INSPECTION_LOG_INCOMING_QUEUE_SIZE_BYTES), "InspectionLogIncomingQueueSizeBytes");
             SetField(ref _DeviceHourCount, Field(status, DEVICE_HOUR_COUNT), "DeviceHourCount");
             SetField(ref _LiveGlobalCRC, Field(status, LIVE_GLOBAL_CRC), "LiveGlobalCRC");

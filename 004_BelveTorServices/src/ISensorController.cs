@@ -74,6 +74,7 @@ namespace BelveTor.Services
         EnumListValue AvailableToolListValue { get; }
         InspectionInfoListValue InspectionDirectory { get; }
         ByteArrayValue IndustrialEthernetMapDataValue { get; }
+        ByteArrayValue RWCCalibrations { get; }
         EnumerationValue IndustrialProtocolsMode { get; }
 
         void Snap();

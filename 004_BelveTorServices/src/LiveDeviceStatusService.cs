@@ -1,13 +1,15 @@
 using System;
 using System.ComponentModel;
 using BelveTor.Model;
+using BelveTor.Model.Common.DeviceStatus;
 using BelveTor.Model.ScopeServer;
 
 namespace BelveTor.Services
 {
     /// <summary>
     /// Keeps RawDeviceStatus up to date from the sensor's device status channel, and tells when
-    /// the sensor starts or stops waiting for a trigger to show changes.
+    /// the sensor starts or stops waiting for a trigger to show changes, and when its calibration
+    /// state changes.
     /// </summary>
     public class LiveDeviceStatusService : PortServiceBase<SensorDeviceStatusPort>, INotifyPropertyChanged
     {
@@ -34,6 +36,11 @@ namespace BelveTor.Services
             get { return _RawDeviceStatus.UntriggeredChangesPending; }
         }
 
+        public SensorCalibrationState CalibrationState
+        {
+            get { return (SensorCalibrationState)_RawDeviceStatus.CalibrationState; }
+        }
+
         private void OnRawDeviceStatusPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             EventHandler<KickoffEventArgs> kickoff = KickoffEvent;
@@ -42,7 +49,7 @@ namespace BelveTor.Services
                 kickoff(this, new KickoffEventArgs((KickoffReasonType)_RawDeviceStatus.KickoffReason));
             }
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (e.PropertyName == "UntriggeredChangesPending" && handler != null)
+            if ((e.PropertyName == "UntriggeredChangesPending" || e.PropertyName == "CalibrationState") && handler != null)
             {
                 handler(this, e);
             }

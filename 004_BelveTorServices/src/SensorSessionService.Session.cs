@@ -111,6 +111,10 @@ namespace BelveTor.Services
         private ByteArrayValue _CompatiblePlatformsValue, _IndustrialEthernetMapDataValue, _DataExportMapDataValue, _UserProfileValue,
             _CalibrationSettingsDataValue;
 
+        private CommandValue _EditCalibrationCommandValue, _ApplyCalibrationCommandValue, _AbortCalibrationCommandValue;
+        private ByteArrayValue _RWCCalibrationsValue;
+        private BooleanValue _CalibrationFeedbackComputedValue;
+
         private T WellKnown<T>(string textID) where T : DataValue
         {
             return _Sensor.GetDataValue(textID) as T;
@@ -270,6 +274,11 @@ namespace BelveTor.Services
             _UserProfileValue = WellKnown<ByteArrayValue>("Sensor.System.UserProfile");
             _UserProfileResetFeaturesMapCommandValue = WellKnown<CommandValue>("Sensor.System.UserProfile.ResetFeatures");
             _CalibrationSettingsDataValue = WellKnown<ByteArrayValue>("Sensor.System.Calibration");
+            _CalibrationFeedbackComputedValue = WellKnown<BooleanValue>("Sensor.System.Calibration.FeedbackComputed");
+            _RWCCalibrationsValue = WellKnown<ByteArrayValue>("Sensor.System.Calibration.RWCCalibrations");
+            _EditCalibrationCommandValue = WellKnown<CommandValue>("Sensor.System.Calibration.Edit");
+            _ApplyCalibrationCommandValue = WellKnown<CommandValue>("Sensor.System.Calibration.Apply");
+            _AbortCalibrationCommandValue = WellKnown<CommandValue>("Sensor.System.Calibration.Abort");
             _AvailableToolListValue = WellKnown<EnumListValue>("Sensor.System.AvailableTools");
 
             _DIO_InfoList = new[]
@@ -587,6 +596,11 @@ namespace BelveTor.Services
                 _CalibrationSettingsDataValue.ClientRequestCompleted += _CalibrationSettingsDataValue_ClientRequestCompleted;
                 OnCalibrationSettingsValueUpdated(_CalibrationSettingsDataValue, new PropertyChangedEventArgs("ActualValue"));
             }
+            if (_CalibrationFeedbackComputedValue != null)
+            {
+                Bind(_CalibrationFeedbackComputedValue, OnCalibrationFeedbackComputedUpdated);
+                OnCalibrationFeedbackComputedUpdated(_CalibrationFeedbackComputedValue.ActualValue);
+            }
             if (_FOVMaximumWidthValue != null)
                 Bind(_FOVMaximumWidthValue, width => FirePropertyChanged("FOVMaximumWidth"));
             if (_FOVMaximumHeightValue != null)
@@ -667,6 +681,12 @@ namespace BelveTor.Services
                 _CalibrationSettings.FromStream(new System.IO.BinaryReader(new System.IO.MemoryStream(bytes.ToArray())), bytes.Count);
                 FirePropertyChanged("CalibrationSettings");
             }
+        }
+
+        private void OnCalibrationFeedbackComputedUpdated(bool computed)
+        {
+            _CalibrationSettings.Calibration_Feedback_Computed = computed;
+            FirePropertyChanged("CalibrationSettings");
         }
 
         private void _CalibrationSettingsDataValue_ClientRequestCompleted(object sender, ClientRequestCompletedEventArgs e)

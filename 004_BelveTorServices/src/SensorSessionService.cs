@@ -358,6 +358,11 @@ namespace BelveTor.Services
 			_FTPServerPassiveMode = null;
 			_FTPServerConnectionMode = null;
 			_CalibrationSettingsDataValue = null;
+			_CalibrationFeedbackComputedValue = null;
+			_RWCCalibrationsValue = null;
+			_EditCalibrationCommandValue = null;
+			_ApplyCalibrationCommandValue = null;
+			_AbortCalibrationCommandValue = null;
 			_ClearSystemErrorCommandValue = null;
 			_UptimeValue = null;
 			_UpdateEthernetSettingsCommandValue = null;

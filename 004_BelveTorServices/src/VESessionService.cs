@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using BelveTor.Model.Common;
+
 namespace BelveTor.Services
 {
     /// <summary>
@@ -6,5 +9,8 @@ namespace BelveTor.Services
     /// </summary>
     public interface VESessionService : SessionService
     {
+        void SetEditCalibrationCommand(TransformModeType transformMode, ImagePointsModeType imagePointsMode, uint slot);
+        void ApplyCalibrationChanges(List<byte> calibrationUserInput);
+        void SetAbortCalibrationCommand();
     }
 }

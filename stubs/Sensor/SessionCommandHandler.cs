@@ -5,10 +5,14 @@
 // WRITE BMP hex), the login (READ LOGIN: whether one is needed; GET LOGIN user password,
 // answered with a token or the refusal's code) and the firmware update (GET FIRMWARE manifest-hex:
 // the verdict; WRITE FIRMWARE image-hex: runs it); other requests go to the SensorCommandHandler.
+// It also keeps real-world calibrations in slots (points, units, whether computed), one of them
+// edited at a time (EXECUTE of their edit, apply and abort), published as the block BelveTor's
+// RWCCalibrations reads, with the calibration state in the device status.
 // A command it refuses is answered "ERROR 103 <reason>" and logged in its system debug log.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -24,6 +28,21 @@ namespace SensorStandIn
             public List<string> Tools = new List<string>();
         }
 
+        // The calibration states (BelveTor's SensorCalibrationState) and statuses
+        // (CalibrationPointList.PointListStatus, CalibrationPoint.PointStatus) it uses.
+        private const string CALIBRATION_STATE = "Sensor.System.Calibration.State", UNINITIALIZED = "0", SELECTING_POINTS = "2";
+        private const ushort CALIBRATION_ACTIVE = 0, CALIBRATION_EDITING = 1, CALIBRATION_VALID_POINTS = 2, POINT_VALID = 1, MILLIMETERS = 1;
+
+        private class StandInCalibration
+        {
+            public int Slot;
+            public string Name;
+            public ushort Status, Units = MILLIMETERS;
+            public bool FeedbackComputed;
+            /// <summary>Each point's real-world X and Y, then its pixel X and Y.</summary>
+            public List<float[]> Points = new List<float[]>();
+        }
+
         private readonly SensorState _State;
         private readonly SessionDictionary _Dictionary = new SessionDictionary();
         private readonly SortedDictionary<int, StandInInspection> _Slots = new SortedDictionary<int, StandInInspection>();
@@ -31,6 +50,10 @@ namespace SensorStandIn
         private int _ActiveSlot = 1;
         private uint _LoginCount;
         private Dictionary<string, string> _FirmwareManifest;
+        private List<StandInCalibration> _Calibrations;
+        private StandInCalibration _EditedCalibration;
+        private ushort _StatusBeforeEdit;
+        private string _StateBeforeEdit;
 
         public SessionCommandHandler(SensorState state) : base(state)
         {
@@ -39,6 +62,7 @@ namespace SensorStandIn
             _Dictionary.Reset(state);
             _Slots[1] = NewInspection("Inspection 1");
             InspectionChanged();
+            ResetCalibrations();
         }
 
         /// <summary>
@@ -234,6 +258,7 @@ namespace SensorStandIn
                     _Slots.Clear();
                     _Slots[1] = NewInspection("Inspection 1");
                     _ActiveSlot = 1;
+                    ResetCalibrations();
                     DebugLog.Log(SystemDebugLog.CONFIGURATION_RESET, "");
                     break;
                 case "Sensor.Communications.Ethernet.UpdateSettings":
@@ -261,6 +286,32 @@ namespace SensorStandIn
                     return;
                 case "Sensor.System.UserProfile.ResetFeatures":
                     _State.Set("Sensor.System.UserProfile", "");
+                    return;
+                case "Sensor.System.Calibration.Edit":
+                    if (_EditedCalibration != null)
+                        throw new CommandRefusedException("CALIBRATION_BEING_EDITED");
+                    _EditedCalibration = _Calibrations.FirstOrDefault(c => c.Slot == number("Slot"));
+                    if (_EditedCalibration == null)
+                        throw new CommandRefusedException("NO_CALIBRATION_IN_SLOT");
+                    _StatusBeforeEdit = _EditedCalibration.Status;
+                    _StateBeforeEdit = Value(CALIBRATION_STATE);
+                    _EditedCalibration.Status = CALIBRATION_EDITING;
+                    CalibrationsChanged(SELECTING_POINTS);
+                    return;
+                case "Sensor.System.Calibration.Apply":
+                    // The user's points: units, fit type and point count (16-bit each), then each
+                    // point's real-world X and Y and pixel X and Y (32-bit floats).
+                    BinaryReader input = new BinaryReader(new MemoryStream(FromHex(Argument(arguments, command, "UserInput"))));
+                    StandInCalibration applied = EndCalibrationEdit();
+                    applied.Units = input.ReadUInt16();
+                    input.ReadUInt16();
+                    applied.Points = Enumerable.Range(0, input.ReadUInt16()).Select(i => new[] { input.ReadSingle(), input.ReadSingle(), input.ReadSingle(), input.ReadSingle() }).ToList();
+                    applied.FeedbackComputed = true;
+                    CalibrationsChanged(_StateBeforeEdit);
+                    return;
+                case "Sensor.System.Calibration.Abort":
+                    EndCalibrationEdit();
+                    CalibrationsChanged(_StateBeforeEdit);
                     return;
                 default:
                     if (!_Dictionary.Definitions.Any(d => d.Name == command && d.Type == "Command") && !command.StartsWith("Sensor.Inspection.Tools.", StringComparison.Ordinal))
@@ -352,6 +403,68 @@ namespace SensorStandIn
             SetWithStatus("Sensor.Inspection.CRC", ((uint)Serialize(active).GetHashCode()).ToString(CultureInfo.InvariantCulture));
             SetWithStatus("Sensor.System.ProductChange.DirectoryChangeCount",
                 (Number(Value("Sensor.System.ProductChange.DirectoryChangeCount")) + 1).ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>The calibrations a sensor starts with (slot 1's four points computed, slot 2 empty), none edited.</summary>
+        private void ResetCalibrations()
+        {
+            _Calibrations = new List<StandInCalibration>
+            {
+                new StandInCalibration { Slot = 1, Name = "Calibration 1", Status = CALIBRATION_ACTIVE, FeedbackComputed = true,
+                    Points = { new[] { 0f, 0f, 0f, 0f }, new[] { 16f, 0f, 32f, 0f }, new[] { 16f, 12f, 32f, 24f }, new[] { 0f, 12f, 0f, 24f } } },
+                new StandInCalibration { Slot = 2, Name = "Calibration 2", Status = CALIBRATION_VALID_POINTS },
+            };
+            _EditedCalibration = null;
+            CalibrationsChanged(UNINITIALIZED);
+        }
+
+        /// <summary>Ends the edit: the calibration's status goes back to what it was.</summary>
+        private StandInCalibration EndCalibrationEdit()
+        {
+            StandInCalibration edited = _EditedCalibration;
+            if (edited == null)
+                throw new CommandRefusedException("NO_CALIBRATION_BEING_EDITED");
+            edited.Status = _StatusBeforeEdit;
+            _EditedCalibration = null;
+            return edited;
+        }
+
+        /// <summary>
+        /// Publishes the calibrations through the sensor's values: their block, as BelveTor's
+        /// RWCCalibrations reads it (the stand-in scales by 1 and leaves every point without
+        /// error), whether one of them has its feedback computed, and last the calibration state.
+        /// </summary>
+        private void CalibrationsChanged(string calibrationState)
+        {
+            MemoryStream block = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(block);
+            Action<string> name = text =>
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                writer.Write((ushort)bytes.Length);
+                writer.Write(bytes);
+            };
+            writer.Write((ushort)_Calibrations.Count);
+            foreach (StandInCalibration calibration in _Calibrations)
+            {
+                foreach (ushort field in new[] { (ushort)calibration.Slot, calibration.Status, calibration.Units, (ushort)(calibration.FeedbackComputed ? 1 : 0) })
+                    writer.Write(field);
+                foreach (float value in new[] { 1f, 0f, 0f })
+                    writer.Write(value);
+                name(calibration.Name);
+                writer.Write((ushort)calibration.Points.Count);
+                for (int point = 0; point < calibration.Points.Count; point++)
+                {
+                    writer.Write(POINT_VALID);
+                    foreach (float value in calibration.Points[point].Concat(new[] { 0f }))
+                        writer.Write(value);
+                    name("P" + (point + 1));
+                }
+            }
+            writer.Flush();
+            _State.Set("Sensor.System.Calibration.RWCCalibrations", ToHex(block.ToArray()));
+            _State.Set("Sensor.System.Calibration.FeedbackComputed", _Calibrations.Any(c => c.FeedbackComputed) ? "1" : "0");
+            SetWithStatus(CALIBRATION_STATE, calibrationState);
         }
 
         private void SetWithStatus(string name, string value)

@@ -105,6 +105,16 @@ Sensor.System.DebugLog.Reset|Command||
 Sensor.System.UserProfile|ByteArray|436C6173733D46756C6C0A436C6173733D486967680A436C6173733D4D656469756D0A436C6173733D4C6F770A436C6173733D4D6F6E69746F720A557365723D41646D696E7C7C310A466561747572653D446973706C61797C46756C6C53637265656E4D6F64654F6E6C797C317C307C307C307C310A466561747572653D496E7370656374696F6E737C4D6F64696679496E7370656374696F6E737C317C317C317C307C300A466561747572653D496E7370656374696F6E737C5472616E73666572496E7370656374696F6E737C317C317C307C307C300A466561747572653D4C6F67737C4C6F61644C6F677346726F6D4465766963657C317C317C317C317C300A|
 Sensor.System.UserProfile.ResetFeatures|Command||
 Sensor.System.Calibration|ByteArray|0000010000000000803F0000803F0000803F|
+Sensor.System.Calibration.State|Uint32|0|
+Sensor.System.Calibration.FeedbackComputed|Boolean|0|
+Sensor.System.Calibration.RWCCalibrations|ByteArray||
+Sensor.System.Calibration.Edit|Command||
+Sensor.System.Calibration.Edit.Arguments.TransformMode|Integer32|0|
+Sensor.System.Calibration.Edit.Arguments.ImagePointsMode|Integer32|0|
+Sensor.System.Calibration.Edit.Arguments.Slot|Integer32|1|
+Sensor.System.Calibration.Apply|Command||
+Sensor.System.Calibration.Apply.Arguments.UserInput|ByteArray||
+Sensor.System.Calibration.Abort|Command||
 Sensor.System.AvailableTools|EnumList|9,1,12,7,11,5,10,14,17,3,13,18,16,19,20,21|" + TOOL_TYPES + @"
 Sensor.System.ProductChange.ChangeByName|Command||
 Sensor.System.ProductChange.ChangeByName.Arguments.InspectionName|String||

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -8,8 +9,11 @@ using System.Threading;
 using BelveTor.Common.Collections;
 using BelveTor.Languages;
 using BelveTor.Model;
+using BelveTor.Model.Common;
+using BelveTor.Model.Common.DeviceStatus;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.SystemDebugLog;
+using BelveTor.Model.Values;
 using BelveTor.Networking;
 using BelveTor.Services;
 using BelveTor.Services.SystemDebugLog;
@@ -231,6 +235,53 @@ namespace BelveTorServices.Tests
 
             Assert.True(_StandIn.State.TryGet("Sensor.Communications.Ethernet.SubnetMask", out string mask) && mask == "255.255.0.0");
             StandInSession.WaitFor(() => _StandIn.Session.GatewayValue.ActualValue == loopback, "the session's gateway value");
+        }
+
+        [Fact]
+        public void RWCCalibrations_GivesTheCalibrationsStoredOnTheSensorWithTheirPoints()
+        {
+            _StandIn.StartSession();
+            RWCCalibrations calibrations = new RWCCalibrations();
+
+            calibrations.ReadBytes(_StandIn.Session.RWCCalibrations.ActualValue.ToArray());
+
+            Assert.Equal(2, calibrations.GetNumberOfCalibrations());
+            CalibrationPointList first = calibrations.GetCalibrationPointList(0);
+            Assert.Equal(1u, first.SlotID);
+            Assert.True(first.Is_Calibration_Feedback_Computed);
+            Assert.Equal(new[] { 0f, 32f, 32f, 0f }, first.CalibrationPoints.Select(p => p.PixelLocationX));
+            Assert.Equal(new[] { 0f, 0f, 12f, 12f }, first.CalibrationPoints.Select(p => p.RWCLocationY));
+        }
+
+        [Fact]
+        public void ApplyCalibrationChanges_StoresTheUsersPointsInTheEditedSlot()
+        {
+            _StandIn.StartSession();
+            LiveDeviceStatusService status = _StandIn.Session.LiveDeviceStatusService;
+            ConcurrentQueue<SensorCalibrationState> states = new ConcurrentQueue<SensorCalibrationState>();
+            status.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "CalibrationState")
+                    states.Enqueue(status.CalibrationState);
+            };
+            CalibrationUserInput input = new CalibrationUserInput();
+            input.SetSpatialUnits(UnitsType.Inches);
+            for (int point = 0; point < 4; point++)
+                input.AddUserPoint(point, 2 * point, 10 * point, 5 * point);
+
+            _StandIn.Session.SetEditCalibrationCommand(TransformModeType.FourPointLinear, ImagePointsModeType.Manual, 2);
+            StandInSession.WaitFor(() => states.Count == 1, "the sensor to select points");
+            _StandIn.Session.ApplyCalibrationChanges(input.GetBytes());
+            StandInSession.WaitFor(() => states.Count == 2, "the sensor to end the edit");
+
+            Assert.Equal(new[] { SensorCalibrationState.SelectingPoints, SensorCalibrationState.Uninitialized }, states.ToArray());
+            Assert.True(_StandIn.State.TryGet("Sensor.System.Calibration.RWCCalibrations", out string block));
+            RWCCalibrations calibrations = new RWCCalibrations();
+            calibrations.ReadBytes(ValueText.FromHex(block));
+            CalibrationPointList applied = calibrations.GetCalibrationPointList(1);
+            Assert.True(applied.Is_Calibration_Feedback_Computed);
+            Assert.Equal(UnitsType.Inches, applied.Calibration_UnitsSpatial);
+            Assert.Equal(new[] { 0f, 10f, 20f, 30f }, applied.CalibrationPoints.Select(p => p.PixelLocationX));
         }
     }
 }

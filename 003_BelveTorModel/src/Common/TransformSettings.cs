@@ -17,10 +17,26 @@ namespace BelveTor.Model.Common
         Linear,
         Linkpoint,
         TwoAxis,
+        // The calibrations the calibration screen edits: the sensor maps pixels to real-world
+        // units through the points of one of its stored calibrations.
+        OnePointOffset,
+        TwoPointLinear,
+        FourPointLinear,
+        NinePointLinear,
         None = Disabled,
         PixelMode = Disabled,
         ScaledMode = ScaledUnits,
         CalibratedMode = RWC,
+        Scaled = ScaledUnits,
+    }
+
+    /// <summary>
+    /// How the image points of a calibration being edited are found: Manual, the user places
+    /// them.
+    /// </summary>
+    public enum ImagePointsModeType
+    {
+        Manual,
     }
 
     public enum UnitsType
@@ -46,6 +62,8 @@ namespace BelveTor.Model.Common
         kilometers,
         Yards,
         Nanometer,
+        None,
+        Percent,
         inches = INCHES,
         microns = MICRONS,
         millimeters = MILLIMETERS,
@@ -59,6 +77,7 @@ namespace BelveTor.Model.Common
         Centimeters = CENTIMETERS,
         Micrometers = MICRONS,
         Mile = MILES,
+        Pixels = pixels,
     }
 
     /// <summary>
@@ -121,6 +140,12 @@ namespace BelveTor.Model.Common
         /// </summary>
         public uint CalibrationID { get; set; }
 
+        /// <summary>
+        /// Set while the sensor holds a calibration whose feedback it has computed, so a
+        /// calibration mode can be used; the sensor reports it apart from the settings' bytes.
+        /// </summary>
+        public bool Calibration_Feedback_Computed { get; set; }
+
         public void CopyFrom(TransformSettings other)
         {
             TransformMode = other.TransformMode;
@@ -130,6 +155,7 @@ namespace BelveTor.Model.Common
             ScaledModeValueUser = other.ScaledModeValueUser;
             ScaledModeMultiplier = other.ScaledModeMultiplier;
             CalibrationID = other.CalibrationID;
+            Calibration_Feedback_Computed = other.Calibration_Feedback_Computed;
         }
 
         /// <summary>
@@ -148,6 +174,14 @@ namespace BelveTor.Model.Common
         public void SetDisabled()
         {
             TransformMode = TransformModeType.Disabled;
+        }
+
+        /// <summary>
+        /// A calibration mode: the transform comes from one of the sensor's stored calibrations.
+        /// </summary>
+        public void ResetToCalilbrationMode(TransformModeType mode)
+        {
+            TransformMode = mode;
         }
 
         /// <summary>

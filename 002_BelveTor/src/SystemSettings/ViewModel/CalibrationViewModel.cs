@@ -83,8 +83,8 @@ namespace BelveTor.SystemSettings.ViewModel
             // AvailableDisplayUnitModes, which is filled here.
             PopulateAvailableCalibrationList();
             Sensor sensor = _sensorContext.InspectionNotifier.Sensor;
-            SensorFOVMaximumHeight = sensor.FOVMaximumHeight;
-            SensorFOVMaximumWidth = sensor.FOVMaximumWidth;
+            SensorFOVMaximumHeight = (ushort)sensor.FOVMaximumHeight;
+            SensorFOVMaximumWidth = (ushort)sensor.FOVMaximumWidth;
 
             PopulateLocalSettings();
 

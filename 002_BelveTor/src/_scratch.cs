@@ -1,1 +1,0 @@
-namespace BelveTor.SystemSettings.ViewModel { public class RWCCalibrations {} }
