@@ -269,9 +269,14 @@ namespace BelveTor.Model.Inspections
 
         /// <summary>
         /// The images of the last captured inspection as the screens show them, the live image
-        /// first.
+        /// first; made when first asked for, by the screens that show images.
         /// </summary>
-        public ObservableCollection<BelveTor.Model.Image.DisplayImage> DisplayableImages { get; } = new ObservableCollection<BelveTor.Model.Image.DisplayImage>();
+        public ObservableCollection<BelveTor.Model.Image.DisplayImage> DisplayableImages
+        {
+            get { return _DisplayableImages ?? (_DisplayableImages = new ObservableCollection<BelveTor.Model.Image.DisplayImage>()); }
+        }
+
+        private ObservableCollection<BelveTor.Model.Image.DisplayImage> _DisplayableImages;
 
         /// <summary>The output a logic tool drives, as references to the discrete outputs' values.</summary>
         private static GenericReferenceListValue LogicOutputIOList(Tool tool)
