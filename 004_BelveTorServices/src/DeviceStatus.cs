@@ -18,9 +18,9 @@ namespace BelveTor.Services
         public const string ACTIVE_INSPECTION_SLOT_NUMBER = "Sensor.Inspection.Inputs.Number";
         public const string ACTIVE_INSPECTION_CRC = "Sensor.Inspection.CRC";
         public const string INSPECTION_DIRECTORY_CHANGE_COUNT = "Sensor.System.ProductChange.DirectoryChangeCount";
-        public const string TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
-        public const string TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
-        public const string TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
+        public const string TOTAL_PASSED = "Sensor.Inspection.History.Totals.Passed";
+        public const string TOTAL_FAILED = "Sensor.Inspection.History.Totals.Failed";
+        public const string TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.Totals.MissedTriggers";
         public const string UNTRIGGERED_CHANGES_PENDING = "Sensor.Inspection.UntriggeredChangesPending";
         public const string INSPECTION_LOG_INCOMING_QUEUE_SIZE_BYTES = "Sensor.InspectionLogs.IncomingQueueSizeBytes";
         public const string KICKOFF_REASON = "Sensor.System.KickoffReason";

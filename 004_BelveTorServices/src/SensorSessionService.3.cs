@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
@@ -9,6 +10,7 @@ using System.Windows.Media.Imaging;
 using BelveTor.Model;
 using BelveTor.Model.Common;
 using BelveTor.Model.DataExport;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.IndustrialProtocols;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.MemoryCore;
@@ -421,6 +423,11 @@ namespace BelveTor.Services
             {
                 _LastChangeSetIndex = args.CapturedChangeSet.SynchHeader.ChangeSetIndex;
                 _InspectionCaptureService.LastChangeSetIndex = _LastChangeSetIndex;
+                // A new CRC is another inspection, or the tools changed: the tools are read again
+                // before the listeners hear of the change.
+                string crc = args.CapturedChangeSet.ChangedValues.FirstOrDefault(v => v.Key == Inspection.INSPECTION_CRC).Value;
+                if (crc != null && _Sensor != null && crc != _Sensor.Inspection.CRC.ToString(CultureInfo.InvariantCulture))
+                    ReloadInspectionTools();
                 FireEvent_NewInspectionDefinitionReceived(args.CapturedChangeSet);
             }
         }
@@ -453,9 +460,30 @@ namespace BelveTor.Services
                     _LastChangeSetIndex = inspection.ChangeSetIndex;
                     _InspectionCaptureService.LastChangeSetIndex = _LastChangeSetIndex;
                 }
+                SetCapturedResults(inspection);
             }
 
             return inspection;
+        }
+
+        /// <summary>
+        /// The captured inspection's results become the loaded inspection's: its frame number, and
+        /// whether it passed (status 2) or failed.
+        /// </summary>
+        private void SetCapturedResults(CapturedInspection captured)
+        {
+            if (_Sensor == null)
+                return;
+            Inspection inspection = _Sensor.Inspection;
+            bool pass = captured.PassFailStatus == 2;
+            if (inspection.FrameNumberValue != null)
+                inspection.FrameNumberValue.SetValueFromServer(captured.FrameNumber.ToString(CultureInfo.InvariantCulture));
+            if (inspection.InspectionPass != null)
+                inspection.InspectionPass.SetValueFromServer(pass ? "1" : "0");
+            EnumerationValue status = inspection.InspectionStatusValue;
+            EnumerationEntry outcome = status == null ? null : status.PossibleEntries.FirstOrDefault(e => e.TextID == (pass ? "Pass" : "Fail"));
+            if (outcome != null)
+                status.SetValueFromServer(outcome.NumericID.ToString(CultureInfo.InvariantCulture));
         }
         #endregion
 

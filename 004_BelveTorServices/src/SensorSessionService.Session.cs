@@ -8,12 +8,14 @@ using BelveTor.Model.Common;
 using BelveTor.Model.Core;
 using BelveTor.Model.DataExport;
 using BelveTor.Model.DeviceDictionary;
+using BelveTor.Model.Dictionary;
 using BelveTor.Model.IndustrialProtocols;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.MemoryCore;
 using BelveTor.Model.MemoryCore.Payloads;
 using BelveTor.Model.UserProfiles;
 using BelveTor.Model.Values;
+using BelveTor.Networking.Commands;
 using BelveTor.Networking.Sockets;
 
 namespace BelveTor.Services
@@ -477,6 +479,31 @@ namespace BelveTor.Services
 
             ServiceStatusInfo = "Loading Layout Dictionary";
             _LayoutDictionaryService.StartService();
+        }
+
+        /// <summary>
+        /// Reads the device dictionary again and puts its tools in place of the inspection's (the
+        /// inspection's own values follow the change sets), their values sending requests through
+        /// the request handler like the others.
+        /// </summary>
+        private void ReloadInspectionTools()
+        {
+            CommandReply reply = CommandExchange.For(_CommandPort).Request("READ", "DICTIONARY");
+            if (!reply.IsOk || _Sensor == null)
+            {
+                return;
+            }
+            List<Tool> tools = DeviceDictionaryParser.Parse(reply.Payload ?? "").Inspection.Tools.ToList();
+            DetachInspectionDataValues();
+            _Sensor.Inspection.Tools.Clear();
+            foreach (Tool tool in tools)
+            {
+                _Sensor.Inspection.Tools.Add(tool);
+            }
+            foreach (DataValue value in InspectionDataValues())
+            {
+                value.RequestHandler = _RequestHandlerService;
+            }
         }
 
         private void OnLayoutDictionaryEvent(object sender, DictionaryEventArgs e)

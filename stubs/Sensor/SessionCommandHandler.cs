@@ -135,8 +135,8 @@ namespace SensorStandIn
             {
                 int index = i;
                 Func<string, string> tool = name => "\t" + (index + 1) + "\t" + tools[index] + "\t" + _Dictionary.NumericID(name) + "\n";
-                text.Append("Sensor.Inspection.Tools.Base.ToolName\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t")
-                    .Append(tool("Sensor.Inspection.Tools.Base.ToolName"));
+                text.Append("Sensor.Inspection.Tools.Base.Inputs.Name\tString\t").Append(SessionDictionary.Escape(tools[i] + (i + 1))).Append("\t")
+                    .Append(tool("Sensor.Inspection.Tools.Base.Inputs.Name"));
                 text.Append("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor\tCommand\t\t").Append(tool("Sensor.Inspection.Tools.Base.Operations.SetReferenceAnchor"));
                 foreach (SessionDictionary.Definition input in _Dictionary.ToolDefinitions(tools[i]))
                 {

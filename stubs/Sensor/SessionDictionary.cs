@@ -155,9 +155,11 @@ Sensor.Inspection.Results.FrameNumber|Integer32|0|
 Sensor.Inspection.Results.AutoExposing|Boolean|0|
 Sensor.Inspection.Results.Pass|Boolean|0|
 Sensor.Inspection.Results.ExecutionTime|Float|0|
-Sensor.Inspection.History.TotalPassed|Integer32|0|
-Sensor.Inspection.History.TotalFailed|Integer32|0|
-Sensor.Inspection.History.TotalMissedTriggers|Integer32|0|
+Sensor.Inspection.Results.DataExport.Buffer|ByteArray||
+Sensor.Inspection.History.Totals.Passed|Integer32|0|
+Sensor.Inspection.History.Totals.Failed|Integer32|0|
+Sensor.Inspection.History.Totals.MissedTriggers|Integer32|0|
+Sensor.Inspection.History.ExecutionTimes|FloatRange|0,0|
 Sensor.Inspection.UntriggeredChangesPending|Boolean|0|
 DIO_Meaning|EnumerationSet||0=Unassigned,1=Trigger,2=RemoteTeach,3=ProductChange,4=Pass,5=Fail,6=Ready,7=SystemError,8=Output_General
 Sensor.InspectionLogs.Pause|Command||
@@ -170,12 +172,47 @@ Sensor.InspectionLogs.CollectionFilter|Enumeration|0|0=All,1=Failed
 Sensor.InspectionLogs.CaptureLimit|Enumeration|0|0=10,1=100
 Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
 
-        // The inputs of the tool types that have more than a name: tool type|name|type|value when
-        // reset|entries. A tool's inputs are kept by name, so tools of one type share them.
+        // The values of tools besides their name, those of every tool (Base) first: tool
+        // type|name|type|value when reset|entries. A tool's values are kept by name, so tools of
+        // one type share them. A type's results come before its tests, whose values follow the
+        // test's enable switch.
         private const string TOOL_DEFINITIONS = @"
+Base|Sensor.Inspection.Tools.Base.Results.ToolStatus|Enumeration|0|0=ToolWaitingForTrigger
+Base|Sensor.Inspection.Tools.Base.Results.Pass|Boolean|0|
+Base|Sensor.Inspection.Tools.Base.Results.ExecutionTime|Float|0|
+Base|Sensor.Inspection.Tools.Base.History.Ranges.ExecutionTimes|FloatRange|0,0|
+Base|Sensor.Inspection.Tools.Base.History.Totals.Passed|Integer32|0|
+Base|Sensor.Inspection.Tools.Base.History.Totals.Failed|Integer32|0|
+Camera|Sensor.Inspection.Tools.Camera.Results.FocusNumber|Integer32|0|
+Logic|Sensor.Inspection.Tools.Logic.Results.Bool|Boolean|0|
 Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOList|GenericReferenceList||
 Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputCondition|Enumeration|0|0=Pass,1=Fail
 Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOMeaning|Enumeration|8|8=Output_General
+Blob|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
+Blob|Sensor.Inspection.Tools.Base.Results.PartialResults|Boolean|0|
+Blob|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
+Blob|Sensor.Inspection.Tools.Blob.Results.TotalArea|Float|0|
+Blob|Sensor.Inspection.Tools.Blob.Results.ThresholdUsed|Integer32|0|
+Blob|Sensor.Inspection.Tools.Blob.Results.AreaBlobs|AreaResult||
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Area|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Perimeter|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Compactness|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Eccentricity|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.MajorAxisAngle|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.MajorAxisLength|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.MinorAxisLength|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Centroid.X|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Centroid.Y|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.TopLeftBoundingBoxPosition.X|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.TopLeftBoundingBoxPosition.Y|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.BottomRightBoundingBoxPosition.X|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.BottomRightBoundingBoxPosition.Y|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.Min|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.Max|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MinPosition.X|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MinPosition.Y|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MaxPosition.X|FloatRange|0,0|
+Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MaxPosition.Y|FloatRange|0,0|
 Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Enabled|Boolean|1|
 Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|";
 
@@ -183,7 +220,7 @@ Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|";
         // blob tool, the output editor for the logic tool.
         public const string TOOL_LAYOUTS = @"<LayoutSet Name=""Blob""><Page Text=""Blob""><Item Text=""Tests"" CheckAccessID=""Sensor.Inspection.Tools.Blob.Tests.Area.Enabled"">"
             + @"<Item ViewType=""CombinedRange"" Text=""Area""><Item ValueType=""Range"" AccessID=""Sensor.Inspection.Tools.Blob.Tests.Area.Range""/></Item></Item></Page></LayoutSet>"
-            + @"<LayoutSet Name=""Logic""><Page Text=""Logic""><Item AccessID=""Sensor.Inspection.Tools.Base.ToolName"" Text=""Name""/><Item ViewType=""LogicOutputIO"" Text=""Output"">"
+            + @"<LayoutSet Name=""Logic""><Page Text=""Logic""><Item AccessID=""Sensor.Inspection.Tools.Base.Inputs.Name"" Text=""Name""/><Item ViewType=""LogicOutputIO"" Text=""Output"">"
             + @"<Item ValueType=""OutputIOList"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputIOList""/><Item ValueType=""OutputCondition"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputCondition""/>"
             + @"<Item ValueType=""OutputIOMeaning"" AccessID=""Sensor.Inspection.Tools.Logic.Inputs.OutputIOMeaning""/></Item></Page></LayoutSet>";
 
@@ -219,10 +256,10 @@ Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|";
             get { return _Definitions; }
         }
 
-        /// <summary>The inputs of a tool of that type.</summary>
+        /// <summary>The values of a tool of that type besides its name.</summary>
         public IEnumerable<Definition> ToolDefinitions(string toolType)
         {
-            return _ToolDefinitions.Where(d => d.Key == toolType).Select(d => d.Value);
+            return _ToolDefinitions.Where(d => d.Key == "Base" || d.Key == toolType).Select(d => d.Value);
         }
 
         /// <summary>

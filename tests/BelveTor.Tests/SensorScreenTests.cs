@@ -27,7 +27,7 @@ namespace BelveTor.Tests
                 "DIO_Meaning\tEnumerationSet\t\t0=Unassigned,1=Trigger",
                 "Sensor.Inspection.Inputs.Name\tString\tCaps",
                 "Sensor.Inspection.Results.Status\tEnumeration\t2\t0=Idle,1=Pass,2=Fail",
-                "Sensor.Inspection.History.TotalFailed\tInteger32\t7");
+                "Sensor.Inspection.History.Totals.Failed\tInteger32\t7");
 
             Assert.Equal(new[] { "Unassigned", "Trigger" }, parser.Dictionary.GetEnumerationSet("DIO_Meaning").Select(e => e.TextID));
             Assert.Null(parser.Dictionary.GetEnumerationSet("Units"));
@@ -61,8 +61,8 @@ namespace BelveTor.Tests
             List<string> changed = new List<string>();
             status.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
-            Update(status, "Sensor.Inspection.History.TotalPassed=5\nSensor.Inspection.History.TotalFailed=0\n");
-            Update(status, "Sensor.Inspection.History.TotalPassed=5\nSensor.Inspection.History.TotalFailed=2\n");
+            Update(status, "Sensor.Inspection.History.Totals.Passed=5\nSensor.Inspection.History.Totals.Failed=0\n");
+            Update(status, "Sensor.Inspection.History.Totals.Passed=5\nSensor.Inspection.History.Totals.Failed=2\n");
 
             Assert.Equal(5u, status.TotalPassed);
             Assert.Equal(2u, status.TotalFailed);

@@ -83,7 +83,7 @@ namespace BelveTorServices.Tests
         }
 
         [Fact]
-        public void Snap_GivesACapturedInspectionWithItsImage()
+        public void Snap_GivesACapturedInspectionWithItsImageAndResults()
         {
             _StandIn.StartSession();
             ManualResetEvent received = new ManualResetEvent(false);
@@ -96,6 +96,9 @@ namespace BelveTorServices.Tests
             CapturedInspection inspection = _StandIn.Session.GetNextPendingCapturedInspection(null, ref inputsChanged);
             Assert.Equal(1u, inspection.FrameNumber);
             Assert.Equal(CapturePortServer.FrameWidth * CapturePortServer.FrameHeight, inspection.CapturedImageBuffer.ImageSizeBytes);
+            Assert.Equal("Pass", _StandIn.Session.Sensor.Inspection.InspectionStatusValue.ActualValue.TextID);
+            Assert.True(_StandIn.Session.Sensor.Inspection.InspectionPass.ActualValue);
+            Assert.Equal(1, _StandIn.Session.Sensor.Inspection.FrameNumberValue.ActualValue);
         }
 
         [Fact]
@@ -170,6 +173,20 @@ namespace BelveTorServices.Tests
             StandInSession.WaitFor(() => tools() == "Camera,Edge,Blob,Blob", "the moved tool");
             _StandIn.Session.RemoveTool(3);
             StandInSession.WaitFor(() => tools() == "Camera,Edge,Blob", "the removed tool");
+        }
+
+        [Fact]
+        public void ToolCommands_TheSessionsToolsFollowTheSensor()
+        {
+            _StandIn.StartSession();
+            Func<string> tools = () => string.Join(",", _StandIn.Session.Sensor.Inspection.Tools.ToArray().Select(t => t.ToolTypeString));
+
+            _StandIn.Session.AddTool("Blob");
+            StandInSession.WaitFor(() => tools() == "Camera,Blob", "the session's tools after the add");
+            _StandIn.Session.RemoveTool(2);
+            StandInSession.WaitFor(() => tools() == "Camera", "the session's tools after the removal");
+
+            Assert.Equal(string.Join(",", _StandIn.Sensor.Slots[_StandIn.Sensor.ActiveSlot].Value), tools());
         }
 
         [Fact]

@@ -24,9 +24,9 @@ namespace BelveTor.Model.Inspections
         public const string AUTO_EXPOSING = "Sensor.Inspection.Results.AutoExposing";
         public const string RESULTS_CALIBRATION = "Sensor.Inspection.Results.Calibration";
         public const string INPUTS_CALIBRATION = "Sensor.Inspection.Inputs.Calibration";
-        public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
-        public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
-        public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
+        public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.Totals.Passed";
+        public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.Totals.Failed";
+        public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.Totals.MissedTriggers";
         public const string INSPECTION_CRC = "Sensor.Inspection.CRC";
 
         private readonly ObservableCollection<Tool> _Tools = new ObservableCollection<Tool>();
@@ -269,9 +269,14 @@ namespace BelveTor.Model.Inspections
 
         /// <summary>
         /// The images of the last captured inspection as the screens show them, the live image
-        /// first.
+        /// first; made when first asked for, by the screens that show images.
         /// </summary>
-        public ObservableCollection<BelveTor.Model.Image.DisplayImage> DisplayableImages { get; } = new ObservableCollection<BelveTor.Model.Image.DisplayImage>();
+        public ObservableCollection<BelveTor.Model.Image.DisplayImage> DisplayableImages
+        {
+            get { return _DisplayableImages ?? (_DisplayableImages = new ObservableCollection<BelveTor.Model.Image.DisplayImage>()); }
+        }
+
+        private ObservableCollection<BelveTor.Model.Image.DisplayImage> _DisplayableImages;
 
         /// <summary>The output a logic tool drives, as references to the discrete outputs' values.</summary>
         private static GenericReferenceListValue LogicOutputIOList(Tool tool)

@@ -99,7 +99,7 @@ namespace BelveTor.Model.Inspections
 
         public StringValue ToolNameValue
         {
-            get { return GetDataValue("Sensor.Inspection.Tools.Base.ToolName") as StringValue; }
+            get { return GetDataValue("Sensor.Inspection.Tools.Base.Inputs.Name") as StringValue; }
         }
 
         /// <summary>The tool's masks, when it has any.</summary>

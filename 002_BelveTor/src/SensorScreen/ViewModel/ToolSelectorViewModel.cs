@@ -209,6 +209,12 @@ namespace BelveTor.SensorScreen.ViewModel
         /// </summary>
         private void Tools_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // The session reads its tools again on its own thread; the window is closed on the UI's.
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => Tools_CollectionChanged(sender, e)));
+                return;
+            }
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
                 for (int i = 0; i < e.NewItems.Count; i++)
