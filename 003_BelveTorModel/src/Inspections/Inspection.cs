@@ -24,9 +24,9 @@ namespace BelveTor.Model.Inspections
         public const string AUTO_EXPOSING = "Sensor.Inspection.Results.AutoExposing";
         public const string RESULTS_CALIBRATION = "Sensor.Inspection.Results.Calibration";
         public const string INPUTS_CALIBRATION = "Sensor.Inspection.Inputs.Calibration";
-        public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.TotalPassed";
-        public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.TotalFailed";
-        public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.TotalMissedTriggers";
+        public const string HISTORY_TOTAL_PASSED = "Sensor.Inspection.History.Totals.Passed";
+        public const string HISTORY_TOTAL_FAILED = "Sensor.Inspection.History.Totals.Failed";
+        public const string HISTORY_TOTAL_MISSED_TRIGGERS = "Sensor.Inspection.History.Totals.MissedTriggers";
         public const string INSPECTION_CRC = "Sensor.Inspection.CRC";
 
         private readonly ObservableCollection<Tool> _Tools = new ObservableCollection<Tool>();
