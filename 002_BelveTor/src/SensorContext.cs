@@ -11,6 +11,7 @@ namespace BelveTor
     public class SensorContext
     {
         private SynchronizationContext _screensThread;
+        private string _loadedCRC;
 
         /// <summary>
         /// Required, and checked in the constructor. It also decides whether the sensor can be
@@ -55,6 +56,7 @@ namespace BelveTor
         public void PublishInspectionLoads()
         {
             _screensThread = SynchronizationContext.Current;
+            _loadedCRC = InspectionNotifier.Sensor.Inspection.CRC.ToString(System.Globalization.CultureInfo.InvariantCulture);
             EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
             if (SensorController != null)
                 SensorController.NewInspectionDefinitionReceived += SensorController_NewInspectionDefinitionReceived;
@@ -62,8 +64,10 @@ namespace BelveTor
 
         private void SensorController_NewInspectionDefinitionReceived(object sender, ChangeSetNotifierEventArgs e)
         {
-            if (!e.ChangeSet.ChangedValues.Any(v => v.Key == Inspection.INSPECTION_CRC))
+            string crc = e.ChangeSet.ChangedValues.FirstOrDefault(v => v.Key == Inspection.INSPECTION_CRC).Value;
+            if (crc == null || crc == _loadedCRC)
                 return;
+            _loadedCRC = crc;
             if (_screensThread == null)
                 EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
             else
