@@ -7,6 +7,8 @@ using System.Xml.Linq;
 using Microsoft.Practices.Prism.PubSubEvents;
 using BelveTor.Enums;
 using BelveTor.Events;
+using BelveTor.InspectionLog.ViewModel;
+using BelveTor.InspectionManagement.ViewModel;
 using BelveTor.Languages;
 using BelveTor.Model.CloseInterrupt;
 using BelveTor.Model.ErrorHandling;
@@ -63,6 +65,20 @@ namespace BelveTor.ViewModel
             private set { Set(() => SystemSettingsVM, ref _systemSettingsVM, value); }
         }
 
+        private InspectionManagementViewModel _inspectionManagementVM;
+        public InspectionManagementViewModel InspectionManagementVM
+        {
+            get { return _inspectionManagementVM; }
+            private set { Set(() => InspectionManagementVM, ref _inspectionManagementVM, value); }
+        }
+
+        private FilmstripViewModel _filmstripVM;
+        public FilmstripViewModel FilmstripVM
+        {
+            get { return _filmstripVM; }
+            private set { Set(() => FilmstripVM, ref _filmstripVM, value); }
+        }
+
         /// <summary>
         /// The index of the page shown; the window sets it when the user picks a page, and a
         /// RequestTabEvent sets it to show one.
@@ -71,7 +87,11 @@ namespace BelveTor.ViewModel
         public int MainTabPageID
         {
             get { return _mainTabPageID; }
-            set { Set(() => MainTabPageID, ref _mainTabPageID, value); }
+            set
+            {
+                Set(() => MainTabPageID, ref _mainTabPageID, value);
+                SystemSettingsVM?.NotifyMainTabChange(value);
+            }
         }
 
         private bool _isFullScreenMode;
@@ -119,6 +139,8 @@ namespace BelveTor.ViewModel
             var context = new SensorContext(session);
             SensorScreenVM = new SensorScreenViewModel(context);
             SystemSettingsVM = new SystemSettingsViewModel(context, session, _aggregator, context.EventAggregator, this);
+            InspectionManagementVM = new InspectionManagementViewModel(context);
+            FilmstripVM = new FilmstripViewModel(context.EventAggregator) { CaptureService = session.InspectionLogsCaptureService };
             _sensorContext = context;
             context.PublishInspectionLoads();
         }
@@ -135,6 +157,10 @@ namespace BelveTor.ViewModel
             SensorScreenVM = null;
             SystemSettingsVM?.Dispose();
             SystemSettingsVM = null;
+            InspectionManagementVM?.Dispose();
+            InspectionManagementVM = null;
+            FilmstripVM?.Dispose();
+            FilmstripVM = null;
             IsFullScreenMode = false;
             MainTabPageID = (int)GlobalEnums.MainTabPageID.HOME_PAGE_ID;
         }
@@ -305,6 +331,8 @@ namespace BelveTor.ViewModel
         {
             SensorScreenVM?.Dispose();
             SystemSettingsVM?.Dispose();
+            InspectionManagementVM?.Dispose();
+            FilmstripVM?.Dispose();
             HomeScreenVM.Dispose();
             base.OnDispose();
         }

@@ -982,7 +982,7 @@ namespace BelveTor.InspectionManagement.ViewModel
 
         protected override void OnDispose()
         {
-            base.Dispose();
+            base.OnDispose();
             _SensorContext.SensorController.ServiceStateUpdated -= OnServiceStateUpdated;
         }
         public static bool UploadInspectionHandleReturnCode(MaintenanceOperationEventType returnCode)

@@ -441,7 +441,7 @@ namespace BelveTor.SystemSettings.ViewModel
         }
 
         /// <summary>
-        /// True only on main page 5 with settings tab 5 and the first calibration tab selected, for
+        /// True only on the settings page with settings tab 5 and the first calibration tab selected, for
         /// a four-point calibration that is not being edited. The combobox therefore appears only
         /// while the user is viewing that calibration.
         /// </summary>
@@ -449,7 +449,7 @@ namespace BelveTor.SystemSettings.ViewModel
         {
             get
             {
-                return (ScaledUnits.IsFourPointCalibration && (MainPageId == 5) && (SelectedTabIndex == 5) && (SelectedCalibrationTabIndex == 0) && !IsSensorInEditCalMode);
+                return (ScaledUnits.IsFourPointCalibration && (MainPageId == (int)GlobalEnums.MainTabPageID.SYSTEM_SETTINGS_PAGE_ID) && (SelectedTabIndex == 5) && (SelectedCalibrationTabIndex == 0) && !IsSensorInEditCalMode);
             }
         }
 
