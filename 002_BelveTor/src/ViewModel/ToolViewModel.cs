@@ -8,6 +8,7 @@ using BelveTor.Events;
 using BelveTor.Languages;
 using BelveTor.Model.Common;
 using BelveTor.Model.Inspections;
+using BelveTor.Model.Layouts;
 using BelveTor.Model.Values;
 using Microsoft.Practices.Prism.PubSubEvents;
 
@@ -103,6 +104,26 @@ namespace BelveTor.ViewModel
         {
             get { return ToolROIs is ROILayerUserControl layer ? layer.ROIProxys : Enumerable.Empty<IROIProxy>(); }
         }
+
+        /// <summary>
+        /// The tool's parameter pages: the pages of the layout set named after its type, each
+        /// with an editor for every value it shows; made when first shown, none when the sensor's
+        /// layout has no set for the type.
+        /// </summary>
+        public IEnumerable<ToolPageViewModel> Pages
+        {
+            get
+            {
+                if (_pages == null)
+                {
+                    LayoutSet layoutSet = _sensorContext.InspectionNotifier.Sensor.LayoutDictionary.LookupLayoutSet(_tool.ToolTypeString);
+                    _pages = layoutSet == null ? new List<ToolPageViewModel>() : layoutSet.Pages.Select(page => new ToolPageViewModel(_tool, this, page)).ToList();
+                }
+                return _pages;
+            }
+        }
+
+        private List<ToolPageViewModel> _pages;
 
         public IEnumerable<ROIViewModel> RegionsOfInterest
         {
@@ -234,6 +255,11 @@ namespace BelveTor.ViewModel
                 _tool.ToolStatusValue.PropertyChanged -= ToolStatusValue_PropertyChanged;
             foreach (ROIViewModel roi in _regionsOfInterest)
                 roi.Dispose();
+            if (_pages != null)
+            {
+                foreach (ToolPageViewModel page in _pages)
+                    page.Dispose();
+            }
             foreach (IDisposable proxy in ROIProxys.OfType<IDisposable>())
                 proxy.Dispose();
             base.OnDispose();
