@@ -184,8 +184,8 @@ Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
 
         // The values of tools besides their name, those of every tool (Base) first: tool
         // type|name|type|value when reset|entries. A tool's values are kept by name, so tools of
-        // one type share them. A type's results come before its tests, whose values follow the
-        // test's enable switch.
+        // one type share them. A type's results come before its tests; a test's enable switch is
+        // followed by its range, its outcome and the result it tests.
         private const string TOOL_DEFINITIONS = @"
 Base|Sensor.Inspection.Tools.Base.Results.ToolStatus|Enumeration|0|0=ToolWaitingForTrigger
 Base|Sensor.Inspection.Tools.Base.Results.Pass|Boolean|0|
@@ -193,6 +193,7 @@ Base|Sensor.Inspection.Tools.Base.Results.ExecutionTime|Float|0|
 Base|Sensor.Inspection.Tools.Base.History.Ranges.ExecutionTimes|FloatRange|0,0|
 Base|Sensor.Inspection.Tools.Base.History.Totals.Passed|Integer32|0|
 Base|Sensor.Inspection.Tools.Base.History.Totals.Failed|Integer32|0|
+Base|Sensor.Inspection.Tools.Base.Inputs.ContributeToInspectionPassFail|Boolean|1|
 Camera|Sensor.Inspection.Tools.Camera.Results.FocusNumber|Integer32|0|
 Logic|Sensor.Inspection.Tools.Logic.Results.Bool|Boolean|0|
 Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOList|GenericReferenceList||
@@ -201,7 +202,6 @@ Logic|Sensor.Inspection.Tools.Logic.Inputs.OutputIOMeaning|Enumeration|8|8=Outpu
 Blob|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
 Blob|Sensor.Inspection.Tools.Base.Results.PartialResults|Boolean|0|
 Blob|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
-Blob|Sensor.Inspection.Tools.Blob.Results.TotalArea|Float|0|
 Blob|Sensor.Inspection.Tools.Blob.Results.ThresholdUsed|Integer32|0|
 Blob|Sensor.Inspection.Tools.Blob.Results.AreaBlobs|AreaResult||
 Blob|Sensor.Inspection.Tools.Blob.Results.Range.Area|FloatRange|0,0|
@@ -224,7 +224,113 @@ Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MinPosition.Y|FloatRange|
 Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MaxPosition.X|FloatRange|0,0|
 Blob|Sensor.Inspection.Tools.Blob.Results.Range.Radius.MaxPosition.Y|FloatRange|0,0|
 Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Enabled|Boolean|1|
-Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|";
+Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Range|Integer32Range|10,1000|
+Blob|Sensor.Inspection.Tools.Blob.Tests.Area.Outcome|Enumeration|1|0=TestPassed,1=TestFailed,2=TestDisabled
+Blob|Sensor.Inspection.Tools.Blob.Results.TotalArea|Float|0|
+Blob|Sensor.Inspection.Tools.Blob.Tests.Advanced.FilterType|Enumeration|0|0=All,1=First,2=Specific
+Blob|Sensor.Inspection.Tools.Blob.Tests.Advanced.BlobIndex|Integer32|1|
+Area|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
+Area|Sensor.Inspection.Tools.Base.Results.PartialResults|Boolean|0|
+Area|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
+Area|Sensor.Inspection.Tools.Area.Results.Area.Range|FloatRange|0,0|
+Area|Sensor.Inspection.Tools.Area.Results.Area.Blobs|AreaResult||
+AverageGray|Sensor.Inspection.Tools.AverageGray.Results.Average|Float|0|
+AverageGray|Sensor.Inspection.Tools.AverageGray.Results.StandardDeviation|Float|0|
+Barcode|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
+Barcode|Sensor.Inspection.Tools.Barcode.Results.Symbols|BCRResultArray|0,-1,|
+Barcode|Sensor.Inspection.Tools.Barcode.Inputs.ScanGradeEnabled|Boolean|0|
+Barcode|Sensor.Inspection.Tools.Barcode.Inputs.ScanGradeFormat|Enumeration|0|0=Letter,1=Numeric
+Bead|Sensor.Inspection.Tools.Bead.Results.NumberGood|Integer32|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.NumberNarrow|Integer32|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.NumberWide|Integer32|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.ThresholdUsed|Integer16|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.MinWidthFound|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.MaxWidthFound|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.AvgWidthFound|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.TotalLengthGood|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.TotalLengthNarrow|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.TotalLengthWide|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.LongestGood|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.LongestNarrow|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.LongestWide|Float|0|
+Bead|Sensor.Inspection.Tools.Bead.Results.GoodLengths|FloatList||
+Bead|Sensor.Inspection.Tools.Bead.Results.NarrowLengths|FloatList||
+Bead|Sensor.Inspection.Tools.Bead.Results.WideLengths|FloatList||
+Blemish|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
+Blemish|Sensor.Inspection.Tools.Base.Results.PartialResults|Boolean|0|
+Blemish|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
+Blemish|Sensor.Inspection.Tools.Blemish.Results.EdgeLengthRange|Integer32Range|0,0|
+Blemish|Sensor.Inspection.Tools.Blemish.Results.EdgeLengths|Integer32List||
+Edge|Sensor.Inspection.Tools.Edge.Results.TotalCount|Integer32|0|
+Edge|Sensor.Inspection.Tools.Edge.Results.BrightToDarkCount|Integer32|0|
+Edge|Sensor.Inspection.Tools.Edge.Results.DarkToBrightCount|Integer32|0|
+Edge|Sensor.Inspection.Tools.Edge.Results.MaximumEdgeStrength|Float|0|
+Edge|Sensor.Inspection.Tools.Edge.Results.Edges|EdgeList||
+Edge|Sensor.Inspection.Tools.Edge.Inputs.Characteristics.Polarity|Enumeration|2|0=BrightToDark,1=DarkToBright,2=Both
+Edge|Sensor.Inspection.Tools.Edge.Inputs.Threshold.Type|Enumeration|0|0=Relative,1=Absolute,2=EdgeStrength
+LocateEx|Sensor.Inspection.Tools.Base.Inputs.EnableTranslation|Boolean|1|
+LocateEx|Sensor.Inspection.Tools.Base.Inputs.ReferenceAnchor|AnchorPoint|0,0,0|
+LocateEx|Sensor.Inspection.Tools.Base.Results.TransrotProduced|Transrot|0,0,0|
+LocateEx|Sensor.Inspection.Tools.LocateEx.Results.MaximumEdgeStrength|Float|0|
+LocateEx|Sensor.Inspection.Tools.LocateEx.Results.Edges|EdgeList||
+LocateEx|Sensor.Inspection.Tools.LocateEx.Inputs.Threshold.Type|Enumeration|0|0=Relative,1=Absolute,2=EdgeStrength
+LocateEx|Sensor.Inspection.Tools.LocateEx.Inputs.EnableRotation|Boolean|0|
+Match|Sensor.Inspection.Tools.Base.Results.Count|Integer32|0|
+Match|Sensor.Inspection.Tools.Base.Inputs.EnableTranslation|Boolean|1|
+Match|Sensor.Inspection.Tools.Base.Inputs.ReferenceAnchor|AnchorPoint|0,0,0|
+Match|Sensor.Inspection.Tools.Base.Results.TransrotProduced|Transrot|0,0,0|
+Match|Sensor.Inspection.Tools.Match.Results.MatchPercentageRange|FloatRange|0,0|
+Match|Sensor.Inspection.Tools.Match.Results.Matches|MatchPointList||
+Match|Sensor.Inspection.Tools.Match.Results.SearchBufferFull|Boolean|0|
+Match|Sensor.Inspection.Tools.Match.Results.TeachBufferFull|Boolean|0|
+Match|Sensor.Inspection.Tools.Match.BinnedResult.TestLocationXBin|FloatStatistics||
+Match|Sensor.Inspection.Tools.Match.Tests.FilterType|Enumeration|0|0=All,1=First,2=Specific
+Match|Sensor.Inspection.Tools.Match.Tests.MatchIndex|Integer32|1|
+Math|Sensor.Inspection.Tools.Math.Results.Calculated.Integer|Integer32|0|
+Math|Sensor.Inspection.Tools.Math.Results.Calculated.Single|Float|0|
+Math|Sensor.Inspection.Tools.Math.Results.Calculated.Bool|Boolean|0|
+Math|Sensor.Inspection.Tools.Math.Inputs.Operator.Type|Enumeration|2|1=Single,2=Dual,3=Array
+Math|Sensor.Inspection.Tools.Math.Inputs.Operator.Value.Dual|Enumeration|1|1=Add,2=Subtract,3=Multiply,4=Divide,9=Equal,10=Greater,11=Less
+Measure|Sensor.Inspection.Tools.Measure.Results.Distance|Float|0|
+Measure|Sensor.Inspection.Tools.Measure.Results.DistanceX|Float|0|
+Measure|Sensor.Inspection.Tools.Measure.Results.DistanceY|Float|0|
+Measure|Sensor.Inspection.Tools.Measure.Results.Angle|Float|0|
+Measure|Sensor.Inspection.Tools.Measure.Results.MeasuredResult|MeasureResult|0,0|
+Measure|Sensor.Inspection.Tools.Measure.Inputs.OperationType|Enumeration|1|1=PointToPoint,2=PointToLine,3=LineToLine,4=PointToCircle
+Object|Sensor.Inspection.Tools.Object.Results.TotalCount|Integer32|0|
+Object|Sensor.Inspection.Tools.Object.Results.BrightCount|Integer32|0|
+Object|Sensor.Inspection.Tools.Object.Results.DarkCount|Integer32|0|
+Object|Sensor.Inspection.Tools.Object.Results.MaximumEdgeStrength|Float|0|
+Object|Sensor.Inspection.Tools.Object.Results.MinDarkWidth|Float|0|
+Object|Sensor.Inspection.Tools.Object.Results.Objects|ObjectList||
+Object|Sensor.Inspection.Tools.Object.Inputs.Characteristics.Polarity|Enumeration|2|0=Bright,1=Dark,2=Both
+Object|Sensor.Inspection.Tools.Object.Inputs.Threshold.Type|Enumeration|0|0=Relative,1=Absolute,2=EdgeStrength
+Object|Sensor.Inspection.Tools.Object.Tests.Filter.Type|Enumeration|0|0=All,1=First,2=Specific
+Object|Sensor.Inspection.Tools.Object.Tests.Filter.ObjectIndex|Integer32|1|
+LineDetect|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.Midpoint|EdgeList||
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.StartPoint|EdgeList||
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.EndPoint|EdgeList||
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.WorstDistancePoint|EdgeList||
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.WorstDistance|Float|0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.Length|Float|0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.Angle|Float|0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.AverageError|Float|0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Results.IterationLimit|Boolean|0|
+CircleDetect|Sensor.Inspection.Tools.Base.Results.AnnotationClipped|Boolean|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.Center|EdgeList||
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.MinRadiusPoint|EdgeList||
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.MaxRadiusPoint|EdgeList||
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.Radius|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.Circumference|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.MinRadius|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.MaxRadius|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.AverageError|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcLength|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcAngle|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcStart|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcEnd|Float|0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.IterationLimit|Boolean|0|";
 
         // The pages of each tool type's parameters: a group of tests holding a range editor for the
         // blob tool, the output editor for the logic tool.

@@ -161,6 +161,8 @@ namespace BelveTor.Model.Dictionary
                 case "ObjectList": return new ObjectListValue(textID);
                 case "MatchPointList": return new MatchPointListValue(textID);
                 case "FloatList": return new FloatListValue(textID);
+                case "Integer32List": return new Integer32ListValue(textID);
+                case "FloatStatistics": return new FloatStatisticsValue(textID);
                 case "AreaResult": return new AreaResultValue(textID);
                 case "AnchorPoint": return new AnchorPointValue(textID);
                 case "MeasureResult": return new MeasureResultValue(textID);
@@ -177,7 +179,7 @@ namespace BelveTor.Model.Dictionary
         /// </summary>
         private static bool IsRecordList(DataValue value)
         {
-            return value is FloatListValue || value is EdgeListValue || value is ObjectListValue ||
+            return value is FloatListValue || value is Integer32ListValue || value is FloatStatisticsValue || value is EdgeListValue || value is ObjectListValue ||
                    value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue || value is GenericReferenceListValue;
         }
 
