@@ -871,12 +871,40 @@ namespace BelveTor.SensorNeighborhood.ViewModel
                 }
             }
         }
+        /// <summary>
+        /// Tells the user when the session the login starts is aborted before it runs (the
+        /// sensor refused or dropped it), with the session's reason.
+        /// </summary>
+        private void ShowAbortedConnection(BaseSensorDescriptor descriptor)
+        {
+            SensorSessionService session = ApplicationService.Instance.VESensorSessionService;
+            EventHandler<SensorSessionServiceEventArgs> started = null;
+            started = (sender, e) =>
+            {
+                if (e.ServiceState == ServiceStateType.SERVICE_STARTING)
+                    return;
+                session.ServiceStateUpdated -= started;
+                if (e.ServiceState != ServiceStateType.SERVICE_ABORTED)
+                    return;
+                string reason = session.ServiceStatusInfo;
+                descriptor.IsConnecting = false;
+                BeginInvoke(() => new AbortedConnectionDialogView
+                {
+                    IPAddress = descriptor.IPAddress.Text,
+                    ErrorDescription = reason,
+                    Owner = System.Windows.Application.Current.MainWindow,
+                }.ShowDialog());
+            };
+            session.ServiceStateUpdated += started;
+        }
+
         void HandleLoginSuccess(BaseSensorDescriptor descriptor)
         {
             ushort requestId = descriptor.RequestId;
 
             if (requestId == StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_CONNECT)
             {
+                ShowAbortedConnection(descriptor);
                 ApplicationService.Instance.StartSessionService();
             }
             else if (requestId == StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_FW_UPDATE)
