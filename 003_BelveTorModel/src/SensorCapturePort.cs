@@ -588,6 +588,12 @@ namespace BelveTor.Model
 
                 int numBytesRead = 0;
 
+                // A receive posted on an earlier connection may end after the port has connected
+                // again; it belongs to the closed socket, so it must neither take the new
+                // receive's entry flag nor drop the new connection.
+                if (ar.AsyncState != _Socket)
+                    return;
+
                 // Check to see if the critical entry / entry allowed flag is set.  If it's not set, then it means that the callback that's 
                 // running isn't it's pair on BeginReceive, which is a programming error (entered multiple times).
                 if (System.Threading.Interlocked.Exchange(ref _BeginReceiveEntryCount, 0) != 1)

@@ -84,8 +84,9 @@ namespace BelveTor.Tests.Shared
             Session.StartService(Descriptor);
             Assert.True(SpinWait.SpinUntil(() => Session.ServiceState == ServiceStateType.SERVICE_RUNNING, WAIT_MSEC), Session.ServiceStatusInfo);
             int[] standInPorts = _Servers.Select(server => server.Port).ToArray();
-            WaitFor(() => Session.ChannelStatusList.Where(c => standInPorts.Contains(c.PortNumber)).All(c => c.ChannelState == ChannelStateType.CONNECTED),
-                    "the session's channels to connect: " + string.Join(", ", Session.ChannelStatusList.Select(c => c.Name + " " + c.PortNumber + " " + c.ChannelState)));
+            bool connected = SpinWait.SpinUntil(() => Session.ChannelStatusList.Where(c => standInPorts.Contains(c.PortNumber)).All(c => c.ChannelState == ChannelStateType.CONNECTED), WAIT_MSEC);
+            Assert.True(connected, "Timed out waiting for the session's channels to connect: " +
+                                   string.Join(", ", Session.ChannelStatusList.Select(c => c.Name + " " + c.PortNumber + " " + c.ChannelState)));
         }
 
         public static void WaitFor(Func<bool> condition, string what)
