@@ -57,7 +57,7 @@ namespace BelveTor
         {
             _screensThread = SynchronizationContext.Current;
             _loadedCRC = InspectionNotifier.Sensor.Inspection.CRC.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
+            PublishInspectionLoaded(null);
             if (SensorController != null)
                 SensorController.NewInspectionDefinitionReceived += SensorController_NewInspectionDefinitionReceived;
         }
@@ -69,9 +69,14 @@ namespace BelveTor
                 return;
             _loadedCRC = crc;
             if (_screensThread == null)
-                EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
+                PublishInspectionLoaded(null);
             else
-                _screensThread.Post(state => EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier), null);
+                _screensThread.Post(PublishInspectionLoaded, null);
+        }
+
+        private void PublishInspectionLoaded(object state)
+        {
+            EventAggregator.GetEvent<InspectionLoadedEvent>().Publish(InspectionNotifier);
         }
 
         /// <summary>Stops following the sensor's inspection loads, for screens being closed.</summary>

@@ -290,8 +290,11 @@ namespace BelveTor.Model.Inspections
         /// </summary>
         public string LogicToolsUsingIO(int numericID)
         {
-            return string.Join(", ", _Tools.Where(t => LogicOutputIOList(t) != null && LogicOutputIOList(t).ActualValue.Any(n => n.OperandNumericId == numericID))
-                .Select(t => t.ToolNameValue.ActualValue));
+            return string.Join(", ", _Tools.Where(t =>
+            {
+                GenericReferenceListValue output = LogicOutputIOList(t);
+                return output != null && output.ActualValue.Any(n => n.OperandNumericId == numericID);
+            }).Select(t => t.ToolNameValue.ActualValue));
         }
 
         /// <summary>
