@@ -201,6 +201,9 @@ namespace BelveTor.SensorScreen.ViewModel
             HydrateToolList();
 
             RefreshAvailableToolList();
+
+            // The area opens the selector only below the maximum of tools; its buttons are enabled.
+            AllowAdd = !sensorController.IsMaxToolsReached;
         }
 
         /// <summary>
