@@ -27,7 +27,7 @@ namespace GongSolutions.Wpf.DragDrop
 
         IDragInfo DragInfo { get; }
 
-        /// <summary>The item under the mouse, or null in the list's empty space.</summary>
+        /// <summary>The item the drop is onto (the mouse over its middle half); null for a drop between items or in the list's empty space.</summary>
         object TargetItem { get; }
 
         /// <summary>Where the item would go: before the item under the mouse, after it when the mouse is on its lower half, or at the end.</summary>
@@ -70,10 +70,14 @@ namespace GongSolutions.Wpf.DragDrop
             if (container != null)
             {
                 VisualTargetItem = container;
-                TargetItem = itemsControl.ItemContainerGenerator.ItemFromContainer(container);
                 InsertIndex = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
-                if (e.GetPosition(container).Y > container.ActualHeight / 2)
+                double y = e.GetPosition(container).Y;
+                if (y > container.ActualHeight / 2)
                     InsertIndex++;
+                // Over the item's middle half the drop is onto the item; near its top or bottom
+                // edge it goes between items and carries no TargetItem.
+                if (y > container.ActualHeight / 4 && y < container.ActualHeight * 3 / 4)
+                    TargetItem = itemsControl.ItemContainerGenerator.ItemFromContainer(container);
             }
         }
 
