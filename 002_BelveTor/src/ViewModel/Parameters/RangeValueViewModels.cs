@@ -11,6 +11,8 @@ namespace BelveTor.ViewModel.Parameters
         public FloatRangeValueViewModel(DataValue parameter)
             : base(parameter)
         {
+            // The bounds are edited on their own, so they change with the value (the sensor's included).
+            PropertyChanged += (s, e) => { if (e.PropertyName == "ParameterValue") { NotifyPropertyChanged("Lower"); NotifyPropertyChanged("Upper"); } };
         }
 
         public float Lower
@@ -39,6 +41,8 @@ namespace BelveTor.ViewModel.Parameters
         public Integer32RangeValueViewModel(DataValue parameter)
             : base(parameter)
         {
+            // The bounds are edited on their own, so they change with the value (the sensor's included).
+            PropertyChanged += (s, e) => { if (e.PropertyName == "ParameterValue") { NotifyPropertyChanged("Lower"); NotifyPropertyChanged("Upper"); } };
         }
 
         public int Lower
