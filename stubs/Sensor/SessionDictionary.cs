@@ -64,11 +64,11 @@ Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerUsername|String||
 Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerPassword|String||
 Sensor.Communications.FTP.UpdateServerSettings.Arguments.ServerPassiveMode|Boolean|1|
 Sensor.Communications.FTP.UpdateServerSettings.Arguments.ConnectionMode|Enumeration|0|0=Active,1=Passive
-Sensor.Communications.Channels.ImageExport.ImageFilter|Enumeration|0|0=All,1=Failed
+Sensor.Communications.Channels.ImageExport.ImageFilter|Enumeration|1|0=Disabled,1=All,2=Failed
 Sensor.Communications.Channels.ImageExport.ImageType|Enumeration|0|0=BMP,1=JPEG
-Sensor.Communications.Channels.ImageExport.FrameTransmitControl|Enumeration|0|0=Unheld,1=Held
+Sensor.Communications.Channels.ImageExport.FrameTransmitControl|Enumeration|0|0=Ready,1=HoldReady
 Sensor.Communications.Channels.ImageExport.PortNumber|Integer32|32200|
-Sensor.Communications.Channels.ImageExport.ChannelType|Enumeration|0|0=Ethernet,1=FTP
+Sensor.Communications.Channels.ImageExport.ChannelType|Enumeration|0|0=Standard,1=FTP
 Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_DeviceName|Boolean|0|
 Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_FrameNumber|Boolean|1|
 Sensor.Communications.Channels.ImageExport.FTP_Filename_Use_SlotNumber|Boolean|0|
@@ -86,7 +86,7 @@ Sensor.Communications.Channels.IndustrialEthernet.ResetMap|Command||
 Sensor.Communications.Channels.DataExport.State|Enumeration|0|0=Disabled,1=Enabled
 Sensor.Communications.Channels.DataExport.ExportFilter|Enumeration|0|0=All,1=Passed,2=Failed
 Sensor.Communications.Channels.DataExport.PortNumber|Integer32|32000|
-Sensor.Communications.Channels.DataExport.FrameTransmitControl|Enumeration|0|0=Unheld,1=Held
+Sensor.Communications.Channels.DataExport.FrameTransmitControl|Enumeration|0|0=Ready,1=HoldReady
 Sensor.Communications.Channels.DataExport.Map|ByteArray||
 Sensor.Communications.Channels.DataExport.ResetMap|Command||
 Sensor.Communications.Serial.BaudRate|Enumeration|0|0=9600,1=19200,2=38400,3=57600,4=115200
@@ -172,6 +172,9 @@ Sensor.Inspection.History.Totals.MissedTriggers|Integer32|0|
 Sensor.Inspection.History.ExecutionTimes|FloatRange|0,0|
 Sensor.Inspection.UntriggeredChangesPending|Boolean|0|
 DIO_Meaning|EnumerationSet||0=Unassigned,1=Trigger,2=RemoteTeach,3=ProductChange,4=Pass,5=Fail,6=Ready,7=SystemError,8=Output_General
+ActiveLevelType|EnumerationSet||0=ActiveHigh,1=ActiveLow
+DIO_Latched_Type|EnumerationSet||0=Latched,1=Pulsed
+Units|EnumerationSet||0=Milliseconds
 Sensor.InspectionLogs.Pause|Command||
 Sensor.InspectionLogs.Publish|Command||
 Sensor.InspectionLogs.AbortPublish|Command||
