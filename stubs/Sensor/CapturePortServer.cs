@@ -36,6 +36,9 @@ namespace SensorStandIn
         /// <summary>When set, each frame waits for this to be signalled (a trigger).</summary>
         public AutoResetEvent TriggerEvent { get; set; }
 
+        /// <summary>When set, each frame sent is kept in this inspection log.</summary>
+        public InspectionLog Log { get; set; }
+
         protected override void Serve(NetworkStream stream)
         {
             BinaryReader reader = new BinaryReader(stream);
@@ -44,7 +47,10 @@ namespace SensorStandIn
                 if (TriggerEvent != null && WaitHandle.WaitAny(new[] { TriggerEvent, Stopping.WaitHandle }) != 0)
                     return;
                 uint frameNumber = (uint)Interlocked.Increment(ref _FrameNumber);
-                WritePacket(stream, PAYLOAD_TYPE_INSPECTION, Frame(frameNumber));
+                byte[] frame = Frame(frameNumber);
+                WritePacket(stream, PAYLOAD_TYPE_INSPECTION, frame);
+                if (Log != null)
+                    Log.Captured(frame);
 
                 // Releases of other frames (or other requests) do not free this one.
                 while (!IsRelease(reader.ReadBytes(IMPORT_HEADER_SIZE), frameNumber))
@@ -54,7 +60,7 @@ namespace SensorStandIn
             }
         }
 
-        private static bool IsRelease(byte[] request, uint frameNumber)
+        internal static bool IsRelease(byte[] request, uint frameNumber)
         {
             if (request.Length < IMPORT_HEADER_SIZE)
                 throw new EndOfStreamException();

@@ -25,7 +25,7 @@ namespace SensorStandIn
                 string[] user = args[i + 1].Split(new[] { ':' }, 2);
                 sensor.Users[user[0]] = user.Length > 1 ? user[1] : "";
             }
-            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot };
+            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot, Log = sensor.InspectionLog };
             sensor.Triggered += () => capture.TriggerEvent.Set();
             PortServer[] servers =
             {
@@ -36,7 +36,7 @@ namespace SensorStandIn
                 new SynchronizationPortServer(PortOrDefault(ports, "--synchronization-port", 32104), state),
                 capture,
                 new CapturePortServer(PortOrDefault(ports, "--background-capture-port", 32106)) { TriggerEvent = new AutoResetEvent(false) },
-                new CapturePortServer(PortOrDefault(ports, "--inspection-logs-port", 32107)) { TriggerEvent = new AutoResetEvent(false) },
+                new InspectionLogPortServer(PortOrDefault(ports, "--inspection-logs-port", 32107), sensor.InspectionLog),
                 new SystemDebugLogPortServer(PortOrDefault(ports, "--system-debug-log-port", 32108), sensor.DebugLog),
             };
             foreach (PortServer server in servers)

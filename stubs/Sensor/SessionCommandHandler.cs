@@ -8,6 +8,7 @@
 // It also keeps real-world calibrations in slots (points, units, whether computed), one of them
 // edited at a time (EXECUTE of their edit, apply and abort), published as the block BelveTor's
 // RWCCalibrations reads, with the calibration state in the device status.
+// Its inspection log's commands (flush, publish, abort publish) go to its InspectionLog.
 // A command it refuses is answered "ERROR 103 <reason>" and logged in its system debug log.
 using System;
 using System.Collections.Generic;
@@ -59,6 +60,7 @@ namespace SensorStandIn
         {
             _State = state;
             DebugLog = new SystemDebugLog(state);
+            InspectionLog = new InspectionLog(state, _Dictionary);
             _Dictionary.Reset(state);
             _Slots[1] = NewInspection("Inspection 1");
             InspectionChanged();
@@ -73,6 +75,9 @@ namespace SensorStandIn
 
         /// <summary>The system debug log, for its port: the connections, refused commands, reboots and resets.</summary>
         public SystemDebugLog DebugLog { get; }
+
+        /// <summary>The inspections it captured, for its capture port to fill and its inspection logs port to send.</summary>
+        public InspectionLog InspectionLog { get; }
 
         /// <summary>Raised by a trigger, or an image sent to inspect: the sensor captures a frame.</summary>
         public event Action Triggered;
@@ -255,6 +260,7 @@ namespace SensorStandIn
                     return;
                 case "Sensor.System.ConfigurationReset":
                     _Dictionary.Reset(_State);
+                    InspectionLog.Flush();
                     _Slots.Clear();
                     _Slots[1] = NewInspection("Inspection 1");
                     _ActiveSlot = 1;
@@ -276,7 +282,13 @@ namespace SensorStandIn
                     _State.Set("Sensor.System.Error", "0");
                     return;
                 case "Sensor.InspectionLogs.Flush":
-                    _State.Set("Sensor.InspectionLogs.TotalCaptured", "0");
+                    InspectionLog.Flush();
+                    return;
+                case "Sensor.InspectionLogs.Publish":
+                    InspectionLog.Publish();
+                    return;
+                case "Sensor.InspectionLogs.AbortPublish":
+                    InspectionLog.AbortPublish();
                     return;
                 case "Sensor.Communications.Channels.IndustrialEthernet.ResetMap":
                     _State.Set("Sensor.Communications.Channels.IndustrialEthernet.Map", "");

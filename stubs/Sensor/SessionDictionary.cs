@@ -405,6 +405,14 @@ CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.IterationLimit|Boolean
             return entry == null ? null : entry.Split('=')[1];
         }
 
+        /// <summary>The text of the entry that a value of an enumeration holds, or null.</summary>
+        public string EntryText(string name, string value)
+        {
+            Definition definition = _Definitions.FirstOrDefault(d => d.Name == name);
+            string entry = definition == null ? null : definition.Entries.Split(',').FirstOrDefault(e => e.Split('=')[0] == value);
+            return entry == null ? null : entry.Split('=')[1];
+        }
+
         /// <summary>Puts every value (commands have none) back to its value when reset.</summary>
         public void Reset(SensorState state)
         {
