@@ -30,14 +30,16 @@ namespace BelveTor.Services
 
         private void OnCaptureEvent(object sender, CapturePortEventArgs e)
         {
-            CapturedInspection inspection = new CapturedInspection(e.ReceiveBuffer.BytesReceived);
+            // An aborted publish or preview ends with its header alone: it comes with no buffer.
+            int bytesReceived = e.ReceiveBuffer == null ? 0 : e.ReceiveBuffer.BytesReceived;
+            CapturedInspection inspection = new CapturedInspection(bytesReceived);
             inspection.StandardExportHeader.CopyFrom(e.StandardExportHeader);
-            inspection.RXBuffer.Prepare(e.ReceiveBuffer.BytesReceived);
-            Array.Copy(e.ReceiveBuffer.Buffer, inspection.RXBuffer.Buffer, e.ReceiveBuffer.BytesReceived);
-            inspection.RXBuffer.BytesReceived = e.ReceiveBuffer.BytesReceived;
 
             if (e.StandardExportHeader.PayloadInfo.SizeBytes > 0)
             {
+                inspection.RXBuffer.Prepare(bytesReceived);
+                Array.Copy(e.ReceiveBuffer.Buffer, inspection.RXBuffer.Buffer, bytesReceived);
+                inspection.RXBuffer.BytesReceived = bytesReceived;
                 inspection.Parse();
                 inspection.UpdateCapturedImageBuffers(Convert.ToInt32(SensorSessionService.CAPTURED_IMAGE_OBJECT_ID));
                 _Port.SendReleaseFrame(inspection.FrameNumber);
