@@ -103,6 +103,11 @@ namespace BelveTor.InspectionLog.ViewModel
             // with an empty key.
             _dictionaryId = sensor != null ? sensor.Dictionary.UniqueID : string.Empty;
             _layoutId = sensor != null ? sensor.LayoutDictionary.UniqueID : string.Empty;
+            // Saving the log looks its dictionary and layout up in the caches by these IDs.
+            if (sensor != null && DeviceDictionaryCache.Instance[_dictionaryId] == null)
+                DeviceDictionaryCache.Instance.AddItem(sensor.Dictionary);
+            if (sensor != null && LayoutDictionaryCache.Instance[_layoutId] == null)
+                LayoutDictionaryCache.Instance.AddItem(sensor.LayoutDictionary);
 
             _sensorInfo = new SensorInfo(
                 sensorController.NameValue.ActualValue,
