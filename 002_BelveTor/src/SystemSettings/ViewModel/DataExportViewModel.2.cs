@@ -207,6 +207,8 @@ namespace BelveTor.SystemSettings.ViewModel
             // The setter always raises change notification, so the view gets an initial state even
             // though the field already holds false.
             IsPortNumberInvalid = false;
+            // The port number box starts from the sensor's port.
+            RevertPortNumberChanged();
 
 
         } 

@@ -102,6 +102,8 @@ namespace BelveTor.SystemSettings.ViewModel
                          ImageExportFrameTransmitControl_PropertyChanged);
                  }
                _portNumberVM.AddWeakPropertyChangedEventHandler("ParameterValue", PortNumberVM_PropertyChanged);
+               // The port number box starts from the sensor's port.
+               RevertPortNumberChanged();
                 // Everything inside this block exists only when the sensor supports FTP. Otherwise
                 // ChannelTypes, the Use* flags and FTPServerSettings stay null, and the getters
                 // below must guard against that.
