@@ -59,6 +59,14 @@ namespace BelveTor.Model.Dictionary
         }
 
         /// <summary>
+        /// The text ID: the screens compare an entry's text with a name ("Disabled") and show it.
+        /// </summary>
+        public override string ToString()
+        {
+            return _TextID;
+        }
+
+        /// <summary>
         /// The entry whose numeric ID is the given text; a number the list doesn't hold gives an
         /// entry with an empty text ID.
         /// </summary>
