@@ -95,6 +95,7 @@ namespace BelveTor.Services
         void RemoveAllToolsFrom(int toolIndex);
         void ClearSystemError();
         void EthernetSettingsUpdate(string ipAddress, string subnetMask, string gateway, Action completionAction);
+        void FTPServerSettingsUpdate(string serverIPAddress, int serverPortNumber, string serverUserName, string serverPassword, bool serverPassiveMode, int serverConnectionModeIndex);
         void ResetIndustrialEthernetMap();
         void ResetDataExportMap();
         void ResetUserProfileFeatures();
