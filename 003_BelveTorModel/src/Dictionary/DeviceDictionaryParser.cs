@@ -169,6 +169,14 @@ namespace BelveTor.Model.Dictionary
                 case "BCRResultArray": return new BCRResultArrayValue(textID);
                 case "GenericReference": return new GenericReferenceValue(textID);
                 case "GenericReferenceList": return new GenericReferenceListValue(textID);
+                case "ROI2D": return new ROI2DValue(textID);
+                case "ROI2DList": return new ROI2DListValue(textID);
+                case "PathROI": return new PathROIValue(textID);
+                case "BeadROI": return new BeadROIValue(textID);
+                case "OperandList": return new OperandListValue(textID);
+                case "MeasureOperand": return new MeasureOperandValue(textID);
+                case "Int32Statistics": return new Int32StatisticsValue(textID);
+                case "XYStatusList": return new XYStatusListValue(textID);
                 case "Aggregate": return new AggregateDataValue(textID, new TypeDefs(ParseEntries(entriesText)));
                 default: throw new FormatException("Unknown value type " + typeName + " for " + textID);
             }
@@ -180,7 +188,8 @@ namespace BelveTor.Model.Dictionary
         private static bool IsRecordList(DataValue value)
         {
             return value is FloatListValue || value is Integer32ListValue || value is FloatStatisticsValue || value is EdgeListValue || value is ObjectListValue ||
-                   value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue || value is GenericReferenceListValue;
+                   value is MatchPointListValue || value is AreaResultValue || value is AggregateDataValue || value is GenericReferenceListValue ||
+                   value is ROI2DListValue || value is OperandListValue || value is Int32StatisticsValue || value is XYStatusListValue;
         }
 
         private static IEnumerable<EnumerationEntry> ParseEntries(string entriesText)
