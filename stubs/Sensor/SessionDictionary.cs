@@ -332,6 +332,38 @@ CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcStart|Float|0|
 CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.ArcEnd|Float|0|
 CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.IterationLimit|Boolean|0|";
 
+        // The regions of interest of tool types, after their other values, in the same form: a
+        // rectangle (ROI2D: "x,y,width,height,angle"), the masks (ROI2DList: rectangles separated by
+        // ';'), a bead (BeadROI: "width,sampleRate" then ';' and "x,y" per click) or a path
+        // (PathROI: "Line;startX,startY,endX,endY,width"), in the 32 x 24 image; a tool with a
+        // rectangle or a bead also has the part's move its regions follow (TransrotUsed).
+        private const string TOOL_REGIONS = @"
+Area|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Area|Sensor.Inspection.Tools.Area.Inputs.ROI|ROI2D|4,4,24,16,0|
+Area|Sensor.Inspection.Tools.Area.Inputs.Masks|ROI2DList||
+AverageGray|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+AverageGray|Sensor.Inspection.Tools.AverageGray.Inputs.ROI|ROI2D|4,4,24,16,0|
+Barcode|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Barcode|Sensor.Inspection.Tools.Barcode.Inputs.ROI|ROI2D|4,4,24,16,0|
+Bead|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Bead|Sensor.Inspection.Tools.Bead.Inputs.BeadROI|BeadROI|5,1;4,12;28,12|
+Bead|Sensor.Inspection.Tools.Bead.Inputs.Masks|ROI2DList||
+Blemish|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Blemish|Sensor.Inspection.Tools.Blemish.Inputs.ROI|ROI2D|4,4,24,16,0|
+Blemish|Sensor.Inspection.Tools.Blemish.Inputs.Masks|ROI2DList||
+Blob|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Blob|Sensor.Inspection.Tools.Blob.Inputs.ROI|ROI2D|4,4,24,16,0|
+Blob|Sensor.Inspection.Tools.Blob.Inputs.Masks|ROI2DList||
+Match|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+Match|Sensor.Inspection.Tools.Match.Inputs.SearchROI|ROI2D|2,2,28,20,0|
+LineDetect|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+LineDetect|Sensor.Inspection.Tools.LineDetect.Inputs.ROI|ROI2D|4,4,24,16,0|
+CircleDetect|Sensor.Inspection.Tools.Base.Results.TransrotUsed|Transrot|0,0,0|
+CircleDetect|Sensor.Inspection.Tools.CircleDetect.Inputs.ROI|ROI2D|4,4,24,16,0|
+Edge|Sensor.Inspection.Tools.Edge.Inputs.PathROI|PathROI|Line;4,12,28,12,4|
+LocateEx|Sensor.Inspection.Tools.LocateEx.Inputs.PathROI|PathROI|Line;4,12,28,12,4|
+Object|Sensor.Inspection.Tools.Object.Inputs.PathROI|PathROI|Line;4,12,28,12,4|";
+
         // The pages of each tool type's parameters: a group of tests holding a range editor for the
         // blob tool, the output editor for the logic tool.
         public const string TOOL_LAYOUTS = @"<LayoutSet Name=""Blob""><Page Text=""Blob""><Item Text=""Tests"" CheckAccessID=""Sensor.Inspection.Tools.Blob.Tests.Area.Enabled"">"
@@ -351,7 +383,7 @@ CircleDetect|Sensor.Inspection.Tools.CircleDetect.Results.IterationLimit|Boolean
                 string[] fields = line.TrimEnd('\r').Split('|');
                 _Definitions.Add(new Definition { Name = fields[0], Type = fields[1], ResetValue = fields[2], Entries = fields[3] });
             }
-            foreach (string line in TOOL_DEFINITIONS.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in (TOOL_DEFINITIONS + TOOL_REGIONS).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] fields = line.TrimEnd('\r').Split('|');
                 _ToolDefinitions.Add(new KeyValuePair<string, Definition>(fields[0], new Definition { Name = fields[1], Type = fields[2], ResetValue = fields[3], Entries = fields[4] }));
