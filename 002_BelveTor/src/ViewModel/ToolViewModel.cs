@@ -30,6 +30,8 @@ namespace BelveTor.ViewModel
         private ZoomLevels.Entry _zoomEntry;
         private GlobalVisibilityType _globalVisibility;
         private readonly SubscriptionToken _calibrationListToken;
+        private readonly SubscriptionToken _selectedToolToken;
+        private IToolROIs _toolROIs;
 
         /// <summary>
         /// Raised when the camera tool's calibration list changes; CalibrationListUpdatedEventInformation
@@ -51,12 +53,12 @@ namespace BelveTor.ViewModel
                 transformSettings = sensorContext.SensorController.CalibrationSettings;
 
             _regionsOfInterest = tool.Values.OfType<ROI2DValue>().Select(v => new ROIViewModel(v, this)).ToList();
-            ToolROIs = CreateROILayer(tool, this);
 
             if (tool.ToolStatusValue != null)
                 tool.ToolStatusValue.PropertyChanged += ToolStatusValue_PropertyChanged;
 
             _calibrationListToken = sensorContext.EventAggregator.GetEvent<CalibrationListUpdatedEvent>().Subscribe(OnCalibrationListUpdated);
+            _selectedToolToken = sensorContext.EventAggregator.GetEvent<SelectedToolChangedEvent>().Subscribe(selected => IsToolSelected = selected == _tool);
         }
 
         public Tool Tool
@@ -70,19 +72,26 @@ namespace BelveTor.ViewModel
         }
 
         /// <summary>
-        /// The layer that draws this tool's regions of interest; null for a tool without one.
+        /// The layer that draws this tool's regions of interest, made when the image area first
+        /// asks for it; null for a tool without one.
         /// </summary>
-        public IToolROIs ToolROIs { get; set; }
+        public IToolROIs ToolROIs
+        {
+            get { return _toolROIs ?? (_toolROIs = CreateROILayer(_tool, this)); }
+        }
 
         /// <summary>
-        /// The layer drawing the tool's bead regions, each through its proxy, the first one
-        /// selected with the tool (and selecting the tool when picked on the image); null for a tool
-        /// without them or without a part offset value.
+        /// The layer drawing the tool's rectangles and bead regions, each through its proxy, the
+        /// first one selected with the tool (and selecting the tool when picked on the image); null
+        /// for a tool without them or without a part offset value.
         /// </summary>
         private static IToolROIs CreateROILayer(Tool tool, ToolViewModel toolVM)
         {
-            List<IROIProxy> proxies = tool.Values.OfType<BeadROIValue>().Select(v => (IROIProxy)new ROIBeadProxy(tool, v)).ToList();
-            if (proxies.Count == 0 || !(tool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed") is TransrotValue))
+            if (!(tool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed") is TransrotValue))
+                return null;
+            List<IROIProxy> proxies = toolVM._regionsOfInterest.Select(roi => (IROIProxy)new ROIShapeProxy(tool, roi))
+                .Concat(tool.Values.OfType<BeadROIValue>().Select(v => (IROIProxy)new ROIBeadProxy(tool, v))).ToList();
+            if (proxies.Count == 0)
                 return null;
             return CreateROILayer(tool, proxies, toolVM);
         }
@@ -94,15 +103,18 @@ namespace BelveTor.ViewModel
             return layer;
         }
 
+        /// <summary>
+        /// A region picked on the image selects its tool on the whole screen.
+        /// </summary>
         private void ROILayer_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "ToolSelected")
-                IsToolSelected = ((ROILayerUserControl)sender).ToolSelected;
+            if (e.PropertyName == "ToolSelected" && ((ROILayerUserControl)sender).ToolSelected && !_isToolSelected)
+                _sensorContext.EventAggregator.GetEvent<SelectedToolChangedEvent>().Publish(_tool);
         }
 
         private IEnumerable<IROIProxy> ROIProxys
         {
-            get { return ToolROIs is ROILayerUserControl layer ? layer.ROIProxys : Enumerable.Empty<IROIProxy>(); }
+            get { return _toolROIs is ROILayerUserControl layer ? layer.ROIProxys : Enumerable.Empty<IROIProxy>(); }
         }
 
         /// <summary>
@@ -135,9 +147,14 @@ namespace BelveTor.ViewModel
             get { return _isToolSelected; }
             set
             {
-                if (Set(ref _isToolSelected, value) && ToolROIs is ROILayerUserControl layer)
-                    layer.ToolSelected = value;
+                if (Set(ref _isToolSelected, value) && _toolROIs != null)
+                    SelectLayer(value);
             }
+        }
+
+        private void SelectLayer(bool selected)
+        {
+            ((ROILayerUserControl)_toolROIs).ToolSelected = selected;
         }
 
         /// <summary>
@@ -251,6 +268,7 @@ namespace BelveTor.ViewModel
         protected override void OnDispose()
         {
             _sensorContext.EventAggregator.GetEvent<CalibrationListUpdatedEvent>().Unsubscribe(_calibrationListToken);
+            _sensorContext.EventAggregator.GetEvent<SelectedToolChangedEvent>().Unsubscribe(_selectedToolToken);
             if (_tool.ToolStatusValue != null)
                 _tool.ToolStatusValue.PropertyChanged -= ToolStatusValue_PropertyChanged;
             foreach (ROIViewModel roi in _regionsOfInterest)
