@@ -51,14 +51,18 @@ namespace BelveTor.ControlLibrary.UserControls
             get { return _ROIProxyUserControl; }
         }
 
+        /// <summary>
+        /// The layer passes on the tool's name and pass as the sensor sends them, on the session's
+        /// threads; the element takes them on the screen's thread.
+        /// </summary>
         public string ToolName
         {
-            set { _Element.ToolName = value; }
+            set { ViewModelBase.BeginInvoke(new Action(() => _Element.ToolName = value), null); }
         }
 
         public bool ToolPassFailState
         {
-            set { _Element.ToolPassFailState = value; }
+            set { ViewModelBase.BeginInvoke(new Action(() => _Element.ToolPassFailState = value), null); }
         }
 
         public Visibility ShapeVisibility
