@@ -3,7 +3,8 @@
 //                   [--device-status-port N] [--synchronization-port N] [--capture-port N]
 //                   [--background-capture-port N] [--inspection-logs-port N] [--system-debug-log-port N]
 //                   [--discovery-port N]
-//                   [--user name:password ...]   (users who may log in; with none, no login is needed)
+//                   [--user name:password ...]   (full users who may log in; with none, no login is needed
+//                                                 and the sensor has no user profile)
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -23,7 +24,7 @@ namespace SensorStandIn
                 if (args[i] != "--user")
                     continue;
                 string[] user = args[i + 1].Split(new[] { ':' }, 2);
-                sensor.Users[user[0]] = user.Length > 1 ? user[1] : "";
+                sensor.AddUser(user[0], user.Length > 1 ? user[1] : "");
             }
             CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot };
             sensor.Triggered += () => capture.TriggerEvent.Set();

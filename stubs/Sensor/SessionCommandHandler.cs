@@ -21,6 +21,7 @@ namespace SensorStandIn
     public class SessionCommandHandler : SensorCommandHandler
     {
         public const string REFUSED = "103";
+        private const string USER_PROFILE = "Sensor.System.UserProfile";
 
         private class StandInInspection
         {
@@ -92,6 +93,19 @@ namespace SensorStandIn
         /// </summary>
         public IDictionary<string, string> Users { get; } = new Dictionary<string, string>();
 
+        /// <summary>
+        /// Adds a user who may log in, and to the user profile as a full user: with a user, the
+        /// device dictionary carries the user profile.
+        /// </summary>
+        public void AddUser(string name, string password)
+        {
+            lock (_Lock)
+            {
+                Users[name] = password;
+                _State.Set(USER_PROFILE, ToHex(FromHex(Value(USER_PROFILE)).Concat(Encoding.UTF8.GetBytes("User=" + name + "|" + password + "|1\n")).ToArray()));
+            }
+        }
+
         public int ActiveSlot
         {
             get { lock (_Lock) return _ActiveSlot; }
@@ -150,6 +164,8 @@ namespace SensorStandIn
             StringBuilder text = new StringBuilder();
             foreach (SessionDictionary.Definition definition in _Dictionary.Definitions)
             {
+                if (Users.Count == 0 && definition.Name.StartsWith(USER_PROFILE, StringComparison.Ordinal))
+                    continue;
                 string value = definition.Type == "Command" ? "" : Value(definition.Name);
                 text.Append(definition.Name).Append('\t').Append(definition.Type).Append('\t').Append(value).Append('\t')
                     .Append(definition.Entries).Append("\t\t\t").Append(_Dictionary.NumericID(definition.Name)).Append('\n');

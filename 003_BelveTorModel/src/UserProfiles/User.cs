@@ -23,6 +23,12 @@ namespace BelveTor.Model.UserProfiles
         public bool IsCurrentUser { get; private set; }
 
         /// <summary>
+        /// The user's class, as its index in the profile's classes (full, high, medium, low,
+        /// monitor); a full user's is the full class.
+        /// </summary>
+        public int UserClass { get; set; }
+
+        /// <summary>
         /// Whether the password given is this user's; no password and an empty one are the same.
         /// </summary>
         public bool ValidatePassword(string password)

@@ -13,7 +13,8 @@ namespace BelveTor.Model.UserProfiles
     /// The sensor's user profile block (users and what each may do), kept in step with the
     /// sensor's user profile value. The block is UTF-8 text, one "name=value" line each:
     /// "Class=name" for the user classes in order (full, high, medium, low, monitor),
-    /// "User=name|password|1 for a full user, else 0", and
+    /// "User=name|password|1 for a full user, else 0|the class of a user who isn't full (its index
+    /// in the classes)", and
     /// "Feature=group|function|full|high|medium|low|monitor" with each class's USER_CLASS_STATE
     /// as a number.
     /// </summary>
@@ -108,7 +109,7 @@ namespace BelveTor.Model.UserProfiles
                         classNames.Add(fields[0]);
                         break;
                     case USER:
-                        users.Add(new User(fields[0], fields.Length > 1 ? fields[1] : string.Empty, fields.Length > 2 && fields[2] == "1", false));
+                        users.Add(new User(fields[0], fields.Length > 1 ? fields[1] : string.Empty, fields.Length > 2 && fields[2] == "1", false) { UserClass = fields.Length > 3 ? int.Parse(fields[3], CultureInfo.InvariantCulture) : 0 });
                         break;
                     case FEATURE:
                         var profile = new Profile(new EnumerationEntry(profiles.Count, fields[0]), new EnumerationEntry(profiles.Count, fields[1]));
@@ -145,7 +146,7 @@ namespace BelveTor.Model.UserProfiles
             foreach (string name in UserClassNames)
                 text.Append(CLASS + "=" + name + "\n");
             foreach (User user in Users)
-                text.Append(USER + "=" + user.Name + "|" + user.Password + "|" + (user.IsFullUser ? "1" : "0") + "\n");
+                text.Append(USER + "=" + user.Name + "|" + user.Password + "|" + (user.IsFullUser ? "1" : "0|" + user.UserClass) + "\n");
             foreach (Profile p in Profiles)
                 text.Append(string.Format(CultureInfo.InvariantCulture, FEATURE + "={0}|{1}|{2}|{3}|{4}|{5}|{6}\n", p.Group.TextID, p.Function.TextID,
                     (int)p.FullState, (int)p.HighState, (int)p.MediumState, (int)p.LowState, (int)p.MonitorState));
