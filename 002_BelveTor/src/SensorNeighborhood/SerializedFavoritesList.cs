@@ -96,6 +96,7 @@ namespace BelveTor.SensorNeighborhood
 
         public void Save(string fileName)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             using (FileStream stream = File.Create(fileName))
             {
                 Serializer.Serialize(stream, this);
