@@ -50,6 +50,17 @@ namespace BelveTor.Networking
             return other != null && other._Bytes.SequenceEqual(_Bytes);
         }
 
+        /// <summary>Whether both name the same device, or both are null.</summary>
+        public static bool operator ==(MACAddress left, MACAddress right)
+        {
+            return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
+        }
+
+        public static bool operator !=(MACAddress left, MACAddress right)
+        {
+            return !(left == right);
+        }
+
         public override int GetHashCode()
         {
             return Text.GetHashCode();
