@@ -298,7 +298,7 @@ namespace BelveTor.SensorNeighborhood.ViewModel
             }
 
             // Marks the descriptor as changing, which also makes SaveCanExecute false until the
-            // state returns to Disconnected.
+            // discovery's next reply makes it Available again.
             if (changeIP) { Descriptor.ConnectionState = ConnectionStateType.ChangingProperties; }
 
             ApplicationService.Instance.SensorNeighborhoodDiscoveryService.ChangeSensorPropertiesViaUDP(_descriptor, SensorNameText, IPAddress, Subnet, Gateway, RequestIdUDP, RequestTokenUDP);
@@ -324,8 +324,9 @@ namespace BelveTor.SensorNeighborhood.ViewModel
 
         public override bool SaveCanExecute(object param)
         {
-            // Connected or busy sensors cannot be edited here, even with valid input.
-            return base.SaveCanExecute(param) && Descriptor.ConnectionState == ConnectionStateType.Disconnected;
+            // Busy sensors (changing properties, connecting) cannot be edited here, even with valid
+            // input; a sensor the discovery has found (Available) can.
+            return base.SaveCanExecute(param) && (Descriptor.ConnectionState == ConnectionStateType.Disconnected || Descriptor.ConnectionState == ConnectionStateType.Available);
         }
 
         /// <summary>
