@@ -877,25 +877,18 @@ namespace BelveTor.SensorNeighborhood.ViewModel
         /// </summary>
         private void ShowAbortedConnection(BaseSensorDescriptor descriptor)
         {
-            SensorSessionService session = ApplicationService.Instance.VESensorSessionService;
-            EventHandler<SensorSessionServiceEventArgs> started = null;
-            started = (sender, e) =>
+            SessionStartWatch.WhenAborted(ApplicationService.Instance.VESensorSessionService, reason => ShowAbortedConnection(descriptor, reason));
+        }
+
+        private void ShowAbortedConnection(BaseSensorDescriptor descriptor, string reason)
+        {
+            descriptor.IsConnecting = false;
+            BeginInvoke(() => new AbortedConnectionDialogView
             {
-                if (e.ServiceState == ServiceStateType.SERVICE_STARTING)
-                    return;
-                session.ServiceStateUpdated -= started;
-                if (e.ServiceState != ServiceStateType.SERVICE_ABORTED)
-                    return;
-                string reason = session.ServiceStatusInfo;
-                descriptor.IsConnecting = false;
-                BeginInvoke(() => new AbortedConnectionDialogView
-                {
-                    IPAddress = descriptor.IPAddress.Text,
-                    ErrorDescription = reason,
-                    Owner = System.Windows.Application.Current.MainWindow,
-                }.ShowDialog());
-            };
-            session.ServiceStateUpdated += started;
+                IPAddress = descriptor.IPAddress.Text,
+                ErrorDescription = reason,
+                Owner = System.Windows.Application.Current.MainWindow,
+            }.ShowDialog());
         }
 
         void HandleLoginSuccess(BaseSensorDescriptor descriptor)
