@@ -85,6 +85,8 @@ namespace BelveTor.SystemSettings.ViewModel
                 ProfileNames[i] = new ProfileName(_UserProfile.UserClassNames, i);
                 ProfileNames[i].PropertyChanged += ProfileNames_PropertyChanged;
             }
+            // A reload (after Apply or Reset) gives new names, so the view is told to take them.
+            NotifyPropertyChanged(() => ProfileNames);
         }
 
         #endregion
