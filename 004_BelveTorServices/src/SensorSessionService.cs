@@ -194,10 +194,12 @@ namespace BelveTor.Services
 			_ChannelStatusList.Add(_ReservedChannelStatusIEDiagnostics);
 			_ChannelStatusList.Add(_ReservedChannelStatusMemoryMonitor);
 
-			// Only linearity and perspective calibration modes, and these eight units, are
-			// offered; the order of adds is the order exposed to callers.
-			_AvailableCalibrationModes.Add(TransformModeType.LINEARITY);
-			_AvailableCalibrationModes.Add(TransformModeType.PERSPECTIVE);
+			// The modes the calibration screen offers (none, scaled units, and the four-point
+			// calibration the sensor edits), and these eight units; the order of adds is the order
+			// exposed to callers.
+			_AvailableCalibrationModes.Add(TransformModeType.Disabled);
+			_AvailableCalibrationModes.Add(TransformModeType.ScaledUnits);
+			_AvailableCalibrationModes.Add(TransformModeType.FourPointLinear);
 
 			_AvailableCalibrationUnits.Add(UnitsType.METERS);
 			_AvailableCalibrationUnits.Add(UnitsType.MILLIMETERS);

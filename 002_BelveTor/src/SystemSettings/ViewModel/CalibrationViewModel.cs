@@ -119,7 +119,9 @@ namespace BelveTor.SystemSettings.ViewModel
             _sensorController.LiveDeviceStatusService
                 .AddWeakPropertyChangedEventHandler("CalibrationState", (s, e) =>
                 {
-                    UpdateCalibrationState();
+                    // The device status comes on its port's thread; the grid and the point
+                    // markers follow it on the UI thread.
+                    BeginInvoke(new Action(UpdateCalibrationState));
                 });
 
             // UpdateCalibrationState checks CalImgAreaVM for null, so it may run before the
@@ -859,7 +861,8 @@ namespace BelveTor.SystemSettings.ViewModel
             _sensorController.RWCCalibrations.ClientRequestCompleted -= 
                 RWCCalibrations_ClientRequestCompleted;
 
-            InitializeCalibrations();
+            // The answer comes on the request thread; the calibration list is bound to the view.
+            BeginInvoke(new Action(InitializeCalibrations));
         }
 
         private void LocalSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
