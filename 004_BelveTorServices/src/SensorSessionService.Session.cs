@@ -678,7 +678,7 @@ namespace BelveTor.Services
         {
             if (e.PropertyName == "ActualValue" && _DataExportMapDataValue.ActualValue != null)
             {
-                _DataExportMap = new DataExportMap(_DataExportMapDataValue.ActualValue.ToArray(), _DataExportChannel);
+                _DataExportMap = new DataExportMap(_DataExportMapDataValue.ActualValue.ToArray(), _DataExportChannel, _DataExportMapDataValue);
                 FirePropertyChanged("DataExportMap");
             }
         }

@@ -47,11 +47,12 @@ namespace BelveTor.Model.Inspections
         }
 
         /// <summary>
-        /// Takes the inspection's own values out of the sensor's values.
+        /// Takes the sensor's values: the inspection's own, and the sensor's that its results name
+        /// (sensor name, IP address, firmware, global CRC, exported file name, input string).
         /// </summary>
         public void SetValues(IEnumerable<DataValue> sensorValues)
         {
-            _Values.AddRange(sensorValues.Where(v => v.TextID.StartsWith("Sensor.Inspection.")));
+            _Values.AddRange(sensorValues);
             BooleanValue autoExposing = GetDataValue(AUTO_EXPOSING) as BooleanValue;
             if (autoExposing != null)
             {
