@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using BelveTor.Model.Dictionary;
 using BelveTor.Model.IndustrialProtocols;
+using BelveTor.Model.Values;
 using BelveTor.Services;
 using BelveTor.ViewModel;
 
@@ -16,6 +19,7 @@ namespace BelveTor.SystemSettings.ViewModel
         private MapEntry _BaseEntry;
         private ResultValue _CurrentResultValue;
         private bool _IsOpen;
+        private List<DataExportNodesViewModel> _Nodes;
 
         public DataExportMapEntryVM(ISensorController sensorController, int position, MapEntry baseEntry)
         {
@@ -31,13 +35,44 @@ namespace BelveTor.SystemSettings.ViewModel
             };
         }
 
+        /// <summary>Setting it (a result picked in the row's popup) writes the row's entry to the sensor.</summary>
         public ResultValue CurrentResultValue
         {
             get { return _CurrentResultValue; }
             set
             {
                 _CurrentResultValue = value;
+                DataValue result = CurrentResult;
+                if (result != null)
+                    _CurrentResultValue.DataType = result is AggregateDataValue
+                        ? DataExportNodeViewModel.GetChannelDataType(result.DictionaryObject.TypeDefs[_CurrentResultValue.Subfield])
+                        : DataExportNodeViewModel.GetChannelDataType(result.ObjectType.ToString());
+                UpdateBaseEntry(true, false);
                 NotifyPropertyChanged();
+                NotifyPropertyChanged("CurrentResult");
+            }
+        }
+
+        /// <summary>The sensor's value the row exports.</summary>
+        public DataValue CurrentResult
+        {
+            get { return _SensorController.Sensor == null ? null : _SensorController.Sensor.GetDataValue((int)_CurrentResultValue.ObjectId); }
+        }
+
+        /// <summary>What the row can export: the inspection's values, the sensor-wide ones, and each tool's results.</summary>
+        public List<DataExportNodesViewModel> Nodes
+        {
+            get
+            {
+                if (_Nodes == null && _SensorController.Sensor != null)
+                {
+                    _Nodes = new List<DataExportNodesViewModel> { new DataExportNodesViewModel(this, _SensorController, null, _CurrentResultValue, DataExportNodeType.Inspection) };
+                    if (_SensorController.SupportsGlobalCRC)
+                        _Nodes.Add(new DataExportNodesViewModel(this, _SensorController, null, _CurrentResultValue, DataExportNodeType.Global));
+                    _Nodes.AddRange(_SensorController.Sensor.Inspection.Tools.Select(tool =>
+                        new DataExportNodesViewModel(this, _SensorController, tool, _CurrentResultValue, DataExportNodeType.Tool)));
+                }
+                return _Nodes;
             }
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using Microsoft.Practices.Prism.PubSubEvents;
+using BelveTor.Common.WeakEvents;
 using BelveTor.Model.IndustrialProtocols;
 using BelveTor.Model.Inspections;
 using BelveTor.Model.Values;
@@ -24,10 +26,34 @@ namespace BelveTor.SystemSettings.ViewModel
         {
             _SensorController = sensorController;
             Entries = new ObservableCollection<DataExportMapEntryVM>();
+            AddEntryCommand = new DelegateCommand(OnAddEntry, () => _SensorController.DataExportMap != null);
+            var session = sensorController as INotifyPropertyChanged;
+            if (session != null)
+                session.PropertyChangedWeakSubscribe(this, (t, s, e) => t.Session_PropertyChanged(e));
             LoadEntries();
         }
 
         public ObservableCollection<DataExportMapEntryVM> Entries { get; private set; }
+
+        /// <summary>Adds an entry exporting the inspection's first value at the end of the map; its row picks another.</summary>
+        public DelegateCommand AddEntryCommand { get; private set; }
+
+        private void OnAddEntry()
+        {
+            var map = _SensorController.DataExportMap;
+            DataValue value = InspectionValues().First().Item2;
+            var type = DataExportNodeViewModel.GetChannelDataType(value.ObjectType.ToString());
+            var entry = new MapEntry(type, (uint)map.Entries.Count, 0, null, 0, (uint)value.NumericID, 1, 0, 0, 0, (uint)ChannelTypeHelper.GetRelevantTypeSize(type));
+            map.SetEntries(map.Entries.Concat(new[] { entry }).ToList());
+            LoadEntries();
+        }
+
+        /// <summary>The session makes a new map each time the sensor's map changes.</summary>
+        private void Session_PropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "DataExportMap")
+                ViewModelBase.Invoke(LoadEntries);
+        }
 
         public void TestEmptyMap()
         {

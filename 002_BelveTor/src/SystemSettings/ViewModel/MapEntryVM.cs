@@ -1,3 +1,5 @@
+using System.Linq;
+using BelveTor.Model.Values;
 using BelveTor.ViewModel;
 
 namespace BelveTor.SystemSettings.ViewModel
@@ -33,6 +35,12 @@ namespace BelveTor.SystemSettings.ViewModel
             CurrentToolName = toolName;
             EntryScope = entryScope;
             _CurrentResultValue = resultValue;
+            var tool = mapViewModel.FindTool(toolType, toolName);
+            if (tool != null)
+            {
+                CurrentToolName = tool.ToolNameValue.ActualValue;
+                ToolNodes = new ToolNodesViewModel(this, mapViewModel.SensorController, tool, resultValue);
+            }
         }
 
         public MapViewModel MapViewModel { get; private set; }
@@ -42,6 +50,20 @@ namespace BelveTor.SystemSettings.ViewModel
         public string CurrentToolName { get; private set; }
         public byte EntryScope { get; private set; }
 
+        /// <summary>The results of the row's tool to pick from; null when the inspection has no such tool.</summary>
+        public ToolNodesViewModel ToolNodes { get; private set; }
+
+        /// <summary>The value the row sends: one of its tool's results, or else the sensor's value of that id.</summary>
+        public DataValue CurrentResult
+        {
+            get
+            {
+                var sensor = MapViewModel.SensorController.Sensor;
+                return (ToolNodes == null ? null : ToolNodes.Tool.Results.FirstOrDefault(v => v.NumericID == _CurrentResultValue.ObjectId))
+                       ?? (sensor == null ? null : sensor.GetDataValue((int)_CurrentResultValue.ObjectId));
+            }
+        }
+
         public ResultValue CurrentResultValue
         {
             get { return _CurrentResultValue; }
@@ -49,6 +71,7 @@ namespace BelveTor.SystemSettings.ViewModel
             {
                 _CurrentResultValue = value;
                 NotifyPropertyChanged();
+                NotifyPropertyChanged("CurrentResult");
             }
         }
 
