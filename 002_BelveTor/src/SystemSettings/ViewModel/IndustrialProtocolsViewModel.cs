@@ -91,6 +91,12 @@ namespace BelveTor.SystemSettings.ViewModel
                 this.SensorInfoVM = new SensorInfoViewModel(sensorController);
             }
 
+            // The map and the Modbus unit ID 0 option start from the mode the sensor has now.
+            if (IndustrialProtocolMode != null && ((EnumerationValue)IndustrialProtocolMode.Parameter).ActualValue != null)
+            {
+                modeValue_PropertyChanged(IndustrialProtocolMode.Parameter, new PropertyChangedEventArgs("ActualValue"));
+            }
+
             // This subscription is independent of the feature flag. Dispose removes it again.
             if (_sensorController.IndustrialEthernetMapDataValue != null)
             {
