@@ -32,7 +32,7 @@ namespace SensorStandIn
 
         // The calibration states (BelveTor's SensorCalibrationState) and statuses
         // (CalibrationPointList.PointListStatus, CalibrationPoint.PointStatus) it uses.
-        private const string CALIBRATION_STATE = "Sensor.System.Calibration.State", UNINITIALIZED = "0", SELECTING_POINTS = "2";
+        private const string CALIBRATION_STATE = "Sensor.System.Calibration.State", IDLE_MODE = "1", SELECTING_POINTS = "2";
         private const ushort CALIBRATION_ACTIVE = 0, CALIBRATION_EDITING = 1, CALIBRATION_VALID_POINTS = 2, POINT_VALID = 1, MILLIMETERS = 1;
 
         private class StandInCalibration
@@ -443,7 +443,7 @@ namespace SensorStandIn
                 new StandInCalibration { Slot = 2, Name = "Calibration 2", Status = CALIBRATION_VALID_POINTS },
             };
             _EditedCalibration = null;
-            CalibrationsChanged(UNINITIALIZED);
+            CalibrationsChanged(IDLE_MODE);
         }
 
         /// <summary>Ends the edit: the calibration's status goes back to what it was.</summary>

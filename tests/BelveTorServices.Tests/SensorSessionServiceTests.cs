@@ -291,7 +291,7 @@ namespace BelveTorServices.Tests
             _StandIn.Session.ApplyCalibrationChanges(input.GetBytes());
             StandInSession.WaitFor(() => states.Count == 2, "the sensor to end the edit");
 
-            Assert.Equal(new[] { SensorCalibrationState.SelectingPoints, SensorCalibrationState.Uninitialized }, states.ToArray());
+            Assert.Equal(new[] { SensorCalibrationState.SelectingPoints, SensorCalibrationState.IDLE_MODE }, states.ToArray());
             Assert.True(_StandIn.State.TryGet("Sensor.System.Calibration.RWCCalibrations", out string block));
             RWCCalibrations calibrations = new RWCCalibrations();
             calibrations.ReadBytes(ValueText.FromHex(block));
