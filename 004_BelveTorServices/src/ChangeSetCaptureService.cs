@@ -53,10 +53,18 @@ namespace BelveTor.Services
             _Port.BeginReceiveChangeSet(new ChangeSet());
         }
 
+        /// <summary>
+        /// The next change set is received only after this one is handled, so change sets are
+        /// handled one after another.
+        /// </summary>
         private void OnCaptureEvent(object sender, SynchronizationPortEventArgs e)
         {
-            ChangeSet changeSet = e.ReceivedChangeSet;
+            Handle(e.ReceivedChangeSet);
             _Port.BeginReceiveChangeSet(new ChangeSet());
+        }
+
+        private void Handle(ChangeSet changeSet)
+        {
             if (!_ReceiveData)
             {
                 return;
