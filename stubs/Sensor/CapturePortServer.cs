@@ -20,7 +20,7 @@ namespace SensorStandIn
         /// <summary>Calibration settings: mode, units, decimal digits (16-bit), three 32-bit floats.</summary>
         public const int CALIBRATION_SIZE_BYTES = 3 * sizeof(ushort) + 3 * sizeof(float);
         public const int FRAME_FIELDS_SIZE_BYTES = sizeof(uint) + 5 * sizeof(ushort) + CALIBRATION_SIZE_BYTES;
-        private const ushort PASS = 2, NOT_TEACH = 0, CALIBRATION_DISABLED = 2, MILLIMETERS = 1;
+        private const ushort PASS = 2, FAIL = 1, NOT_TEACH = 0, CALIBRATION_DISABLED = 2, MILLIMETERS = 1;
 
         private int _FrameNumber;
 
@@ -32,6 +32,9 @@ namespace SensorStandIn
 
         /// <summary>The inspection slot each frame comes from (the sensor's active slot).</summary>
         public Func<int> ActiveSlot { get; set; } = () => 1;
+
+        /// <summary>Inspects each frame (the sensor's inspection): whether it passed.</summary>
+        public Func<bool> Inspect { get; set; } = () => true;
 
         /// <summary>When set, each frame waits for this to be signalled (a trigger).</summary>
         public AutoResetEvent TriggerEvent { get; set; }
@@ -71,8 +74,7 @@ namespace SensorStandIn
             MemoryStream payload = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(payload);
             writer.Write(frameNumber);
-            // The stand-in's inspections hold no tests that can fail, so each frame passes.
-            foreach (ushort field in new[] { (ushort)ActiveSlot(), PASS, NOT_TEACH, (ushort)FrameWidth, (ushort)FrameHeight, CALIBRATION_DISABLED, MILLIMETERS, (ushort)0 })
+            foreach (ushort field in new[] { (ushort)ActiveSlot(), Inspect() ? PASS : FAIL, NOT_TEACH, (ushort)FrameWidth, (ushort)FrameHeight, CALIBRATION_DISABLED, MILLIMETERS, (ushort)0 })
                 writer.Write(field);
             writer.Write(1f);
             writer.Write(1f);

@@ -25,7 +25,7 @@ namespace SensorStandIn
                 string[] user = args[i + 1].Split(new[] { ':' }, 2);
                 sensor.Users[user[0]] = user.Length > 1 ? user[1] : "";
             }
-            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot };
+            CapturePortServer capture = new CapturePortServer(PortOrDefault(ports, "--capture-port", 32105)) { TriggerEvent = new AutoResetEvent(false), ActiveSlot = () => sensor.ActiveSlot, Inspect = sensor.Inspect };
             sensor.Triggered += () => capture.TriggerEvent.Set();
             PortServer[] servers =
             {

@@ -269,6 +269,10 @@ namespace SensorStandIn
                     foreach (string setting in new[] { "ServerIPAddress", "ServerPortNumber", "ServerUsername", "ServerPassword", "ServerPassiveMode", "ConnectionMode" })
                         _State.Set("Sensor.Communications.FTP." + setting, Argument(arguments, command, setting));
                     return;
+                case "Sensor.Inspection.Results.Reset":
+                    foreach (string total in new[] { "Passed", "Failed", "MissedTriggers" })
+                        SetWithStatus("Sensor.Inspection.History.Totals." + total, "0");
+                    return;
                 case "Sensor.System.DebugLog.Reset":
                     DebugLog.Reset();
                     return;
@@ -471,6 +475,22 @@ namespace SensorStandIn
         {
             _State.Set(name, value);
             DeviceStatus.Set(name, value);
+        }
+
+        /// <summary>
+        /// Inspects a captured frame: it passes when each test of the loaded inspection's tools
+        /// passes (its outcome is TestPassed or TestDisabled), and the totals count it.
+        /// </summary>
+        public bool Inspect()
+        {
+            lock (_Lock)
+            {
+                bool pass = _Slots[_ActiveSlot].Tools.SelectMany(_Dictionary.ToolDefinitions).Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome"))
+                    .All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains((Value(d.Name) == "" ? d.ResetValue : Value(d.Name)) + outcome)));
+                string total = "Sensor.Inspection.History.Totals." + (pass ? "Passed" : "Failed");
+                SetWithStatus(total, (Number(Value(total)) + 1).ToString(CultureInfo.InvariantCulture));
+                return pass;
+            }
         }
 
         private void Trigger()
