@@ -32,9 +32,6 @@ namespace BelveTor.Tests
         [Fact]
         public void ReadLogs_BringsBackTheInspectionsCapturedBefore()
         {
-            // The stand-in keeps what its capture port sends, and sends it on its inspection logs port.
-            _StandIn.Capture.Log = _StandIn.Sensor.InspectionLog;
-            ServicePortAssignments.InspectionLogsCaptureChannel = _StandIn.Start(new InspectionLogPortServer(0, _StandIn.Sensor.InspectionLog));
             _StandIn.StartSession();
             foreach (int captured in new[] { 1, 2 })
             {

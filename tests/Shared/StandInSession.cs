@@ -37,13 +37,15 @@ namespace BelveTor.Tests.Shared
         {
             Sensor = new SessionCommandHandler(State);
             Sensor.Triggered += () => Capture.TriggerEvent.Set();
+            Capture.Inspect = Sensor.Inspect;
+            Capture.Log = Sensor.InspectionLog;
             ServicePortAssignments.GUICommandChannel = Start(new CommandPortServer(0, Sensor));
             ServicePortAssignments.MaintenanceChannel = Start(new CommandPortServer(0, Sensor));
             ServicePortAssignments.LiveDeviceStatusChannel = Start(new DeviceStatusPortServer(0, Sensor.DeviceStatus));
             ServicePortAssignments.ChangeSetChannel = Start(new SynchronizationPortServer(0, State));
             ServicePortAssignments.LiveInspectionCaptureChannel = Start(Capture);
             ServicePortAssignments.BackgroundInspectionCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
-            ServicePortAssignments.InspectionLogsCaptureChannel = Start(new CapturePortServer(0) { TriggerEvent = new AutoResetEvent(false) });
+            ServicePortAssignments.InspectionLogsCaptureChannel = Start(new InspectionLogPortServer(0, Sensor.InspectionLog));
             ServicePortAssignments.SystemDebugLogChannel = Start(new SystemDebugLogPortServer(0, Sensor.DebugLog));
             EmulateFrameworkPingCancel();
         }
