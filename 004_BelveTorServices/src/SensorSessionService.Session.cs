@@ -615,7 +615,7 @@ namespace BelveTor.Services
             }
             if (_FeatureFlags.SupportsFeatureUserProfiles)
             {
-                _UserProfile = new UserProfile(_UserProfileValue);
+                _UserProfile = new UserProfile(_UserProfileValue, CurrentUser);
                 _UserProfileValue.PropertyChanged += OnUserProfileDataValue_PropertyChanged;
             }
             if (_CalibrationSettingsDataValue != null)

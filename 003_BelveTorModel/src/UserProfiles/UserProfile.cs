@@ -25,13 +25,16 @@ namespace BelveTor.Model.UserProfiles
         private const string FEATURE = "Feature";
 
         private ByteArrayValue _ProfileValue;
+        private readonly string _CurrentUserName;
         private bool _IsUserDataDirty;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public UserProfile(ByteArrayValue profileValue)
+        /// <param name="currentUserName">The user logged in on the sensor; null or empty when none is.</param>
+        public UserProfile(ByteArrayValue profileValue, string currentUserName = null)
         {
             _ProfileValue = profileValue;
+            _CurrentUserName = currentUserName;
             Load();
         }
 
@@ -109,7 +112,7 @@ namespace BelveTor.Model.UserProfiles
                         classNames.Add(fields[0]);
                         break;
                     case USER:
-                        users.Add(new User(fields[0], fields.Length > 1 ? fields[1] : string.Empty, fields.Length > 2 && fields[2] == "1", false) { UserClass = fields.Length > 3 ? int.Parse(fields[3], CultureInfo.InvariantCulture) : 0 });
+                        users.Add(new User(fields[0], fields.Length > 1 ? fields[1] : string.Empty, fields.Length > 2 && fields[2] == "1", !string.IsNullOrEmpty(_CurrentUserName) && fields[0] == _CurrentUserName) { UserClass = fields.Length > 3 ? int.Parse(fields[3], CultureInfo.InvariantCulture) : 0 });
                         break;
                     case FEATURE:
                         var profile = new Profile(new EnumerationEntry(profiles.Count, fields[0]), new EnumerationEntry(profiles.Count, fields[1]));
