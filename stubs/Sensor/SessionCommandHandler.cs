@@ -499,6 +499,12 @@ namespace SensorStandIn
             SetWithStatus(CALIBRATION_STATE, calibrationState);
         }
 
+        // The result each judged test tests.
+        private static readonly Dictionary<string, string> TESTED_RESULTS = new Dictionary<string, string>
+        {
+            { "Sensor.Inspection.Tools.Blob.Tests.Area", "Sensor.Inspection.Tools.Blob.Results.TotalArea" },
+        };
+
         private void SetWithStatus(string name, string value)
         {
             _State.Set(name, value);
@@ -506,15 +512,29 @@ namespace SensorStandIn
         }
 
         /// <summary>
-        /// Inspects a captured frame: it passes when each test of the loaded inspection's tools
-        /// passes (its outcome is TestPassed or TestDisabled), and the totals count it.
+        /// Inspects a captured frame: each test with a tested result is judged (TestDisabled when
+        /// it is not enabled, else TestPassed when the result is in its range, TestFailed when not);
+        /// the frame passes when each test of the loaded inspection's tools passes (its outcome is
+        /// TestPassed or TestDisabled), and the totals count it.
         /// </summary>
         public bool Inspect()
         {
             lock (_Lock)
             {
-                bool pass = _Slots[_ActiveSlot].Tools.SelectMany(_Dictionary.ToolDefinitions).Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome"))
-                    .All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains((Value(d.Name) == "" ? d.ResetValue : Value(d.Name)) + outcome)));
+                List<SessionDictionary.Definition> definitions = _Slots[_ActiveSlot].Tools.SelectMany(_Dictionary.ToolDefinitions).ToList();
+                Func<string, string> valueOf = name => Value(name) != "" ? Value(name) : definitions.Where(d => d.Name == name).Select(d => d.ResetValue).FirstOrDefault() ?? "";
+                foreach (SessionDictionary.Definition outcome in definitions.Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome")).ToList())
+                {
+                    // A test with a tested result is judged: disabled, or whether the result is in its range.
+                    string test = outcome.Name.Substring(0, outcome.Name.Length - ".Outcome".Length), tested;
+                    if (!TESTED_RESULTS.TryGetValue(test, out tested))
+                        continue;
+                    double[] range = valueOf(test + ".Range").Split(',').Select(bound => double.Parse(bound, CultureInfo.InvariantCulture)).ToArray();
+                    double result = double.Parse(valueOf(tested), CultureInfo.InvariantCulture);
+                    _State.Set(outcome.Name, valueOf(test + ".Enabled") == "0" ? "2" : result >= range[0] && result <= range[1] ? "0" : "1");
+                }
+                bool pass = definitions.Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome"))
+                    .All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains(valueOf(d.Name) + outcome)));
                 string total = "Sensor.Inspection.History.Totals." + (pass ? "Passed" : "Failed");
                 SetWithStatus(total, (Number(Value(total)) + 1).ToString(CultureInfo.InvariantCulture));
                 return pass;

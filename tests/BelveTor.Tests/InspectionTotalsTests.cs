@@ -1,3 +1,5 @@
+using System.Linq;
+using BelveTor.Model.Values;
 using BelveTor.SensorScreen.ViewModel;
 using BelveTor.Tests.Shared;
 using Xunit;
@@ -25,7 +27,7 @@ namespace BelveTor.Tests
         }
 
         [Fact]
-        public void Totals_CountAFailingFrameAndResetZeroesThem()
+        public void Totals_CountAFailingFrameAndResetZeroesThem_AFrameInTheTestsRangePasses()
         {
             InspectionResultsViewModel results = new InspectionResultsViewModel(new SensorContext(_StandIn.Session));
 
@@ -35,6 +37,15 @@ namespace BelveTor.Tests
 
             results.ResetCommand.Execute(null);
             StandInSession.WaitFor(() => results.Failed == 0, "the totals to be reset");
+
+            // The blob's area (0) is within the range 0 to 1000: the test and the frame pass.
+            var range = (Integer32RangeValue)_StandIn.Session.Sensor.Inspection.Tools.Single(t => t.ToolTypeString == "Blob").GetDataValue("Sensor.Inspection.Tools.Blob.Tests.Area.Range");
+            range.PendingValue = new Integer32Range { Lower = 0, Upper = 1000 };
+            range.PushValueToServer();
+            StandInSession.WaitFor(() => !range.IsRequestPending, "the range to be sent");
+            _StandIn.Session.Snap();
+            StandInSession.WaitFor(() => results.Passed == 1, "the passing frame to be counted");
+            Assert.Equal(0, results.Failed);
         }
     }
 }
