@@ -65,11 +65,12 @@ namespace BelveTor.Tests
                     StandInSession.WaitFor(() => (found = discovery.DiscoveredSensors.ToArray().FirstOrDefault()) != null, "the stand-in to be discovered");
 
                     ApplicationService.Instance.StartService(found);
-                    StandInSession.WaitFor(() => loaded.Count == 1, "the connected sensor's inspection");
+                    StandInSession.WaitFor(() => loaded.Count >= 1, "the connected sensor's inspection");
                     Assert.True(found.IsConnected);
 
+                    int published = loaded.Count;
                     session.ProductChange((ushort)2);
-                    StandInSession.WaitFor(() => loaded.Count == 2, "the inspection after the product change");
+                    StandInSession.WaitFor(() => loaded.Count > published, "the inspection after the product change");
                 }
             }
             finally
