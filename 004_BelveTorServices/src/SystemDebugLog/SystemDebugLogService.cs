@@ -145,7 +145,6 @@ namespace BelveTor.Services.SystemDebugLog
         private void OnCaptureEvent(object sender, CapturePortEventArgs e)
         {
             string[] lines = Encoding.UTF8.GetString(e.ReceiveBuffer.Buffer, 0, e.ReceiveBuffer.BytesReceived).Split('\n');
-            _Port.BeginReceive(_ReceiveBuffer);
             var events = new List<LogEvent>();
             LogEventSerialization.Read(lines, _Header, _EventTable, events);
             if (!CollectDebugLogEvents)
@@ -161,6 +160,9 @@ namespace BelveTor.Services.SystemDebugLog
                 HourCount = _Header.HourCount;
             if (_Header.UpTime != _UpTime)
                 UpTime = _Header.UpTime;
+            // The next packet is received once this one is taken: two packets taken at once would
+            // change the header and the event table together.
+            _Port.BeginReceive(_ReceiveBuffer);
         }
 
         private void FirePropertyChanged(string propertyName)
