@@ -44,8 +44,9 @@ namespace BelveTor.Services
                 inspection.UpdateCapturedImageBuffers(Convert.ToInt32(SensorSessionService.CAPTURED_IMAGE_OBJECT_ID));
                 _Port.SendReleaseFrame(inspection.FrameNumber);
             }
-            _Port.BeginReceive(_ReceiveBuffer);
+            // The next packet is received once this one is handed on, so inspections arrive in order.
             OnInspectionCaptured(inspection);
+            _Port.BeginReceive(_ReceiveBuffer);
         }
 
         /// <summary>

@@ -40,14 +40,13 @@ namespace BelveTor.Tests
             }
             InspectionLogsCaptureService logs = _StandIn.Session.InspectionLogsCaptureService;
             List<uint> frames = new List<uint>();
-            // Each log comes on the port's thread, the next one possibly before the last is handed on.
             logs.NewItem += (sender, e) => { lock (frames) frames.Add(e.Item.FrameNumber); };
 
             _StandIn.Session.PublishInspectionLogs();
 
             StandInSession.WaitFor(() => logs.CaptureState == ItemSourceProgressState.Completed, "the logs to be read");
             lock (frames)
-                Assert.Equal(new uint[] { 1, 2 }, frames.OrderBy(frame => frame));
+                Assert.Equal(new uint[] { 1, 2 }, frames);
         }
 
         [Fact]
