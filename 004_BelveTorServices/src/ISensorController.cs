@@ -95,6 +95,12 @@ namespace BelveTor.Services
         void RemoveAllToolsFrom(int toolIndex);
         void ClearSystemError();
         void EthernetSettingsUpdate(string ipAddress, string subnetMask, string gateway, Action completionAction);
+        StringValue FTPServerIPAddress { get; }
+        Integer32Value FTPServerPortNumber { get; }
+        StringValue FTPServerUserName { get; }
+        StringValue FTPServerPassword { get; }
+        BooleanValue FTPServerPassiveMode { get; }
+        EnumerationValue FTPServerConnectionMode { get; }
         void FTPServerSettingsUpdate(string serverIPAddress, int serverPortNumber, string serverUserName, string serverPassword, bool serverPassiveMode, int serverConnectionModeIndex);
         void ResetIndustrialEthernetMap();
         void ResetDataExportMap();

@@ -523,7 +523,8 @@ namespace SensorStandIn
             {
                 List<SessionDictionary.Definition> definitions = _Slots[_ActiveSlot].Tools.SelectMany(_Dictionary.ToolDefinitions).ToList();
                 Func<string, string> valueOf = name => Value(name) != "" ? Value(name) : definitions.Where(d => d.Name == name).Select(d => d.ResetValue).FirstOrDefault() ?? "";
-                foreach (SessionDictionary.Definition outcome in definitions.Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome")).ToList())
+                List<SessionDictionary.Definition> outcomes = definitions.Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome")).ToList();
+                foreach (SessionDictionary.Definition outcome in outcomes)
                 {
                     // A test with a tested result is judged: disabled, or whether the result is in its range.
                     string test = outcome.Name.Substring(0, outcome.Name.Length - ".Outcome".Length), tested;
@@ -533,8 +534,7 @@ namespace SensorStandIn
                     double result = double.Parse(valueOf(tested), CultureInfo.InvariantCulture);
                     _State.Set(outcome.Name, valueOf(test + ".Enabled") == "0" ? "2" : result >= range[0] && result <= range[1] ? "0" : "1");
                 }
-                bool pass = definitions.Where(d => d.Name.Contains(".Tests.") && d.Name.EndsWith(".Outcome"))
-                    .All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains(valueOf(d.Name) + outcome)));
+                bool pass = outcomes.All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains(valueOf(d.Name) + outcome)));
                 string total = "Sensor.Inspection.History.Totals." + (pass ? "Passed" : "Failed");
                 SetWithStatus(total, (Number(Value(total)) + 1).ToString(CultureInfo.InvariantCulture));
                 return pass;

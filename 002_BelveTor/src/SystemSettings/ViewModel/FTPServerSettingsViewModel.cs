@@ -14,8 +14,6 @@ namespace BelveTor.SystemSettings.ViewModel
     /// </summary>
     public class FTPServerSettingsViewModel : ViewModelBase
     {
-        private const string FTP = "Sensor.Communications.FTP.";
-
         private readonly ISensorController _sensorController;
         private readonly EnumerationValue _connectionModeValue;
         private DelegateCommand _applyCommand;
@@ -23,13 +21,12 @@ namespace BelveTor.SystemSettings.ViewModel
         public FTPServerSettingsViewModel(SensorContext sensorContext)
         {
             _sensorController = sensorContext.SensorController;
-            var sensor = _sensorController.Sensor;
-            ServerIPAddress = ((StringValue)sensor.GetDataValue(FTP + "ServerIPAddress")).ActualValue;
-            ServerPortNumber = ((Integer32Value)sensor.GetDataValue(FTP + "ServerPortNumber")).ActualValue;
-            ServerUserName = ((StringValue)sensor.GetDataValue(FTP + "ServerUsername")).ActualValue;
-            ServerPassword = ((StringValue)sensor.GetDataValue(FTP + "ServerPassword")).ActualValue;
-            ServerPassiveMode = ((BooleanValue)sensor.GetDataValue(FTP + "ServerPassiveMode")).ActualValue;
-            _connectionModeValue = (EnumerationValue)sensor.GetDataValue(FTP + "ConnectionMode");
+            ServerIPAddress = _sensorController.FTPServerIPAddress.ActualValue;
+            ServerPortNumber = _sensorController.FTPServerPortNumber.ActualValue;
+            ServerUserName = _sensorController.FTPServerUserName.ActualValue;
+            ServerPassword = _sensorController.FTPServerPassword.ActualValue;
+            ServerPassiveMode = _sensorController.FTPServerPassiveMode.ActualValue;
+            _connectionModeValue = _sensorController.FTPServerConnectionMode;
             ConnectionMode = _connectionModeValue.ActualValue;
         }
 
