@@ -7,7 +7,9 @@
 // the verdict; WRITE FIRMWARE image-hex: runs it); other requests go to the SensorCommandHandler.
 // It also keeps real-world calibrations in slots (points, units, whether computed), one of them
 // edited at a time (EXECUTE of their edit, apply and abort), published as the block BelveTor's
-// RWCCalibrations reads, with the calibration state in the device status.
+// RWCCalibrations reads, with the calibration state in the device status (Uninitialized when none
+// is edited). Apply keeps the user's points and computes their feedback (CalibrationFit); points
+// that fix no mapping leave the edit open in the ErrorCalib state.
 // Its inspection log's commands (flush, publish, abort publish) go to its InspectionLog.
 // A command it refuses is answered "ERROR 103 <reason>" and logged in its system debug log.
 using System;
@@ -32,8 +34,10 @@ namespace SensorStandIn
 
         // The calibration states (BelveTor's SensorCalibrationState) and statuses
         // (CalibrationPointList.PointListStatus, CalibrationPoint.PointStatus) it uses.
-        private const string CALIBRATION_STATE = "Sensor.System.Calibration.State", IDLE_MODE = "1", SELECTING_POINTS = "2";
-        private const ushort CALIBRATION_ACTIVE = 0, CALIBRATION_EDITING = 1, CALIBRATION_VALID_POINTS = 2, POINT_VALID = 1, MILLIMETERS = 1;
+        private const string CALIBRATION_STATE = "Sensor.System.Calibration.State", UNINITIALIZED = "0", SELECTING_POINTS = "2", ERROR_CALIB = "5";
+        private const ushort CALIBRATION_ACTIVE = 0, CALIBRATION_EDITING = 1, CALIBRATION_VALID_POINTS = 2, POINT_NA = 0, POINT_VALID = 1, MILLIMETERS = 1;
+        // The points a calibration has room for.
+        private const int MAX_POINTS = 20;
 
         private class StandInCalibration
         {
@@ -334,10 +338,17 @@ namespace SensorStandIn
                     // The user's points: units, fit type and point count (16-bit each), then each
                     // point's real-world X and Y and pixel X and Y (32-bit floats).
                     BinaryReader input = new BinaryReader(new MemoryStream(FromHex(Argument(arguments, command, "UserInput"))));
-                    StandInCalibration applied = EndCalibrationEdit();
-                    applied.Units = input.ReadUInt16();
+                    ushort units = input.ReadUInt16();
                     input.ReadUInt16();
-                    applied.Points = Enumerable.Range(0, input.ReadUInt16()).Select(i => new[] { input.ReadSingle(), input.ReadSingle(), input.ReadSingle(), input.ReadSingle() }).ToList();
+                    List<float[]> points = Enumerable.Range(0, input.ReadUInt16()).Select(i => new[] { input.ReadSingle(), input.ReadSingle(), input.ReadSingle(), input.ReadSingle() }).ToList();
+                    if (_EditedCalibration != null && CalibrationFit.Of(points) == null)
+                    {
+                        CalibrationsChanged(ERROR_CALIB);
+                        return;
+                    }
+                    StandInCalibration applied = EndCalibrationEdit();
+                    applied.Units = units;
+                    applied.Points = points;
                     applied.FeedbackComputed = true;
                     CalibrationsChanged(_StateBeforeEdit);
                     return;
@@ -437,17 +448,18 @@ namespace SensorStandIn
                 (Number(Value("Sensor.System.ProductChange.DirectoryChangeCount")) + 1).ToString(CultureInfo.InvariantCulture));
         }
 
-        /// <summary>The calibrations a sensor starts with (slot 1's four points computed, slot 2 empty), none edited.</summary>
+        /// <summary>The calibrations a sensor starts with (four points each, slot 1's computed), none edited.</summary>
         private void ResetCalibrations()
         {
             _Calibrations = new List<StandInCalibration>
             {
                 new StandInCalibration { Slot = 1, Name = "Calibration 1", Status = CALIBRATION_ACTIVE, FeedbackComputed = true,
                     Points = { new[] { 0f, 0f, 0f, 0f }, new[] { 16f, 0f, 32f, 0f }, new[] { 16f, 12f, 32f, 24f }, new[] { 0f, 12f, 0f, 24f } } },
-                new StandInCalibration { Slot = 2, Name = "Calibration 2", Status = CALIBRATION_VALID_POINTS },
+                new StandInCalibration { Slot = 2, Name = "Calibration 2", Status = CALIBRATION_VALID_POINTS,
+                    Points = { new[] { 0f, 0f, 0f, 0f }, new[] { 20f, 0f, 40f, 0f }, new[] { 20f, 15f, 40f, 30f }, new[] { 0f, 15f, 0f, 30f } } },
             };
             _EditedCalibration = null;
-            CalibrationsChanged(IDLE_MODE);
+            CalibrationsChanged(UNINITIALIZED);
         }
 
         /// <summary>Ends the edit: the calibration's status goes back to what it was.</summary>
@@ -463,8 +475,9 @@ namespace SensorStandIn
 
         /// <summary>
         /// Publishes the calibrations through the sensor's values: their block, as BelveTor's
-        /// RWCCalibrations reads it (the stand-in scales by 1 and leaves every point without
-        /// error), whether one of them has its feedback computed, and last the calibration state.
+        /// RWCCalibrations reads it (with the feedback of those computed: their fit's scale and
+        /// errors; the others scale by 1 without error), whether one of them has its feedback
+        /// computed, and last the calibration state.
         /// </summary>
         private void CalibrationsChanged(string calibrationState)
         {
@@ -481,14 +494,17 @@ namespace SensorStandIn
             {
                 foreach (ushort field in new[] { (ushort)calibration.Slot, calibration.Status, calibration.Units, (ushort)(calibration.FeedbackComputed ? 1 : 0) })
                     writer.Write(field);
-                foreach (float value in new[] { 1f, 0f, 0f })
+                CalibrationFit fit = calibration.FeedbackComputed ? CalibrationFit.Of(calibration.Points) : null;
+                foreach (float value in fit != null ? new[] { fit.Scale, fit.Errors.Min(), fit.Errors.Max() } : new[] { 1f, 0f, 0f })
                     writer.Write(value);
                 name(calibration.Name);
                 writer.Write((ushort)calibration.Points.Count);
-                for (int point = 0; point < calibration.Points.Count; point++)
+                // Its room for points: the valid ones, then those not used.
+                for (int point = 0; point < MAX_POINTS; point++)
                 {
-                    writer.Write(POINT_VALID);
-                    foreach (float value in calibration.Points[point].Concat(new[] { 0f }))
+                    bool valid = point < calibration.Points.Count;
+                    writer.Write(valid ? POINT_VALID : POINT_NA);
+                    foreach (float value in valid ? calibration.Points[point].Concat(new[] { fit != null ? fit.Errors[point] : 0f }) : new float[5])
                         writer.Write(value);
                     name("P" + (point + 1));
                 }

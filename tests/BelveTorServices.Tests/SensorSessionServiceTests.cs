@@ -255,7 +255,7 @@ namespace BelveTorServices.Tests
         }
 
         [Fact]
-        public void RWCCalibrations_GivesTheCalibrationsStoredOnTheSensorWithTheirPoints()
+        public void RWCCalibrations_GivesTheCalibrationsStoredOnTheSensorWithRoomForTwentyPoints()
         {
             _StandIn.StartSession();
             RWCCalibrations calibrations = new RWCCalibrations();
@@ -266,12 +266,32 @@ namespace BelveTorServices.Tests
             CalibrationPointList first = calibrations.GetCalibrationPointList(0);
             Assert.Equal(1u, first.SlotID);
             Assert.True(first.Is_Calibration_Feedback_Computed);
-            Assert.Equal(new[] { 0f, 32f, 32f, 0f }, first.CalibrationPoints.Select(p => p.PixelLocationX));
-            Assert.Equal(new[] { 0f, 0f, 12f, 12f }, first.CalibrationPoints.Select(p => p.RWCLocationY));
+            Assert.Equal(4u, first.NumberOfValidPoints);
+            Assert.Equal(new[] { 0f, 32f, 32f, 0f }, first.CalibrationPoints.Take(4).Select(p => p.PixelLocationX));
+            Assert.Equal(new[] { 0f, 0f, 12f, 12f }, first.CalibrationPoints.Take(4).Select(p => p.RWCLocationY));
+            // The point an added point takes: the first after the valid ones, of the twenty.
+            Assert.Equal(20, first.CalibrationPoints.Count);
+            Assert.Equal("P5", first.CalibrationPoints[4].PointName);
+            Assert.Equal(CalibrationPoint.PointStatus.NA, first.CalibrationPoints[4].Status);
+            Assert.Equal(4u, calibrations.GetCalibrationPointList(1).NumberOfValidPoints);
         }
 
         [Fact]
-        public void ApplyCalibrationChanges_StoresTheUsersPointsInTheEditedSlot()
+        public void CalibrationState_IsUninitializedWhileNoCalibrationIsEdited()
+        {
+            _StandIn.StartSession();
+            LiveDeviceStatusService status = _StandIn.Session.LiveDeviceStatusService;
+            Assert.Equal(SensorCalibrationState.Uninitialized, status.CalibrationState);
+
+            _StandIn.Session.SetEditCalibrationCommand(TransformModeType.FourPointLinear, ImagePointsModeType.Manual, 1);
+            StandInSession.WaitFor(() => status.CalibrationState == SensorCalibrationState.SelectingPoints, "the sensor to select points");
+            _StandIn.Session.SetAbortCalibrationCommand();
+
+            StandInSession.WaitFor(() => status.CalibrationState == SensorCalibrationState.Uninitialized, "the sensor to end the edit");
+        }
+
+        [Fact]
+        public void ApplyCalibrationChanges_KeepsTheUsersPointsInTheEditedSlot_WithTheFeedbackOfTheirFit()
         {
             _StandIn.StartSession();
             LiveDeviceStatusService status = _StandIn.Session.LiveDeviceStatusService;
@@ -281,24 +301,37 @@ namespace BelveTorServices.Tests
                 if (e.PropertyName == "CalibrationState")
                     states.Enqueue(status.CalibrationState);
             };
-            CalibrationUserInput input = new CalibrationUserInput();
-            input.SetSpatialUnits(UnitsType.Inches);
-            for (int point = 0; point < 4; point++)
-                input.AddUserPoint(point, 2 * point, 10 * point, 5 * point);
+            // Calibrates slot 2 from five points whose real-world points are their pixel points
+            // halved, the last one's real-world Y moved off by the offset.
+            Func<float, CalibrationPointList> calibrate = offset =>
+            {
+                CalibrationUserInput input = new CalibrationUserInput();
+                input.SetSpatialUnits(UnitsType.Inches);
+                float[] x = { 0, 40, 40, 0, 10 }, y = { 0, 0, 30, 30, 20 };
+                for (int point = 0; point < 5; point++)
+                    input.AddUserPoint(x[point] / 2, y[point] / 2 + (point == 4 ? offset : 0), x[point], y[point]);
+                int count = states.Count;
+                _StandIn.Session.SetEditCalibrationCommand(TransformModeType.FourPointLinear, ImagePointsModeType.Manual, 2);
+                StandInSession.WaitFor(() => states.Count == count + 1, "the sensor to select points");
+                _StandIn.Session.ApplyCalibrationChanges(input.GetBytes());
+                StandInSession.WaitFor(() => states.Count == count + 2, "the sensor to end the edit");
+                Assert.True(_StandIn.State.TryGet("Sensor.System.Calibration.RWCCalibrations", out string block));
+                RWCCalibrations calibrations = new RWCCalibrations();
+                calibrations.ReadBytes(ValueText.FromHex(block));
+                return calibrations.GetCalibrationPointList(1);
+            };
 
-            _StandIn.Session.SetEditCalibrationCommand(TransformModeType.FourPointLinear, ImagePointsModeType.Manual, 2);
-            StandInSession.WaitFor(() => states.Count == 1, "the sensor to select points");
-            _StandIn.Session.ApplyCalibrationChanges(input.GetBytes());
-            StandInSession.WaitFor(() => states.Count == 2, "the sensor to end the edit");
+            CalibrationPointList fitting = calibrate(0), off = calibrate(1);
 
-            Assert.Equal(new[] { SensorCalibrationState.SelectingPoints, SensorCalibrationState.IDLE_MODE }, states.ToArray());
-            Assert.True(_StandIn.State.TryGet("Sensor.System.Calibration.RWCCalibrations", out string block));
-            RWCCalibrations calibrations = new RWCCalibrations();
-            calibrations.ReadBytes(ValueText.FromHex(block));
-            CalibrationPointList applied = calibrations.GetCalibrationPointList(1);
-            Assert.True(applied.Is_Calibration_Feedback_Computed);
-            Assert.Equal(UnitsType.Inches, applied.Calibration_UnitsSpatial);
-            Assert.Equal(new[] { 0f, 10f, 20f, 30f }, applied.CalibrationPoints.Select(p => p.PixelLocationX));
+            Assert.Equal(new[] { SensorCalibrationState.SelectingPoints, SensorCalibrationState.Uninitialized, SensorCalibrationState.SelectingPoints, SensorCalibrationState.Uninitialized }, states.ToArray());
+            Assert.True(fitting.Is_Calibration_Feedback_Computed);
+            Assert.Equal(UnitsType.Inches, fitting.Calibration_UnitsSpatial);
+            Assert.Equal(5u, fitting.NumberOfValidPoints);
+            Assert.Equal(new[] { 0f, 40f, 40f, 0f, 10f }, fitting.CalibrationPoints.Take(5).Select(p => p.PixelLocationX));
+            Assert.Equal(0.5, fitting.Calibration_ScalingMultiplier, 4);
+            Assert.Equal(0, fitting.Calibration_Error_Max, 4);
+            Assert.True(off.Calibration_Error_Max > 0.1f);
+            Assert.Equal(off.Calibration_Error_Max, off.CalibrationPoints[4].Computed_Error);
         }
     }
 }

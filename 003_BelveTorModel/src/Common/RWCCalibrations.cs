@@ -10,12 +10,16 @@ namespace BelveTor.Model.Common
     /// status (CalibrationPointList.PointListStatus), its units (UnitsType) and whether its
     /// feedback is computed (0 or 1), 16-bit each; its scaling multiplier, smallest and largest
     /// error (32-bit floats); its name (a 16-bit byte count, then the UTF-8 bytes); and its number
-    /// of points (16-bit), then each point: its status (CalibrationPoint.PointStatus, 16-bit), its
-    /// real-world X and Y, pixel X and Y and computed error (32-bit floats), and its name (as the
-    /// calibration's). Every point a calibration holds counts as one of its valid points.
+    /// of valid points (16-bit), then each of the points it has room for, the valid ones first:
+    /// its status (CalibrationPoint.PointStatus, 16-bit), its real-world X and Y, pixel X and Y
+    /// and computed error (32-bit floats), and its name (as the calibration's). A point added to
+    /// a calibration takes the first point after the valid ones.
     /// </summary>
     public class RWCCalibrations
     {
+        /// <summary>The points a calibration has room for.</summary>
+        private const int MAX_NUMBER_OF_POINTS = 20;
+
         private readonly List<CalibrationPointList> _Calibrations = new List<CalibrationPointList>();
 
         public int GetNumberOfCalibrations()
@@ -49,7 +53,7 @@ namespace BelveTor.Model.Common
                     Name = ReadName(reader),
                     NumberOfValidPoints = reader.ReadUInt16(),
                 };
-                for (uint point = 0; point < calibration.NumberOfValidPoints; point++)
+                for (int point = 0; point < MAX_NUMBER_OF_POINTS; point++)
                 {
                     calibration.CalibrationPoints.Add(new CalibrationPoint
                     {
