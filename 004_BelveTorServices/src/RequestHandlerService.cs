@@ -10,8 +10,8 @@ namespace BelveTor.Services
     /// <summary>
     /// Sends the data values' requests to the sensor over the command channel, one at a time in
     /// the order they were made: READ name, SET name value, EXECUTE name arguments (values escaped
-    /// as ValueText does). Each request
-    /// advances SequenceNumber.
+    /// as ValueText does), with the value's pending text as it was when the request was made.
+    /// Each request advances SequenceNumber.
     /// </summary>
     public class RequestHandlerService : SensorServiceBase, IDataValueRequestHandler, INotifyPropertyChanged
     {
@@ -55,10 +55,11 @@ namespace BelveTor.Services
 
         public void EnqueueRequest(DataValue value, DataValueRequestType requestType)
         {
-            Post(() => SendRequest(value, requestType));
+            string pendingText = value.PendingValueText;
+            Post(() => SendRequest(value, requestType, pendingText));
         }
 
-        private void SendRequest(DataValue value, DataValueRequestType requestType)
+        private void SendRequest(DataValue value, DataValueRequestType requestType, string pendingText)
         {
             if (_IsStopped)
             {
@@ -80,7 +81,6 @@ namespace BelveTor.Services
             }
             try
             {
-                string pendingText = value.PendingValueText;
                 CommandExchange exchange = CommandExchange.For(_CommandPort);
                 CommandReply reply;
                 switch (requestType)

@@ -30,10 +30,10 @@ namespace BelveTorServices.Tests
             // The tools' listeners (the program's views) take a while over each change.
             _StandIn.Session.Sensor.Inspection.Tools.CollectionChanged += (sender, e) => Thread.Sleep(100);
 
-            _StandIn.Session.AddTool("Edge");
+            _StandIn.Session.AddTool("Blob");
             _StandIn.Session.AddTool("Edge");
 
-            StandInSession.WaitFor(() => slot() == "Camera,Edge,Edge", "the sensor to add both tools");
+            StandInSession.WaitFor(() => slot() == "Camera,Blob,Edge", "the sensor to add both tools");
             Assert.True(_StandIn.State.TryGet("Sensor.Inspection.CRC", out crc));
             StandInSession.WaitFor(() => _StandIn.Session.Sensor.Inspection.CRC.ToString(CultureInfo.InvariantCulture) == crc, "the session to take in the last edit");
             Assert.Equal(ChannelStateType.CONNECTED, _StandIn.Session.ChannelStatusList.Single(c => c.Name == "Change Set Capture").ChannelState);
