@@ -669,7 +669,10 @@ namespace BelveTor.Services
         {
             if (e.PropertyName == "ActualValue" && _IndustrialEthernetMapDataValue.ActualValue != null)
             {
-                _IndustrialEthernetMap = new IndustrialEthernetMap(_IndustrialEthernetMapDataValue.ActualValue.ToArray(), _IndustrialEthernetMapDataValue);
+                if (_IndustrialEthernetMap == null)
+                    _IndustrialEthernetMap = new IndustrialEthernetMap(_IndustrialEthernetMapDataValue.ActualValue.ToArray(), _IndustrialEthernetMapDataValue);
+                else
+                    _IndustrialEthernetMap.FromSensor(_IndustrialEthernetMapDataValue.ActualValue.ToArray());
                 FirePropertyChanged("IndustrialEthernetMap");
             }
         }

@@ -341,6 +341,7 @@ namespace BelveTor.Services
 			_IndustrialProtocolsStringLengths = null;
 			_IndustrialEthernetResetMapCommandValue = null;
 			_IndustrialEthernetMapDataValue = null;
+			_IndustrialEthernetMap = null;
 			_DataExportChannel = null;
 			_DataExportFilter = null;
 			_DataExportPortNumber = null;

@@ -118,6 +118,13 @@ namespace BelveTor.Model.IndustrialProtocols
             IsMapChanged = true;
         }
 
+        /// <summary>Takes the map the sensor now holds in place of this one.</summary>
+        public void FromSensor(byte[] mapData)
+        {
+            SetMapData(mapData);
+            IsMapChanged = false;
+        }
+
         public void ToSensor()
         {
             _MapValue.PendingValue = MapData.ToList();

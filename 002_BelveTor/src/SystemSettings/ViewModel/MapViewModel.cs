@@ -21,6 +21,7 @@ namespace BelveTor.SystemSettings.ViewModel
         private readonly ISensorController _SensorController;
         private bool _HasMapGaps;
         private Tool _SelectedTool;
+        private IndustrialEthernetMap _WatchedMap;
         private readonly List<MapEntryVM> _AddedRows = new List<MapEntryVM>();
 
         public MapViewModel(ISensorController sensorController, IEventAggregator aggregator)
@@ -100,11 +101,14 @@ namespace BelveTor.SystemSettings.ViewModel
             }
         }
 
-        /// <summary>The session makes a new map each time the sensor's map changes.</summary>
+        /// <summary>The session keeps one map while it runs and makes a new one for the next session.</summary>
         private void WatchMap()
         {
-            if (_SensorController.IndustrialEthernetMap != null)
-                _SensorController.IndustrialEthernetMap.PropertyChangedWeakSubscribe(this, (t, s, e) => t.Map_PropertyChanged(s, e));
+            if (_SensorController.IndustrialEthernetMap != null && _SensorController.IndustrialEthernetMap != _WatchedMap)
+            {
+                _WatchedMap = _SensorController.IndustrialEthernetMap;
+                _WatchedMap.PropertyChangedWeakSubscribe(this, (t, s, e) => t.Map_PropertyChanged(s, e));
+            }
         }
 
         private void Map_PropertyChanged(object sender, PropertyChangedEventArgs e)
