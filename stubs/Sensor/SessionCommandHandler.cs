@@ -111,6 +111,14 @@ namespace SensorStandIn
             }
         }
 
+        /// <summary>Puts back the default user profile, with the users who may log in as full users.</summary>
+        private void ResetUserProfile()
+        {
+            _State.Set(USER_PROFILE, _Dictionary.Definitions.First(d => d.Name == USER_PROFILE).ResetValue);
+            foreach (KeyValuePair<string, string> user in Users.ToList())
+                AddUser(user.Key, user.Value);
+        }
+
         public int ActiveSlot
         {
             get { lock (_Lock) return _ActiveSlot; }
@@ -276,6 +284,7 @@ namespace SensorStandIn
                     return;
                 case "Sensor.System.ConfigurationReset":
                     _Dictionary.Reset(_State);
+                    ResetUserProfile();
                     InspectionLog.Flush();
                     _Slots.Clear();
                     _Slots[1] = NewInspection("Inspection 1");
@@ -317,7 +326,7 @@ namespace SensorStandIn
                     _State.Set("Sensor.Communications.Channels.DataExport.Map", "");
                     return;
                 case "Sensor.System.UserProfile.ResetFeatures":
-                    _State.Set("Sensor.System.UserProfile", "");
+                    ResetUserProfile();
                     return;
                 case "Sensor.System.Calibration.Edit":
                     if (_EditedCalibration != null)

@@ -231,16 +231,30 @@ namespace BelveTorServices.Tests
         }
 
         [Fact]
-        public void ConfigurationReset_PutsTheSensorsSettingsBack()
+        public void ConfigurationReset_PutsTheSensorsSettingsBack_AndBothResetsKeepTheSensorsUserInTheProfile()
         {
+            _StandIn.Sensor.AddUser("admin", "pw");
             _StandIn.StartSession();
+            Func<bool> hasTheUser = () => _StandIn.Session.UserProfile.Users.Any(u => u.Name == "admin" && u.IsFullUser);
+            Action loseTheUser = () =>
+            {
+                _StandIn.State.Set("Sensor.System.UserProfile", "");
+                StandInSession.WaitFor(() => !hasTheUser(), "the profile without the user");
+            };
             _StandIn.Session.FTPServerPortNumber.PendingValue = 2121;
             _StandIn.Session.FTPServerPortNumber.PushValueToServer();
             StandInSession.WaitFor(() => !_StandIn.Session.FTPServerPortNumber.IsRequestPending, "the port number to be written");
             Assert.True(_StandIn.State.TryGet("Sensor.Communications.FTP.ServerPortNumber", out string written) && written == "2121");
+            loseTheUser();
             Completes(done => _StandIn.Session.ConfigurationReset(done));
 
             StandInSession.WaitFor(() => _StandIn.Session.FTPServerPortNumber.ActualValue == 21, "the port number to be reset");
+            StandInSession.WaitFor(hasTheUser, "the user to be put back by the configuration reset");
+
+            // The user profiles screen's Reset: the profile's defaults, with the user.
+            loseTheUser();
+            _StandIn.Session.ResetUserProfileFeatures();
+            StandInSession.WaitFor(hasTheUser, "the user to be put back by the profile's reset");
         }
 
         [Fact]
