@@ -56,6 +56,8 @@ namespace SensorStandIn
         private StandInCalibration _EditedCalibration;
         private ushort _StatusBeforeEdit;
         private string _StateBeforeEdit;
+        /// <summary>Each tool type's Base.Results.Pass, as the last frame judged it ("1" or "0").</summary>
+        private readonly Dictionary<string, string> _ToolPasses = new Dictionary<string, string>();
 
         public SessionCommandHandler(SensorState state) : base(state)
         {
@@ -194,7 +196,8 @@ namespace SensorStandIn
                 foreach (SessionDictionary.Definition input in _Dictionary.ToolDefinitions(tools[i]))
                 {
                     string value;
-                    text.Append(input.Name).Append('\t').Append(input.Type).Append('\t').Append(_State.TryGet(input.Name, out value) ? value : input.ResetValue)
+                    text.Append(input.Name).Append('\t').Append(input.Type).Append('\t')
+                        .Append((input.Name == "Sensor.Inspection.Tools.Base.Results.Pass" && _ToolPasses.TryGetValue(tools[i], out value)) || _State.TryGet(input.Name, out value) ? value : input.ResetValue)
                         .Append('\t').Append(input.Entries).Append(tool(input.Name));
                 }
                 if (tools[i] == "Camera")
@@ -523,8 +526,9 @@ namespace SensorStandIn
         /// <summary>
         /// Inspects a captured frame: each test with a tested result is judged (TestDisabled when
         /// it is not enabled, else TestPassed when the result is in its range, TestFailed when not);
-        /// the frame passes when each test of the loaded inspection's tools passes (its outcome is
-        /// TestPassed or TestDisabled), and the totals count it.
+        /// each tool type of the loaded inspection passes (its tools' Base.Results.Pass) when each of
+        /// its tests passes (its outcome is TestPassed or TestDisabled), the frame when each test of
+        /// the loaded inspection's tools passes, and the totals count it.
         /// </summary>
         public bool Inspect()
         {
@@ -543,7 +547,10 @@ namespace SensorStandIn
                     double result = double.Parse(valueOf(tested), CultureInfo.InvariantCulture);
                     _State.Set(outcome.Name, valueOf(test + ".Enabled") == "0" ? "2" : result >= range[0] && result <= range[1] ? "0" : "1");
                 }
-                bool pass = outcomes.All(d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains(valueOf(d.Name) + outcome)));
+                Func<SessionDictionary.Definition, bool> passed = d => new[] { "=TestPassed", "=TestDisabled" }.Any(outcome => d.Entries.Split(',').Contains(valueOf(d.Name) + outcome));
+                foreach (string toolType in _Slots[_ActiveSlot].Tools)
+                    _ToolPasses[toolType] = _Dictionary.ToolDefinitions(toolType).Where(outcomes.Contains).All(passed) ? "1" : "0";
+                bool pass = outcomes.All(passed);
                 string total = "Sensor.Inspection.History.Totals." + (pass ? "Passed" : "Failed");
                 SetWithStatus(total, (Number(Value(total)) + 1).ToString(CultureInfo.InvariantCulture));
                 return pass;

@@ -187,7 +187,8 @@ Sensor.InspectionLogs.CollectSlotNumber|Uint16|0|";
 
         // The values of tools besides their name, those of every tool (Base) first: tool
         // type|name|type|value when reset|entries. A tool's values are kept by name, so tools of
-        // one type share them. A type's results come before its tests; a test's enable switch is
+        // one type share them (Base.Results.Pass is kept by tool type, as the SessionCommandHandler
+        // judges each frame). A type's results come before its tests; a test's enable switch is
         // followed by its range, its outcome and the result it tests.
         private const string TOOL_DEFINITIONS = @"
 Base|Sensor.Inspection.Tools.Base.Results.ToolStatus|Enumeration|0|0=ToolWaitingForTrigger

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BelveTor.Model.Values;
 using BelveTor.SensorScreen.ViewModel;
@@ -7,7 +8,8 @@ using Xunit;
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// The inspection's totals on the sensor screen, as the sensor stand-in counts its frames.
+    /// The inspection's totals on the sensor screen, as the sensor stand-in counts its frames, and
+    /// each tool's pass.
     /// </summary>
     [Collection("Sensor session")]
     public class InspectionTotalsTests : System.IDisposable
@@ -26,14 +28,28 @@ namespace BelveTor.Tests
             _StandIn.Dispose();
         }
 
+        /// <summary>
+        /// The pass of each tool of the inspection, as the session reads the tools again when the
+        /// inspection changes (a camera added to it).
+        /// </summary>
+        private List<bool> ToolPassesReadAgain()
+        {
+            int count = _StandIn.Session.Sensor.Inspection.Tools.Count + 1;
+            _StandIn.Sensor.Handle("EXECUTE Sensor.Inspection.AddTool Sensor.Inspection.AddTool.Arguments.ToolType=9");
+            StandInSession.WaitFor(() => _StandIn.Session.Sensor.Inspection.Tools.Count == count, "the tools to be read again");
+            return _StandIn.Session.Sensor.Inspection.Tools.Select(t => ((BooleanValue)t.GetDataValue("Sensor.Inspection.Tools.Base.Results.Pass")).ActualValue).ToList();
+        }
+
         [Fact]
-        public void Totals_CountAFailingFrameAndResetZeroesThem_AFrameInTheTestsRangePasses()
+        public void Totals_CountAFailingFrameAndResetZeroesThem_AFrameInTheTestsRangePasses_WithEachTool()
         {
             InspectionResultsViewModel results = new InspectionResultsViewModel(new SensorContext(_StandIn.Session));
 
             _StandIn.Session.Snap();
             StandInSession.WaitFor(() => results.Failed == 1, "the failing frame to be counted");
             Assert.Equal(0, results.Passed);
+            // The cameras, which have no test, pass; the blob tool fails.
+            Assert.Equal(new[] { true, false, true }, ToolPassesReadAgain());
 
             results.ResetCommand.Execute(null);
             StandInSession.WaitFor(() => results.Failed == 0, "the totals to be reset");
@@ -46,6 +62,7 @@ namespace BelveTor.Tests
             _StandIn.Session.Snap();
             StandInSession.WaitFor(() => results.Passed == 1, "the passing frame to be counted");
             Assert.Equal(0, results.Failed);
+            Assert.Equal(new[] { true, true, true, true }, ToolPassesReadAgain());
         }
     }
 }
