@@ -669,10 +669,11 @@ namespace BelveTor.Services
         {
             if (e.PropertyName == "ActualValue" && _IndustrialEthernetMapDataValue.ActualValue != null)
             {
+                byte[] mapData = _IndustrialEthernetMapDataValue.ActualValue.ToArray();
                 if (_IndustrialEthernetMap == null)
-                    _IndustrialEthernetMap = new IndustrialEthernetMap(_IndustrialEthernetMapDataValue.ActualValue.ToArray(), _IndustrialEthernetMapDataValue);
+                    _IndustrialEthernetMap = new IndustrialEthernetMap(mapData, _IndustrialEthernetMapDataValue);
                 else
-                    _IndustrialEthernetMap.FromSensor(_IndustrialEthernetMapDataValue.ActualValue.ToArray());
+                    _IndustrialEthernetMap.FromSensor(mapData);
                 FirePropertyChanged("IndustrialEthernetMap");
             }
         }
