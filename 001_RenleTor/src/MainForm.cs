@@ -173,7 +173,7 @@ namespace RenleTor
             }
 
             //  Dump to file
-            System.IO.FileStream saveFile = System.IO.File.Open(SaveFileDialog.FileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.None);
+            System.IO.FileStream saveFile = System.IO.File.Open(SaveFileDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
             // ImageSaveBytes holds the last complete image without its 64-byte header.
             saveFile.Write(ImageSaveBytes, 0, (int)ImageSaveByteCount);
             saveFile.Close();
@@ -315,6 +315,9 @@ namespace RenleTor
                 if ((long)HeaderImageSizeBytes > (long)ImageDataBytes.Length - Convert.ToInt64(BANNER_IMAGE_EXPORT_HEADER_SIZE))
                     return false;
 
+                if (HeaderImageSizeBytes == 0)
+                    return false;
+
                 // From here on a nonzero HeaderImageSizeBytes means the header is parsed and the
                 // image body is being collected.
                 ImageBytesNeeded = (ulong)HeaderImageSizeBytes;
@@ -340,6 +343,7 @@ namespace RenleTor
 
                     //  Copy the image into the memory stream
                     memoryStream.Write(ImageDataBytes, Convert.ToInt32(BANNER_IMAGE_EXPORT_HEADER_SIZE), Convert.ToInt32(HeaderImageSizeBytes));
+                    memoryStream.Position = 0;
                                           
                     //  Record the current image bytes and byte count...
                     ImageSaveBytes = memoryStream.ToArray();

@@ -71,13 +71,14 @@ namespace RenleTor.Tests
             dialog.Invoke(new Action(() => answer(dialog)));
         }
 
-        public void Connect(bool waitForConnected = true)
+        /// <summary>Connects to the stand-in, or to the given port.</summary>
+        public void Connect(bool waitForConnected = true, int port = 0)
         {
             ClickLater("ConnectButton");
             AnswerDialog(dialog =>
             {
                 dialog.Controls["IPAddressTextBox"].Text = "127.0.0.1";
-                ((NumericUpDown)dialog.Controls["PortNumberUpDown"]).Value = Sensor.Port;
+                ((NumericUpDown)dialog.Controls["PortNumberUpDown"]).Value = port == 0 ? Sensor.Port : port;
                 ((Button)dialog.Controls["OKButton"]).PerformClick();
             });
             if (waitForConnected)

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using SensorStandIn;
 using Xunit;
@@ -115,6 +117,30 @@ namespace RenleTor.Tests
                 Assert.Equal("0", driver.Text("FrameNumberLabel"));
                 Assert.Equal(1, driver.OnUI(() => Application.OpenForms.Count));
             }
+        }
+
+        [Fact]
+        public void HeaderWithNoImageEndsTheConnection()
+        {
+            TcpListener sensor = new TcpListener(IPAddress.Loopback, 0);
+            sensor.Start();
+            using (MainFormDriver driver = new MainFormDriver())
+            {
+                driver.Connect(waitForConnected: false, port: ((IPEndPoint)sensor.LocalEndpoint).Port);
+                using (TcpClient client = sensor.AcceptTcpClient())
+                {
+                    // A version 2 header whose image size is 0.
+                    byte[] header = new byte[PortServer.EXPORT_HEADER_SIZE];
+                    header[16] = 2;
+                    client.GetStream().Write(header, 0, header.Length);
+
+                    // The status is read without waiting on a UI thread that may hang.
+                    IAsyncResult status = null;
+                    MainFormDriver.WaitFor(() => (status = driver.Form.BeginInvoke(new Func<string>(() => driver.Form.Controls["StatusLabel"].Text))).AsyncWaitHandle.WaitOne(1000)
+                        && (string)driver.Form.EndInvoke(status) == "Disconnected", "a header with no image not refused");
+                }
+            }
+            sensor.Stop();
         }
 
         private static string NewFolder()
