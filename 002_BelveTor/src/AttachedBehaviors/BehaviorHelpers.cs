@@ -37,10 +37,10 @@ namespace BelveTor.AttachedBehaviors
 
             if (AssociatedObject != null)
             {
-                // Starts at zero height, matching the false default of Expanded. Any
+                // Starts at the height that matches the current value of Expanded. Any
                 // LayoutTransform the element already had is replaced.
                 ScaleTransform transform = new ScaleTransform();
-                transform.ScaleY = 0;
+                transform.ScaleY = Expanded ? 1 : 0;
                 AssociatedObject.LayoutTransform = transform;
             }
         }
@@ -157,6 +157,7 @@ namespace BelveTor.AttachedBehaviors
             {
                 // Passes null args, which the handler never reads.
                 AssociatedObject_Unloaded(this, null);
+                Cleanup();
             }
         }
 
@@ -187,8 +188,6 @@ namespace BelveTor.AttachedBehaviors
                     WeakEventManager<Window, KeyEventArgs>.RemoveHandler(window, "PreviewKeyDown", PreviewKeyDown);
                     WeakEventManager<Window, KeyEventArgs>.RemoveHandler(window, "PreviewKeyUp", PreviewKeyUp);
                 }
-
-                Cleanup();
 
                 // Closes the tooltip in case it was open when the element went away.
                 _ToolTip.IsOpen = false;
