@@ -24,7 +24,7 @@ namespace Avalon.Windows.Utility
                     // naming, so the name "Width" finds "WidthProperty". Instance or non-public
                     // fields are not found, and the result stays null.
                     FieldInfo fieldInfo = type.GetField(propertyName + "Property",
-                        BindingFlags.Static | BindingFlags.Public);
+                        BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
 
                     if (fieldInfo != null)
                     {
