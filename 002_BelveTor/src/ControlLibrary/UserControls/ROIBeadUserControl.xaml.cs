@@ -385,7 +385,12 @@ namespace BelveTor.ControlLibrary.UserControls
                     (
                         new Action(() =>
                         {
-                            SynchronizeFromDataValue();
+                            // While a push is latched the user's edit stays on screen; the
+                            // deferred push sends it.
+                            if (!_PushToServerLatched)
+                            {
+                                SynchronizeFromDataValue();
+                            }
                             UpdatePresentationColors();
                             UpdateSelectionState();
                         }),
@@ -405,6 +410,7 @@ namespace BelveTor.ControlLibrary.UserControls
                         if (_PushToServerLatched)
                         {
                             _PushToServerLatched = false;
+                            _BeadROIValue.PendingValue.Clicks.UpdateFrom(_SmoothLineROI.Clicks);
                             _BeadROIValue.PushValueToServer();
                         }
                     }),
@@ -940,8 +946,8 @@ namespace BelveTor.ControlLibrary.UserControls
         {
             UpdateSmoothLine();
             // While a request is in flight the push is only latched.
-            // OnROIDataValueClientRequestCompleted then sends PendingValue as it stands at that
-            // moment.
+            // OnROIDataValueClientRequestCompleted then copies the clicks into PendingValue, which
+            // the completed request has set to the sensor's reply, and sends it.
             if (_BeadROIValue.IsRequestPending)
             {
                 _PushToServerLatched = true;
