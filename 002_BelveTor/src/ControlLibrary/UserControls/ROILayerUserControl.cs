@@ -95,6 +95,11 @@ namespace BelveTor.ControlLibrary.UserControls
             // Initial sync. Later changes arrive through the handlers subscribed above.
             UpdateMonikers(_ParentTool.ToolNameValue.ActualValue);
             UpdateToolPassFailStates(_ParentTool.PassFailValue.ActualValue);
+            // A tool that has not run yet has no part move to apply.
+            if (_TransrotValue.ActualValue != null)
+            {
+                OnParentToolTranrotPropertyChanged(_TransrotValue, new PropertyChangedEventArgs("ActualValue"));
+            }
 
             foreach (IROIProxy roiProxy in _ROIs)
             {
@@ -104,6 +109,15 @@ namespace BelveTor.ControlLibrary.UserControls
 
         public void Dispose()
         {
+            _ParentTool.ToolNameValue.PropertyChanged -= OnParentToolNamePropertyChanged;
+            _ParentTool.PassFailValue.PropertyChanged -= OnParentToolPassFailPropertyChanged;
+            _TransrotValue.PropertyChanged -= OnParentToolTranrotPropertyChanged;
+
+            foreach (IROIProxy roiProxy in _ROIs)
+            {
+                roiProxy.CursorEvent -= OnROIProxyCursorEvent;
+                roiProxy.PropertyChanged -= OnROIProxyPropertyChanged;
+            }
         }
 
         #region IToolROI Implementation
@@ -259,8 +273,8 @@ namespace BelveTor.ControlLibrary.UserControls
         {
             if (e.PropertyName == "ActualValue")
             {
-                // Applied only on change notifications. The constructor sets no offset, so the
-                // grid starts untransformed until the first ActualValue notification.
+                // Applied on change notifications. The constructor also applies the current
+                // value once, so the grid starts at the part's offset and rotation.
                 _DeviceRotateTransform.Angle = (double)_TransrotValue.ActualValue.dtheta;
                 _DeviceRotateTransform.CenterX = (double)_TransrotValue.ActualValue.rotX;
                 _DeviceRotateTransform.CenterY = (double)_TransrotValue.ActualValue.rotY;
