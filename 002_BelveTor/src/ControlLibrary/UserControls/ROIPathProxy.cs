@@ -181,10 +181,13 @@ namespace BelveTor.ControlLibrary.UserControls
             // line.
             _ActivePathType = _PathROIValue.PendingROIType;
             // Replay the proxy's cached state onto the new element so a line/arc swap keeps the
-            // tool name, pass/fail, tool selection and zoom.
+            // tool name, pass/fail, tool and ROI selection, hidden state, global visibility and zoom.
             _ActiveElement.ToolName = _ToolName;
             _ActiveElement.ToolPassFailState = _ToolPassFailState;
             _ActiveElement.IsToolSelected = _IsToolSelected;
+            _ActiveElement.IsROISelected = _IsROISelected;
+            _ActiveElement.IsHidden = _IsHidden;
+            _ActiveElement.GlobalVisibility = _GlobalVisibility;
 
             // A null zoom entry means none was ever set, so the element keeps its own.
             if (_ZoomEntry != null)
@@ -201,6 +204,12 @@ namespace BelveTor.ControlLibrary.UserControls
             // run after this event returns, not inside it.
             ViewModelBase.BeginInvoke(new Action(() =>
             {
+                // The proxy may have been disposed before this queued action ran.
+                if (_ActiveElement == null)
+                {
+                    return;
+                }
+
                 if (e.PropertyName == "PendingPath")
                 {
                     // Path ROI
