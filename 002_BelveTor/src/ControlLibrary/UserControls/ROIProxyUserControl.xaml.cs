@@ -96,10 +96,9 @@ namespace BelveTor.ControlLibrary.UserControls
                 // Barcode rotation correction
                 if (_ParentTool.ToolType.TextID == "Barcode")
                 {
-                    // For a Barcode tool the first added element is taken as the rectangle. At
-                    // least one element must be added before ActualValue changes, or indexing
-                    // throws.
-                    var vis = _ROIVisualElements[0] as ROIShapeRectangleUserControl;
+                    // For a Barcode tool the first added element is taken as the rectangle. If
+                    // no element has been added yet, the correction is skipped.
+                    var vis = _ROIVisualElements.Count > 0 ? _ROIVisualElements[0] as ROIShapeRectangleUserControl : null;
                     if (vis != null)
                     {
                         // A modified copy is assigned back instead of changing the current value
