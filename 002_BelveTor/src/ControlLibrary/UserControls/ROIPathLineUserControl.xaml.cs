@@ -786,6 +786,7 @@ namespace BelveTor.ControlLibrary.UserControls
         /// </summary>
         private void OnGripperEvent(object sender, GripperEventArgs args)
         {
+            _GripperEventTypes.Clear();
             _GripperEventTypes.Add(args.EventType);
             switch (args.EventType)
             {

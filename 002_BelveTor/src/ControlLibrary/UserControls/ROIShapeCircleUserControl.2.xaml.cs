@@ -20,8 +20,7 @@ namespace BelveTor.ControlLibrary.UserControls
         #region Private Data Member Fields 
 
         /// <summary>
-        /// Shared by every instance and only ever appended to, so it grows with each gripper event
-        /// for the life of the process.
+        /// Shared by every instance; holds only the most recent gripper event.
         /// </summary>
         private static List<GripperEventType> _GripperEventTypes = new List<GripperEventType>();
 
@@ -866,6 +865,7 @@ namespace BelveTor.ControlLibrary.UserControls
         private void OnGripperEvent(object sender, GripperEventArgs args)
         {
             Boolean cursorReleased = false;
+            _GripperEventTypes.Clear();
             _GripperEventTypes.Add(args.EventType);
             switch (args.EventType)
             {

@@ -710,6 +710,7 @@ namespace BelveTor.ControlLibrary.UserControls
     #region Event Handlers
     private void OnGripperEvent(object sender, GripperEventArgs args)
     {
+      _GripperEventTypes.Clear();
       _GripperEventTypes.Add(args.EventType);
 
       switch (args.EventType)
