@@ -879,7 +879,8 @@ namespace BelveTor.ControlLibrary.UserControls
     {
       bool cursorReleased = false;
 
-      // This list is static and only ever grows, holding every gripper event for all instances.
+      // This list is static and holds only the latest gripper event, shared by all instances.
+      _GripperEventTypes.Clear();
       _GripperEventTypes.Add(args.EventType);
 
       switch (args.EventType)
