@@ -440,8 +440,16 @@ namespace BelveTor.ControlLibrary.UserControls
             // columns.
             myWidth++;                                                          // correction for last column      
             myFWWidth++;                                                        // correction for last column 
-            // Assumes at least one arc exists. Two clicks closer than twice the span still give a
-            // straight arc because both open-line end rules apply.
+            // Coincident clicks give no arc and are treated as a single click. Two distinct clicks
+            // closer than twice the span still give a straight arc because both open-line end rules apply.
+            if (arcsList.Count == 0)
+            {
+                myWidth = myFWWidth = myHeight = 1;
+                Point pt = myClicks[0].Get();
+                myPerimeterUpper.Add(pt);
+                myPerimeterLower.Add(pt);
+                return;
+            }
             myHeight = arcsList[0].Height;                                      // all arcs have same height
 
                 // make arrays containing Measurement Value and Perimeter
