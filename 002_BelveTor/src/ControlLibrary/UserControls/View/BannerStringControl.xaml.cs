@@ -150,7 +150,7 @@ namespace BelveTor.ControlLibrary.UserControls.View
             }
             // Length is half the stream's byte count, with integer division dropping an odd byte:
             // a 10-byte stream gives 5 and an 11-byte stream also gives 5.
-            control.Length = control._streamText.Length / 2;
+            control.Length = control._streamText == null ? 0 : control._streamText.Length / 2;
             SyncCompareMask(d);
             control.UpdateMask();
             ResetAllDocumentColor(control.BannerRTB);
@@ -217,11 +217,12 @@ namespace BelveTor.ControlLibrary.UserControls.View
                 // For example, 10 characters becoming 7 moves a caret at 10 to 7.
                 index = index - (oldLength - s.Length);
             }
-            BannerRTB.Document.Blocks.Add(new Paragraph(new Run(s)));
-            // CaretPosition is first set to ContentStart so the offset below is counted from the
-            // start of the new document.
+            var run = new Run(s);
+            BannerRTB.Document.Blocks.Add(new Paragraph(run));
+            // CaretPosition is first set to ContentStart, and the offset below is counted from the
+            // start of the new run's text.
             BannerRTB.CaretPosition = BannerRTB.Document.ContentStart;
-            BannerRTB.CaretPosition = BannerRTB.CaretPosition.GetPositionAtOffset(index, LogicalDirection.Forward);
+            BannerRTB.CaretPosition = run.ContentStart.GetPositionAtOffset(Math.Max(0, index), LogicalDirection.Forward);
             ResetAllDocumentColor(BannerRTB);
             HighLightAllBinaryText(BannerRTB);
             ResizeDocument();
@@ -339,6 +340,7 @@ namespace BelveTor.ControlLibrary.UserControls.View
             if (newStartPointer == null)
             {
                 BannerRTB.Focus();
+                BannerRTB.TextChanged += BannerRTB_TextChanged;
                 return;
             }
 
