@@ -18,7 +18,8 @@ namespace BelveTor.Converters
         {
             // A null address shows empty boxes and leaves the cached parts unchanged.
             if (value == null) return string.Empty;
-            var values = ((string)value).Split('.');
+            // Missing parts of a short address show as empty boxes.
+            var values = ((string)value + "...").Split('.');
             // The parameter must be exactly "first", "second", "third" or "forth"; any other value
             // shows an empty box and caches nothing.
             if (parameter.ToString() == "first")
