@@ -391,22 +391,26 @@ namespace BelveTor.Emulator.ViewModel
                     }
                     return;
                 }
+                FileInfo previousFile;
+                bool hadPreviousFile = this._slotFileMap.TryGetValue(activeSlotNumber, out previousFile);
                 try
                 {
                     // Recorded before the upload so later saves of this slot write back to the
-                    // selected file.
+                    // selected file; the previous mapping returns if the upload fails.
                     this._slotFileMap[activeSlotNumber] = inspection.FileInfo;
 
                     // A failed upload return code stops the switch before the rename and product
                     // change.
                     if (!InspectionManagementViewModel.UploadInspectionHandleReturnCode(SensorContext.SensorController.UploadInspection(activeSlotNumber, data)))
                     {
+                        RestoreSlotFile(activeSlotNumber, hadPreviousFile, previousFile);
                         return;
                     }
 
                 }
                 catch (Exception ex)
                 {
+                    RestoreSlotFile(activeSlotNumber, hadPreviousFile, previousFile);
                     throw new Exception("Could not upload inspection", ex);
                 }
                 Log.DebugFormat("uploaded {0} to slot {1}", inspection.FileInfo.Name, activeSlotNumber);
@@ -445,6 +449,18 @@ namespace BelveTor.Emulator.ViewModel
             finally
             {
                 Log.InfoFormat("SwitchToInspection.End({0},{1})", inspection.SlotNumber, inspection.Name);
+            }
+        }
+
+        private void RestoreSlotFile(int slot, bool hadPreviousFile, FileInfo previousFile)
+        {
+            if (hadPreviousFile)
+            {
+                this._slotFileMap[slot] = previousFile;
+            }
+            else
+            {
+                this._slotFileMap.Remove(slot);
             }
         }
 
