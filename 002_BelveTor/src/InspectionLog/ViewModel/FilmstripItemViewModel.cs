@@ -272,20 +272,22 @@ namespace BelveTor.InspectionLog.ViewModel
             if (_dictionary != DeviceDictionaryCache.Instance[_dictionaryId])
             {
                 _dictionary = DeviceDictionaryCache.Instance[_dictionaryId];
-                // If the ID is not in the cache, _dictionary becomes null and this line throws.
-                _dictionaryZip = ToZip(_dictionary.DictionarySourceText);
+                // If the ID is not in the cache, _dictionary becomes null and no zip is kept.
+                _dictionaryZip = _dictionary != null ? ToZip(_dictionary.DictionarySourceText) : null;
             }
 
             if (_layout != LayoutDictionaryCache.Instance[_layoutId])
             {
                 _layout = LayoutDictionaryCache.Instance[_layoutId];
-                _layoutZip = ToZip(_layout.SourceXml);
+                _layoutZip = _layout != null ? ToZip(_layout.SourceXml) : null;
             }
 
             // ToArray works on a MemoryStream even after the zip archive has closed it, which is
             // why ToZip can return the closed stream.
-            allData.AddEntry(PayloadType.DictionaryZip, 1, 0, _dictionaryZip.ToArray());
-            allData.AddEntry(PayloadType.LayoutZip, 1, 0, _layoutZip.ToArray());
+            if (_dictionaryZip != null)
+                allData.AddEntry(PayloadType.DictionaryZip, 1, 0, _dictionaryZip.ToArray());
+            if (_layoutZip != null)
+                allData.AddEntry(PayloadType.LayoutZip, 1, 0, _layoutZip.ToArray());
 
             allData.Write(writer);
         }
