@@ -24,6 +24,7 @@ using System.Configuration;
 using Utils;
 using BelveTor.Model.ErrorHandling;
 using System.Runtime;
+using System.Runtime.ExceptionServices;
 
 namespace BelveTor.InspectionLog.ViewModel
 {
@@ -525,7 +526,11 @@ namespace BelveTor.InspectionLog.ViewModel
                                     Array.Resize(ref buffer, (int)entry.Length);
                                 }
                                 using (var entryStream = entry.Open())
-                                    entryStream.Read(buffer, 0, (int)entry.Length);
+                                {
+                                    int total = 0, read;
+                                    while (total < (int)entry.Length && (read = entryStream.Read(buffer, total, (int)entry.Length - total)) > 0)
+                                        total += read;
+                                }
 
 
                                 // The stream is bounded to this entry's length, so leftover bytes
@@ -591,18 +596,24 @@ namespace BelveTor.InspectionLog.ViewModel
 
             // Writing runs on a worker while the alert is shown; SaveInspectionLogs closes the
             // alert when the writing is done.
-            Task.Run(() => SaveInspectionLogs(dialog.FileName, itemsToSaveParam, alert));
+            Task.Run(() => SaveInspectionLogs(dialog.FileName, itemsToSaveParam, alert)).ContinueWith(t =>
+            {
+                alert.CloseWindow();
+                var ex = t.Exception.InnerException;
+                BeginInvoke(() =>
+                {
+                    if (!RuntimeError.HandleFileIOException(ex))
+                    {
+                        ExceptionDispatchInfo.Capture(ex).Throw();
+                    }
+                });
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
             AlertWindowViewModel.Show(alert);
         }
 
         private void SaveInspectionLogs(string dialogFileName, IEnumerable<FilmstripItemViewModel> itemsToSaveParam, AlertWindowViewModel alertWindow) {
             var itemsToSave = itemsToSaveParam.ToList();
-
-            foreach (var ci in itemsToSave)
-            {
-                ci.IsSavedToDisk = true;
-            }
 
             var family = ApplicationService.Instance.VESensorSessionService.Family;
 
@@ -612,12 +623,6 @@ namespace BelveTor.InspectionLog.ViewModel
             SensorPaths.SetPath(family, SensorPaths.InspectionLogs, Path.GetDirectoryName(dialogFileName));
 
             var saveFileNames = GetSaveFileNames(itemsToSave, saveFileInfo).ToList();
-
-            //Now set the IsSaved so the filtering changes.
-            foreach (var ci in itemsToSave)
-            {
-                ci.IsSavedToDisk = true;
-            }
 
             if (saveFileInfo.Extension == ARCHIVE_FILE_EXTENSION)
             {
@@ -659,6 +664,17 @@ namespace BelveTor.InspectionLog.ViewModel
                         }
                     }
                 }
+            }
+
+            foreach (var ci in itemsToSave)
+            {
+                ci.IsSavedToDisk = true;
+            }
+
+            //Now set the IsSaved so the filtering changes.
+            foreach (var ci in itemsToSave)
+            {
+                ci.IsSavedToDisk = true;
             }
 
             alertWindow.CloseWindow();
