@@ -58,6 +58,9 @@ namespace BelveTor.InspectionManagement.View
                     // The file can vanish between the Exists check and opening it.
                     return System.Windows.Data.Binding.DoNothing;
                 }
+                catch (IOException)
+                {
+                }
             }
             return System.Windows.Data.Binding.DoNothing;
         }

@@ -47,8 +47,11 @@ namespace BelveTor.InspectionManagement.View
                 {
                     return System.Windows.Data.Binding.DoNothing;
                 }
+                catch (IOException)
+                {
+                }
             }
-            // Non-FileInfo values and files that throw ArgumentException give false.
+            // Non-FileInfo values and files that throw ArgumentException or IOException give false.
             return false;
         }
 

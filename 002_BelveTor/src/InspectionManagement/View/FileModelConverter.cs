@@ -59,9 +59,12 @@ namespace BelveTor.InspectionManagement.View
                     // The file can vanish between the Exists check and opening it.
                     return System.Windows.Data.Binding.DoNothing;
                 }
+                catch (IOException)
+                {
+                }
             }
-            // Reached for non-FileInfo values, a table of contents that fails to read, or an
-            // ArgumentException.
+            // Reached for non-FileInfo values, a table of contents that fails to read, an
+            // ArgumentException or an I/O error.
             return System.Windows.Data.Binding.DoNothing;
         }
 

@@ -67,6 +67,9 @@ namespace BelveTor.InspectionManagement.View
                     // Only a missing file leaves the target unchanged; other failures give false.
                     return System.Windows.Data.Binding.DoNothing;
                 }
+                catch (IOException)
+                {
+                }
             }
             return false;
         }
