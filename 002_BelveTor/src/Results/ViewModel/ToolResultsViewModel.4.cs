@@ -431,7 +431,10 @@ namespace BelveTor.Results.ViewModel
 				var textKeyEnum = (TextKey) Enum.Parse(typeof(TextKey), details.ToolStatus.ActualValue.TextKeyName, true);
 				return LanguageResource.CreateLiteral(textKeyEnum.ConvertTextKey());
 			}
-			else if (details.OperatorType.ActualValue.NumericID == 2 && details.OperatorDual.ActualValue.NumericID > 8)
+			else if (details.OperatorType != null && details.OperatorType.ActualValue != null &&
+				details.OperatorDual != null && details.OperatorDual.ActualValue != null &&
+				details.ResultBool != null &&
+				details.OperatorType.ActualValue.NumericID == 2 && details.OperatorDual.ActualValue.NumericID > 8)
 			{
 				// With operator type id 2 and a dual operator id above 8, the boolean result
 				// becomes the summary. Every other combination falls through to the float result.
@@ -439,6 +442,8 @@ namespace BelveTor.Results.ViewModel
 			}
 			else
 			{
+				if (details.ResultFloat == null)
+					return LanguageResource.Create(TextKey.Results_Waiting_For_Trigger, "Waiting For Trigger...");
 				return LanguageResource.CreateLiteral(details.ResultFloat.ActualValue.ToStringForDisplay(GroupSeparator.Yes, Precision));
 			}
 		}
