@@ -636,7 +636,7 @@ namespace BelveTor.Results.ViewModel
 			// Inspection values and event tokens are released before the rows are cleared.
 			DisposeInspectionDataValue();
 
-			for (int i = 1; i < _ToolResults.Count; ++i)
+			for (int i = 0; i < _ToolResults.Count; ++i)
 		       _ToolResults[i].Dispose();
 			_ToolResults.Clear();
 			if (null != _InspectionDetails)
