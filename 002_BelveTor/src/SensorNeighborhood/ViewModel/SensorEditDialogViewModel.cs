@@ -42,6 +42,7 @@ namespace BelveTor.SensorNeighborhood.ViewModel
         {
             // A cancelled ping belongs to an address the user has already replaced.
             if (e.Cancelled) return;
+            if (e.Error != null || e.Reply == null) return;
 
             var ip = e.UserState as IPv4Address;
 
