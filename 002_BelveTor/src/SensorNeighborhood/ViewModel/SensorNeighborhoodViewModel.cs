@@ -184,21 +184,30 @@ namespace BelveTor.SensorNeighborhood.ViewModel
                         _DuplateIPAddressCalculator.Enqueue(null, null);
                     }
                 }
-                // Yielding happens outside the lock, so a recalculation can replace the list while
-                // a caller is still enumerating it.
-                foreach (var ip in _DuplicateIPAddresses)
+                // Yielding works on a copy taken under the lock, so a recalculation can replace the
+                // list while a caller is still enumerating the copy.
+                IPv4Address[] snapshot;
+                lock (_DuplicateIPAddresses)
+                    snapshot = _DuplicateIPAddresses.ToArray();
+                foreach (var ip in snapshot)
                     yield return ip;
             }
             protected set
             {
                 // The comparison is by sequence and order matters, so the same addresses in a
                 // different order still count as a change.
-                if (!_DuplicateIPAddresses.SequenceEqual(value))
+                bool changed = false;
+                lock (_DuplicateIPAddresses)
                 {
-                    _DuplicateIPAddresses.Clear();
-                    _DuplicateIPAddresses.AddRange(value);
-                    NotifyPropertyChanged(() => DuplicateIPAddresses);
+                    if (!_DuplicateIPAddresses.SequenceEqual(value))
+                    {
+                        _DuplicateIPAddresses.Clear();
+                        _DuplicateIPAddresses.AddRange(value);
+                        changed = true;
+                    }
                 }
+                if (changed)
+                    NotifyPropertyChanged(() => DuplicateIPAddresses);
             }
         }
         private EventDelayer<EventArgs> _DuplateIPAddressCalculator;
