@@ -141,10 +141,6 @@ namespace BelveTor
                     // afterwards.
                     if (!Directory.Exists(family.GetPath(pathSetting)))
                     {
-                        // SetPath ignores values whose folder does not exist. When the default
-                        // folder is missing, this call does not change the setting.
-                        family.SetPath(pathSetting, pathSetting.GetDefaultValue(family));
-
                         if (!Directory.Exists(pathSetting.GetDefaultValue(family)))
                         {
                             try
@@ -160,6 +156,7 @@ namespace BelveTor
                             catch (NotSupportedException nsEx)
                             { }
                         }
+                        family.SetPath(pathSetting, pathSetting.GetDefaultValue(family));
                     }
                 }
             }

@@ -1,5 +1,6 @@
 using System.Configuration;
 using System.IO;
+using System.Reflection;
 using BelveTor.Services;
 using Xunit;
 
@@ -27,6 +28,32 @@ namespace BelveTor.Tests
             Assert.EndsWith(Path.Combine("VE", "PathsVE" + run, "Inspections"), ve.GetPath(SensorPaths.Inspections));
             Assert.EndsWith(Path.Combine("VE", "PathsVE" + run, "SystemLogs"), ve.GetPath(SensorPaths.SystemLogs));
             Assert.EndsWith(Path.Combine("iVu", "PathsiVu" + run), ivu.GetPath(SensorPaths.Images));
+        }
+
+        [Fact]
+        public void Initialize_TakesTheCreatedDefaultFolderWhenTheSavedFolderAndTheDefaultAreGone()
+        {
+            string run = System.Guid.NewGuid().ToString("N");
+            SensorFamily ve = ProductFamily.LookupByFamily(ProductFamily.BANNER_SENSOR_SERIES_VE, "DeletedVE" + run);
+            var settings = (ApplicationSettingsBase)typeof(SensorPaths).Assembly.GetType("BelveTor.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["SettingsUpgradeRequired"] = false;
+            // Initialize runs once per process; each run here starts as the program's start does.
+            FieldInfo initialized = typeof(SensorPaths).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static);
+            initialized.SetValue(null, false);
+            SensorPaths.Initialize(new[] { ve });
+            string defaultFolder = ve.GetPath(SensorPaths.Inspections);
+            string saved = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), run)).FullName;
+            ve.SetPath(SensorPaths.Inspections, saved);
+            Directory.Delete(saved);
+            Directory.Delete(defaultFolder);
+
+            settings["SettingsUpgradeRequired"] = false;
+            initialized.SetValue(null, false);
+            SensorPaths.Initialize(new[] { ve });
+            initialized.SetValue(null, false);
+
+            Assert.Equal(defaultFolder, ve.GetPath(SensorPaths.Inspections));
+            Assert.True(Directory.Exists(defaultFolder));
         }
     }
 }
