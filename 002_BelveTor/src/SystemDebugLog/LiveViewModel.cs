@@ -237,6 +237,12 @@ namespace BelveTor.SystemDebugLog
 
             try
             {
+                if (sensor == null)
+                {
+                    HandleExportError();
+                    return;
+                }
+
                 // Writes every received event, not only the filtered ones.
                 LogEventSerialization.Export(_exportDialog.FileName, header, _service.EventTable, _AllEvents, sensor.Dictionary.UniqueID);
             }
