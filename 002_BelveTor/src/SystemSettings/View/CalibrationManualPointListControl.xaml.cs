@@ -32,14 +32,21 @@ namespace BelveTor.SystemSettings.View
         }
 
         /// <summary>
-        /// Events are attached whenever a point-list view model arrives and detached only when the
-        /// DataContext stops being one, so that view model's events stop reaching this control.
+        /// Events are attached whenever a point-list view model arrives and detached from the previous
+        /// one when the DataContext changes, so that view model's events stop reaching this control.
         /// </summary>
         void CalibrationManualPointListControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var dataContext = this.DataContext as CalibrationManualPointListControlVM;
             if (dataContext != null)
             {
+                if (this.ViewModel != null)
+                {
+                    this.ViewModel.UpdateViewEvent -= ViewModel_UpdateViewEvent;
+                    this.ViewModel.AllowEditEvent -= ViewModel_AllowEditEvent;
+                    this.ViewModel.AddPointEvent -= ViewModel_AddPointEvent;
+                    this.ViewModel.SelectedManualPtChangedEvent -= ViewModel_SelectedManualPtChangedEvent;
+                }
                 this.ViewModel = dataContext;
                 this.ViewModel.UpdateViewEvent += ViewModel_UpdateViewEvent;
                 this.ViewModel.AllowEditEvent += ViewModel_AllowEditEvent;
