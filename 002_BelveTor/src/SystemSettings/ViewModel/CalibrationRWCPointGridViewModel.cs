@@ -459,7 +459,7 @@ namespace BelveTor.SystemSettings.ViewModel
             }
 
             // For example, 5 points enable delete, 20 or more disable add, and 4 or fewer disable
-            // delete. In that last case the add flag is left as it was.
+            // delete. In that last case the add flag is cleared.
             if (newPointCount > MIN_NUMBER_OF_POINTS)
             {
                 MoreThanMinLimit = true;
@@ -475,6 +475,7 @@ namespace BelveTor.SystemSettings.ViewModel
             else
             {
                 MoreThanMinLimit = false;
+                MoreThanMaxLimit = false;
             }
 
             // Every point takes the new calibration state, and the view re-reads
