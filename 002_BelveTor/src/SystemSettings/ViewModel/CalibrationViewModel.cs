@@ -1000,7 +1000,10 @@ namespace BelveTor.SystemSettings.ViewModel
         /// </summary>
         private void OnEditCalibration()
         {
-            EditCalibration((uint)SelectedCalibrationInstanceVM.CalibrationSlot);
+            if (SelectedCalibrationInstanceVM != null)
+            {
+                EditCalibration((uint)SelectedCalibrationInstanceVM.CalibrationSlot);
+            }
         }
 
         private void EditCalibration(uint SlotID)
