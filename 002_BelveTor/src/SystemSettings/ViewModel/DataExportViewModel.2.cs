@@ -201,14 +201,20 @@ namespace BelveTor.SystemSettings.ViewModel
 
             // This subscription uses PortNumberVM, which is only created inside the feature branch
             // above.
-            PortNumberVM.PropertyChangedWeakSubscribe(this, 
-                (t, s, e) => t.PortNumberVM_PropertyChanged(s, e));
+            if (PortNumberVM != null)
+            {
+                PortNumberVM.PropertyChangedWeakSubscribe(this, 
+                    (t, s, e) => t.PortNumberVM_PropertyChanged(s, e));
+            }
 
             // The setter always raises change notification, so the view gets an initial state even
             // though the field already holds false.
             IsPortNumberInvalid = false;
             // The port number box starts from the sensor's port.
-            RevertPortNumberChanged();
+            if (PortNumberVM != null)
+            {
+                RevertPortNumberChanged();
+            }
 
 
         } 
@@ -305,7 +311,7 @@ namespace BelveTor.SystemSettings.ViewModel
                 if (_PortNumber == _ImageExportPortNumberValue.ActualValue)
                 {
                     PortNumberToolTipTextKey = TextKey.UnavailablePortNumber;
-                    IsPortNumberInvalid = false;
+                    IsPortNumberInvalid = true;
                 }
             }
 
@@ -316,7 +322,7 @@ namespace BelveTor.SystemSettings.ViewModel
                     if (_PortNumber == _InputStringPortNumberValue.ActualValue)
                     {
                         PortNumberToolTipTextKey = TextKey.Err_BinaryStreamViewerPortIsUsed;
-                        IsPortNumberInvalid = false;
+                        IsPortNumberInvalid = true;
                     }
                 }
             }
@@ -354,7 +360,7 @@ namespace BelveTor.SystemSettings.ViewModel
                         if (_PortNumber == _ImageExportPortNumberValue.ActualValue)
                         {
                             PortNumberToolTipTextKey = TextKey.UnavailablePortNumber;
-                            IsPortNumberInvalid = false;
+                            IsPortNumberInvalid = true;
                         }
                     }
 
@@ -365,7 +371,7 @@ namespace BelveTor.SystemSettings.ViewModel
                             if (_PortNumber == _InputStringPortNumberValue.ActualValue)
                             {
                                 PortNumberToolTipTextKey = TextKey.Err_BinaryStreamViewerPortIsUsed;
-                                IsPortNumberInvalid = false;
+                                IsPortNumberInvalid = true;
                             }
                         }
                     }
