@@ -303,7 +303,7 @@ namespace BelveTor.SystemSettings.ViewModel
 				// When leaving a general output that logic tools still reference, an OK-only alert
 				// names those tools. The new meaning is still applied afterwards; the alert does
 				// not cancel it.
-				if (this.MeaningSelected.TextID == "Output_General")
+				if (this.MeaningSelected != null && this.MeaningSelected.TextID == "Output_General")
 				{
 					var dataValue = LogicOutputIOViewModel.RelatedDiscreteOutput(this.DIO_Info, this._sensorController.Sensor);
 					var tool_using_io = this._sensorController.Sensor.Inspection.LogicToolsUsingIO(dataValue.DictionaryObject.NumericID);
