@@ -324,11 +324,11 @@ namespace BelveTor.SystemSettings.ViewModel
                 {
                     if (ImageExportEnabled)
                     {
-                        if (ChannelTypes.ParameterValue != null && ChannelTypes.ParameterValue.Entry.TextID == "FTP")
+                        if (ChannelTypes != null && ChannelTypes.ParameterValue != null && ChannelTypes.ParameterValue.Entry.TextID == "FTP")
                         {
                             return true;
                         }
-                        return TextOnImage.ParameterValue;
+                        return TextOnImage != null && TextOnImage.ParameterValue;
                     }
                     return false;
 
@@ -489,13 +489,13 @@ namespace BelveTor.SystemSettings.ViewModel
             if (_dataExportPortNumberValue != null && _PortNumber == _dataExportPortNumberValue.ActualValue) 
             {
                 _portNumberToolTipTextKey = TextKey.Info_398;
-                IsPortNumberInvalid = false;
+                IsPortNumberInvalid = true;
             }
 
             if (_sensorController.FeatureFlags.SupportsFeatureInputString && _InputStringPortNumberValue != null && _PortNumber == _InputStringPortNumberValue.ActualValue)
             {
                 _portNumberToolTipTextKey = TextKey.Info_401;
-                IsPortNumberInvalid = false;
+                IsPortNumberInvalid = true;
             }
             NotifyPropertyChanged("PortNumber");
             if (_portNumberToolTipTextKey != TextKey.Empty)
@@ -516,12 +516,12 @@ namespace BelveTor.SystemSettings.ViewModel
                 if (_dataExportPortNumberValue != null && _PortNumber == _dataExportPortNumberValue.ActualValue)
                 {
                     _portNumberToolTipTextKey = TextKey.Info_398;
-                    IsPortNumberInvalid = false;
+                    IsPortNumberInvalid = true;
                 }
                 if (_sensorController.FeatureFlags.SupportsFeatureInputString && _InputStringPortNumberValue != null && _PortNumber == _InputStringPortNumberValue.ActualValue)
                 {
                     _portNumberToolTipTextKey = TextKey.Info_401;
-                    IsPortNumberInvalid = false;
+                    IsPortNumberInvalid = true;
                 }
                 NotifyPropertyChanged("PortNumber");
                 if (_portNumberToolTipTextKey != TextKey.Empty)
