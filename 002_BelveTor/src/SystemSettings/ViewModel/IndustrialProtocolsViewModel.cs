@@ -123,7 +123,7 @@ namespace BelveTor.SystemSettings.ViewModel
 
                     // This recomputes on map changes as well as mode changes. The flex map stays
                     // disabled while the mode is Disabled or the feature is unsupported.
-                    IsFlexMapEnabled = IndustrialProtocolMode.ParameterValue.TextID != DisabledString && IsFlexMapSuported;
+                    IsFlexMapEnabled = IndustrialProtocolMode != null && IndustrialProtocolMode.ParameterValue.TextID != DisabledString && IsFlexMapSuported;
                     NotifyPropertyChanged("IsFlexMapEnabled");
                 }
             }
@@ -593,7 +593,7 @@ namespace BelveTor.SystemSettings.ViewModel
                 () =>
                 {
                     //if updated externally - enable the load button
-                    if (e.DataValueState == DataValueState.ServerProvidedValue)
+                    if (e.DataValueState == DataValueState.ServerProvidedValue && this.LoadIndustrialEthernetMapCommand != null)
                     {
                         this.LoadIndustrialEthernetMapCommand.RaiseCanExecuteChanged();
                     }
