@@ -84,6 +84,10 @@ namespace BelveTor.SystemSettings.ViewModel
                     HeaderVM = new BelveTor.ViewModel.Parameters.ByteArrayValueViewModel(sensorModel.GetDataValue("Sensor.Communications.Channels.InputString.StringHeader"));
                     FooterVM = new BelveTor.ViewModel.Parameters.ByteArrayValueViewModel(sensorModel.GetDataValue("Sensor.Communications.Channels.InputString.StringFooter"));
                     ActAsTriggerSourceVM = new BelveTor.ViewModel.Parameters.BooleanValueViewModel(sensorModel.GetDataValue("Sensor.Communications.Channels.InputString.ActAsTriggerSource"));
+                    _PortNumber = (uint)PortNumberVM.ParameterValue;
+                    _Header = HeaderVM.ParameterValue;
+                    _Footer = FooterVM.ParameterValue;
+                    _ActAsTriggerSource = ActAsTriggerSourceVM.ParameterValue;
                     // Each view model feeds model changes back through the weak subscriptions. The
                     // handlers update the local copies without writing back, so no loop forms with
                     // the setters.
@@ -115,7 +119,7 @@ namespace BelveTor.SystemSettings.ViewModel
         {
             get
             {
-                if (InputString.ParameterValue != null)
+                if (InputString != null && InputString.ParameterValue != null)
                 {
                     return InputString.ParameterValue.Entry.NumericID != 0;
                 }
