@@ -129,12 +129,12 @@ namespace BelveTor.SystemSettings.ViewModel
                 {
                     if (_Parent._ValueNode != null && _Parent._ValueNode is AggregateDataValue)
                     {
-                        type = GetChannelDataType((_Parent._ValueNode as AggregateDataValue).DictionaryObject.TypeDefs[_Subfield]);
+                        type = GetMemberChannelDataType(_Parent._ValueNode as AggregateDataValue, _Subfield);
                     }
                 }
                 else if (_ValueNode is AggregateDataValue)
                 {
-                    type = GetChannelDataType((_ValueNode as AggregateDataValue).DictionaryObject.TypeDefs[_ResultValue.Subfield]);
+                    type = GetMemberChannelDataType(_ValueNode as AggregateDataValue, (ushort)_ResultValue.Subfield);
                 }
                 else
                 {
@@ -175,26 +175,7 @@ namespace BelveTor.SystemSettings.ViewModel
             {
                 if (_Parent._ValueNode != null && _Parent._ValueNode is AggregateDataValue)
                 {
-                    var valueNode = (_Parent._ValueNode as AggregateDataValue);
-                    string typeString = valueNode.DictionaryObject.TypeDefs[_Subfield];
-                    // Barcode symbol members 10, 11 and 12 are declared as plain String but get
-                    // distinct string widths here; any other String member maps to String32.
-                    if (typeString == "String" && valueNode.DictionaryObject.TextID == "Sensor.Inspection.Tools.Barcode.Results.Symbols")
-                    {
-                        if (_Subfield == 10)
-                        {
-                            typeString = "String32";
-                        }
-                        else if (_Subfield == 11)
-                        {
-                            typeString = "String64";
-                        }
-                        else if (_Subfield == 12)
-                        {
-                            typeString = "String100";
-                        }
-                    }
-                    type = GetChannelDataType(typeString);
+                    type = GetMemberChannelDataType(_Parent._ValueNode as AggregateDataValue, _Subfield);
                 }
             }
             else if (_ValueNode is FloatListValue)
@@ -210,6 +191,28 @@ namespace BelveTor.SystemSettings.ViewModel
                 type = GetChannelDataType(_ValueNode.ObjectType);
             }
             return type;
+        }
+        private static ChannelDataType GetMemberChannelDataType(AggregateDataValue valueNode, ushort subfield)
+        {
+            string typeString = valueNode.DictionaryObject.TypeDefs[subfield];
+            // Barcode symbol members 10, 11 and 12 are declared as plain String but get
+            // distinct string widths here; any other String member maps to String32.
+            if (typeString == "String" && valueNode.DictionaryObject.TextID == "Sensor.Inspection.Tools.Barcode.Results.Symbols")
+            {
+                if (subfield == 10)
+                {
+                    typeString = "String32";
+                }
+                else if (subfield == 11)
+                {
+                    typeString = "String64";
+                }
+                else if (subfield == 12)
+                {
+                    typeString = "String100";
+                }
+            }
+            return GetChannelDataType(typeString);
         }
         /// <summary>
         /// Display text for a type name from TypeDefs. Boolean width depends on the map protocol:
@@ -325,6 +328,10 @@ namespace BelveTor.SystemSettings.ViewModel
                     return ChannelDataType.int32_t;
                 case "Integer16":
                     return ChannelDataType.int16_t;
+                case "Uint16":
+                    return ChannelDataType.uint16_t;
+                case "Uint32":
+                    return ChannelDataType.uint32_t;
                 case "String":
                 case "String32":
                     return ChannelDataType.String32;
