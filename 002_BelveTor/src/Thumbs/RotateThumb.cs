@@ -69,7 +69,7 @@ namespace BelveTor.Thumbs
 
         private void RotateThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            if (_roiItem == null || _panel == null)
+            if (_roiItem == null || _panel == null || _roiVM == null)
             {
                 return;
             }
