@@ -150,7 +150,8 @@ namespace BelveTor.UserControls.ViewModel
 
         private void UpdateDataExportEnabledVisibility()
         {
-            if ((_PublishBufferValue.IsResultOmitted == true) ||
+            if ((_PublishBufferValue == null) ||
+                (_PublishBufferValue.IsResultOmitted == true) ||
                 (_PublishBufferValue.IsResultDisabled == true))
             {
                 DataExportEnabledVisibility = Visibility.Collapsed;
@@ -761,8 +762,8 @@ namespace BelveTor.UserControls.ViewModel
                 return;
             }
 
-            // Without a live service, an empty or unchanged value still goes through a full
-            // refresh of both the missing state and the parsed frame. In live mode, flag changes
+            // Without a live service, an empty or unchanged value still refreshes the missing
+            // state, and the parsed frame unless the buffer is missing. In live mode, flag changes
             // only refresh the missing state, and only a new ActualValue reparses the frame.
             if (_LiveDeviceStatusService == null)
             {
@@ -773,10 +774,12 @@ namespace BelveTor.UserControls.ViewModel
                     case @"SameValue":
                         {
                             // Update the UI:
-                            UpdateMissingPublishData();
-                            // _TotalUpdates is 0 on the first event, so the first frame received
-                            // is never highlighted as changed.
-                            UpdateActualPublishData((_HighlightDataBufferChanges == true) && (_TotalUpdates > 0));
+                            if (UpdateMissingPublishData() == false)
+                            {
+                                // _TotalUpdates is 0 on the first event, so the first frame received
+                                // is never highlighted as changed.
+                                UpdateActualPublishData((_HighlightDataBufferChanges == true) && (_TotalUpdates > 0));
+                            }
                             _TotalUpdates++;
                             break;
                         }
@@ -846,6 +849,10 @@ namespace BelveTor.UserControls.ViewModel
             if (_PublishBufferValue != null)
             {
                 _PublishBufferValue.PropertyChanged -= OnPublishBufferValuePropertyChanged;
+            }
+
+            if (_PublishOutcomeValue != null)
+            {
                 _PublishOutcomeValue.PropertyChanged -= OnPublishOutcomeValuePropertyChanged;
             }
         }
