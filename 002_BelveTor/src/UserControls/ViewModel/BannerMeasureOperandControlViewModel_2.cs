@@ -385,7 +385,7 @@ namespace BelveTor.UserControls.ViewModel
         private void SelectOperandByNumericID(int numericID)
         {
             // Returns null when no operand wraps a value with this NumericID.
-            SelectedOperand = Operands.FirstOrDefault(o => numericID == o.DataValue.NumericID);
+            SelectedOperand = Operands.FirstOrDefault(o => o.DataValue != null && numericID == o.DataValue.NumericID);
         }
 
         private void Operand_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -538,6 +538,7 @@ namespace BelveTor.UserControls.ViewModel
         {
             if (disposing)
             {
+                _OperandValue.PropertyChanged -= _OperandValue_PropertyChanged;
                 if (_measureOperandValueVM != null)
                 {
                     _measureOperandValueVM = null;
