@@ -62,6 +62,8 @@ namespace BelveTor.UserControls.ViewModel
                 FillCharControlVM_Numeric = new ByteArrayValueViewModel(configSensor.GetDataValue("Sensor.Communications.Channels.DataExport.MissingValueFormat.FillString"));
                 PublishControlValue_Numeric.PropertyChangedWeakSubscribe(this, (t, s, e) => t.PublishControlValue_PropertyChanged(s, e));
             }
+
+            PublishControlValue_PropertyChanged(this, new PropertyChangedEventArgs("PendingValue"));
         }
 
         private void PublishControlValue_PropertyChanged(object sender, PropertyChangedEventArgs e)
