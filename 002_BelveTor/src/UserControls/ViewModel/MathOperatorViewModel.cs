@@ -39,6 +39,7 @@ namespace BelveTor.UserControls.ViewModel
                     NotifyPropertyChanged(() => SelectedValue);
                     break;
                 case "PossibleValues":
+                    _PossibleValuesList = null;
                     NotifyPropertyChanged(() => PossibleValuesList);
                     break;
             }
@@ -62,8 +63,8 @@ namespace BelveTor.UserControls.ViewModel
             {
                 if (_PossibleValuesList == null)
                 {
-                    // The view is built once, from a copy of the options taken at first read, and
-                    // is reused for every later read.
+                    // The view is built from a copy of the options taken at read, and is reused
+                    // until the options change.
                     _PossibleValuesList = new ListCollectionView(_OperatorWrapper.PossibleValues.ToArray());
                     // Grouping uses each entry's "Category" property, so the options appear under
                     // their category headers.
