@@ -118,6 +118,9 @@ namespace BelveTor.View
                         // Setting this raises PropertyChanged, which calls ToggleFullImageMode
                         // again while this call is still running.
                         vm.IsFullScreenMode = false;
+                        // The nested call has already moved the view back and disconnected.
+                        if (vm.MaximizedImageAreaVisibility == Visibility.Collapsed)
+                            return;
                         var data = _SensorScreenView.DataContext as SensorScreenViewModel;
                         vm.HomeScreenVM.SensorNeighborhoodVM.SensorDisconnectCommand.Execute(((IInspectionNotifier)data.SensorController).Sensor.Descriptor);
                         mainTab.IsSelected = true;
