@@ -181,7 +181,7 @@ namespace BelveTor.Services
 
         private BelveTor.Model.MemoryCore.CapturedInspection GetCapturedInspectionFromInspLogFIle(FileInfo logFileName)
         {
-            using (FileStream FStream = new FileStream(logFileName.FullName, System.IO.FileMode.Open))
+            using (FileStream FStream = new FileStream(logFileName.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             using (BinaryReader BReader = new BinaryReader(FStream))
             {
                 // TOC Reader to load from file

@@ -188,7 +188,7 @@ namespace BelveTor.ViewModel
 								compatPlatVersionInfo.SetToDefault2MPGrayscale();
 							}
 
-							using (var fileStream = new FileStream(fileName, FileMode.Open))
+							using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 							{
 								using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
 								{
@@ -225,6 +225,10 @@ namespace BelveTor.ViewModel
 							}
 
 							totalProgress.Report(1);
+						}
+						catch (Exception error)
+						{
+							RuntimeError.Register(ErrorLocationType.BackupRestoreLegacy, ErrorCodeType.DASBackupRestore, error);
 						}
 						finally
 						{
