@@ -1,14 +1,19 @@
 using System;
 using System.IO;
+using System.Text;
 using BelveTor.Languages;
+using BelveTor.Model;
 using BelveTor.Model.MemoryCore;
+using BelveTor.Model.MemoryCore.Payloads;
+using BelveTor.Services;
 using BelveTor.ViewModel;
 using Xunit;
 
 namespace BelveTor.Tests
 {
     /// <summary>
-    /// The check before a restore: what the backup's sensor used against what the target has.
+    /// The check before a restore: what the backup's sensor used against what the target has; and
+    /// the one before a firmware update: whether the file's firmware is older than the sensor's.
     /// </summary>
     public class BackupRestoreTests
     {
@@ -38,6 +43,26 @@ namespace BelveTor.Tests
             Assert.False(blocked.ContinueCommand.CanExecute(null));
             Assert.Null(warned.ErrorMessage);
             Assert.Equal(TextKey.BackupAndRestoreFirmwareVersionConstraint, warned.PrimaryMessage);
+        }
+
+        [Fact]
+        public void AFirmwareFileOlderThanTheSensorsFirmware_IsASpecialDowngrade()
+        {
+            string packageFile = Path.GetTempFileName();
+            try
+            {
+                var package = new TOCDataSet(PayloadType.FirmwarePackage, 1);
+                package.AddEntry(PayloadType.FirmwareManifest, 1, 0, Encoding.UTF8.GetBytes("Version=2.0.10\nBuild=7\nType=Beta\n"));
+                using (var writer = new BinaryWriter(File.Create(packageFile)))
+                    package.Write(writer);
+                var update = new SensorFWUpdateService(new SensorDescriptor { SoftwareVersion = "2.1.0" }, new FileInfo(packageFile));
+
+                Assert.True(FirmwareConfirmWindowViewModel.CheckForSpecialDowngrading(new FirmwareConfirmWindowViewModel(update, new MaintenanceOperationEventArgs(121))));
+            }
+            finally
+            {
+                File.Delete(packageFile);
+            }
         }
     }
 }

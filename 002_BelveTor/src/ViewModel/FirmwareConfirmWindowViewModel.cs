@@ -265,17 +265,28 @@ namespace BelveTor.ViewModel
 
             try
             {
-                //use regular expressions to remove everything that is not a digit. then convert what we have to unsigned integers and then compare them.
+                //use regular expressions to split on everything that is not a digit. then convert each component to unsigned integers and compare them in order.
                 //if the file is less than the current firmware then return true.. else return false.
-                var firmwareFileVersion = Regex.Replace(viewModel.ManifestKVPs.FirstOrDefault(m => m.Key == VERSION_STRING).Value, REGEX_DIGIT, EMPTY_STRING);  //set the firmware file into a string
-                var firmwareSystemVersion = Regex.Replace(viewModel.SoftwareVersion, REGEX_DIGIT, EMPTY_STRING);  //set the current firmware into a string
+                string firmwareFileVersion = null;  //set the firmware file into a string
+                foreach (var kvp in viewModel._updateService.ManifestKVPs)
+                    if (kvp.Key == "Version")
+                        firmwareFileVersion = kvp.Value;
+                var firmwareSystemVersion = viewModel.SoftwareVersion;  //set the current firmware into a string
 
-                UInt64 uint1 = Convert.ToUInt64(firmwareFileVersion);
-                UInt64 uint2 = Convert.ToUInt64(firmwareSystemVersion);
+                UInt64[] fileParts = Regex.Split(firmwareFileVersion, REGEX_DIGIT).Where(s => s.Length > 0).Select(s => Convert.ToUInt64(s)).ToArray();
+                UInt64[] systemParts = Regex.Split(firmwareSystemVersion, REGEX_DIGIT).Where(s => s.Length > 0).Select(s => Convert.ToUInt64(s)).ToArray();
 
                 // if the numbers extracted from the the firmware version string are less than the firmware running on the system return true
-                if (uint1 < uint2)
-                    retVal = true;                
+                for (int i = 0; i < Math.Max(fileParts.Length, systemParts.Length); i++)
+                {
+                    UInt64 uint1 = i < fileParts.Length ? fileParts[i] : 0;
+                    UInt64 uint2 = i < systemParts.Length ? systemParts[i] : 0;
+                    if (uint1 != uint2)
+                    {
+                        retVal = uint1 < uint2;
+                        break;
+                    }
+                }
             }
             catch (Exception)
             {
