@@ -377,7 +377,7 @@ namespace BelveTor.ViewModel
                 return ChildrenRecursive.OfType<MathOperandListAggregateChildItem>().All(c => c.IsSelected) ? true : (bool?)null;
             }
         }
-        public string TextKeyName { get { return DataValue.TextKeyName; } }
-        public string TextFallbackValue { get { return DataValue.TextFallbackValue; } }
+        public string TextKeyName { get { if (_DataValue != null) return _DataValue.TextKeyName; return ""; } }
+        public string TextFallbackValue { get { if (_DataValue != null) return _DataValue.TextFallbackValue; return this.ID; } }
     }
 }
