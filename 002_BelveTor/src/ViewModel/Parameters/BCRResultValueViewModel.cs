@@ -44,7 +44,7 @@ namespace BelveTor.ViewModel.Parameters
 
     public override string Summary
     {
-      get { return _bcrCompareString.PendingValue.ToString(); }
+      get { return System.Text.Encoding.ASCII.GetString(_bcrCompareString.PendingValue.ToArray()); }
     }
 
   }
