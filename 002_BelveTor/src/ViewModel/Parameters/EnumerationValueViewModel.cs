@@ -57,7 +57,7 @@ namespace BelveTor.ViewModel.Parameters
                 {
                     throw new InvalidOperationException("EnumerationValueViewModel expected ByteArrayValue in contructor");
                 }
-                // This subscription is not removed in Dispose.
+                // This subscription is removed in Dispose.
                 _byteArrayValue.PropertyChanged += _byteArrayValue_PropertyChanged;
                 _enumerationValue = new EnumerationValue(parameter.IsLocked, dataExportDelimeters, parameter.InstanceIndex,
                     parameter.InstanceLifeTimeID, parameter.CalibrationSettings);
@@ -258,6 +258,10 @@ namespace BelveTor.ViewModel.Parameters
             }
             // The EnumerationValue is disposed even when this view model only created it from a
             // byte array value.
+            if (_byteArrayValue != null)
+            {
+                _byteArrayValue.PropertyChanged -= _byteArrayValue_PropertyChanged;
+            }
             _enumerationValue.Dispose();
             base.Dispose();
         }
