@@ -61,6 +61,20 @@ namespace BelveTor.Tests
         }
 
         [Fact]
+        public void FloatPointList_EachEditOfXOrYKeepsTheOtherCoordinate()
+        {
+            var value = new FloatPointListValue("Sensor.Inspection.Tools.Measure.Inputs.Points") { RequestHandler = new RecordingRequestHandler() };
+            value.SetValueFromServer("1,2");
+            var vm = new FloatPointListValueViewModel(value);
+
+            vm.ParameterValueX = 5;
+            vm.ParameterValueX = 6;
+            vm.ParameterValueY = 7;
+
+            Assert.Equal("6,7", value.PendingValueText);
+        }
+
+        [Fact]
         public void ROI_LazyMoveIsSentOnlyByPushValue_AndALockedRegionDoesNotMove()
         {
             var handler = new RecordingRequestHandler();

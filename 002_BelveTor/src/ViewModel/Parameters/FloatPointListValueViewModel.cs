@@ -204,15 +204,16 @@ namespace BelveTor.ViewModel.Parameters
                 return ParameterValue[0].X;
             }
 
-            // The value is stored through the shared _floatPoint and _floatPointList fields, so a
-            // list built here is the same instance the next X or Y edit clears and fills again.
+            // The value is stored through the _floatPoint and _floatPointList fields, which are
+            // rebuilt on each edit so the new list is a different instance from PendingValue.
             set
             {
                 if (ParameterValue[0].X != value)
                 {
                     if (_floatPointListValue.WithinXLimits(value))
                     {
-                        _floatPointList.Clear();
+                        _floatPointList = new List<FloatPointListValue.FloatPoint>();
+                        _floatPoint = new FloatPointListValue.FloatPoint();
                         _floatPoint.X = value;
                         _floatPoint.Y = ParameterValueY;
 
@@ -239,7 +240,8 @@ namespace BelveTor.ViewModel.Parameters
                 {
                     if (_floatPointListValue.WithinYLimits(value))
                     {
-                        _floatPointList.Clear();
+                        _floatPointList = new List<FloatPointListValue.FloatPoint>();
+                        _floatPoint = new FloatPointListValue.FloatPoint();
                         _floatPoint.X = ParameterValueX;
                         _floatPoint.Y = value;
 
