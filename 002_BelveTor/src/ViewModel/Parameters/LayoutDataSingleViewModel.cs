@@ -34,9 +34,9 @@ namespace BelveTor.ViewModel.Parameters
 
                 _childVM = value;
 
-                // Raises DataValue rather than ChildVM, so bindings on ChildVM are not refreshed
+                // Raises ChildVM, so bindings on ChildVM are refreshed
                 // when this editor is swapped.
-                NotifyPropertyChanged("DataValue");
+                NotifyPropertyChanged("ChildVM");
             }
         }
 
