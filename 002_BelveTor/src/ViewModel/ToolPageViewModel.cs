@@ -61,6 +61,7 @@ namespace BelveTor.ViewModel
                     })
                 .Select(li => LayoutData.Create(li, tool.GetDataValue, featureFlags))
                 .Select(dvi => DataValueFactory.CreateLayoutDataViewModel(toolVm, dvi))
+                .Where(vm => vm != null)
                 .ToList();
 
             if (Children != null)

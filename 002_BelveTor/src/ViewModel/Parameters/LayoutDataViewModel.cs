@@ -35,8 +35,11 @@ namespace BelveTor.ViewModel.Parameters
 
                 var dataAggregateVm = LayoutDataAggregateViewModel.GetViewModel(toolVm, dataValueItem  as BelveTor.Model.Layouts.LayoutDataAggregate);
 
-                dataAggregateVm.IsItemExpanded = dataValueItem.IsExpanded;
-                dataAggregateVm.IsCheckEnabled = (dataValueItem as BelveTor.Model.Layouts.LayoutDataAggregate).IsCheckEnabled;
+                if (dataAggregateVm != null)
+                {
+                    dataAggregateVm.IsItemExpanded = dataValueItem.IsExpanded;
+                    dataAggregateVm.IsCheckEnabled = (dataValueItem as BelveTor.Model.Layouts.LayoutDataAggregate).IsCheckEnabled;
+                }
 
                 return dataAggregateVm;
             }
