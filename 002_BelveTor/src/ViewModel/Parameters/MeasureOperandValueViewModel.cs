@@ -107,7 +107,7 @@ namespace BelveTor.ViewModel.Parameters
         // The cast requires PossibleEntries to be a List, and any other type throws
         // InvalidCastException. The first NearMatches entry and all MeasuredLocations entries are
         // removed.
-        var enumerations = (List<MeasureOperandObject>)_measureOperandValue.PossibleEntries;
+        var enumerations = new List<MeasureOperandObject>((List<MeasureOperandObject>)_measureOperandValue.PossibleEntries);
 
         enumerations.Remove(
           _measureOperandValue.PossibleEntries
