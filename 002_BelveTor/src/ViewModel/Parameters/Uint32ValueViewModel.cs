@@ -136,7 +136,7 @@ namespace BelveTor.ViewModel.Parameters
 
         /// <summary>
         /// Each step is checked against the limits first. Unsigned math wraps, so stepping down
-        /// from 0 gives 4294967295, which the limits check has to reject.
+        /// from 0 is skipped before the limits check.
         /// </summary>
         private void OnSpin(SpinEventArgs e)
         {
@@ -148,7 +148,7 @@ namespace BelveTor.ViewModel.Parameters
                     break;
 
                 case SpinDirection.Decrease:
-                    if (_uint32Value.WithinLimits(ParameterValue - 1))
+                    if (ParameterValue > 0 && _uint32Value.WithinLimits(ParameterValue - 1))
                         ParameterValue--;
                     break;
             }
