@@ -338,6 +338,16 @@ namespace BelveTor.Model
                     // Make sure the transmit was completed, otherwise the connection is dropped.
                     if (ar.IsCompleted == true)
                     {
+                        int numBytesSent = client.EndSend(ar);
+                        if (numBytesSent != this._StandardImportHeader.HeaderSizeBytes)
+                        {
+                            RuntimeError runtimeError = RuntimeError.Create(
+                                this._ErrorLocation,
+                                ErrorCodeType.E_CONNECTION_LOST_COMPLETION_FLAG,
+                                "Asynch send incomplete");
+                            Disconnect(ChannelStateType.CONNECTION_LOST, runtimeError);
+                            return;
+                        }
                         _ChannelStatus.SetOverlappedTXCompleted();
                         this._TXState = TransmitStateType.IDLE;
                         // Fire an event indicating the frame release was sent

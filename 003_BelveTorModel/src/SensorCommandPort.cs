@@ -437,6 +437,12 @@ namespace BelveTor.Model
                         Disconnect(ChannelStateType.CONNECTION_LOST, error);
                         return;
                     }
+                    if (client.EndSend(ar) != _TXBufferLength)
+                    {
+                        RuntimeError error = RuntimeError.Create(_ErrorLocation, ErrorCodeType.E_CONNECTION_LOST_COMPLETION_FLAG, "Asynch send incomplete");
+                        Disconnect(ChannelStateType.CONNECTION_LOST, error);
+                        return;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -444,7 +450,6 @@ namespace BelveTor.Model
                     return;
                 }
 
-                // The send is not ended with EndSend. Completion is judged from IsCompleted alone.
                 if (ar.IsCompleted == false)
                 {
                     RuntimeError error = RuntimeError.Create(_ErrorLocation, ErrorCodeType.E_CONNECTION_LOST_COMPLETION_FLAG, "Asynch received flat is not completed");
