@@ -708,8 +708,7 @@ namespace BelveTor.Model
                                     // Reset the receiver
                                     this._StandardExportHeader.Reset();
                                     // When the header fails to parse, the receiver goes back to
-                                    // idle without disconnecting and posts no new receive. The
-                                    // caller must call BeginReceive again to read the next packet.
+                                    // idle and the connection is dropped.
                                     this._RXState = ReceiveStateType.IDLE;
                                     this._RXBufferHeader.Reset();
                                     this._RXBufferData = null;
@@ -727,6 +726,10 @@ namespace BelveTor.Model
                                         Disconnect(ChannelStateType.CONNECTION_LOST, runtimeError);
                                         return;
                                     }                                    
+                                    Disconnect(ChannelStateType.CONNECTION_LOST, RuntimeError.Create(
+                                        this._ErrorLocation,
+                                        ErrorCodeType.E_CONNECTION_LOST_STATE_MACHINE,
+                                        "Received header could not be parsed."));
                                     return;
                                 }
 

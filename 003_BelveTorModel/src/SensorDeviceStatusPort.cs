@@ -372,6 +372,8 @@ namespace BelveTor.Model
                                     Disconnect(ChannelStateType.CONNECTION_LOST, error);
                                     return;
                                 }
+                                error                   = RuntimeError.Create(_ErrorLocation, ErrorCodeType.E_CONNECTION_LOST_STATE_MACHINE, "Received header could not be parsed.");
+                                Disconnect(ChannelStateType.CONNECTION_LOST, error);
                                 return;
                             }
                             // Header was received and parsed, update channel state now

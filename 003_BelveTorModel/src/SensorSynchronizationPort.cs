@@ -324,9 +324,8 @@ namespace BelveTor.Model
                                 // The reader is rewound because the stream's position is not tied
                                 // to where the socket wrote the bytes.
                                 _RXBinaryReader.BaseStream.Position = 0;
-                                // On a header that fails to parse, the port stays connected but
-                                // goes idle, so nothing completes until BeginReceiveChangeSet is
-                                // called again.
+                                // On a header that fails to parse, the port goes idle and the
+                                // connection is dropped.
                                 if (_StandardExportHeader.FromStream(_RXBinaryReader, _RXBytesReceived) == false)
                                 {
                                     _StandardExportHeader.Reset();
@@ -343,6 +342,7 @@ namespace BelveTor.Model
                                         Disconnect(ChannelStateType.CONNECTION_LOST, re);
                                         return;
                                     }
+                                    Disconnect(ChannelStateType.CONNECTION_LOST, RuntimeError.Create(_ErrorLocation, ErrorCodeType.E_CONNECTION_LOST_STATE_MACHINE, "Received header could not be parsed."));
                                     return;
                                 }
                                 try

@@ -151,6 +151,27 @@ namespace BelveTorModel.Tests
             Assert.False(port.IsConnected);
         }
 
+        [Fact]
+        public void DeviceStatusPort_HeaderThatFailsToParse_IsReportedAsConnectionLost()
+        {
+            TcpListener sensor = new TcpListener(IPAddress.Loopback, 0);
+            sensor.Start();
+            try
+            {
+                SensorDeviceStatusPort port = Connect(new SensorDeviceStatusPort("Status", new PublishPortChannels("Status")), ((IPEndPoint)sensor.LocalEndpoint).Port);
+                var events = Watch(port);
+                using (TcpClient client = sensor.AcceptTcpClient())
+                {
+                    client.GetStream().Write(new byte[StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES], 0, StandardExportHeader.DEFAULT_EXPORT_HEADER_SIZE_BYTES);
+                    Assert.Equal(PortEventType.CONNECTION_LOST, Take(events));
+                }
+            }
+            finally
+            {
+                sensor.Stop();
+            }
+        }
+
         private CommandPortServer CommandServer(int portNumber = 0)
         {
             return Start(new CommandPortServer(portNumber, new SensorCommandHandler(_Sensor)));
