@@ -467,7 +467,14 @@ namespace BelveTor.Services
 
             Log.Debug("Sending Sensor.System.ProductChange.RemoveInspection");
 
-            AttachOnCompletedAction(_RemoveInspectionCommandValue, onComplete);
+            var inspectionDir = _InspectionDirectoryValue;
+            AttachOnCompletedAction(_RemoveInspectionCommandValue, removeError =>
+            {
+                if (onComplete != null)
+                    onComplete(removeError);
+                if (pullFromServerOnComplete && inspectionDir != null)
+                    inspectionDir.PullValueFromServer();
+            });
 
             if (_RemoveInspectionCommandValue != null && !_RemoveInspectionCommandValue.IsRequestPending)
             {
