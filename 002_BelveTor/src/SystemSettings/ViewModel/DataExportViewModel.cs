@@ -1,694 +1,574 @@
-using System;
-using System.Collections.Generic;
-using BelveTor.Model;
-using BelveTor.Model.Dictionary;
-using BelveTor.Model.Inspections;
-using BelveTor.Model.IndustrialProtocols;
-using BelveTor.Model.Values;
-using BelveTor.Networking;
-using BelveTor.Services;
-using BelveTor.ViewModel;
-using ChannelDataType = BelveTor.Model.IndustrialProtocols.IndustrialEthernetMap.ChannelDataType;
-
 namespace BelveTor.SystemSettings.ViewModel
 {
-	public class DataExportNodesViewModel : ViewModelBase
-	{
-		#region Fields
+    #region Using Directives
 
-		private ResultValue _SelectedResultValue;
-		private bool _IsInspectionEntry;
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Threading;
+    using Languages;
+    using Microsoft.Practices.Prism;
+    using Microsoft.Practices.Prism.PubSubEvents;
+    using Common.WeakEvents;
+    using Model.Dictionary;
+    using Model.Layouts;
+    using Model.Values;
+    using Services;
+    using BelveTor.ViewModel;
+    using BelveTor.ViewModel.Parameters;
+    using BelveTor.ControlLibrary.UserControls.ViewModel;
+    using BelveTor.UserControls.ViewModel;
 
-		#endregion
+    #endregion
 
-		#region Properties
+    /// <summary>
+    /// Settings model for the data export channel. It wraps the sensor's channel, filter, port and
+    /// frame transmit values, and checks a typed port against the session service and the sensor's
+    /// other channel ports.
+    /// </summary>
+    public class DataExportViewModel : ViewModelBase
+    {
+        #region  Fields 
 
-		public Tool Tool { get; private set; }
-		public DataExportNodeViewModel RootNode { get; private set; }
-		public ISensorController SensorController { get; private set; }
-		public DataExportMapEntryVM Entry { get; private set; }
+        private readonly ISensorController _sensorController;
 
-		#endregion
+        private bool _isMissingDataSupportFeature;
 
-		#region Constructor
-		public DataExportNodesViewModel(DataExportMapEntryVM entry, ISensorController controller, Tool tool, ResultValue resultValue, DataExportNodeType type)
-		{
-			SensorController = controller;
-			Tool = tool;
-			Entry = entry;
-			_SelectedResultValue = resultValue;
+        private EnumerationValue _imageExportFilter;
+        private EnumerationValue _frameTransmitControl;
 
-			if (type == DataExportNodeType.Inspection)
-			{
-				_IsInspectionEntry = true;
-				RootNode = DataExportNodeViewModel.CreateTree(entry, controller, null, resultValue, null, DataExportNodeType.Inspection);
-			}
-			else if (type == DataExportNodeType.Global)
-			{
-				RootNode = DataExportNodeViewModel.CreateTree(entry, controller, null, resultValue, null, DataExportNodeType.Global);
-			}
-			else if (type == DataExportNodeType.Tool)
-			{
-				RootNode = DataExportNodeViewModel.CreateTree(entry, controller, tool.Results, resultValue, tool.ToolNameValue, DataExportNodeType.Tool);
-			}
-		}
-		#endregion
-	}
+        private EnumerationValue _ImageExportframeTransmitControl;
 
-	public class DataExportNodeViewModel : ViewModelBase, IReadOnlyList<DataExportNodeViewModel>, ILanguageResource
-	{
-		#region Fields
+        private Integer32Value _ImageExportPortNumberValue;
+        private Integer32Value _InputStringPortNumberValue;
 
-		private readonly ISensorController _sensorController;
-		private readonly DataExportNodeViewModel _Parent;
-		private readonly string _ID;
-		private readonly DataValue _ValueNode;
-		private ResultValue _ResultValue;
-		private uint _ObjectId;
-		private uint _ArrayIndex;
-		private ushort _Subfield;
-		private DataExportMapEntryVM _Entry;
-		private bool _IsSelected;
-		private bool _isMouseOverFlag;
-		protected readonly List<DataExportNodeViewModel> _children = new List<DataExportNodeViewModel>();
+        #endregion
 
-		#endregion
+        #region  Properties 
 
-		#region Properties
+        #region  Public Properties 
 
-		public bool IsAggregateChildNode
-		{
-			get { return _Parent != null && _Parent._ValueNode is AggregateDataValue; }
-		}
+        public EnumerationValueViewModel Channel { get; private set; }
+        public EnumerationValueViewModel Filter { get; private set; }
+        public Integer32ValueViewModel PortNumberVM { get; private set; }
+        public BannerMissingDataExportViewModel DataExportMissingDataVM { get; private set; }
+        public BannerLayoutPageViewModel DataExportFormatterVM { get; private set; }
+        public bool SupportsFeatureDataExport { get; private set; }
+        public bool SupportsFeatureInputStringAndMissingData
+        {
+            get { return _isMissingDataSupportFeature; }
+            set { 
+                Set(() => SupportsFeatureInputStringAndMissingData, ref _isMissingDataSupportFeature, value); 
+            }
+        }
 
-		public string TextKeyName
-		{
-			get
-			{
-				if (IsAggregateChildNode || _ValueNode == null)
-				{
-					if (_Parent == null)
-						return "VCI_" + _ID.Replace(".", "-").ToUpperInvariant();
-					else
-						return _Parent.TextKeyName + "_" + (_ID.ToUpperInvariant());
-				}
-				return _ValueNode.TextKeyName;
-			}
-		}
+        public bool AllowUnitTest { get { return false; } }
 
-		public string TextFallbackValue
-		{
-			get
-			{
-				if (_ValueNode == null)
-					return "Null Node";
-				return _ValueNode.TextFallbackValue;
-			}
-		}
+        public DataExportMapViewModel DataExportMapVm { get; private set; }
 
-		public int Count
-		{
-			get { return _children.Count; }
-		}
+        #endregion
 
-		public DataExportNodeViewModel this[int index]
-		{
-			get { return _children[index]; }
-		}
+        #region  Private Properties 
 
-		public IEnumerator<DataExportNodeViewModel> GetEnumerator()
-		{
-			return _children.GetEnumerator();
-		}
+        private UserControls.ViewModel.BannerBinaryStreamViewerControlViewModel _BinaryStreamViewerVM = null;
+        private uint _PortNumber = 0;
+        private bool _IsPortNumberInvalid = false;
+        private TestType _SelectedTestType = TestType.NO_TEST;
 
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
+        #endregion
+
+        #region [METHODS] PortNumber and Filter 
+
+        public string PortNumberToolTipText
+        {
+            get
+            {
+                return Converters.LanguageConverter.ConvertTextKey(PortNumberToolTipTextKey);
+            }
+        }
+
+        #endregion
+
+        #region [Metho] From Binding Items 
+
+        private Visibility _ExportVisibility = Visibility.Collapsed;
+        private Visibility _EthernetVisibility = Visibility.Collapsed;
+
+        #endregion
+
+        #region[Message][Id] And Priority 
+
+        public TextKey PortNumberToolTipTextKey = TextKey.Err_PortCollision;
+
+        #endregion
+
+        #endregion
+
+        #region  Constructors 
+
+        /// <summary>
+        /// Throws ArgumentNullException when the context or its SensorController is null. If the
+        /// sensor is null or data export is unsupported, the channel view models stay null.
+        /// </summary>
+        public DataExportViewModel(SensorContext sensorContext, IEventAggregator aggregator)
+        {
+            if (sensorContext == null)
+            {
+                throw new ArgumentNullException("sensorContext");
+            }
+
+            _sensorController = sensorContext.SensorController;
+
+            if (_sensorController == null)
+            {
+                throw new ArgumentNullException("sensorController");
+            }
+
+            // Every data export member below is built only when a sensor exists and the DataExport
+            // feature flag is set.
+            var sensor = _sensorController.Sensor;
+            if (sensor != null)
+            {
+                SupportsFeatureDataExport = _sensorController.FeatureFlags.SupportsFeatureDataExport;
+                SupportsFeatureInputStringAndMissingData = _sensorController.FeatureFlags.SupportsFeatureInputString;
+
+                if (SupportsFeatureDataExport)
+                {
+                    Channel = new EnumerationValueViewModel(
+                        sensor.GetDataValue("Sensor.Communications.Channels.DataExport.State"));
+
+                    Filter = new EnumerationValueViewModel(
+                        sensor.GetDataValue("Sensor.Communications.Channels.DataExport.ExportFilter"));
+
+                    PortNumberVM = new Integer32ValueViewModel(
+                        sensor.GetDataValue("Sensor.Communications.Channels.DataExport.PortNumber"));
 
 
-		public bool IsList
-		{
-			get { return _ValueNode != null && _ValueNode.IsList; }
-		}
+                    _imageExportFilter =
+                        sensor.GetDataValue("Sensor.Communications.Channels.ImageExport.ImageFilter") as
+                            EnumerationValue;
 
-		public bool IsAggregateParentNode
-		{
-			get { return _ValueNode != null && _ValueNode is AggregateDataValue; }
-		}
+                    _frameTransmitControl =
+                        sensor.GetDataValue("Sensor.Communications.Channels.DataExport.FrameTransmitControl") as
+                            EnumerationValue;
 
-		public bool IsSelectable
-		{
-			get
-			{
-				if (IsAggregateParentNode)
-				{
-					return false;
-				}
-				return true;
-			}
-		}
+                    _ImageExportframeTransmitControl =
+                        sensor.GetDataValue("Sensor.Communications.Channels.ImageExport.FrameTransmitControl") as EnumerationValue;
 
-		public bool IsSelected
-		{
-			get
-			{
-				// A mouse-over sets this flag and raises IsSelected, so the next read comes here
-				// once: it clears the flag, deselects this node if it was selected, otherwise
-				// deselects every node under the parent. The parent must not be null, so root
-				// never reaches this path.
-				if (_isMouseOverFlag)
-				{
-					_isMouseOverFlag = false;
-					if (_IsSelected)
-					{
-						_IsSelected = false;
-						return _IsSelected;
-					}
+                    _ImageExportPortNumberValue =
+                        sensor.GetDataValue("Sensor.Communications.Channels.ImageExport.PortNumber") as Integer32Value;
 
-					foreach (var node in _Parent.ChildrenRecursive)
-					{
-						node.IsSelected = false;
-					}				
-					return _IsSelected;
-				}
+                    // The input string port is read only when the feature is present. Otherwise it
+                    // stays null and the port checks skip it.
+                    if (_sensorController.FeatureFlags.SupportsFeatureInputString)
+                    {
+                        _InputStringPortNumberValue =
+                            sensor.GetDataValue("Sensor.Communications.Channels.InputString.PortNumber") as Integer32Value;
 
-				if (!IsSelectable)
-				{
-					_IsSelected = false;
-					return false;
-				}
+                    }
 
-				// A node without a value node is either root or an aggregate member; only a member
-				// can match the stored selection, by object id and subfield together.
-				if (_ValueNode == null)
-				{
-					if (_Parent._ValueNode is AggregateDataValue)
-					{
-						_IsSelected = (_ResultValue.ObjectId == _ObjectId && _ResultValue.Subfield == _Subfield);
-						return (_ResultValue.ObjectId == _ObjectId && _ResultValue.Subfield == _Subfield);
-					}
-					_IsSelected = false;
-					return false;
-				}
+                    // Weak subscriptions keep these value objects from holding this view model
+                    // alive through their event handlers.
+                    Channel.PropertyChangedWeakSubscribe(this,
+                        (t, s, e) => t.Channel_PropertyChanged(s, e));
 
-				// Value-backed nodes report selection by matching their NumericID against the
-				// stored object id; _IsSelected is forced true here so the setter ignores a later
-				// set to true on this node.
-				_IsSelected = true;
-				return (_ValueNode.NumericID == _ResultValue.ObjectId);
-			}
-			set
-			{
-				if (!IsSelectable)
-				{
-					return;
-				}
+                    Filter.PropertyChangedWeakSubscribe(this,
+                        (t, s, e) => t.Filter_PropertyChanged(s, e));
 
-				if (_IsSelected != value)
-				{
-					if (value)
-					{
-						// Copy this node's object, index and subfield into the shared ResultValue;
-						// aggregate members take the index from their parent because one spinner
-						// on the parent controls all members.
-						if (!_IsSelected)
-						{
-							_ResultValue.ObjectId = _ObjectId;
-							if (IsAggregateChildNode)
-							{
-								_ResultValue.ArrayIndex = _Parent.ArrayIndex;
-							}
-							else
-							{
-								_ResultValue.ArrayIndex = _ArrayIndex;
-							}
-							_ResultValue.Subfield = _Subfield;
-						}
-						_IsSelected = value;
-						NotifyPropertyChanged("IsSelected");
-						// Writing the entry's current result and closing the popup commits the
-						// pick; the shared ResultValue instance is the same object every node in
-						// the tree was built with.
-						_Entry.CurrentResultValue = _ResultValue;
-						_Entry.IsOpen = false;
-					}
-				}
-			}
-		}
+                    _frameTransmitControl.PropertyChangedWeakSubscribe(this,
+                        (t, s, e) => t.FrameTransmitControl_PropertyChanged(s, e));
 
-		public IEnumerable<DataExportNodeViewModel> ChildrenRecursive
-		{
-			get
-			{
-				foreach (var child in _children)
-				{
-					yield return child;
-					foreach (var c in child.ChildrenRecursive)
-					{
-						yield return c;
-					}
-				}
-			}
-		}
+                    _ImageExportframeTransmitControl.PropertyChangedWeakSubscribe(this,
+                        (t, s, e) => t.ImageExportframeTransmitControl_PropertyChanged(s, e));
 
-		#endregion
 
-		#region Constructor
+                    _BinaryStreamViewerVM = new BannerBinaryStreamViewerControlViewModel(sensorContext);
+                    // The "DataExport" layout set must have at least one page, because Pages[0]
+                    // throws on an empty set.
+                    var layoutPage = sensor.LayoutDictionary.LookupLayoutSet("DataExport").Pages[0];
+                    DataExportFormatterVM = new BannerLayoutPageViewModel(layoutPage, sensor);
+                    DataExportMissingDataVM = new BannerMissingDataExportViewModel(sensorContext);
 
-		public DataExportNodeViewModel(DataExportMapEntryVM entry, ISensorController controller, DataExportNodeViewModel parent, DataValue dataValue, string id, ResultValue resultValue)
-		{
-			_Entry = entry;
-			_sensorController = controller;
-			_ValueNode = dataValue;
-			_Parent = parent;
-			_ID = id;
-			_ResultValue = resultValue;
-			// Start from the stored selection so a node with no value node (root) keeps the
-			// entry's current ids.
-			_ObjectId = resultValue.ObjectId;
-			_ArrayIndex = resultValue.ArrayIndex;
-			_Subfield = resultValue.Subfield;
+                    DataExportMapVm = new DataExportMapViewModel(_sensorController, aggregator);
+                }
+            }
 
-			if (dataValue != null)
-			{
-				_ObjectId = (uint)_ValueNode.NumericID;
+            // Lists every TestType in declaration order, so NO_TEST comes first.
+            TestTypeList = Enum.GetValues(typeof(TestType)).Cast<TestType>().ToList();
 
-				// List indices are 1-based; a list node shows index 1 unless it is the currently
-				// stored object, in which case it resumes the stored index.
-				if (_ValueNode.IsList)
-				{
-					_ArrayIndex = 1;
-					if (_ObjectId == _ResultValue.ObjectId)
-					{
-						_ArrayIndex = _ResultValue.ArrayIndex;
-					}
-				}
+            // This subscription uses PortNumberVM, which is only created inside the feature branch
+            // above.
+            if (PortNumberVM != null)
+            {
+                PortNumberVM.PropertyChangedWeakSubscribe(this, 
+                    (t, s, e) => t.PortNumberVM_PropertyChanged(s, e));
+            }
 
-				if (_ValueNode is AggregateDataValue)
-				{
-					var agg = _ValueNode as AggregateDataValue;
-					// One child per dictionary type definition the aggregate allows for data
-					// export; each child carries the aggregate's object id and the type-def key as
-					// subfield, so object id 40 with key 3 is stored as ObjectId 40, Subfield 3.
-					foreach (int index in ((DataValue)agg).DictionaryObject.TypeDefs.Keys)
-					{
-						string ID = ((DataValue)agg).DictionaryObject.TypeDefs.SecondaryKey(index);
-						if (agg.MemberSupportedByDataExport(index))
-						{
-							DataExportNodeViewModel child = new DataExportNodeViewModel(_Entry, controller, this, null, ID, resultValue);
+            // The setter always raises change notification, so the view gets an initial state even
+            // though the field already holds false.
+            IsPortNumberInvalid = false;
+            // The port number box starts from the sensor's port.
+            if (PortNumberVM != null)
+            {
+                RevertPortNumberChanged();
+            }
 
-							child._ObjectId = (uint)((DataValue)agg).NumericID;
-							// Only the aggregate that is currently stored keeps its index; others
-							// start at 1, matching the list rule above.
-							if (((DataValue)agg).NumericID == (int)_ResultValue.ObjectId)
-							{
-								child._ArrayIndex = _ResultValue.ArrayIndex;
-							}
-							else
-							{
-								child._ArrayIndex = 1;
-							}
-							child._Subfield = (ushort)index;
-							_children.Add(child);
-						}
-					}
-				}
-			}
-		}
-		#endregion
 
-		#region Static Creation Method
+        } 
+        #endregion
 
-		/// <summary>
-		/// Create tree
-		/// </summary>
-		public static DataExportNodeViewModel CreateTree(DataExportMapEntryVM entry, ISensorController controller, IEnumerable<DataValue> values, ResultValue resultValue, DataValue toolName, DataExportNodeType type)
-		{
-			DataExportNodeViewModel root = new DataExportNodeViewModel(entry, controller, null, null, "root", resultValue);
+        public uint PortNumber
+        {
+            get
+            {
+                return _PortNumber;
+            }
 
-			// Without a sensor the tree is just an empty root.
-			Sensor currentSensor = ((IInspectionNotifier)controller).Sensor;
-			if (currentSensor == null)
-			{
-				return root;
-			}
+            set
+            {
+                if (_PortNumber != value)
+                {
+                    // The session service sets the tooltip key through the out parameter. The
+                    // clash checks below may overwrite it, and the input string check runs last,
+                    // so its key wins when both ports match.
+                    bool portNumberIsOk = ApplicationService.Instance.VESensorSessionService.IsPortNumberOkToUse(value, out PortNumberToolTipTextKey);
+                    if (_ImageExportPortNumberValue != null)
+                    {
+                        // A port equal to the image export channel's actual port is rejected. For
+                        // example, if image export uses 20000, typing 20000 fails even when the
+                        // session service accepts it.
+                        if (value == _ImageExportPortNumberValue.ActualValue)
+                        {
+                            PortNumberToolTipTextKey = TextKey.UnavailablePortNumber;
+                            portNumberIsOk = false;
+                        }
+                    }
 
-			root._children.Clear();
-			if (type == DataExportNodeType.Inspection)
-			{
+                    if (_sensorController.FeatureFlags.SupportsFeatureInputString)
+                    {
+                        if (_InputStringPortNumberValue != null)
+                        {
+                            if (value == _InputStringPortNumberValue.ActualValue)
+                            {
+                                PortNumberToolTipTextKey = TextKey.Err_BinaryStreamViewerPortIsUsed;
+                                portNumberIsOk = false;
+                            }
+                        }
+                    }
 
-				DataExportNodeViewModel nvm = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.InspectionResultNameValue, currentSensor.Inspection.SensorNameValue.TextID, resultValue);
-				DataExportNodeViewModel num = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.InspectionNumberValue, currentSensor.Inspection.InspectionNumberValue.TextID, resultValue);
-				DataExportNodeViewModel pass = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.InspectionPass, currentSensor.Inspection.InspectionPass.TextID, resultValue);
-				DataExportNodeViewModel frameNumber = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.FrameNumberValue, currentSensor.Inspection.FrameNumberValue.TextID, resultValue);
-				DataExportNodeViewModel exec = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.ExecutionTimeValue, currentSensor.Inspection.ExecutionTimeValue.TextID, resultValue);
-				DataExportNodeViewModel pass1 = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.HistoryTotalPassedValue, currentSensor.Inspection.HistoryTotalPassedValue.TextID, resultValue);
-				DataExportNodeViewModel fail = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.HistoryTotalFailedValue, currentSensor.Inspection.HistoryTotalFailedValue.TextID, resultValue);
-				DataExportNodeViewModel missed = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.HistoryTotalMissedTriggersValue, currentSensor.Inspection.HistoryTotalMissedTriggersValue.TextID, resultValue);
-				// The image export filename value can be null, so its node is optional and added
-				// last.
-				DataExportNodeViewModel imgfilename = (currentSensor.Inspection.ImageExportExportFilename != null) ? new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.ImageExportExportFilename, currentSensor.Inspection.ImageExportExportFilename.TextID, resultValue) : null;
+                    // The typed value is kept even when rejected, so the view can show it flagged
+                    // as invalid. Only an accepted value is written to the sensor parameter.
+                    _PortNumber = value;
+                    if (portNumberIsOk)
+                    {
+                        // The cast to int wraps values above int.MaxValue to negative numbers.
+                        PortNumberVM.ParameterValue = (int)_PortNumber;
+                    }
 
-				root._children.Add(nvm);
-				root._children.Add(num);
-				root._children.Add(pass);
-				root._children.Add(frameNumber);
-				root._children.Add(exec);
-				root._children.Add(pass1);
-				root._children.Add(fail);
-				root._children.Add(missed);
-				if (imgfilename != null)
-					root._children.Add(imgfilename);
-			}
-			else if (type == DataExportNodeType.Global)
-			{
-				DataExportNodeViewModel nvm = new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.GlobalCRCValue, currentSensor.Inspection.GlobalCRCValue.TextID, resultValue);
-				root._children.Add(nvm);
+                    IsPortNumberInvalid = !portNumberIsOk;
+                    
 
-				// The input string node is offered only when the controller supports it.
-				if (controller.SupportsInputString)
-				{
-					root._children.Add(new DataExportNodeViewModel(entry, controller, root, currentSensor.Inspection.InputStringValue, currentSensor.Inspection.InputStringValue.TextID, resultValue));
-				}
-			}
-			else if (type == DataExportNodeType.Tool)
-			{
-				//Create and Add the Tool name node first
-				DataExportNodeViewModel toolNameNode;
-				// The tool name node is always first; toolName must be non-null for Tool trees.
-				toolNameNode = new DataExportNodeViewModel(entry, controller, root, toolName, toolName.TextID, resultValue);
-				root._children.Add(toolNameNode);
+                    // Show the tooltip.
+                    if (PortNumberToolTipTextKey != TextKey.None)
+                    {
+                        NotifyPropertyChanged("PortNumberToolTipText");
+                    }
+                }
+            }
+        }
 
-				//Create and Add the other nodes not including the tool name
-				foreach (DataValue value in values)
-				{
-					// Only results that pass both upstream-list filters appear as exportable tool
-					// nodes.
-					if (NodeViewModel.UpstreamListIncludeDataValueType(value) && (NodeViewModel.UpstreamListIncludeDataValueNode(value)))
-					{
-						toolNameNode = new DataExportNodeViewModel(entry, controller, root, value, value.TextID, resultValue);
-						root._children.Add(toolNameNode);
-					}
-				}
-			}
-			return root;
-		} //method
-		
-		#endregion
+        /// <summary>
+        /// The setter raises notification on every assignment, even when the value is unchanged.
+        /// </summary>
+        public bool IsPortNumberInvalid
+        {
+            get
+            {
+                return _IsPortNumberInvalid;
+            }
+            private set
+            {
+                _IsPortNumberInvalid = value;
+                NotifyPropertyChanged("IsPortNumberInvalid");
+            }
+        }
 
-		#region Commands
+        /// <summary>
+        /// Restores the displayed port from the sensor parameter, discarding a rejected entry, then
+        /// reruns the same checks to refresh the flag and tooltip key.
+        /// </summary>
+        public void RevertPortNumberChanged()
+        {
+            // The parameter is an int. A negative value wraps to a large uint in this cast.
+            _PortNumber = (uint)PortNumberVM.ParameterValue; 
+            IsPortNumberInvalid = !ApplicationService.Instance.VESensorSessionService.IsPortNumberOkToUse(_PortNumber, out PortNumberToolTipTextKey);
 
-		public DelegateCommand MouseOverCommand
-		{
-			get
-			{
-				// A new command is created on every read of this property.
-				return new DelegateCommand(() =>
-				{
-					if (IsSelectable)
-					{
-						// Sets the flag that makes the next IsSelected read take the deselect
-						// path.
-						_isMouseOverFlag = true;
-						NotifyPropertyChanged("IsSelected");
-					}
-				});
-			}
-		}
+            if (_ImageExportPortNumberValue != null)
+            {
+                if (_PortNumber == _ImageExportPortNumberValue.ActualValue)
+                {
+                    PortNumberToolTipTextKey = TextKey.UnavailablePortNumber;
+                    IsPortNumberInvalid = true;
+                }
+            }
 
-		public DelegateCommand ToggleCommand2
-		{
-			get
-			{
-				return new DelegateCommand(OnToggle2, CanToggle);
-			}
-		}
+            if (_sensorController.FeatureFlags.SupportsFeatureInputString)
+            {
+                if (_InputStringPortNumberValue != null)
+                {
+                    if (_PortNumber == _InputStringPortNumberValue.ActualValue)
+                    {
+                        PortNumberToolTipTextKey = TextKey.Err_BinaryStreamViewerPortIsUsed;
+                        IsPortNumberInvalid = true;
+                    }
+                }
+            }
 
-		private void OnToggle2()
-		{
-			if (IsSelectable)
-			{
-				IsSelected = true;
-			}
-		}
+            // Raised unconditionally so the view rereads _PortNumber, which was set directly
+            // without the property setter.
+            NotifyPropertyChanged("PortNumber");
 
-		private bool CanToggle()
-		{
-			return IsSelectable;
-		}
+            // Show the tooltip.
+            if (PortNumberToolTipTextKey != TextKey.None)
+            {
+                NotifyPropertyChanged("PortNumberToolTipText");
+            }
+        }
 
-		public DelegateCommand<Microsoft.Windows.Controls.SpinEventArgs> IndexSpinCommand
-		{
-			get
-			{
-				return new DelegateCommand<Microsoft.Windows.Controls.SpinEventArgs>((param) =>
-				{
-					switch (param.Direction)
-					{
-						case Microsoft.Windows.Controls.SpinDirection.Increase:
-							{
-								_ArrayIndex++;
-								NotifyPropertyChanged("ArrayIndex");
-								UpdateIndexChanged();
-								break;
-							}
-						case Microsoft.Windows.Controls.SpinDirection.Decrease:
-							{
-								// The index never goes below 1; decreasing from 1 does nothing.
-								// Increasing has no upper bound here.
-								if (ArrayIndex - 1 >= 1)
-								{
-									_ArrayIndex--;
-									NotifyPropertyChanged("ArrayIndex");
-									UpdateIndexChanged();
-								}
-								break;
-							}
-					}
-				});
-			}
-		}
+            /// <summary>
+            /// handles a change that comes from the sensor.
+            /// </summary>
+            /// <param name="sender"></param>
+            /// <param name="e"></param>
+            void PortNumberVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+            {
+                // Reacts only to ParameterValue changes. This covers values arriving from the
+                // sensor and the write made by the PortNumber setter.
+                if (e.PropertyName == "ParameterValue")
+                {
+                    // Writes the field directly rather than the PortNumber setter, so this path
+                    // does not write the value back to the parameter.
+                    _PortNumber = (uint)PortNumberVM.ParameterValue;
+                    IsPortNumberInvalid = 
+                        !ApplicationService.Instance.VESensorSessionService.IsPortNumberOkToUse(_PortNumber, out PortNumberToolTipTextKey);
 
-		public uint ArrayIndex
-		{
-			get { return _ArrayIndex; }
-			set
-			{
-				if (_ArrayIndex != value)
-				{
-					// Values below 1 are ignored, keeping the 1-based rule; a rejected edit can be
-					// restored to the view with RevertIndexValue.
-					if (value >= 1)
-					{
-						_ArrayIndex = value;
-						NotifyPropertyChanged(() => ArrayIndex);
-						UpdateIndexChanged();
-						// Closes the popup after an accepted index change, as selection does.
-						_Entry.IsOpen = false;
-					}
-				}
-			}
-		}
+                    if (_ImageExportPortNumberValue != null)
+                    {
+                        if (_PortNumber == _ImageExportPortNumberValue.ActualValue)
+                        {
+                            PortNumberToolTipTextKey = TextKey.UnavailablePortNumber;
+                            IsPortNumberInvalid = true;
+                        }
+                    }
 
-		public bool ShowIndexSpinner
-		{
-			get
-			{
-				if (_ValueNode != null)
-				{
-					// For Locate, LineDetect and CircleDetect tools the edge list gets no spinner
-					// even though it is a list.
-					if (_ValueNode.TextID.StartsWith("Sensor.Inspection.Tools.Locate") ||
-						_ValueNode.TextID.StartsWith("Sensor.Inspection.Tools.LineDetect") ||
-						_ValueNode.TextID.StartsWith("Sensor.Inspection.Tools.CircleDetect"))
-					{
-						// skip the edge list
-						if (_ValueNode is EdgeListValue)
-						{
-							return false;
-						}
-					}
-				}
-				// Aggregate members never show their own spinner; they follow the parent's index.
-				return IsList && !IsAggregateChildNode;
-			}
-		}
+                    if (_sensorController.FeatureFlags.SupportsFeatureInputString)
+                    {
+                        if (_InputStringPortNumberValue != null)
+                        {
+                            if (_PortNumber == _InputStringPortNumberValue.ActualValue)
+                            {
+                                PortNumberToolTipTextKey = TextKey.Err_BinaryStreamViewerPortIsUsed;
+                                IsPortNumberInvalid = true;
+                            }
+                        }
+                    }
 
-		public string ValueNodeString
-		{
-			get
-			{
-				if (_ValueNode == null)
-				{
-					if (_Parent._ValueNode != null && _Parent._ValueNode is AggregateDataValue)
-					{
-						// Member data type text comes from the aggregate's type definition for
-						// this node's subfield.
-						return GetChannelDataTypeString(((_Parent._ValueNode as AggregateDataValue)).DictionaryObject.TypeDefs[_Subfield]);
-					}
-					else
-					{
-						return "";
-					}
-				}
+                    NotifyPropertyChanged("PortNumber");
 
-				if (_ValueNode is AggregateDataValue)
-				{
-					return "";
-				}
-				if (_ValueNode is FloatListValue)
-				{
-					return "Float";
-				}
-				if (_ValueNode is Integer32ListValue)
-				{
-					return "Integer";
-				}
-				// Other value types map from the dictionary object type; list types are handled
-				// above because they need a fixed label.
-				return DataExportMapEntryVM.GetChannelDataTypeString(_ValueNode.DictionaryObject.ObjectType, 0);
-			}
-		}
 
-		private void UpdateIndexChanged()
-		{
-			// Only the node whose object is currently stored writes back into the entry; other
-			// nodes keep their index locally until picked.
-			if (_ResultValue.ObjectId == _ObjectId)
-			{
-				// _ValueNode is dereferenced here before the null check below, so this path
-				// expects a value-backed node.
-				if (_ValueNode.IsList)
-				{
-					_ResultValue.ArrayIndex = _ArrayIndex;
-				}
+                    // Show the tooltip.
+                    if (PortNumberToolTipTextKey != TextKey.None)
+                    {
+                        NotifyPropertyChanged("PortNumberToolTipText");
+                    }
+                }
+            }
 
-				ChannelDataType dataType = ChannelDataType.Float;
-				if (_ValueNode == null)
-				{
-					if (_Parent._ValueNode != null && _Parent._ValueNode is AggregateDataValue)
-					{
-						dataType = GetChannelDataType(((_Parent._ValueNode as AggregateDataValue)).DictionaryObject.TypeDefs[_Subfield]);
-					}
-				}
-				else if (_ValueNode is AggregateDataValue)
-				{
-					// For an aggregate the stored subfield chooses the member type definition used
-					// for the channel type.
-					dataType = GetChannelDataType(((_ValueNode as AggregateDataValue)).DictionaryObject.TypeDefs[_ResultValue.Subfield]);
-				}
-				else
-				{
-					dataType = GetChannelDataType(_ValueNode.ObjectType);
-				}
-				_ResultValue.DataType = dataType;
-				
-				// Pushes the changed index and data type into the map entry and refreshes its
-				// displayed result.
-				_Entry.UpdateBaseEntry(true, true);
-				_Entry.NotifyPropertyChanged("CurrentResult");
-			}
-			else
-			{
-				// An aggregate not currently stored passes its index down so a later member pick
-				// uses it.
-				if (_ValueNode != null && _ValueNode is AggregateDataValue)
-				{
-					foreach (var child in _children)
-					{
-						child._ArrayIndex = _ArrayIndex;
-					}
-				}
-			}
-		}
+            /// <summary>
+            /// Subscribed in the constructor. The value is read directly in HoldReady when needed.
+            /// </summary>
+            private void ImageExportframeTransmitControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
+            {
+                // This doesn't need to do anything when it gets updated.
+            }
 
-		private static ChannelDataType GetChannelDataType(ObjectType type)
-		{
-			switch (type)
-			{
-				// Boolean events go out as one unsigned byte; enumerations and unknown types fall
-				// back to Float.
-				case ObjectType.BooleanEvent:
-					return ChannelDataType.Unsigned8;
-				case ObjectType.Enumeration:
-					return ChannelDataType.Float;
-				case ObjectType.Float:
-					return ChannelDataType.Float;
-				case ObjectType.FloatList:
-					return ChannelDataType.Float;
-				case ObjectType.Int16:
-					return ChannelDataType.Signed16;
-				case ObjectType.Int32:
-					return ChannelDataType.Signed32;
-				case ObjectType.Int32List:
-					return ChannelDataType.Signed32;
-				case ObjectType.UInt16:
-					return ChannelDataType.Unsigned16;
-				case ObjectType.UInt32:
-					return ChannelDataType.Unsigned32;
-				case ObjectType.String:
-					return ChannelDataType.String;
-				default:
-					return ChannelDataType.Float;
-			}
-		}
+        private void Channel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            var channel = sender as EnumerationValueViewModel;
+            if (channel != null)
+            {
+                // The Ethernet section shows only when the channel's TextID is exactly "Ethernet".
+                // A null selection hides it.
+                EthernetVisibility = (channel.ParameterValue == null || channel.ParameterValue.TextID != "Ethernet")
+                    ? Visibility.Collapsed
+                    : Visibility.Visible;
+            }
+        }
 
-		/// <summary>
-		/// Maps a type-definition name to a channel type; unrecognised names become Float.
-		/// </summary>
-		public static ChannelDataType GetChannelDataType(string type)
-		{
-			switch (type)
-			{
-				case "Float":
-					return ChannelDataType.Float;
-				case "Boolean":
-					return ChannelDataType.Unsigned8;
-				case "Integer32":
-					return ChannelDataType.Signed32;
-				case "String":
-					return ChannelDataType.String;
-				default:
-					return ChannelDataType.Float;
-			}
-		}
+        private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            var filter = sender as EnumerationValueViewModel;
+            if (filter != null)
+            {
+                // Export options hide when the filter is null or its TextID is "Disabled". Any
+                // other filter shows them.
+                ExportVisibility = (filter.ParameterValue == null || filter.ParameterValue.TextID == "Disabled")
+                    ? Visibility.Collapsed
+                    : Visibility.Visible;
+            }
+        }
 
-		/// <summary>
-		/// Display labels for type-definition names; all integer widths show as "Integer", and
-		/// unknown names are returned as given.
-		/// </summary>
-		private static string GetChannelDataTypeString(string s)
-		{
-			switch (s.ToUpperInvariant())
-			{
-				case "BOOLEAN":
-					return "Boolean";
-				case "FLOAT":
-					return "Float";
-				case "INTEGER16":
-					return "Integer";
-				case "INTEGER32":
-					return "Integer";
-				case "UINT16":
-					return "Integer";
-				case "UINT32":
-					return "Integer";
-				default:
-					return s;
-			}
-		}
+        private void FrameTransmitControl_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // HoldReady is computed from the frame transmit control's pending value, so a change
+            // there must be re-announced.
+            NotifyPropertyChanged(() => HoldReady);
+        }
 
-		#endregion
+        public Visibility EthernetVisibility
+        {
+            get { return _EthernetVisibility; }
+            private set
+            {
+                _EthernetVisibility = value;
+                NotifyPropertyChanged("EthernetVisibility");
+            }
+        }
+        public Visibility ExportVisibility
+        {
+            get { return _ExportVisibility; }
+            private set
+            {
+                _ExportVisibility = value;
+                NotifyPropertyChanged("ExportVisibility");
+            }
+        }
 
-		#region Method
 
-		public void RevertIndexValue()
-		{
-			// Re-raises ArrayIndex unchanged so a bound spinner drops an edit the setter rejected.
-			NotifyPropertyChanged<uint>(() => ArrayIndex);
-		}
-		#endregion
-	}
+        /// <summary>
+        /// Reflects the pending value, not the actual one, so the checkbox tracks the user's choice
+        /// before the sensor confirms it.
+        /// </summary>
+        public bool HoldReady
+        {
+            get { return _frameTransmitControl.PendingValue.TextID.Equals("HoldReady"); }
+            set
+            {
+                if (value != HoldReady)
+                {
+                    if (value)
+                    {
+                        // First throws InvalidOperationException if PossibleEntries has no
+                        // "HoldReady" entry.
+                        _frameTransmitControl.PendingValue = _frameTransmitControl.PossibleEntries.First(pv => pv.TextID.Equals("HoldReady"));
+                    }
+                    else
+                    {
+                        // Picks the first entry that is not "HoldReady". This requires at least
+                        // one such entry.
+                        _frameTransmitControl.PendingValue = _frameTransmitControl.PossibleEntries.First(pv => pv.TextID.Equals("HoldReady") ==false);
+                    }
+
+                    // The warning matters only while image export is active. It appears when the
+                    // data export's pending mode differs from the image export's actual mode.
+                    if (_imageExportFilter.PendingValue.ToString() != "Disabled")
+                    {
+                        if (_frameTransmitControl.PendingValue.ToString()   != _ImageExportframeTransmitControl.ActualValue.ToString())
+                        {
+                            // A single OK button replaces the defaults, so the alert is
+                            // informational and does not block the change.
+                            var alert = new AlertWindowViewModel(false);
+
+                            alert.Buttons.Clear();
+                            alert.Body.Add(TextKey.FrameTransmitControl_PopUp_Message);
+
+                            alert.HeaderText = TextKey.FrameTransmitControl_PopUp_Title;
+                            alert.Buttons.Add(TextKey.OK, null);
+
+                            AlertWindowViewModel.Show(alert);
+                        }
+                    }
+                    // This needs to be set to immediate
+                    _frameTransmitControl.PushValueToServer();
+                }
+            }
+        }
+        /// <summary>
+        /// Null when the sensor is absent or data export is unsupported.
+        /// </summary>
+        public UserControls.ViewModel.BannerBinaryStreamViewerControlViewModel BinaryStreamViewerVM {  
+            get 
+            { 
+                return _BinaryStreamViewerVM; 
+            } 
+        }
+
+        #region [Debug]
+    
+        public List<TestType> TestTypeList { get; set; }
+
+        /// <summary>
+        /// Selecting a test runs it at once. There is no equality check, so setting the same value
+        /// again reruns it.
+        /// </summary>
+        public TestType SelectedTestType
+        {
+            get
+            {
+                return this._SelectedTestType;
+            }
+            set
+            {
+                this._SelectedTestType = value;
+                switch (this._SelectedTestType)
+                {
+                    case TestType.EMPTY_MAP:
+                        // These calls use DataExportMapVm, which exists only when data export is
+                        // supported.
+                        DataExportMapVm.TestEmptyMap();
+                        break;
+                    case TestType.RESET_MAP:
+                        DataExportMapVm.TestReset();
+                        break;
+                    case TestType.ADD_1000_ENTRIES:
+                        DataExportMapVm.TestAdd1000Entries();
+                        break;
+                    case TestType.ADD_BLOB_TOOL_ENTRIES:
+                        DataExportMapVm.TestAddBlobToolEntries();
+                        break;
+                    case TestType.ADD_ALL_POSSIBLE_ENTRIES:
+                        DataExportMapVm.TestAddAllPossibleEntries();
+                        break;
+                    case TestType.ADD_INSPECTION_ENTRIES:
+                        DataExportMapVm.TestAddInspectionEntries();
+                        break;
+                    case TestType.NO_TEST:
+                        break;
+                    default:
+                        // Breaks into an attached debugger for a TestType value with no case here.
+                        Debugger.Break();
+                        break;
+                }
+
+            }
+        }
+
+        /// <summary>
+        /// FOr Debug
+        /// </summary>
+        public enum TestType {
+            NO_TEST,
+            EMPTY_MAP,
+            RESET_MAP,
+            ADD_1000_ENTRIES,
+            ADD_BLOB_TOOL_ENTRIES,
+            ADD_ALL_POSSIBLE_ENTRIES,
+            ADD_INSPECTION_ENTRIES
+        }
+        #endregion
+    }
 
 }
