@@ -390,7 +390,7 @@ namespace BelveTor.ControlLibrary.UserControls
       get { return this; }
     }
 
-    //Issue7 IROIShapes do not synchronize correctly
+    //IROIShapes do not synchronize correctly
     public ROIShape WorkingValue
     {
       get
@@ -599,7 +599,7 @@ namespace BelveTor.ControlLibrary.UserControls
         a += 360.0;
       }
 
-      //Issue56 EllipseUC has a rotation problem when mirrored - not updated properly
+      //EllipseUC has a rotation problem when mirrored - not updated properly
       if (ellipse.RotationAngle + a > 180.0)
       {
         ellipse.RotationAngle = ellipse.RotationAngle + a - 360.0;
@@ -886,7 +886,7 @@ namespace BelveTor.ControlLibrary.UserControls
       switch (args.EventType)
       {
         case GripperEventType.CURSOR_OVER:
-          ((GripperHandler)sender).UpdateResizeCursor(this._WorkingValue.RotationAngle); //Issue#110 Challenge 3 Gripper is not being kept with correct cursor once shape has been rotated
+          ((GripperHandler)sender).UpdateResizeCursor(this._WorkingValue.RotationAngle); //Gripper is not being kept with correct cursor once shape has been rotated
 
           _IsCursorOver = true;
 
@@ -927,7 +927,7 @@ namespace BelveTor.ControlLibrary.UserControls
           break;
 
         case GripperEventType.CURSOR_GRABBED:
-          ((GripperHandler) sender).UpdateResizeCursor(this._WorkingValue.RotationAngle);  //Issue#110 Challenge 3 Gripper is not being kept with correct cursor once shape has been rotated
+          ((GripperHandler) sender).UpdateResizeCursor(this._WorkingValue.RotationAngle);  //Gripper is not being kept with correct cursor once shape has been rotated
           IsROISelected = true;
 
           SetKeyboardFocusableElement(_GripperInsideDragArea);
