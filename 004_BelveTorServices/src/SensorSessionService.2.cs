@@ -147,7 +147,7 @@ namespace BelveTor.Services
             {
                 if (t.InstanceIndex == ToolIndex)
                 {
-                    _StartAutoExposureCommandValue = (CommandValue)t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.StartAutoExposure");
+                    _StartAutoExposureCommandValue = t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.StartAutoExposure");
                     // A request that is still pending is not queued again. The call simply does
                     // nothing.
                     if (_StartAutoExposureCommandValue != null && !_StartAutoExposureCommandValue.IsRequestPending)
@@ -185,7 +185,7 @@ namespace BelveTor.Services
                 {
                     // The command value is fetched from the tool on every call, and the field
                     // keeps the last one used.
-                    _AbortAutoExposureCommandValue = (CommandValue)t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.AbortAutoExposure");
+                    _AbortAutoExposureCommandValue = t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.AbortAutoExposure");
                     if (_AbortAutoExposureCommandValue != null && !_AbortAutoExposureCommandValue.IsRequestPending)
                         _AbortAutoExposureCommandValue.ExecuteCommandOnServer(FrameLockType.NoFrameLock);
                     break;
@@ -203,7 +203,7 @@ namespace BelveTor.Services
             {
                 if (t.InstanceIndex == ToolIndex)
                 {
-                    _UndoAutoExposureCommandValue = (CommandValue)t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.UndoAutoExposure");
+                    _UndoAutoExposureCommandValue = t.GetCommandValue("Sensor.Inspection.Tools.Camera.Operations.UndoAutoExposure");
                     if (_UndoAutoExposureCommandValue != null && !_UndoAutoExposureCommandValue.IsRequestPending)
                         _UndoAutoExposureCommandValue.ExecuteCommandOnServer(FrameLockType.NoFrameLock);
                     break;
@@ -250,7 +250,7 @@ namespace BelveTor.Services
                 {
                     // Teach sends the tool index both by selecting the tool and as the ToolIndex
                     // argument. The uint is cast to int for the Integer32 argument.
-                    _TeachCommandValue = (CommandValue)t.GetCommandValue("Sensor.Inspection.Tools.Match.Operations.Teach");
+                    _TeachCommandValue = t.GetCommandValue("Sensor.Inspection.Tools.Match.Operations.Teach");
                     if (_TeachCommandValue == null)
                         break;
                     var v = (Integer32Value)_TeachCommandValue.GetParam("Sensor.Inspection.Tools.Match.Operations.Teach.Arguments.ToolIndex");

@@ -221,7 +221,7 @@ namespace BelveTor.ViewModel
             {
                 return _firmwareUpdateCommand ?? (_firmwareUpdateCommand = new DelegateCommand<BaseSensorDescriptor>(descriptor =>
                 {
-                    descriptor.RequestId = (ushort)StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_FW_UPDATE;
+                    descriptor.RequestId = StandardImportHeader.IMPORT_HEADER_USER_LOGIN_TO_FW_UPDATE;
                     ApplicationService.Instance.StartService(descriptor);
                 }, param => !ShowProgressMeter));
             }

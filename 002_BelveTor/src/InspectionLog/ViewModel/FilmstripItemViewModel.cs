@@ -120,8 +120,8 @@ namespace BelveTor.InspectionLog.ViewModel
                 sensorController.GatewayValue.ActualValue,
                 sensorController.SeriesIDValue.ActualValue,
                 sensorController.FamilyIDValue.ActualValue,
-                sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? (uint)sensorController.PlatformNumericIdValue.ActualValue : 0u,
-                sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? (uint)sensorController.PlatformVersionValue.ActualValue : 0u
+                sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformNumericIdValue.ActualValue : 0u,
+                sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformVersionValue.ActualValue : 0u
             );
 
             _capturePCInfo = PCInfo.CreateCurrent();

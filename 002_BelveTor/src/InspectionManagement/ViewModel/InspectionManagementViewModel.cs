@@ -361,8 +361,8 @@ namespace BelveTor.InspectionManagement.ViewModel
                      sensorController.GatewayValue.ActualValue,
                      sensorController.SeriesIDValue.ActualValue,
                      sensorController.FamilyIDValue.ActualValue,
-                     (uint)(sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformNumericIdValue.ActualValue : 0),
-                     (uint)(sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformVersionValue.ActualValue : 0));
+                     sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformNumericIdValue.ActualValue : 0,
+                     sensorController.FeatureFlags.SupportsIncludingPlaformVersionsInSensorInfo ? sensorController.PlatformVersionValue.ActualValue : 0);
         }
 
         public DelegateCommand AddInspectionCommand

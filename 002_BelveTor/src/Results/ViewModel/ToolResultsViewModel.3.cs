@@ -55,7 +55,7 @@ namespace BelveTor.Results.ViewModel
 
             // The width unit is taken from MinWidthFound only; its handler below is the sole place
             // that refreshes the unit, and Max and Average widths share it.
-            tr.BeadDetails.GUI_UNIT_LENGTH = ((DataValue)t.GetDataValue("Sensor.Inspection.Tools.Bead.Results.MinWidthFound")).UnitsTextKey;
+            tr.BeadDetails.GUI_UNIT_LENGTH = t.GetDataValue("Sensor.Inspection.Tools.Bead.Results.MinWidthFound").UnitsTextKey;
             tr.BeadDetails.MinWidth = ((FloatValue)t.GetDataValue("Sensor.Inspection.Tools.Bead.Results.MinWidthFound")).ActualValue.ToStringForDisplay(GroupSeparator.On, Precision);
             ((DataValue)(t.GetDataValue("Sensor.Inspection.Tools.Bead.Results.MinWidthFound") as FloatValue)).PropertyChanged += (s, e) =>
             {
@@ -254,9 +254,9 @@ namespace BelveTor.Results.ViewModel
                                                                                                                                      tr.BlobDetails.Count = ((Integer32Value) s).ActualValue.ToString();
                                                                                                                              };
 
-            tr.BlobDetails.GUI_UNIT_AREA = ((DataValue)t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.TotalArea")).UnitsTextKey;
+            tr.BlobDetails.GUI_UNIT_AREA = t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.TotalArea").UnitsTextKey;
             // The length unit for all blob positions is taken from the X centroid range node.
-            tr.BlobDetails.GUI_UNIT_LENGTH = ((DataValue)t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.Range.Centroid.X")).UnitsTextKey;
+            tr.BlobDetails.GUI_UNIT_LENGTH = t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.Range.Centroid.X").UnitsTextKey;
             ((DataValue)(t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.TotalArea") as FloatValue)).PropertyChanged += (s, e) =>
                                                                                                                              {
                                                                                                                                  // Unlike the Bead handlers, this checks the omitted
@@ -279,10 +279,7 @@ namespace BelveTor.Results.ViewModel
                 (s, e) =>
                 {
                     if (e.PropertyName == "UnitsTextKey")
-                        tr.BlobDetails.GUI_UNIT_LENGTH = ((DataValue)
-                                                          t.GetDataValue(
-                                                              "Sensor.Inspection.Tools.Blob.Results.Range.Centroid.X")).
-                                                             UnitsTextKey;
+                        tr.BlobDetails.GUI_UNIT_LENGTH = t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.Range.Centroid.X").UnitsTextKey;
                 };
 
             ((DataValue)(t.GetDataValue("Sensor.Inspection.Tools.Blob.Results.ThresholdUsed") as Integer32Value)).PropertyChanged += (s, e) =>

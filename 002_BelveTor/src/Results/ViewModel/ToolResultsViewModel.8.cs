@@ -104,7 +104,7 @@ namespace BelveTor.Results.ViewModel
 				if (_sensorContext.SensorController != null)
 				{
 					var sensorController = _sensorContext.SensorController;
-					var sensor = sensorController.Sensor as Sensor;
+					var sensor = sensorController.Sensor;
 					if (sensor != null && sensor.Inspection != null)
 						if (sensor.Inspection.IsAutoExposing)
 							return;

@@ -71,7 +71,7 @@ namespace BelveTor.SystemSettings.ViewModel
                             {
                                 newResult._ArrayIndex = 1;
                             }
-                            newResult.Subfield = (ushort)key;
+                            newResult.Subfield = key;
                             _children.Add(newResult);
                         }
                     }
@@ -134,7 +134,7 @@ namespace BelveTor.SystemSettings.ViewModel
                 }
                 else if (_ValueNode is AggregateDataValue)
                 {
-                    type = GetMemberChannelDataType(_ValueNode as AggregateDataValue, (ushort)_ResultValue.Subfield);
+                    type = GetMemberChannelDataType(_ValueNode as AggregateDataValue, _ResultValue.Subfield);
                 }
                 else
                 {

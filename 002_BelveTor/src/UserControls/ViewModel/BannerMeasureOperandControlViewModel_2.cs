@@ -132,7 +132,7 @@ namespace BelveTor.UserControls.ViewModel
         {
             // The NA text is shown when no tool is selected.
             string value = SelectedTool != null ? SelectedTool.ToolName : LanguageConverter.ConvertTextKey(TextKey.NA);
-            ((MeasureOperandValueViewModel_2)(object)SummaryVm).CustomSummaryValue = value;
+            ((MeasureOperandValueViewModel_2)SummaryVm).CustomSummaryValue = value;
         }
 
         private int GetSelectedElementIndex(Tool tool)
@@ -480,7 +480,7 @@ namespace BelveTor.UserControls.ViewModel
                     // Constant references point at the float list's own value and carry the
                     // "Constant" input type, which SetSubViewModel checks to show the constant
                     // editor instead of the operand list.
-                    parameterValue = new GenericReferenceListVciNode(0xAu, value.Tool.InstanceLifeTimeID, (int)_constFloatListVM.DataValue.NumericID, _MeasureInputTypes["Constant"].NumericID);
+                    parameterValue = new GenericReferenceListVciNode(0xAu, value.Tool.InstanceLifeTimeID, _constFloatListVM.DataValue.NumericID, _MeasureInputTypes["Constant"].NumericID);
                 }
                 else
                 {

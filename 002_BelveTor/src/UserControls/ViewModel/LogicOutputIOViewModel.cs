@@ -116,7 +116,7 @@ namespace BelveTor.UserControls.ViewModel
                 // Only valid when locked, because that is the only case where UpdateInputs added a
                 // second entry at index 1.
                 Items[1].Meaning = (ushort) OutputIOMeaning.ActualValue.NumericID;
-                Items[1].IO = RelatedIONumber(((GenericReferenceListVciNode)OutputIOList.ActualValue[0]).OperandNumericId);
+                Items[1].IO = RelatedIONumber(OutputIOList.ActualValue[0].OperandNumericId);
                 _SelectedValue = Items[1];
             }
 
@@ -129,7 +129,7 @@ namespace BelveTor.UserControls.ViewModel
                     //Needs to skip empty info.
                     if (item != Items[0])
                     {
-                        if (((GenericReferenceListVciNode)OutputIOList.ActualValue[0]).OperandNumericId == RelatedDiscreteOutput(item.DIO_info, ToolVM.SensorContext.InspectionNotifier.Sensor).NumericID)
+                        if (OutputIOList.ActualValue[0].OperandNumericId == RelatedDiscreteOutput(item.DIO_info, ToolVM.SensorContext.InspectionNotifier.Sensor).NumericID)
                         {
                             _SelectedValue = item;
                         }

@@ -34,7 +34,7 @@ namespace BelveTor.ViewModel.Parameters
 
         public GenericReferenceListVciNode ParameterValue
         {
-            get { return _genericReferenceValue.PendingValue as GenericReferenceListVciNode; }
+            get { return _genericReferenceValue.PendingValue; }
             set
             {
                 if (Parameter.IsLocked) return;
