@@ -42,8 +42,7 @@ namespace BelveTor.ControlLibrary.UserControls
             // null. Dispose relies on that.
             if (_TransrotType != ROITransrotType.NoApplyTransRot)
 			{
-				DataValue tempTR = null;
-				tempTR = _ParentTool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed");
+				DataValue tempTR = _ParentTool.GetDataValue("Sensor.Inspection.Tools.Base.Results.TransrotUsed");
 				if (tempTR == null)
 				{
 					throw new Exception("TransRot data value not found...");

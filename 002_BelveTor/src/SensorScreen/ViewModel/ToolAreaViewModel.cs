@@ -81,8 +81,7 @@ namespace BelveTor.SensorScreen.ViewModel
         {
             get
             {
-                int num;
-                for (num = 0; num < this.Tools.Count; num++)
+                for (int num = 0; num < this.Tools.Count; num++)
                 {
                     if (this.Tools[num].Tool.ToolStatusValue.ActualValue.TextID == "ToolWaitingForTrigger" || this.Tools[num].Tool.ToolStatusValue.ActualValue.TextID == string.Empty)
                     {
@@ -118,12 +117,10 @@ namespace BelveTor.SensorScreen.ViewModel
         {
             get
             {
-                IEnumerator<BelveTor.ViewModel.ToolViewModel> enumerator = null;
-                enumerator = this.Tools.GetEnumerator();
+                IEnumerator<BelveTor.ViewModel.ToolViewModel> enumerator = this.Tools.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    BelveTor.ViewModel.ToolViewModel current = enumerator.Current;
-                    yield return current;
+                    yield return enumerator.Current;
                 }
                 if (this._sensorContext.IsWritable && UserProfileEnabledOn.ModifyInspections)
                 {
@@ -183,29 +180,22 @@ namespace BelveTor.SensorScreen.ViewModel
                     Sensor sensor = this._sensorContext.InspectionNotifier.Sensor;
                     if (sensor != null)
                     {
-                        IEnumerator<DataValue> enumerator = null;
-                        enumerator = sensor.DataValueSet.ValueSet.Items.GetEnumerator();
+                        IEnumerator<DataValue> enumerator = sensor.DataValueSet.ValueSet.Items.GetEnumerator();
                         while (enumerator.MoveNext())
                         {
-                            DataValue current = enumerator.Current;
-                            yield return current;
+                            yield return enumerator.Current;
                         }
-                        int num;
-                        for (num = 0; num < sensor.Inspection.Tools.Count; num++)
+                        for (int num = 0; num < sensor.Inspection.Tools.Count; num++)
                         {
-                            IEnumerator<DataValue> enumerator2 = null;
-                            enumerator2 = sensor.Inspection.Tools[num].Inputs.GetEnumerator();
+                            IEnumerator<DataValue> enumerator2 = sensor.Inspection.Tools[num].Inputs.GetEnumerator();
                             while (enumerator2.MoveNext())
                             {
-                                DataValue current = enumerator2.Current;
-                                yield return current;
+                                yield return enumerator2.Current;
                             }
-                            IEnumerator<DataValue> enumerator3 = null;
-                            enumerator3 = sensor.Inspection.Tools[num].Results.GetEnumerator();
+                            IEnumerator<DataValue> enumerator3 = sensor.Inspection.Tools[num].Results.GetEnumerator();
                             while (enumerator3.MoveNext())
                             {
-                                DataValue current = enumerator3.Current;
-                                yield return current;
+                                yield return enumerator3.Current;
                             }
                         }
                     }
