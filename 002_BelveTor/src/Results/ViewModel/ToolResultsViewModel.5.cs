@@ -117,7 +117,7 @@ namespace BelveTor.Results.ViewModel
         {
             tr.EdgeDetails.IsBright = IsContains(emv, "BRIGHTTODARK");
             tr.EdgeDetails.IsDark = IsContains(emv, "DARKTOBRIGHT");
-            tr.EdgeDetails.TextKey = SetTextKey(tr.EdgeDetails.IsBright, tr.EdgeDetails.IsDark);
+            tr.EdgeDetails.TextKey = GetPolarityTextKey(tr.EdgeDetails.IsBright, tr.EdgeDetails.IsDark);
         }
 
         void SetObjectBrightOrDark(EnumerationValue emv, ToolResult tr)
@@ -131,7 +131,7 @@ namespace BelveTor.Results.ViewModel
         /// <summary>
         /// The result does not depend on the arguments.
         /// </summary>
-        private TextKey SetTextKey(bool isBright, bool isDark)
+        private TextKey GetPolarityTextKey(bool isBright, bool isDark)
         {
             return TextKey.OtherPolarity;
         }
