@@ -43,9 +43,8 @@ namespace BelveTor.ViewModel
         private readonly MaintenanceOperationEventArgs _args;
         private readonly ManifestReplyCode _firmwareReplyCode;
 
-        //Constants used to remove any character that is not a digit.
+        //Constant used to split a version at any character that is not a digit.
         private const string REGEX_DIGIT = @"[^\d]";
-        private const string EMPTY_STRING = "";
         private const string VERSION_STRING = "Version:";
 
         public FirmwareConfirmWindowViewModel(SensorFWUpdateService updateService, MaintenanceOperationEventArgs args)

@@ -666,11 +666,6 @@ namespace BelveTor.InspectionLog.ViewModel
                 }
             }
 
-            foreach (var ci in itemsToSave)
-            {
-                ci.IsSavedToDisk = true;
-            }
-
             //Now set the IsSaved so the filtering changes.
             foreach (var ci in itemsToSave)
             {
