@@ -266,10 +266,7 @@ namespace BelveTor.ViewModel
             {
                 //use regular expressions to split on everything that is not a digit. then convert each component to unsigned integers and compare them in order.
                 //if the file is less than the current firmware then return true.. else return false.
-                string firmwareFileVersion = null;  //set the firmware file into a string
-                foreach (var kvp in viewModel._updateService.ManifestKVPs)
-                    if (kvp.Key == "Version")
-                        firmwareFileVersion = kvp.Value;
+                var firmwareFileVersion = viewModel._updateService.ManifestKVPs.FirstOrDefault(m => m.Key == "Version").Value;  //set the firmware file into a string
                 var firmwareSystemVersion = viewModel.SoftwareVersion;  //set the current firmware into a string
 
                 UInt64[] fileParts = Regex.Split(firmwareFileVersion, REGEX_DIGIT).Where(s => s.Length > 0).Select(s => Convert.ToUInt64(s)).ToArray();
