@@ -79,67 +79,73 @@ namespace BelveTor.Services
             // The busy flag is set only after the argument check, so a null array does not leave
             // it set. While it is set, further calls return at once without doing anything.
             _ImageIOBusy = true;
-            foreach (string ImageFileName in imageFileNames)
+            try
             {
-                //
-                // PLACE to Upload ILG to Live Sensor
-                //
-                if (ImageFileName.ToUpper().EndsWith(".ILG"))
+                foreach (string ImageFileName in imageFileNames)
                 {
-                    CapturedInspection CapturedInspection = null;
+                    //
+                    // PLACE to Upload ILG to Live Sensor
+                    //
+                    if (ImageFileName.ToUpper().EndsWith(".ILG"))
+                    {
+                        CapturedInspection CapturedInspection = null;
                     
-                    try
-                    {
-                        // Only ArgumentException is registered as a runtime error and the loop
-                        // moves on to the next file. Other exception types propagate to the
-                        // caller.
-                        CapturedInspection = GetCapturedInspectionFromInspLogFIle(new FileInfo(ImageFileName));
-                    }
-                    catch (ArgumentException Ex)
-                    {
-                        //Register the fact that the data export failed
-                        //So maybe the user can be informed about it.
-                        RuntimeError.Register(ErrorLocationType.SCOPE_APP, ErrorCodeType.ILG_IMAGE_PUSH_FAILED, Ex.Message);
-                    }
-
-                    //Check that we have a .ILG inspection log
-                    if (CapturedInspection != null)
-                    {
-                        // The image is sent from inside the raw buffer, starting at ImageOffset,
-                        // so the export header that precedes it must be read at that same offset.
-                        byte[] LiveImageBuf = CapturedInspection.CapturedImageBuffer.RawBufferBytes;
-                        uint LiveImageImageOffset = (uint)CapturedInspection.CapturedImageBuffer.ImageOffset;
-                        uint LiveImageImageSize = (uint)CapturedInspection.CapturedImageBuffer.ImageSizeBytes;
-
-                        // Validate that we have a VSN Image export header and are going to be sending
-                        // a properly sizes bank2 image to the sensor.
-                        if ((ValidateImageExportHeader(LiveImageBuf, LiveImageImageOffset))  &&
-                            (LiveImageBuf!= null) && (LiveImageImageSize > 0))
+                        try
                         {
-                            _MaintenanceService.SendRawImageToSensor(LiveImageBuf, LiveImageImageOffset, LiveImageImageSize);
+                            // Only ArgumentException is registered as a runtime error and the loop
+                            // moves on to the next file. Other exception types propagate to the
+                            // caller.
+                            CapturedInspection = GetCapturedInspectionFromInspLogFIle(new FileInfo(ImageFileName));
+                        }
+                        catch (ArgumentException Ex)
+                        {
+                            //Register the fact that the data export failed
+                            //So maybe the user can be informed about it.
+                            RuntimeError.Register(ErrorLocationType.SCOPE_APP, ErrorCodeType.ILG_IMAGE_PUSH_FAILED, Ex.Message);
                         }
 
+                        //Check that we have a .ILG inspection log
+                        if (CapturedInspection != null)
+                        {
+                            // The image is sent from inside the raw buffer, starting at ImageOffset,
+                            // so the export header that precedes it must be read at that same offset.
+                            byte[] LiveImageBuf = CapturedInspection.CapturedImageBuffer.RawBufferBytes;
+                            uint LiveImageImageOffset = (uint)CapturedInspection.CapturedImageBuffer.ImageOffset;
+                            uint LiveImageImageSize = (uint)CapturedInspection.CapturedImageBuffer.ImageSizeBytes;
+
+                            // Validate that we have a VSN Image export header and are going to be sending
+                            // a properly sizes bank2 image to the sensor.
+                            if ((ValidateImageExportHeader(LiveImageBuf, LiveImageImageOffset))  &&
+                                (LiveImageBuf!= null) && (LiveImageImageSize > 0))
+                            {
+                                _MaintenanceService.SendRawImageToSensor(LiveImageBuf, LiveImageImageOffset, LiveImageImageSize);
+                            }
+
+                        }
                     }
-                }
-                else if (ImageFileName.ToUpper().EndsWith(".BMP"))
-                {
-                    // When validation is not required, the bitmap is sent as is, whatever its
-                    // dimensions or depth.
-                    if (validateRequired)
+                    else if (ImageFileName.ToUpper().EndsWith(".BMP"))
                     {
-                        // Check the Bitmap file to check if it is 640x480 and monochrome
-                        if (ValidateBmpFile(ImageFileName))
+                        // When validation is not required, the bitmap is sent as is, whatever its
+                        // dimensions or depth.
+                        if (validateRequired)
+                        {
+                            // Check the Bitmap file to check if it is 640x480 and monochrome
+                            if (ValidateBmpFile(ImageFileName))
+                            {
+                                _MaintenanceService.SendBmpToSensor(ImageFileName);
+                            }
+                        }
+                        else
                         {
                             _MaintenanceService.SendBmpToSensor(ImageFileName);
                         }
                     }
-                    else
-                    {
-                        _MaintenanceService.SendBmpToSensor(ImageFileName);
-                    }
                 }
             }
-            _ImageIOBusy = false;
+            finally
+            {
+                _ImageIOBusy = false;
+            }
             // The completion event fires after the loop even if no file was sent.
             _MaintenanceService.FireEvent_ImageSnapSentCompleted();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -103,6 +104,32 @@ namespace BelveTorServices.Tests
             Assert.Equal("Pass", _StandIn.Session.Sensor.Inspection.InspectionStatusValue.ActualValue.TextID);
             Assert.True(_StandIn.Session.Sensor.Inspection.InspectionPass.ActualValue);
             Assert.Equal(1, _StandIn.Session.Sensor.Inspection.FrameNumberValue.ActualValue);
+        }
+
+        /// <summary>
+        /// An image file dropped on the image area goes to the sensor, which captures a frame; a
+        /// file that can't be read fails that push but not the next one.
+        /// </summary>
+        [Fact]
+        public void PushImagesToSensor_TriggersACapture_AfterAPushThatFailed()
+        {
+            _StandIn.StartSession();
+            ManualResetEvent received = new ManualResetEvent(false);
+            _StandIn.Session.CapturedInspectionReceived += (sender, e) => received.Set();
+            string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bmp");
+            File.WriteAllBytes(image, new byte[] { 0x42, 0x4D });
+
+            try
+            {
+                Assert.Throws<FileNotFoundException>(() => _StandIn.Session.PushImagesToSensor(new[] { image + ".missing.ilg" }, false));
+                _StandIn.Session.PushImagesToSensor(new[] { image }, false);
+
+                Assert.True(received.WaitOne(WAIT_MSEC));
+            }
+            finally
+            {
+                File.Delete(image);
+            }
         }
 
         [Fact]

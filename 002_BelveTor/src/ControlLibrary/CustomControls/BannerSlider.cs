@@ -51,32 +51,27 @@ namespace BelveTor.ControlLibrary.CustomControls
             set { SetValue(IsSnapToTickEnabledProperty, value); }
         }
 
-        /// <summary>
-        /// Maximum, Minimum, SmallChange and Value are typed as RangeBase, not double, so bindings
-        /// must supply a RangeBase instance; a plain number fails the type check of the dependency
-        /// property.
-        /// </summary>
-        public RangeBase Maximum
+        public double Maximum
         {
-            get { return (RangeBase)GetValue(MaximumProperty); }
+            get { return (double)GetValue(MaximumProperty); }
             set { SetValue(MaximumProperty, value); }
         }
 
-        public RangeBase Minimum
+        public double Minimum
         {
-            get { return (RangeBase)GetValue(MinimumProperty); }
+            get { return (double)GetValue(MinimumProperty); }
             set { SetValue(MinimumProperty, value); }
         }
 
-        public RangeBase SmallChange
+        public double SmallChange
         {
-            get { return (RangeBase)GetValue(SmallChangeProperty); }
+            get { return (double)GetValue(SmallChangeProperty); }
             set { SetValue(SmallChangeProperty, value); }
         }
 
-        public RangeBase Value
+        public double Value
         {
-            get { return (RangeBase)GetValue(ValueProperty); }
+            get { return (double)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 
@@ -93,14 +88,14 @@ namespace BelveTor.ControlLibrary.CustomControls
 
         static BannerSlider()
         {
-            // Registered without metadata, so defaults come from the type: horizontal orientation
-            // and false for snapping, null for the RangeBase properties.
+            // Registered without metadata, so defaults come from the type: horizontal orientation,
+            // false for snapping and 0 for the range properties.
             OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(BannerSlider));
             IsSnapToTickEnabledProperty = DependencyProperty.Register("IsSnapToTickEnabled", typeof(bool), typeof(BannerSlider));
-            MaximumProperty = DependencyProperty.Register("Maximum", typeof(RangeBase), typeof(BannerSlider));
-            MinimumProperty = DependencyProperty.Register("Minimum", typeof(RangeBase), typeof(BannerSlider));
-            SmallChangeProperty = DependencyProperty.Register("SmallChange", typeof(RangeBase), typeof(BannerSlider));
-            ValueProperty = DependencyProperty.Register("Value", typeof(RangeBase), typeof(BannerSlider));
+            MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(BannerSlider));
+            MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(BannerSlider));
+            SmallChangeProperty = DependencyProperty.Register("SmallChange", typeof(double), typeof(BannerSlider));
+            ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(BannerSlider));
 
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(
                 typeof(BannerSlider),

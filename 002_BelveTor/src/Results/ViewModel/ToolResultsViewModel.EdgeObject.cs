@@ -124,8 +124,8 @@ namespace BelveTor.Results.ViewModel
         {
             tr.ObjectDetails.IsBright = IsEquals(emv, "BRIGHT");
             tr.ObjectDetails.IsDark = IsEquals(emv, "DARK");
-            tr.ObjectDetails.CountTextKey = TextKey.ObjectWidthCount_BrightFeature;
-            tr.ObjectDetails.WidthTextKey = TextKey.ObjectWidth_BrightObject;
+            tr.ObjectDetails.CountTextKey = tr.ObjectDetails.IsDark ? TextKey.ObjectWidthCount_DarkFeature : TextKey.ObjectWidthCount_BrightFeature;
+            tr.ObjectDetails.WidthTextKey = tr.ObjectDetails.IsDark ? TextKey.ObjectWidth_DarkObject : TextKey.ObjectWidth_BrightObject;
         }
 
         /// <summary>

@@ -303,6 +303,8 @@ namespace BelveTor.SystemSettings.ViewModel
 
             SupportsFeatureInputString = _sensorController.FeatureFlags.SupportsFeatureInputString;
 
+            SupportsFeatureImageExportImageType = _sensorController.FeatureFlags.SupportsFeatureImageExportImageType;
+
             DiscreetIO = new DiscreetIOViewModel(sensorController);
 
             ImageExport = new ImageExportViewModel(sensorContext);

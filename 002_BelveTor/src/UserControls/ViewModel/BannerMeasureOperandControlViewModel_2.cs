@@ -90,8 +90,7 @@ namespace BelveTor.UserControls.ViewModel
 
             foreach (Tool tool in ToolVM.Tool.UpstreamToolList)
             {
-                // Only these result-producing tool types can be measured. Area has no case in
-                // GetInitialReferencedValue, so its entry carries a null value.
+                // Only these result-producing tool types can be measured.
                 if (tool.ToolType.TextID == "Area" ||
                     tool.ToolType.TextID == "Match" ||
                     tool.ToolType.TextID == "Blob" ||
@@ -205,9 +204,12 @@ namespace BelveTor.UserControls.ViewModel
             if (referencedTool == null)
                 return null;
 
-            // Types without a case, such as Area, yield null.
+            // Types without a case yield null.
             switch (tool.ToolType.TextID)
             {
+                case "Area":
+                    referencedValue = referencedTool.GetDataValue("Sensor.Inspection.Tools.Area.Results.Area.Blobs");
+                    break;
                 case "Object":
                     referencedValue = referencedTool.GetDataValue("Sensor.Inspection.Tools.Object.Results.Objects");
                     break;

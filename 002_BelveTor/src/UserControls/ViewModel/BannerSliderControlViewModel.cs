@@ -151,6 +151,11 @@ namespace BelveTor.UserControls.ViewModel
                 {
                     aggregateValue.DataValue.PropertyChanged -= DataValue_PropertyChanged;
                 }
+                if (StatisticsViewModel != null)
+                {
+                    StatisticsViewModel.PropertyChanged -= StatisticsViewModel_PropertyChanged;
+                    StatisticsViewModel.Parameter.PropertyChanged -= DataValue_PropertyChanged;
+                }
 
             }
         }
